@@ -1,0 +1,9 @@
+namespace GeneralInterFace
+{
+    /// <summary>
+    /// 全局变量
+    /// </summary>
+    public class GlobleValues
+    {
+    }
+}

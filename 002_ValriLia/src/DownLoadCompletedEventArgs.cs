@@ -1,0 +1,13 @@
+using System;
+
+namespace ValriLia
+{
+    /// <summary>
+    /// Result holds the downloaded stream; ErrorMessage describes a failure.
+    /// </summary>
+    public class DownloadCompletedEventArgs : EventArgs
+    {
+        public System.IO.Stream Result { get; set; }
+        public string ErrorMessage { get; set; }
+    }
+}

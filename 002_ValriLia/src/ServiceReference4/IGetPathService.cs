@@ -1,0 +1,24 @@
+namespace ValriLia.ServiceReference4 {
+
+using System.Windows;
+
+
+[System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+[System.ServiceModel.ServiceContractAttribute(ConfigurationName="ServiceReference4.IGetPathService")]
+public interface IGetPathService {
+    [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/IGetPathService/GetTextPath", ReplyAction="http://tempuri.org/IGetPathService/GetTextPathResponse")]
+    System.IAsyncResult BeginGetTextPath(string text, string fontFamily, int TextAlign, double lineHeight, double charSpacing, double fontSize, bool isBold, bool isItalic, bool isUnderLine, double baseLineOffset, bool isCustomerFont, double Outline, System.AsyncCallback callback, object asyncState);
+    
+    string EndGetTextPath(System.IAsyncResult result);
+    
+    [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/IGetPathService/IsFontUploaded", ReplyAction="http://tempuri.org/IGetPathService/IsFontUploadedResponse")]
+    System.IAsyncResult BeginIsFontUploaded(string fontfamily, System.AsyncCallback callback, object asyncState);
+    
+    bool EndIsFontUploaded(System.IAsyncResult result);
+    
+    [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/IGetPathService/UploadFont", ReplyAction="http://tempuri.org/IGetPathService/UploadFontResponse")]
+    System.IAsyncResult BeginUploadFont(byte[] fs, string fontfamily, System.AsyncCallback callback, object asyncState);
+    
+    bool EndUploadFont(System.IAsyncResult result);
+}
+}

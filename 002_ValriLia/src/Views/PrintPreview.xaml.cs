@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Media.Animation;
+using silverPDF;
+using System.Windows.Printing;
+
+namespace ValriLia.Views
+{
+    public partial class PrintPreview : UserControl
+    {
+        /// <summary>
+        /// Empty preview control; all content comes from its XAML.
+        /// </summary>
+        public PrintPreview()
+        {
+            InitializeComponent();
+        }
+    }
+}
