@@ -1,3 +1,4 @@
+using System.Windows.Documents;
 namespace GeneralInterFace
 {
     public interface IFontClass

@@ -1,6 +1,7 @@
 namespace ValriLia
 {
     using System;
+    using GeneralInterFace;
     using System.Net;
     using System.Windows;
     using System.Windows.Controls;

@@ -5,7 +5,7 @@ namespace ValriLia
 {
 
     /// <summary>
-    /// The delegates receive the binding's CommandParameter. ExcuteCommand below is the
+    /// The delegates receive the binding's CommandParameter. GeneralInterFace.ExcuteCommand is the
     /// parameterless variant.
     /// </summary>
     public class ExcuteParaCommand : ICommand
@@ -67,56 +67,4 @@ namespace ValriLia
 
 
 
-    /// <summary>
-    /// Parameterless variant: the CommandParameter is ignored by both delegates.
-    /// </summary>
-    public class ExcuteCommand : ICommand
-    {
-        private readonly Action _execute;
-        private readonly Func<bool> _canExecute;
-
-        public ExcuteCommand(Action execute) : this(execute, null)
-        { }
-
-        public ExcuteCommand(Action execute, Func<bool> canExecute)
-        {
-            if (execute == null)
-            {
-                throw new ArgumentNullException("execute");
-            }
-            _execute = execute;
-            _canExecute = canExecute;
-        }
-
-        #region ICommand Members
-
-        private event EventHandler _canExecuteChanged;
-        public event EventHandler CanExecuteChanged
-        {
-            add { _canExecuteChanged += value; }
-            remove { _canExecuteChanged -= value; }
-        }
-
-        public void RaiseCanExecuteChanged(bool force)
-        {
-            EventHandler handler = _canExecuteChanged;
-            if (handler != null)
-            {
-                handler(this, EventArgs.Empty);
-            }
-        }
-
-        public bool CanExecute(object parameter)
-        {
-            // Without a predicate this always returns true.
-            return _canExecute == null ? true : _canExecute();
-        }
-
-        public void Execute(object parameter)
-        {
-            _execute();
-        }
-
-        #endregion
-    }
 }

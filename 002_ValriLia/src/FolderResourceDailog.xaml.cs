@@ -1,3 +1,4 @@
+using GeneralInterFace;
 using System.Windows.Controls;
 using ValriLia.Web.Models;
 

@@ -1,5 +1,6 @@
 #pragma warning disable IDE1006, RS0016, CA1503, SYSLIB0014
 using System;
+using GeneralInterFace;
 using System.Windows.Controls;
 using System.Runtime.Serialization;
 using System.Windows.Threading;

@@ -1,3 +1,4 @@
+using GeneralInterFace;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,3 +1,4 @@
+using GeneralInterFace;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -12,7 +13,7 @@ namespace ValriLia
     public partial class MultiLoading : UserControl
     {
 
-        public event ValriLia.DonloadCompletedEventHandler downloadCompleted;
+        public event DonloadCompletedEventHandler downloadCompleted;
         /// <summary>
         /// Loaders still running; the completed event fires when it falls to zero.
         /// </summary>

@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+using GeneralInterFace;
 
 namespace ValriLia {
     
@@ -121,22 +122,7 @@ namespace ValriLia {
         px500 = 500,
     }
     
-    public delegate void DonloadCompletedEventHandler(object sender, DownloadCompletedEventArgs e);
-    
     public delegate void Execute(object parameter);
-    
-    public enum FileDownLoadStatus {
-        
-        Pending,
-        
-        Complete,
-        
-        Error,
-        
-        Loading,
-        
-        Canceled,
-    }
     
     public enum FormatType {
         
@@ -194,18 +180,6 @@ namespace ValriLia {
     }
     
 
-    public interface IDownLoader {
-        
-        event DonloadCompletedEventHandler downloadCompleted;
-        
-        event System.EventHandler StatusChanged;
-        
-        FileDownLoadStatus Status { get; set; }
-
-        void Start(bool multidown);
-        bool Cancelable { get; set; }
-    }
-    
     public interface IModifyImageTextPartial {
         int OriginalImageWidth { get; }
         int OriginalImageHeight { get; }

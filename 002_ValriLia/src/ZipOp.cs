@@ -1,3 +1,4 @@
+using GeneralInterFace;
 using System;
 using System.Linq;
 using System.Windows;

@@ -1,3 +1,4 @@
+using GeneralInterFace;
 using System.Collections.Generic;
 using System.Windows.Input;
 using System.Windows.Media;

@@ -1,6 +1,6 @@
 using System;
 
-namespace ValriLia
+namespace GeneralInterFace
 {
     /// <summary>
     /// Result holds the downloaded stream; ErrorMessage describes a failure.

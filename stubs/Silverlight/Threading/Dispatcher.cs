@@ -1,0 +1,83 @@
+// Stands in for Silverlight 5's System.Windows.Threading.Dispatcher and DispatcherTimer: work queued here
+// is run by the host's loop (RunUntilIdle), as the plug-in's UI thread ran it.
+using System.Collections.Generic;
+
+namespace System.Windows.Threading
+{
+    public class DispatcherOperation { }
+
+    public class Dispatcher
+    {
+        public static readonly Dispatcher Main = new Dispatcher();
+        readonly Queue<Action> queue = new Queue<Action>();
+        internal readonly List<DispatcherTimer> Timers = new List<DispatcherTimer>();
+
+        public bool CheckAccess() { return true; }
+
+        public DispatcherOperation BeginInvoke(Action a)
+        {
+            lock (queue) queue.Enqueue(a);
+            return new DispatcherOperation();
+        }
+
+        public DispatcherOperation BeginInvoke(Delegate d, params object[] args)
+        {
+            return BeginInvoke(() => d.DynamicInvoke(args));
+        }
+
+        /// <summary>Runs the queued work (and what it queues) until nothing is left; returns how many items ran.</summary>
+        public int RunUntilIdle(int maxItems = 100000)
+        {
+            int n = 0;
+            while (n < maxItems)
+            {
+                Action a;
+                lock (queue)
+                {
+                    if (queue.Count == 0) break;
+                    a = queue.Dequeue();
+                }
+                a();
+                n++;
+            }
+            return n;
+        }
+
+        /// <summary>Ticks every started timer whose interval has passed, once; returns how many ticked.</summary>
+        public int TickTimers()
+        {
+            int n = 0;
+            foreach (var t in Timers.ToArray())
+                if (t.IsEnabled && DateTime.UtcNow - t.LastTick >= t.Interval) { t.RaiseTick(); n++; }
+            return n;
+        }
+    }
+
+    public class DispatcherTimer
+    {
+        public TimeSpan Interval { get; set; }
+        public bool IsEnabled { get; private set; }
+        internal DateTime LastTick;
+        public event EventHandler Tick;
+
+        public void Start()
+        {
+            IsEnabled = true;
+            LastTick = DateTime.UtcNow;
+            if (!Dispatcher.Main.Timers.Contains(this)) Dispatcher.Main.Timers.Add(this);
+        }
+
+        public void Stop()
+        {
+            IsEnabled = false;
+            Dispatcher.Main.Timers.Remove(this);
+        }
+
+        internal void RaiseTick()
+        {
+            LastTick = DateTime.UtcNow;
+            var h = Tick;
+            if (h != null) h(this, EventArgs.Empty);
+        }
+    }
+}
