@@ -1,10 +1,8 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using FJ.Core;
 using System.Windows.Media.Animation;
 using System.IO.IsolatedStorage;
-using FJ.Core.Windows;
 
 namespace ValriLia
 {

@@ -16,8 +16,6 @@ namespace ValriLia
     using System.Windows.Controls.Primitives;
     using System.ComponentModel.DataAnnotations;
     using System.Windows.Media.Imaging;
-    using ImageTools.Utils;
-    using silverPDF;
     using ImageTools;
     using ImageTools.Controls;
     using System.ServiceModel.DomainServices.Client;

@@ -196,7 +196,7 @@ namespace ValriLia
         /// request is always sent with UploadStringAsync, so isget only decides where para goes,
         /// and the GET case sends an empty body.
         /// </summary>
-        public ApiDownloader(string apiuri, string para, string title, bool isget)
+        public ApiDownloader(string apiuri, string para, string title = "", bool isget = false)
         {
             string requesturl = apiuri;
             loadtitle = title;
@@ -329,7 +329,7 @@ namespace ValriLia
 
         }
 
-        public void Start(bool multidown)
+        public void Start(bool multidown = false)
         {
             Status = FileDownLoadStatus.Pending;
             downfromWebSite();

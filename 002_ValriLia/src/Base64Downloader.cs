@@ -8,7 +8,6 @@ namespace ValriLia
     using System.Windows.Ink;
     using System.Windows.Input;
     using FJ;
-    using FJ.Silverlight;
     using System.Runtime.InteropServices;
     using System.IO;
     using System.Windows.Media;
@@ -16,18 +15,13 @@ namespace ValriLia
     using ValriLia.Web;
     using System.Text;
     using System.Net.Browser;
-    using ImportantFunInterface;
     using Quarafen.ImageEditor;
-    using FamilyPro;
-    using fonts;
     using ImageTools;
     using System.Windows.Controls.Primitives;
     using System.ComponentModel;
     using System.Windows.Threading;
     using System.Windows.Resources;
     using System.ServiceModel.DomainServices.Client.ApplicationServices;
-    using DouHuangDriver;
-    using TuWebPrintPlugin;
     using System.Runtime.Serialization.Json;
 
     /// <summary>

@@ -24,6 +24,7 @@ using System.ServiceModel.DomainServices.Client;
 
 using ValriLia.Web.Models;
 using ValriLia.ExceptionServiceReference;
+using ValriLia.Web.QuarafenException;
 using System.Windows.Interop;
 using System.ServiceModel;
 using System.Security;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ValriLia.Web.Models;
 using System.IO;
 using System.Windows;
-using DataAccess;
 using System.Runtime.Serialization;
 using GeneralInterFace;
 namespace ValriLia

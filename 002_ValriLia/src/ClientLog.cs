@@ -1,5 +1,6 @@
 using System;
 using ValriLia.ExceptionServiceReference;
+using ValriLia.Web.QuarafenException;
 
 namespace ValriLia
 {

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using FJ.Core;
 using System.Windows.Media.Animation;
 using System.Collections.Generic;
 using System.IO.IsolatedStorage;
@@ -18,9 +17,9 @@ namespace ValriLia
             // from the selected item.
             List<MatModeClass> list = new List<MatModeClass>();
 
-            list.Add(new MatModeClass("压缩后保存",MatMode.mat));
-            list.Add(new MatModeClass("原图保存（时间较长）", MatMode.big));
-            list.Add(new MatModeClass("创建到快照", MatMode.snap));
+            list.Add(new MatModeClass("压缩后保存",(MatMode)CompressMode.mat));
+            list.Add(new MatModeClass("原图保存（时间较长）", (MatMode)CompressMode.big));
+            list.Add(new MatModeClass("创建到快照", (MatMode)CompressMode.snap));
 
             this.modeListbox.ItemsSource = list;
 		}

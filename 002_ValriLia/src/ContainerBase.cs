@@ -2,7 +2,6 @@ namespace ValriLia
 {
     using GeneralInterFace;
     using Model.Animation;
-    using SilverlightColorPicker;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;

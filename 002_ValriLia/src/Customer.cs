@@ -1,6 +1,5 @@
 using GeneralInterFace;
 using System.Runtime.Serialization;
-using ValriLia.Resources;
 namespace ValriLia
 {
     /// <summary>

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using FJ.Core;
 using Quarafen.ImageEditor;
 using System.Windows.Controls.Primitives;
 using System.Collections.ObjectModel;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
-using FJ.Core;
 using Quarafen.ImageEditor;
 
 namespace ValriLia

@@ -1,29 +1,20 @@
-using FloatableWindow;
 using System.Windows.Controls.Primitives;
 using Quarafen.ImageEditor;
 using System.Windows.Input;
 using ImageTools;
-using ValriLia.DomainModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.ServiceModel.DomainServices.Client;
-using silverPDF.com.document.layout;
-using silverPDF.com.document.graphics.Colors;
 using System.Windows.Resources;
-using silverPDF.com.document.layout.pageFormat;
-using silverPDF.com.document.graphics;
 using ImageTools.IO;
 using ImageTools.IO.Gif;
 using GeneralInterFace;
 using QuarafenGif;
-using XkDataPersistence;
 
 using ZXing;
 using ZXing.QrCode;
 
-using Quarafen.Controls;
-using Quarafen.Controls.AttributeCheck;
 namespace ValriLia
 {
     /// <summary>

@@ -10,8 +10,6 @@ using System.Windows.Shapes;
 using System.Windows.Media.Imaging;
 using Quarafen.ImageEditor;
 using System.Windows.Controls.Primitives;
-using TubaMolds;
-using FJComm;
  
 namespace ValriLia
 {

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Text.RegularExpressions;
 using System.Windows.Controls;
-using FJ.Core;
 using System.IO;
 using System.Runtime.Serialization.Json;
 

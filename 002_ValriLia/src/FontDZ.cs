@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using FJ.Core;
 using System;
 using System.Runtime.Serialization;
 using System.IO;
 using System.Runtime.Serialization.Json;
 using System.Windows;
-using ValriLia.Service;
 namespace ValriLia
 {
     public class FontDZList

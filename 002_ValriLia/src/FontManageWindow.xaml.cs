@@ -16,12 +16,7 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using FJ.Core.Item.Macro;
-using FJ.Core.PSDCompoment.PSD;
 using System.Reflection;
-using FJ.IO.Psd;
-using FJ.Core.App;
-using FJ.Core;
 namespace ValriLia
 { /// <summary>
   /// 字体对照管理窗口：

@@ -6,10 +6,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Controls.Primitives;
-using ValriLia.DataAccess;
-using ValriLia.DataAccess.LocalCache;
-using FloatableWindow;
-using ValriLia.Converters;
 //颜色编辑组件
 namespace ValriLia
 {

@@ -8,8 +8,6 @@ using Path = System.Windows.Shapes.Path;
 using System.Windows.Media.Animation;
 using System.Windows.Controls.Primitives;
 using System.ServiceModel.DomainServices.Client;
-using Quarafen.Controls;
-using Quarafen.Helpers;
 using System.Xml.Linq;
 using System.IO;
 using System.ServiceModel.DomainServices.Client.ApplicationServices;

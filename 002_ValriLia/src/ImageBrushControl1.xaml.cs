@@ -14,7 +14,6 @@ using System.Windows.Controls.Primitives;
 using ImageTools.IO;
 using ImageTools.IO.Gif;
 using System.ServiceModel.DomainServices.Client.ApplicationServices;
-using Helptools;
 using System.Windows.Media.Animation;
 
 namespace ValriLia

@@ -10,15 +10,11 @@ using System.Windows.Input;
 using Quarafen.ImageEditor;
 
 using ImageTools;
-using ImageTools.Utils;
 using System.Windows.Browser;
 using System.Windows.Media.Animation;
-using silverPDF.Net;
 using System.Windows.Resources;
 using QuarafenGif;
-using QuarafenGif.Extensions;
 
-using FJ.Core.Web;
 using System.IO.Compression;
 
 namespace ValriLia

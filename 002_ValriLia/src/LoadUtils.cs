@@ -11,13 +11,11 @@ using System.Windows.Documents;
 using System.Threading;
 using System.Windows.Media;
 using ImageTools;
-using QuarafenResources;
 using System.IO.IsolatedStorage;
 #if SILVERLIGHT
 using ValriLia.Web.Models;
 using System.Windows.Controls;
 using QuarafenNative.Utility;
-using Composition.Model.ResourceManager;
 #endif
 
 namespace ValriLia

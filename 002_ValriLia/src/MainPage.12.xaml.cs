@@ -13,28 +13,16 @@ using System.Windows.Media.Effects;
 using System.Windows.Shapes;
 using System.Windows.Media.Imaging;
 using ValriLia.Controls;
-using ValriLia.Services;
-using ValriLia.ViewModels;
-using ValriLia.Taskmenu;
 
 using System.Windows.Resources;
 using ImageTools.Controls;
 using ImageTools;
-using ImageTools.IO.Jpeg;
 using ImageTools.IO.Gif;
 using ImageTools.IO.Bmp;
-using ImageTools.Filtering.Convolution;
-using ImageTools.Filtering.Enhancing;
-using ImageTools.Filtering.Sharpening;
-using ImageTools.Filtering;
-using ImageTools.Utils;
 using FirstLook.ServiceModel.DomainServices.Client;
-using FJ.Services;
 using System.ServiceModel.DomainServices.Client;
 using ValriLia.Web;
 using LoginInterFace;
-using ValriLia.Converters;
-using ValriLia.Taskmenu.FastInsert;
 using System.Windows.Controls.DataVisualization.Charting;
 using ZXing.Common;
 using ZXing;
@@ -48,7 +36,6 @@ using System.Security.Cryptography;
 using PdfSharp.Pdf;
 using ValriLia.Web.Services;
 using System.ServiceModel.Syndication;
-using ValriLia.Image;
 using System.Windows.Controls.Layout.Toolkit;
 
 

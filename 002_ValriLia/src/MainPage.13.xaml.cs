@@ -22,7 +22,6 @@ using PdfSharp.Pdf.Annotations;
 using PdfSharp.Drawing;
 using GeneralInterFace;
 
-using FJ.Core.Infrastructure;
 
 namespace ValriLia
 {
@@ -53,7 +52,7 @@ namespace ValriLia
             // and bds.Height.
             if (bds.Width == 0 || bds.Height == 0)
                 return;
-            var path = new XGraphicsPath(geo);
+            var path = geo.ToXGraphicsPath();
             path.FillMode = XFillMode.Winding;
             var f = cb.FontClass;
             var size = cb.FontSize;
@@ -129,9 +128,9 @@ namespace ValriLia
                     // letters.
                     gg.IntersectClip(path);
                     if (cb.CornerRadius != 0)
-                        gg.DrawRoundedRectangle(new XSolidBrush(XColor.FromArgb(shadowBrush.Color, 1)), bds.X, bds.Y, bds.Width, bds.Height, Math.Min(Math.Max(radiusX + dr, 0), bds.Width), Math.Min(Math.Max(radiusY + dr, 0), bds.Height));
+                        gg.DrawRoundedRectangle(new XSolidBrush(shadowBrush.Color.ToXColor(1)), bds.X, bds.Y, bds.Width, bds.Height, Math.Min(Math.Max(radiusX + dr, 0), bds.Width), Math.Min(Math.Max(radiusY + dr, 0), bds.Height));
                     else
-                        gg.DrawRectangle(new XSolidBrush(XColor.FromArgb(shadowBrush.Color, 1)), new Rect(bds.X, bds.Y, bds.Width, bds.Height));
+                        gg.DrawRectangle(new XSolidBrush(shadowBrush.Color.ToXColor(1)), new Rect(bds.X, bds.Y, bds.Width, bds.Height));
                 }
                 if (cb.CharacterSpacing == 0 && texttt.Contains("\n") && !isNeedWordSpace)
                 {
@@ -153,7 +152,7 @@ namespace ValriLia
             var bds = geo.Bounds;
             if (bds.Width == 0 || bds.Height == 0)
                 return;
-            var path = new XGraphicsPath(geo);
+            var path = geo.ToXGraphicsPath();
             path.FillMode = XFillMode.Winding;
             var f = cb.FontClass;
             // A missing font falls back to SimHei so margin and measurement still have metrics.
@@ -202,7 +201,7 @@ namespace ValriLia
                 // Unlike the shadow, the glyph top plus margin is scaled by rr here.
                 y1 = (cb.CanvasTop + (bds.Y + top) * rr) / fix;
                 if (forebrush.TypeBrush == TypeBrush.SolidColorBrush)
-                    gf.DrawRectangle(new XSolidBrush(XColor.FromArgb(forebrush.SolidColor, 1)), new Rect(bds.X, bds.Y, bds.Width, bds.Height));
+                    gf.DrawRectangle(new XSolidBrush(forebrush.SolidColor.ToXColor(1)), new Rect(bds.X, bds.Y, bds.Width, bds.Height));
                 else if (forebrush.TypeBrush == TypeBrush.RadialGradientBrush)
                 {
                     var count = texttt.Count(c => c == '\n');

@@ -20,7 +20,7 @@ namespace ValriLia
             // A path with zero width or height is skipped, because the ratios below divide by the
             // source bounds and would give NaN or infinity.
             if (sourceRect.Width == 0 || sourceRect.Height == 0) return;
-            XGraphicsPath tempPath = new XGraphicsPath(geo);
+            XGraphicsPath tempPath = geo.ToXGraphicsPath();
             tempPath.FillMode = XFillMode.Winding;
             FontClass font = cb.FontClass;  //字根对象
             // Background text has no glyph font of its own, so SimHei is used.
@@ -86,7 +86,7 @@ namespace ValriLia
 
         private void DrawStringPathStroke(TextContainer cb, XGraphics gfx, PdfDocument document)
         {
-            XColor strokeColor = XColor.FromArgb(cb.Color, 1.0);
+            XColor strokeColor = cb.Color.ToXColor(1.0);
             // The stroke is drawn centred on the path and the fill covers the inner half, so it is
             // doubled to leave the full Strenth visible outside.
             double strokeWidth = cb.Strenth * 2d;
@@ -152,7 +152,7 @@ namespace ValriLia
             var ry = Math.Min(borderRadius, height);
             if (border.TypeBrush == TypeBrush.Solid)
             {
-                XPen pen = new XPen(XColor.FromArgb(border.SolidColor, 1), thic / fix);
+                XPen pen = new XPen(border.SolidColor.ToXColor(1), thic / fix);
                 if (borderRadius != 0)
                 {
                     // The radius has reached both the width and the height, so the border is an
@@ -194,7 +194,7 @@ namespace ValriLia
                                 }
                             }
                             gfx.IntersectClip(pClip);
-                            var solidBrush = new XSolidBrush(XColor.FromArgb(border.SolidColor, 1));
+                            var solidBrush = new XSolidBrush(border.SolidColor.ToXColor(1));
                             gfx.DrawRoundedRectangle(solidBrush,
                                 x + thic / 2d / fix - 3 / fix,
                                 y + thic / 2d / fix - 3 / fix,
@@ -242,7 +242,7 @@ namespace ValriLia
                                 }
                             }
                             gfx.IntersectClip(pClip);
-                            var solidBrush = new XSolidBrush(XColor.FromArgb(border.SolidColor, 1));
+                            var solidBrush = new XSolidBrush(border.SolidColor.ToXColor(1));
                             gfx.DrawRoundedRectangle(solidBrush,
                                 x + thic / 2d / fix,
                                 y + thic / 2d / fix,
@@ -282,7 +282,7 @@ namespace ValriLia
                             }
                         }
                         gfx.IntersectClip(pClip);
-                        var solidBrush = new XSolidBrush(XColor.FromArgb(border.SolidColor, 1));
+                        var solidBrush = new XSolidBrush(border.SolidColor.ToXColor(1));
                         gfx.DrawRectangle(solidBrush, new XRect(x - thic / 2d / fix, y - thic / 2d / fix, width + thic / fix, height + thic / fix));
                     }
                     else
@@ -536,7 +536,7 @@ namespace ValriLia
                 if (stroke.TypeBrush == TypeBrush.Solid)
                 {
                     gfxForm.DrawRectangle(
-                        new XSolidBrush(XColor.FromArgb(stroke.SolidColor, 1)),
+                        new XSolidBrush(stroke.SolidColor.ToXColor(1)),
                         new System.Windows.Rect(0, 0, width, height));
                 }
                 else if (stroke.TypeBrush == TypeBrush.RadialGradientBrush)

@@ -12,16 +12,10 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Resources;
 using System.Windows.Shapes;
-using DataClient.Web;
-using DataServices;
-using FJData;
-using FJData.Web;
-using FJSilverWW.Web;
 using PdfSharp.Drawing;
 using PdfSharp.Drawing.Layout;
 using PdfSharp.Pdf;
-using PdfSharp.SharpZipLib;
-using ValriLia.Page;
+using XFontStyle = PdfSharp.Drawing.XFontStyleEx;
 using ImageTools.IO;
 using ImageTools;
 using ImageTools.IO.Gif;
@@ -173,7 +167,7 @@ namespace ValriLia
 				case TypeBrush.SolidColorBrush:
 					// The rectangle is enlarged by 100 on each side so the clip, not the
 					// rectangle, sets the painted edge.
-					gfx.DrawRectangle(new XSolidBrush(XColor.FromArgb(customerBrush.SolidColor, 1.0)), new Rect(xRect.X - 100.0, top - 100.0, xRect.Width + 100.0, xRect.Height + 100.0));
+					gfx.DrawRectangle(new XSolidBrush(customerBrush.SolidColor.ToXColor(1.0)), new Rect(xRect.X - 100.0, top - 100.0, xRect.Width + 100.0, xRect.Height + 100.0));
 					break;
 				case TypeBrush.RadialGradientBrush:
 				{

@@ -10,26 +10,20 @@ using System.ServiceModel;
 using System.Xml.Serialization;
 using PdfSharp.Drawing;
 using PdfSharp.Drawing.Layout;
-using mdsp;
 using FirstLook.ServiceModel.DomainServices.Client;
 using System.Collections.Generic;
 using System.Linq;
 using FirstLook.ServiceModel.DomainServices.Client.Security;
 using System.Security;
-using WriteableBitmapEx;
-using AgGif;
 using System.Windows.Markup;
 using System.Xml.Linq;
-using TheTile.Mr.Geometry;
 using System.Windows.Browser;
 using System.Windows.Resources;
 using PdfSharp.Pdf;
-using TextOnAPathSilverlight;
+using XFontStyle = PdfSharp.Drawing.XFontStyleEx;
 using System.Windows.Threading;
 using System.ServiceModel.DomainServices.Client;
 using GeneralInterFace;
-using MuPDF;
-using EditableTextbox;
 
 namespace ValriLia
 {

@@ -17,17 +17,9 @@ using PdfSharp.Pdf;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf.Advanced;
 using System.Windows.Media.Effects;
-using ValriLia.GeneralInterFace;
-using GeometryCombine;
-using Share.WebTransfer;
-using FJ.Core.Geometry;
 using FJ.Common.PdfSharpExtend;
-using Share;
-using System.Windows.Ink.Core.InkTools;
 using System.Windows.Threading;
-using Share.Resource;
 using ImageTools;
-using ImageTools.Utils;
 namespace ValriLia
 {
     public partial class MainPage : UserControl
@@ -47,7 +39,7 @@ namespace ValriLia
             if (re.Width == 0 || re.Height == 0)
                 return;
 
-            XGraphicsPath xpath = new XGraphicsPath(geo);
+            XGraphicsPath xpath = geo.ToXGraphicsPath();
             // Winding fill keeps overlapping contours inside one glyph solid rather than cutting
             // holes where they cross.
             xpath.FillMode = XFillMode.Winding;
@@ -99,7 +91,7 @@ namespace ValriLia
             Size mtsize = MeasureString2(mytext, fon, cb.IsBold, cb.IsItalic, cb.CharacterSpacing, cb.LineHeight, cb.FontSize, out r);
             if (forebrush.TypeBrush == TypeBrush.SolidColorBrush)
             {
-                gfx_unified.DrawRectangle(new XSolidBrush(XColor.FromArgb(forebrush.SolidColor, 1)), new Rect(re.X, re.Y, re.Width, re.Height));
+                gfx_unified.DrawRectangle(new XSolidBrush(forebrush.SolidColor.ToXColor(1)), new Rect(re.X, re.Y, re.Width, re.Height));
             }
             else if (forebrush.TypeBrush == TypeBrush.RadialGradientBrush)
             {
@@ -571,7 +563,7 @@ namespace ValriLia
             }
             if (backbrush.TypeBrush == TypeBrush.SolidColorBrush)
             {
-                gfx.DrawRectangle(new XSolidBrush(XColor.FromArgb(backbrush.SolidColor, 1)), new Rect(real_left, real_top, real_width, real_height));
+                gfx.DrawRectangle(new XSolidBrush(backbrush.SolidColor.ToXColor(1)), new Rect(real_left, real_top, real_width, real_height));
             }
             else if (backbrush.TypeBrush == TypeBrush.RadialGradientBrush)
             {
@@ -685,10 +677,10 @@ namespace ValriLia
                 // one.
                 if (rrx == 0 && rry == 0)
                 {
-                    gfx.DrawRectangle(new XSolidBrush(XColor.FromArgb(backbrush.SolidColor, 1)), new Rect(left_oryon, top_oryon, real_width, real_height));
+                    gfx.DrawRectangle(new XSolidBrush(backbrush.SolidColor.ToXColor(1)), new Rect(left_oryon, top_oryon, real_width, real_height));
                     return;
                 }
-                gfx.DrawRoundedRectangle(new XSolidBrush(XColor.FromArgb(backbrush.SolidColor, 1)), left_oryon, top_oryon, real_width, real_height, rrx, rry);
+                gfx.DrawRoundedRectangle(new XSolidBrush(backbrush.SolidColor.ToXColor(1)), left_oryon, top_oryon, real_width, real_height, rrx, rry);
                 return;
             }
             else if (backbrush.TypeBrush == TypeBrush.RadialGradientBrush)

@@ -11,7 +11,6 @@ using System.ServiceModel.DomainServices.Client;
 using ValriLia;
 using ImageTools.Controls;
 using ImageTools.IO.Gif;
-using ImageTools.Utils;
 using ImageTools;
 using System.Windows.Controls.Primitives;
 using ValriLia.Web;

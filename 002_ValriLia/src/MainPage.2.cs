@@ -18,16 +18,9 @@ using System.Windows.Printing;
 using System.Windows.Resources;
 using System.Windows.Shapes;
 using System.Xml.Linq;
-using FJ.Core.Net;
-using FJ.Core.Utils;
-using FJ.Maui;
-using FJ.Maui.Controls;
 using GeneralInterFace;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
-using SharedQuarafen;
-using ValriLia.Resources;
-using QuarafenDomainService;
 
 namespace ValriLia;
 public partial class MainPage : UserControl
@@ -50,7 +43,7 @@ public partial class MainPage : UserControl
         // ratios below degenerate.
         if (rc.Width == 0 || cb.Height == 0)
             return;
-        var xGraphicsPath = new XGraphicsPath(pathgeometrys);
+        var xGraphicsPath = pathgeometrys.ToXGraphicsPath();
         var clipwidth = rc.Width;
         var clipheight = rc.Height;
         var xform = new XForm(document, clipwidth, clipheight);
@@ -70,7 +63,7 @@ public partial class MainPage : UserControl
             if (BackFill.TypeBrush == TypeBrush.SolidBrush)
             {
                 gfx2.DrawRectangle(
-                    new XSolidBrush(XColor.FromArgb(BackFill.SolidColor, 1.0)),
+                    new XSolidBrush(BackFill.SolidColor.ToXColor(1.0)),
                     new System.Windows.Rect(rc.X, rc.Y, rc.Width, rc.Height));
             }
             else if (BackFill.TypeBrush == TypeBrush.RadialGradientBrush)
@@ -142,7 +135,7 @@ public partial class MainPage : UserControl
                         gfx.IntersectClip(xGraphicsPath);
                     }
 
-                    XPen pen = new XPen(XColor.FromArgb(StrokeBrush.SolidColor, 1.0), thicknessFixed);
+                    XPen pen = new XPen(StrokeBrush.SolidColor.ToXColor(1.0), thicknessFixed);
                     pen.LineJoin = PdfSharp.Drawing.XLineJoin.Round;
                     if (!string.IsNullOrEmpty(cb.StrokeDashArray1))
                     {

@@ -10,7 +10,6 @@ using System.Windows.Shapes;
 using System.Globalization;
 using System.Collections.Generic;
 using System.Windows.Resources;
-using ValriLia.ClientFonts.QuarafenFonts;
 using System.IO;
 using System.ServiceModel.DomainServices.Client.ApplicationServices;
 using ValriLia.LoginUI;
@@ -18,20 +17,14 @@ using System.ServiceModel.DomainServices.Client;
 using ValriLia.Web;
 using FirstLook.ServiceModel.DomainServices.Client.Security;
 using System.Windows.Threading;
-using silverPDF;
 using System.Runtime.Serialization.Json;
 using ValriLia.GB2312;
 using QuarafenNative.Utility;
 using ImageTools;
-using FJ.Core.Controls;
-using FJ.Core.Model;
 using System.Xml.Linq;
 using ImageTools.IO.Gif;
 using System.Windows.Data;
 using System.Windows.Interop;
-using Security;
-using ValriLia.Keyboard;
-using ZxingSl5;
 
 namespace ValriLia
 {

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using QuarafenNative.Utility;
-using QuarafenNative.plugins;
 
 
 namespace ValriLia
@@ -488,7 +487,7 @@ namespace ValriLia
 
                 // Signatures are compared first; a null result means the check failed, and then
                 // every page is exported again.
-                ComparePdfSessionSigs(sessionDir, pageindexs, result =>
+                ComparePdfBasicSessionSigs(sessionDir, pageindexs, result =>
                 {
                     reusable = result;
                     ClientLog.Info($"Pdf.ExportPDF_Compare - 比对图层完成，复用 {(reusable == null ? 0 : reusable.Count)}/{pageindexs.Count} 页");
@@ -507,7 +506,7 @@ namespace ValriLia
         /// Works out which cached page positions can be reused. It returns an empty set when no
         /// cache exists or the session signature differs, which also removes the stale cache.
         /// </summary>
-        private void ComparePdfSessionSigs(string sessionDir, System.Collections.Generic.List<int> pageindexs, System.Action<System.Collections.Generic.HashSet<int>> done)
+        private void ComparePdfBasicSessionSigs(string sessionDir, System.Collections.Generic.List<int> pageindexs, System.Action<System.Collections.Generic.HashSet<int>> done)
         {
             HashSet<int> reusable = new HashSet<int>();
             try

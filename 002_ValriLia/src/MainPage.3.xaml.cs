@@ -8,12 +8,9 @@ using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 using ImageTools.Controls;
-using LoginInterface;
 using ValriLia;
-using Web;
 using System.Windows.Browser;
 using System.ServiceModel.DomainServices.Client;
-using QuarafenNavigation;
 using System.ComponentModel.DataAnnotations;
 
 namespace ValriLia

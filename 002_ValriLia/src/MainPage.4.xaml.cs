@@ -2,42 +2,28 @@ namespace ValriLia
 {
 using GeneralInterFace;
 using ImageTools;
-using ValriLia.ImgService;
 using System;
 using System.Windows;
 using System.Windows.Browser;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Windows.Graphics;
 using System.Windows.Ink;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Windows.Media.Imaging;
-using Quarafen.Domain;
 using System.Windows.Resources;
 using System.Windows.Controls.Data.DataForm;
 using System.Linq;
 using ValriLia.LoginUI;
     using ValriLia.Web.Models;
-    using SilverPdf;
     using System.Windows.Media.Imaging;
 using System.Windows.Controls.Primitives;
 using System.Windows.Ink;
 using QuarafenGif;
-using WriteableBitmapEx;
-using FJ.Core;
-using LoaderSpace;
-using zxing;
 using System.IO;
     using Quarafen.ImageEditor;
-    using ValriLia.CitySelector;
     using ValriLia.OrderServiceReference;
-    using ValriLia.Paying;
-    using ValriLia.Publish;
-    using ValriLia.SearchResult;
-    using ValriLia.Widget.ContactSearch;
-    using Microsoft.Windows.Controls;
 
 
     public  partial class MainPage : UserControl

@@ -19,7 +19,6 @@ using ImageTools;
 using System.Net.NetworkInformation;
 using ImageTools.IO.Gif;
 using ValriLia.PSDImport;
-using ImageTools.Utils;
 
 
 

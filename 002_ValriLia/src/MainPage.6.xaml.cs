@@ -18,17 +18,13 @@ using System.ServiceModel.DomainServices.Client.ApplicationServices;
 
 
 using System.ServiceModel.DomainServices.Client;
-using SilverlightUpload;
-using DragDropApplication;
 
 
 using System.Windows.Threading;
-using FriendlyLink;
 
 using System.Runtime.InteropServices.Automation;
 using Microsoft.CSharp.RuntimeBinder;
 using ImageTools;
-using ImageTools.Effects;
 using Quarafen.ImageEditor;
 using ImageTools.IO;
 using System.Windows.Controls.DomainServices;

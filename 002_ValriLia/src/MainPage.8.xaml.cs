@@ -13,25 +13,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Ink;
-using Quarafen.Api;
-using ValriLia.LoadData;
 using ValriLia.Web.Models;
-using ValriLia.MyHelper;
-using FJ.Core.CompositeFormat;
-using FJ.Core.PC.QuarafenManager;
-using FJ.Core.PC.GeometryTree;
 using System.IO;
 using System.Windows.Controls.Primitives;
-using FJ.Core.ImgProcess.UnMagic;
-using ValriLia.AutoUpdate;
 using System.Windows.Threading;
-using zxing;
-using zxing.common;
-using zxing.oned;
 using System.IO.IsolatedStorage;
 using ValriLia.Web.Services;
-using ValriLia.HitTask.Web.Models;
-using LoginInterface.Web.LoginServices;
 using QuarafenNative.Utility;
 namespace ValriLia
 {

@@ -23,7 +23,6 @@ using Quarafen.ImageEditor;
 using SW1 = System.Windows.Controls;
 using System.ServiceModel.DomainServices.Client.Web;
 using System.ServiceModel.Web;
-using DialogWindow;
 namespace ValriLia
 {
     public partial class MainPage : UserControl

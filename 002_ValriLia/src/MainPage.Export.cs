@@ -9,6 +9,7 @@ using System.Windows.Media.Imaging;
 using GeneralInterFace;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
+using ValriLia.PSDImport.Core;
 
 namespace ValriLia
 {

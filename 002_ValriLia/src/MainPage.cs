@@ -1,30 +1,24 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using TaoBao;
 using FluxJpeg.Core;
 using FluxJpeg.Core.Encoder;
 using System.Collections.Generic;
 using Quarafen.ImageEditor;
 using GeneralInterFace;
 using System.Windows.Media.Effects;
-using GeneralMethod;
 using System.IO;
 using ToolExtension;
 using System.Resources;
 using System.Windows.Resources;
-using Microsoft.Practices.Unity;
 using ValriLia.LoginUI;
-using FloatableWindow;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using System.IO.IsolatedStorage;
 using ValriLia.OrderServiceReference;
-using ValriLia.CBSPServiceReference;
 using QuarafenNative.Utility;
 using Point = System.Windows.Point;
-using ToolTipExtension;
 
 namespace ValriLia
 {

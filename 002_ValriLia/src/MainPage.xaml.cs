@@ -12,28 +12,20 @@ using ValriLia.Web.Models;
 using System.IO;
 using ValriLia.ServiceReference5;
 using ValriLia.ServiceReference6;
-using ValriLia.ServiceReference7;
 using System.Windows.Media.Imaging;
-using FloatableWindow;
-using ValriLia.PageControl;
 using System.Windows.Browser;
 using GeneralInterFace;
 using LoginInterFace;
 using System.ServiceModel.DomainServices.Client;
 using System.ServiceModel.DomainServices.Client.ApplicationServices;
 using FirstLook.ServiceModel.DomainServices.Client.Security;
-using ImageTools.Encoding;
-using zxing;
 using ImageTools;
 using ImageTools.IO.Gif;
 using ImageTools.IO;
 using System.ServiceModel;
 using System.Runtime.Serialization.Json;
 using ImageTools.IO.Bmp;
-using silverPDF;
 using System.Windows.Resources;
-using zxing.common;
-using ValriLia.XclassToJson;
 
 namespace ValriLia
 {

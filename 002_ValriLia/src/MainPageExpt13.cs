@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using FirstLook.ServiceModel.DomainServices.Client;
-using FJ.Core.Silverlight.Wait;
 using ImageTools;
 using ValriLia;
 using ValriLia.Web;

@@ -6,7 +6,6 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using FirstLook.ServiceModel.DomainServices.Client;
 using ValriLia;
-using ValriLia.Web.DataService;
 
 namespace ValriLia
 {

@@ -1,13 +1,11 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using FJ.Core;
 using System.Windows.Media.Animation;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Windows.Media.Imaging;
 using System.Net;
-using FJ.Core.Windows;
 using Quarafen.ImageEditor;
 using System.Threading;
 using Quarafen.ImageEditor.Config;

@@ -12,9 +12,9 @@ namespace ValriLia
         {
             InitializeComponent();
            List<MatModeClass> mmclist= new List<MatModeClass>();
-            mmclist.Add(new MatModeClass("通用抠图", MatMode.MultiColorBackground));
-            mmclist.Add(new MatModeClass("物品抠图", MatMode.SingleColorBackground));
-            mmclist.Add(new MatModeClass("人物抠图", MatMode.People));
+            mmclist.Add(new MatModeClass("通用抠图", MatMode.Auto));
+            mmclist.Add(new MatModeClass("物品抠图", MatMode.Goods));
+            mmclist.Add(new MatModeClass("人物抠图", MatMode.Human));
             mmclist.Add(new MatModeClass("图标Logo", MatMode.Logo));
             modeListbox.ItemsSource = mmclist;
         }

@@ -3,8 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Runtime.Serialization;
 using System.Collections.Generic;
-using FJ.Core;
-using ValriLia.Service;
 namespace ValriLia
 {
     [DataContract]

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FJ.Core;
 using GeneralInterFace;
 using System.Windows;
-using Quarafen.Component.Gif;
 using ValriLia.Model;
 using ValriLia.Model.Animation;
 namespace ValriLia

@@ -1,4 +1,3 @@
-using Json;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -6,12 +6,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Browser;
 using System.Collections.Generic;
-using FJ.Core;
-using ValriLia.Hepler;
 using System.Collections.Generic;
-using ValriLia.Service;
 using System.Windows.Controls;
-using ValriLia.Service.ServiceManager;
 
 namespace ValriLia
 {

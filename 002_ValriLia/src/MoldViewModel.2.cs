@@ -12,26 +12,16 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using ImageTools.Filtering.ColorFilters;
 using ImageTools.IO.Gif;
 using System.Runtime.Serialization.Json;
 using System.Runtime.InteropServices;
-using QCPlaylistDesigner.Util;
 using System.Windows.Resources;
-using QCPlaylistDesigner.Container;
-using QCPlaylistDesigner.resourcedata.undoandredo;
-using QCPlaylistDesigner.ContainerViewModel;
 using System.ComponentModel.DataAnnotations;
-using QCPlaylistDesigner.DLNA;
-using QCPlaylistDesigner.ContainerViewModel.ViewModelInterface;
 using ImageTools;
 using ImageTools.IO.Png;
 using ValriLia.Web.Models;
 using ValriLia;
-using ValriLia.PPTedit;
 using ValriLia.Web;
-using ValriLia.Views.Pay;
-using FJ.Quarafen.IO;
 
 namespace ValriLia
 {

@@ -14,8 +14,6 @@ using ImageTools;
 using ImageTools.IO.Gif;
 using System.Windows.Browser;
 using FirstLook.ServiceModel.DomainServices.Client.Security;
-using MWT;
-using ILibrary;
 
 namespace ValriLia
 {

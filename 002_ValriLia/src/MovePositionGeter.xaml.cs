@@ -5,16 +5,12 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using FJ.Core;
-using FJ.Silverlight.Helper;
 using ValriLia.Web;
 using ValriLia.Model.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Resources;
 using System.Windows.Browser;
 using ImageTools.IO.Png;
-using ValriLia.Commands;
-using ValriLia.Model.TextAndPath;
 using ValriLia.Model;
 namespace ValriLia
 {

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using ValriLia.Model.Animation;
-using ValriLia.Animation;
-using ValriLia.Model.Text;
 using FirstLook.ServiceModel.DomainServices.Client.Security;
 using System.Windows.Media.Animation;
 

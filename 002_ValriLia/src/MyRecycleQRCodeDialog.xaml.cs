@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Runtime.InteropServices.Automation;
 using GeneralInterFace;
-using FirstLook.ServiceModel.DomainServices.Client.Utils;
 using System.Windows.Automation.Peers;
 using System.Windows.Browser;
 using System.Windows.Documents;
@@ -16,10 +15,7 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Windows.Controls.Data;
 using System.Dynamic;
-using MorePU;
 using System.Runtime.Serialization.Json;
-using ValriLia.bookset;
-using IpServicesModel;
 
 namespace ValriLia
 {

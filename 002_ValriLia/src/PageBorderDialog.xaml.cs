@@ -8,8 +8,6 @@ using System.Windows.Documents;
 using System.Windows.Ink;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using FJ.Core;
-using FJ.Core.Windows;
 using ValriLia.GB2312;
 
 namespace ValriLia

@@ -15,7 +15,6 @@ using System.Runtime.Serialization;
 using ValriLia.Web.Services;
 using FirstLook.ServiceModel.DomainServices.Client.Security;
 
-using FirstLook.ServiceModel.DomainServices.Client.Web;
 
 namespace ValriLia
 {

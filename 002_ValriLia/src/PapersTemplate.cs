@@ -9,8 +9,6 @@ using System.Windows.Controls;
 using System.Runtime.Serialization.Json;
 using System.IO.IsolatedStorage;
 using GeneralInterFace;
-using Quarafen.sl.ImageControls;
-using ValriLia.Utils.undo;
 
 namespace ValriLia
 {

@@ -5,8 +5,6 @@ using System.Windows.Media.Animation;
 using ImageTools.IO.Bmp;
 using ImageTools.IO.Png;
 using ImageTools;
-using ImageTools.Utils;
-using RestClient;
 
 namespace ValriLia
 {

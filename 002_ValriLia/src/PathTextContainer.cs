@@ -10,7 +10,6 @@ using System.Windows.Media;
 using TextOnAPath;
 using System.Windows.Browser;
 using ImageTools;
-using ImageTools.Utils;
 
 
 namespace ValriLia

@@ -14,10 +14,8 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Runtime.InteropServices.Automation;
-using ValriLia.LoginModel;
 using ValriLia.LoginUI;
 using ValriLia.Model;
-using ValriLia.Services;
 namespace ValriLia
 {
     /// <summary>

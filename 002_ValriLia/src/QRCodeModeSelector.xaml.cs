@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.ServiceModel.DomainServices.Client;
-using ValriLia.BusinessLogicLayer;
-using ValriLia.DataAccessLayer;
 
 namespace ValriLia
 {

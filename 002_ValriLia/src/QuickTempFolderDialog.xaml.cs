@@ -7,9 +7,7 @@ using System.Runtime.InteropServices.Automation ;
 using System.ServiceModel;
 using System.ServiceModel.DomainServices.Client;
 using ValriLia.Web;
-using FJ.Core;
 using GeneralInterFace;
-using ValriLia.Services;
 using ValriLia.Views;
 
 namespace ValriLia

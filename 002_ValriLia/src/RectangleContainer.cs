@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
-using FJ.Core;
 using ValriLia.Other;
 using ImageTools.IO.Gif;
 using ImageTools;
@@ -13,9 +12,7 @@ using System.Linq;
 using System.Windows.Browser;
 using System.ServiceModel;
 using System.ServiceModel.Web;
-using QuarafenService;
 using ValriLia.Model;
-using ImageTools.Utils;
 using System.Windows.Controls.Primitives;
 
 namespace ValriLia

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using FJ.Core;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.IO.IsolatedStorage;

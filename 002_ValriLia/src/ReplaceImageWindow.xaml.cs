@@ -8,8 +8,6 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using ValriLia.Web;
 using ValriLia.Web.Models;
-using LoginInterFace.Web.Models;
-using ValriLia.Web.Utils;
 using LoginInterFace;
 
 namespace ValriLia

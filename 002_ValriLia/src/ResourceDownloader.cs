@@ -8,7 +8,6 @@ using ValriLia;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
-using DBHelper;
 using System.Runtime.InteropServices;
 
 

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using System.Windows.Controls.Primitives;
-using ValriLia.Resources;
 using System.Windows.Browser;
 
 namespace ValriLia

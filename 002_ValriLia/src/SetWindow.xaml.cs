@@ -7,7 +7,6 @@ using System.Windows.Media.Animation;
 using System.IO;
 using ImageTools;
 using ImageTools.IO.Gif;
-using Quarafen.ImageEditor.Resources;
 using ValriLia.GB2312;
 
 namespace ValriLia

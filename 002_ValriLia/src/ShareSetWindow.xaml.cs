@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using FJ.Core;
 using System.Windows.Media.Animation;
 using System.IO.IsolatedStorage;
 

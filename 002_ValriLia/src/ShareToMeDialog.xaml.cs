@@ -11,9 +11,7 @@ using System.IO;
 using ValriLia;
 using ValriLia.Web.Services;
 using FirstLook.ServiceModel.DomainServices.Client.Security;
-using FirstLook.ServiceModel.DomainServices.Client.Security.Interface;
 using ValriLia.Web.Models;
-using zxing;
 namespace ValriLia
 {
     public partial class ShareToMeDialog : FloatableWindow

@@ -11,9 +11,9 @@ namespace ValriLia
 			this.InitializeComponent();
 			var list = new List<MatModeClass>();
 			// Each entry pairs a label shown in the list with a MatMode value, for the mode list.
-			list.Add(new MatModeClass("仅组合", MatMode.MatOnly));
-			list.Add(new MatModeClass("系列组合", MatMode.NextToMat));
-			list.Add(new MatModeClass("系列组合，占据整行", MatMode.NextToMatFullRow));
+			list.Add(new MatModeClass("仅组合", (MatMode)TogroupMode.MatOnly));
+			list.Add(new MatModeClass("系列组合", (MatMode)TogroupMode.NextToMat));
+			list.Add(new MatModeClass("系列组合，占据整行", (MatMode)TogroupMode.NextToMatFullRow));
 			modeListbox.ItemsSource = list;
 
 		}

@@ -13,7 +13,7 @@ namespace ValriLia
         private List<UndoableProperty> IUndoRedos { get; set; }
         public ContainerBase ParentObject;
 
-        public UndoableObjectsPropertys(ContainerBase parentObject, IEnumerable<object> childcontainers, string[] propertynames)
+        public UndoableObjectsPropertys(ContainerBase parentObject, IEnumerable<object> childcontainers, params string[] propertynames)
         {
             // Recording stays off from here until PropertysChanged, so the edits made in between
             // are not recorded one by one. The caller must call PropertysChanged to turn recording

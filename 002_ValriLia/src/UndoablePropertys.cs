@@ -12,7 +12,7 @@ namespace ValriLia
         private List<UndoableProperty> IUndoRedos { get; set; }
         public object ParentObject;
 
-        public UndoablePropertys(object parenntObject, string[] propertynames)
+        public UndoablePropertys(object parenntObject, params string[] propertynames)
         {
             // A null object sets nothing up: recording stays on and IUndoRedos stays null.
             if (parenntObject == null) return;
@@ -62,7 +62,7 @@ namespace ValriLia
 
             if (ParentObject is ContainerBase)
             {
-                (ParentObject as ContainerBase).MakeEffectVisible();
+                (ParentObject as ContainerBase).MakeEffectVisible(0, 0);
             }
 
             UndoManager.IsUndoEnable = true;

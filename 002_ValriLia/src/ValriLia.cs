@@ -519,7 +519,7 @@ namespace ValriLia.OrderServiceReference {
         [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/ICheckOrderService/CheckOrderStatus", ReplyAction="http://tempuri.org/ICheckOrderService/CheckOrderStatusResponse")]
         System.IAsyncResult BeginCheckOrderStatus(System.Guid id, System.AsyncCallback callback, object asyncState);
         
-        OrderStatus EndCheckOrderStatus(System.IAsyncResult result);
+        Quarafen.ImageEditor.CheckOrderServiceReference.OrderStatus EndCheckOrderStatus(System.IAsyncResult result);
         
         [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/ICheckOrderService/CheckJFOrder", ReplyAction="http://tempuri.org/ICheckOrderService/CheckJFOrderResponse")]
         System.IAsyncResult BeginCheckJFOrder(string orderlist, System.AsyncCallback callback, object asyncState);
@@ -569,7 +569,7 @@ namespace ValriLia.ServerFontServiceReference {
         [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/IServerFontService/GetServerFonts", ReplyAction="http://tempuri.org/IServerFontService/GetServerFontsResponse")]
         System.IAsyncResult BeginGetServerFonts(System.AsyncCallback callback, object asyncState);
         
-        System.Collections.Generic.List<ValriLia.ServerFontServiceReference.FontClass> EndGetServerFonts(System.IAsyncResult result);
+        System.Collections.Generic.List<ValriLia.FontClass> EndGetServerFonts(System.IAsyncResult result);
         
         [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/IServerFontService/DownloadFontByPostScript", ReplyAction="http://tempuri.org/IServerFontService/DownloadFontByPostScriptResponse")]
         System.IAsyncResult BeginDownloadFontByPostScript(string postscript, System.AsyncCallback callback, object asyncState);
@@ -577,7 +577,7 @@ namespace ValriLia.ServerFontServiceReference {
         ValriLia.ServerFontServiceReference.ServerFontData EndDownloadFontByPostScript(System.IAsyncResult result);
         
         [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/IServerFontService/UploadCustomerFont", ReplyAction="http://tempuri.org/IServerFontService/UploadCustomerFontResponse")]
-        System.IAsyncResult BeginUploadCustomerFont(ValriLia.ServerFontServiceReference.FontClass font, byte[] ttfData, byte[] previewPng, System.AsyncCallback callback, object asyncState);
+        System.IAsyncResult BeginUploadCustomerFont(ValriLia.FontClass font, byte[] ttfData, byte[] previewPng, System.AsyncCallback callback, object asyncState);
         
         bool EndUploadCustomerFont(System.IAsyncResult result);
         

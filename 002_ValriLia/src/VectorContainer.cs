@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Resources;
 using System.Windows.Threading;
-using ValriLia.Classes;
 
 namespace ValriLia
 {

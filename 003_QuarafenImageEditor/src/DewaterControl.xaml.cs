@@ -6,12 +6,10 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using Quarafen.ImageEditor.Connector;
 using System.Windows.Media.Imaging;
 using System.IO;
 using FluxJpeg.Core.Encoder;
 using FluxJpeg.Core;
-using ImageTools.Utils;
 using System.Threading;
 using Quarafen.ImageEditor.Config;
 

@@ -11,10 +11,10 @@ using System.Windows.Media.Imaging;
 using System.Collections.Generic;
 using System.Linq;
 using LoginInterFace;
-using WriteableBitmapEx;
 using ImageTools.IO;
 using ImageTools.IO.Png;
 using Quarafen.ImageEditor.Config;
+using GeneralInterFace;
 namespace Quarafen.ImageEditor
 {
     public partial class ImageEditor : UserControl 
@@ -405,7 +405,7 @@ namespace Quarafen.ImageEditor
                 {
 
                     // Only the cut tool's adorners follow the zoom value.
-                    foreach (Adorner ad in Helps.GetVisuals(this.currenteditor).OfType<Adorner>())
+                    foreach (CutAdorner ad in Helps.GetVisuals(this.currenteditor).OfType<CutAdorner>())
                         ad.UpdateByScaleChanged(e.NewValue);
                 }
         }

@@ -19,7 +19,7 @@ namespace Quarafen.ImageEditor
             var serviceName = typeof(TService).Name.Substring(1, typeof(TService).Name.Length - 1);
             if (serviceName == "ReportService")
             {
-                var domainURL = "http://www.report-host.example";
+                var domainURL = Config.ImageEditorConfig.Report_Url;
                 string serviceURI = string.Format("{0}/Report/{1}.svc", domainURL, serviceName);
                 var remoteAddress = new EndpointAddress(new Uri(serviceURI), new AddressHeader[] { });
 
@@ -35,7 +35,7 @@ namespace Quarafen.ImageEditor
             // Both upload services go to the upload host and use the 20 MB binding.
             if (serviceName == "UploadService" || serviceName == "UploadOssService")
             {
-                var domainURL = "http://export.upload-host.example";
+                var domainURL = Config.ImageEditorConfig.Upload_Url;
                 string serviceURI = string.Format("{0}/{1}.svc",domainURL, serviceName);
                 var remoteAddress = new EndpointAddress(new Uri(serviceURI), new AddressHeader[] { });
                 var ctor = typeof(TServiceClient).GetConstructor(new[] { typeof(Binding), typeof(EndpointAddress) });

@@ -14,7 +14,6 @@ using Image = FluxJpeg.Core.Image;
 using ImageTools.IO.Png;
 using System.Windows.Threading;
 using Colors = System.Windows.Media.Colors;
-using ImageTools.Utils;
 using ImageTools.IO;
 using ImageTools;
 

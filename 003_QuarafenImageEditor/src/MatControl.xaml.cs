@@ -9,10 +9,10 @@ using FluxJpeg.Core.Encoder;
 using ImageTools;
 using ImageTools.IO;
 using Stream = System.IO.Stream;
+using Image = System.Windows.Controls.Image;
 using System.Threading;
 using System.Net;
 using Quarafen.ImageEditor;
-using Quarafen.ImageEditor.UI.Controls;
 
 namespace Quarafen.ImageEditor
 {

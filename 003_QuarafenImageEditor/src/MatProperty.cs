@@ -10,6 +10,7 @@ namespace Quarafen.ImageEditor
     using System.Windows.Media.Animation;
     using System.Windows.Media.Imaging;
     using Quarafen.ImageEditor;
+    using GeneralInterFace;
 
     public class MatProperty : EraserPropertyBase
     {

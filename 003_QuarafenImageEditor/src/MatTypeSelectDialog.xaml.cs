@@ -13,7 +13,6 @@ using ImageTools.IO.Png;
 using ImageTools;
 using System.IO.IsolatedStorage;
 using System.Windows.Controls.Primitives;
-using Quarafen.ImageEditor.Controls;
 using System.Runtime.Serialization.Json;
 namespace Quarafen.ImageEditor
 {

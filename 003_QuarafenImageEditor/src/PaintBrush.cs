@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
+using GeneralInterFace;
 
 namespace Quarafen.ImageEditor
 {

@@ -11,7 +11,6 @@ namespace Quarafen.ImageEditor
     using System.Windows.Media;
     using System.Windows.Media.Imaging;
     using System.Windows.Threading;
-    using Quarafen.ImageEditor.Common;
 
     public class PaintingControl1 : UserControl
     {

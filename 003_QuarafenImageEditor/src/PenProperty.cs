@@ -8,6 +8,7 @@ using System.Windows.Media.Animation;
 
 using System.Windows.Media.Imaging;
 using System.Windows.Controls.Primitives;
+using GeneralInterFace;
 
 namespace Quarafen.ImageEditor
 {

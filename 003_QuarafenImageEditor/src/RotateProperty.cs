@@ -8,6 +8,7 @@ namespace Quarafen.ImageEditor
     using System.Windows.Media.Animation;
     using System.Windows.Media.Effects;
     using System.Windows.Media.Imaging;
+    using GeneralInterFace;
 
     /// <summary>
     /// Rotate/flip panel. rotateAngle only moves in 90-degree steps within 0 to 270 through the

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
+using GeneralInterFace;
 namespace Quarafen.ImageEditor
 {
     /// <summary>

@@ -153,7 +153,7 @@ namespace Quarafen.ImageEditor
                 // digits plus ".jpg" and Base64 has no quote or backslash, so plain concatenation
                 // gives valid JSON.
                 this.postData = "{\"n\":\"" + name + "\",\"f\":\"" + fl + "\",\"sn\":\"" + to + "\",\"sf\":\"" + fl2 + "\",\"t\":\"1\"}";
-                Uri address = new Uri(ImageEditor.Config.ImageEditorConfig.Server_Url + "/UploadRevise.aspx", UriKind.Absolute);
+                Uri address = new Uri(Config.ImageEditorConfig.Server_Url + "/UploadRevise.aspx", UriKind.Absolute);
                 var httpRequest = (HttpWebRequest)WebRequest.Create(address);
                 httpRequest.Method = "POST";
                 httpRequest.AllowReadStreamBuffering = true;
@@ -214,7 +214,7 @@ namespace Quarafen.ImageEditor
                
                 postData = "{\"n\":\"" + name + "\",\"f\":\"" + fl + "\",\"sn\":\"" + to + "\",\"sf\":\"" + fl2 + "\",\"t\":\"1\"}";
                 this.postType = 1;
-                Uri address = new Uri(ImageEditor.Config.ImageEditorConfig.Server_Url + "/UploadRevise.aspx", UriKind.Absolute);
+                Uri address = new Uri(Config.ImageEditorConfig.Server_Url + "/UploadRevise.aspx", UriKind.Absolute);
                 var httpRequest = (HttpWebRequest)WebRequest.Create(address);
                 httpRequest.Method = "POST";
                 httpRequest.AllowReadStreamBuffering = true;
@@ -317,7 +317,7 @@ namespace Quarafen.ImageEditor
             // Names are a 14 digit timestamp plus a number from 1000 to 9999, 18 characters before
             // the suffix.
             string filename = System.DateTime.Now.ToString("yyyyMMddHHmmss") + rn;
-            string p = ImageEditor.Config.ImageEditorConfig.Cache_Img;
+            string p = Config.ImageEditorConfig.Cache_Img;
             if(!Directory.Exists(p))
                 {
                     Directory.CreateDirectory(p);//建立文件夹

@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
-using Quarafen.ImageEditor.Helper;
-using Quarafen.ImageEditor.Model;
 using System.Windows.Controls.Primitives;
 
 namespace Quarafen.ImageEditor

@@ -7,7 +7,7 @@ namespace ValriLia.ExceptionServiceReference {
     public interface IExceptionService {
         
         [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://tempuri.org/IExceptionService/UploadException", ReplyAction="http://tempuri.org/IExceptionService/UploadExceptionResponse")]
-        System.IAsyncResult BeginUploadException(ValriLia.ExceptionServiceReference.FaultMessage faultMessage, System.AsyncCallback callback, object asyncState);
+        System.IAsyncResult BeginUploadException(ValriLia.Web.QuarafenException.FaultMessage faultMessage, System.AsyncCallback callback, object asyncState);
         
         void EndUploadException(System.IAsyncResult result);
         

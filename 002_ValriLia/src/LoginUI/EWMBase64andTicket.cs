@@ -5,13 +5,9 @@ using System.Windows.Media.Animation;
 using System.ServiceModel.DomainServices.Client.ApplicationServices;
 using System.ServiceModel.DomainServices.Client;
 using quarafen.Helps;
-using ValriLia.Oauth;
 using System.Windows.Browser;
-using Gartador.Data;
-using Gartador.Model;
 using System.Windows.Interop;
 using System.Windows.Threading;
-using ValriLia.LoadingStatus;
 using System.Runtime.Serialization;
 
 namespace ValriLia.LoginUI

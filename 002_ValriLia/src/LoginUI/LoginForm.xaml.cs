@@ -8,8 +8,6 @@ using System.ServiceModel.DomainServices.Client.ApplicationServices;
 using System.ServiceModel.DomainServices.Client;
 using FirstLook.ServiceModel.DomainServices.Client.Security;
 using System.ComponentModel.DataAnnotations;
-using ValriLia.PrintBooking;
-using ValriLia.PrintBooking.Web;
 namespace ValriLia.LoginUI
 {
     /// <summary>

@@ -8,14 +8,11 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Input;
 using GeneralInterFace;
-using UI_Controls;
 using LoginInterFace;
 using ValriLia.LoginUI;
 using System.Windows.Browser;
 using System.IO;
 using System.Runtime.Serialization.Json;
-using LibCommon;
-using ValriLia.Model.CommonModels;
 namespace ValriLia.LoginUI
 {
     public partial class LoginStatus : UserControl, ILogin

@@ -7,7 +7,6 @@ using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using UI_Controls;
 
 namespace ValriLia.LoginUI
 {

@@ -5,7 +5,6 @@ using System.Windows.Browser;
 using System.ServiceModel.DomainServices.Client.ApplicationServices;
 using System.Windows;
 using System.Security.Cryptography;
-using UI_Controls;
 using System.Windows.Threading;
 namespace ValriLia.LoginUI
 {

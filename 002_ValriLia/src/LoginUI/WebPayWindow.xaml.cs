@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Windows;
 using System.Windows.Controls;
-using ValriLia.Resources;
 using FirstLook.ServiceModel.DomainServices.Client.Security;
 using System.Windows.Browser;
 using System.Runtime.InteropServices.Automation;

@@ -13,10 +13,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using Gartador.Model;
-using Gartador.Data;
-using velnelix.Model;
-using ValriLia.Oauth;
 
 
 namespace ValriLia.LoginUI

@@ -158,7 +158,7 @@ namespace ValriLia.OrderServiceReference {
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-        ValriLia.OrderServiceReference.OrderStatus ICheckOrderService.EndCheckOrderStatus(System.IAsyncResult result) {
+        Quarafen.ImageEditor.CheckOrderServiceReference.OrderStatus ICheckOrderService.EndCheckOrderStatus(System.IAsyncResult result) {
             return base.Channel.EndCheckOrderStatus(result);
         }
         
@@ -168,7 +168,7 @@ namespace ValriLia.OrderServiceReference {
         }
         
         private object[] OnEndCheckOrderStatus(System.IAsyncResult result) {
-            ValriLia.OrderServiceReference.OrderStatus retVal = ((ICheckOrderService)(this)).EndCheckOrderStatus(result);
+            Quarafen.ImageEditor.CheckOrderServiceReference.OrderStatus retVal = ((ICheckOrderService)(this)).EndCheckOrderStatus(result);
             return new object[] {
                     retVal};
         }
@@ -679,9 +679,9 @@ namespace ValriLia.OrderServiceReference {
                 return _result;
             }
             
-            public ValriLia.OrderServiceReference.OrderStatus EndCheckOrderStatus(System.IAsyncResult result) {
+            public Quarafen.ImageEditor.CheckOrderServiceReference.OrderStatus EndCheckOrderStatus(System.IAsyncResult result) {
                 object[] _args = new object[0];
-                ValriLia.OrderServiceReference.OrderStatus _result = ((ValriLia.OrderServiceReference.OrderStatus)(base.EndInvoke("CheckOrderStatus", _args, result)));
+                Quarafen.ImageEditor.CheckOrderServiceReference.OrderStatus _result = ((Quarafen.ImageEditor.CheckOrderServiceReference.OrderStatus)(base.EndInvoke("CheckOrderStatus", _args, result)));
                 return _result;
             }
             

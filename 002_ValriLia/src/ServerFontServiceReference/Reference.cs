@@ -8,7 +8,7 @@ namespace ValriLia.ServerFontServiceReference {
     [System.Runtime.Serialization.DataContractAttribute(Name="ServerFontData", Namespace="http://schemas.datacontract.org/2004/07/ValriLia.ServerFontServiceReference")]
     public class ServerFontData : object {
         
-        private ValriLia.ServerFontServiceReference.FontClass FontField;
+        private ValriLia.FontClass FontField;
         
         private byte[] FontDataField;
         
@@ -19,7 +19,7 @@ namespace ValriLia.ServerFontServiceReference {
         /// without setting an explicit Name breaks the exchange with the service.
         /// </summary>
         [System.Runtime.Serialization.DataMemberAttribute()]
-        public ValriLia.ServerFontServiceReference.FontClass Font {
+        public ValriLia.FontClass Font {
             get {
                 return this.FontField;
             }
@@ -377,7 +377,7 @@ namespace ValriLia.ServerFontServiceReference {
             return base.Channel.BeginGetServerFonts(callback, asyncState);
         }
         
-        System.Collections.Generic.List<ValriLia.ServerFontServiceReference.FontClass> ValriLia.ServerFontServiceReference.IServerFontService.EndGetServerFonts(System.IAsyncResult result) {
+        System.Collections.Generic.List<ValriLia.FontClass> ValriLia.ServerFontServiceReference.IServerFontService.EndGetServerFonts(System.IAsyncResult result) {
             return base.Channel.EndGetServerFonts(result);
         }
         
@@ -393,7 +393,7 @@ namespace ValriLia.ServerFontServiceReference {
         /// Both byte arrays go into the request message whole. Their size counts against the
         /// binding's message size limits.
         /// </summary>
-        System.IAsyncResult ValriLia.ServerFontServiceReference.IServerFontService.BeginUploadCustomerFont(ValriLia.ServerFontServiceReference.FontClass font, byte[] ttfData, byte[] previewPng, System.AsyncCallback callback, object asyncState) {
+        System.IAsyncResult ValriLia.ServerFontServiceReference.IServerFontService.BeginUploadCustomerFont(ValriLia.FontClass font, byte[] ttfData, byte[] previewPng, System.AsyncCallback callback, object asyncState) {
             return base.Channel.BeginUploadCustomerFont(font, ttfData, previewPng, callback, asyncState);
         }
         
@@ -466,7 +466,7 @@ namespace ValriLia.ServerFontServiceReference {
         /// on success. On failure the result is the type's default, so callers should check the
         /// exception first.
         /// </summary>
-        public void GetServerFontsAsync(System.Action<System.Collections.Generic.List<ValriLia.ServerFontServiceReference.FontClass>, System.Exception> completed) {
+        public void GetServerFontsAsync(System.Action<System.Collections.Generic.List<ValriLia.FontClass>, System.Exception> completed) {
             try {
                 ((ValriLia.ServerFontServiceReference.IServerFontService)(this)).BeginGetServerFonts(new System.AsyncCallback((System.IAsyncResult ar) => {
                     // Stays null unless End throws, so a non-null value always means the call
@@ -474,7 +474,7 @@ namespace ValriLia.ServerFontServiceReference {
                     System.Exception error__ = null;
                     // Stays at its default when End throws. For this list type that means null,
                     // never an empty list.
-                    System.Collections.Generic.List<ValriLia.ServerFontServiceReference.FontClass> result__ = default(System.Collections.Generic.List<ValriLia.ServerFontServiceReference.FontClass>);
+                    System.Collections.Generic.List<ValriLia.FontClass> result__ = default(System.Collections.Generic.List<ValriLia.FontClass>);
                     // Only End is guarded here. An exception thrown by completed itself lies
                     // outside this try, so it leaves the AsyncCallback rather than coming back as
                     // error__.
@@ -497,7 +497,7 @@ namespace ValriLia.ServerFontServiceReference {
                 // be opened. The failure is then reported through the same callback, synchronously
                 // on the calling thread, with a default result.
                 if (completed != null) {
-                    completed(default(System.Collections.Generic.List<ValriLia.ServerFontServiceReference.FontClass>), e);
+                    completed(default(System.Collections.Generic.List<ValriLia.FontClass>), e);
                 }
             }
         }
@@ -534,7 +534,7 @@ namespace ValriLia.ServerFontServiceReference {
         /// exception is the service's own answer. A false with an exception means no answer
         /// arrived.
         /// </summary>
-        public void UploadCustomerFontAsync(ValriLia.ServerFontServiceReference.FontClass font, byte[] ttfData, byte[] previewPng, System.Action<bool, System.Exception> completed) {
+        public void UploadCustomerFontAsync(ValriLia.FontClass font, byte[] ttfData, byte[] previewPng, System.Action<bool, System.Exception> completed) {
             try {
                 ((ValriLia.ServerFontServiceReference.IServerFontService)(this)).BeginUploadCustomerFont(font, ttfData, previewPng, new System.AsyncCallback((System.IAsyncResult ar) => {
                     System.Exception error__ = null;

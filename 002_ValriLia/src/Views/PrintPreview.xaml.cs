@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
-using silverPDF;
 using System.Windows.Printing;
 
 namespace ValriLia.Views

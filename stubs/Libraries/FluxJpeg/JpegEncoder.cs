@@ -45,8 +45,6 @@ namespace FluxJpeg.Core.Encoder
         {
             using (var bitmap = new Bitmap(width, height, PixelFormat.Format32bppArgb))
             {
-                if (dpi > 0)
-                    bitmap.SetResolution(dpi, dpi);
                 int y0 = 0;
                 foreach (var strip in strips)
                 {
@@ -65,18 +63,31 @@ namespace FluxJpeg.Core.Encoder
                     bitmap.UnlockBits(data);
                     y0 += rows;
                 }
-                Save(bitmap, stream, quality);
+                Save(bitmap, stream, quality, dpi, dpi);
             }
         }
 
-        internal static void Save(Bitmap bitmap, Stream stream, int quality)
+        /// <summary>Writes the bitmap as JPEG at quality (0..100; below 0 the encoder's default) and, when given, the
+        /// pixels per inch in its JFIF header (System.Drawing under Mono leaves them out).</summary>
+        internal static void Save(Bitmap bitmap, Stream stream, int quality, double dpiX = 0, double dpiY = 0)
         {
             var codec = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
-            using (var parameters = new EncoderParameters(1))
+            var buffer = new MemoryStream();
+            using (var parameters = new EncoderParameters(quality < 0 ? 0 : 1))
             {
-                parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)quality);
-                bitmap.Save(stream, codec, parameters);
+                if (quality >= 0)
+                    parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)quality);
+                bitmap.Save(buffer, codec, parameters);
             }
+            var bytes = buffer.ToArray();
+            // FF D8, then the APP0 segment: FF E0, length (2), "JFIF\0", version (2), units, X density (2), Y density (2).
+            if (dpiX > 0 && dpiY > 0 && bytes.Length > 18 && bytes[2] == 0xFF && bytes[3] == 0xE0 && bytes[6] == 'J' && bytes[7] == 'F')
+            {
+                bytes[13] = 1;
+                bytes[14] = (byte)((int)dpiX >> 8); bytes[15] = (byte)((int)dpiX & 0xFF);
+                bytes[16] = (byte)((int)dpiY >> 8); bytes[17] = (byte)((int)dpiY & 0xFF);
+            }
+            stream.Write(bytes, 0, bytes.Length);
         }
     }
 }

@@ -74,7 +74,9 @@ namespace ImageTools.IO
             {
                 if (image.DensityX > 0 && image.DensityY > 0)
                     bitmap.SetResolution((float)image.DensityX, (float)image.DensityY);
-                if (stream.CanSeek)
+                if (format.Guid == ImageFormat.Jpeg.Guid)
+                    FluxJpeg.Core.Encoder.JpegEncoder.Save(bitmap, stream, -1, image.DensityX, image.DensityY);
+                else if (stream.CanSeek)
                 {
                     bitmap.Save(stream, format);
                 }
@@ -142,6 +144,16 @@ namespace ImageTools.IO.Gif
     {
         const int FrameDelayTag = 0x5100;
 
+        /// <summary>The frame's delay: the property lists every frame's, or (libgdiplus) the selected frame's alone.</summary>
+        static int Delay(Bitmap gif, int frame)
+        {
+            if (!gif.PropertyIdList.Contains(FrameDelayTag))
+                return 0;
+            var value = gif.GetPropertyItem(FrameDelayTag).Value;
+            int index = value.Length / 4 > frame ? frame : 0;
+            return value.Length >= 4 * (index + 1) ? BitConverter.ToInt32(value, index * 4) : 0;
+        }
+
         public bool IsSupportedFileFormat(byte[] header)
         {
             return header.Length >= 6 && header[0] == 'G' && header[1] == 'I' && header[2] == 'F' && header[3] == '8';
@@ -154,21 +166,12 @@ namespace ImageTools.IO.Gif
             {
                 var dimension = new FrameDimension(gif.FrameDimensionsList[0]);
                 int count = gif.GetFrameCount(dimension);
-                int[] delays = null;
-                if (gif.PropertyIdList.Contains(FrameDelayTag))
-                {
-                    var item = gif.GetPropertyItem(FrameDelayTag);
-                    delays = new int[item.Value.Length / 4];
-                    for (int i = 0; i < delays.Length; i++)
-                        delays[i] = BitConverter.ToInt32(item.Value, i * 4);
-                }
                 for (int i = 0; i < count; i++)
                 {
                     gif.SelectActiveFrame(dimension, i);
                     ImageBase target = i == 0 ? (ImageBase)image : new ImageFrame();
                     Gdi.CopyFrom(gif, target);
-                    if (delays != null && i < delays.Length)
-                        target.DelayTime = delays[i];
+                    target.DelayTime = Delay(gif, i);
                     if (i > 0)
                         image.Frames.Add((ImageFrame)target);
                 }

@@ -221,21 +221,40 @@ namespace System.Windows.Controls
     public class ContentPresenter : FrameworkElement
     {
         public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(ContentPresenter), new PropertyMetadata(null, OnContentChanged));
-        public static readonly DependencyProperty ContentTemplateProperty = DependencyProperty.Register("ContentTemplate", typeof(DataTemplate), typeof(ContentPresenter), null);
+        public static readonly DependencyProperty ContentTemplateProperty = DependencyProperty.Register("ContentTemplate", typeof(DataTemplate), typeof(ContentPresenter), new PropertyMetadata(null, OnContentChanged));
+
+        UIElement shown;
 
         public object Content { get { return GetValue(ContentProperty); } set { SetValue(ContentProperty, value); } }
         public DataTemplate ContentTemplate { get { return (DataTemplate)GetValue(ContentTemplateProperty); } set { SetValue(ContentTemplateProperty, value); } }
 
+        /// <summary>As ContentControl: an element content is the child, other content is shown through ContentTemplate.</summary>
         static void OnContentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var p = (ContentPresenter)d;
-            p.DetachChild(e.OldValue as UIElement);
-            p.AttachChild(e.NewValue as UIElement);
+            var old = p.shown;
+            p.shown = null;
+            p.DetachChild(old);
+            p.shown = p.Content as UIElement;
+            if (p.shown == null && p.Content != null && p.ContentTemplate != null)
+            {
+                var fe = p.ContentTemplate.LoadContent() as FrameworkElement;
+                if (fe != null) { fe.DataContext = p.Content; p.shown = fe; }
+            }
+            p.AttachChild(p.shown);
         }
 
         internal override IEnumerable<UIElement> VisualChildren
         {
-            get { var c = Content as UIElement; return c == null ? base.VisualChildren : new[] { c }; }
+            get { return shown == null ? base.VisualChildren : new[] { shown }; }
+        }
+
+        internal override Size AutoSize()
+        {
+            Size s = base.AutoSize();
+            var fe = shown as FrameworkElement;
+            if (s.Width > 0 || s.Height > 0 || fe == null) return s;
+            return new Size(fe.ActualWidth + fe.Margin.Left + fe.Margin.Right, fe.ActualHeight + fe.Margin.Top + fe.Margin.Bottom);
         }
     }
 

@@ -15,9 +15,9 @@ namespace System.Windows.Controls
         internal override void OnAdding(UIElement item)
         {
             if (item == null) throw new ArgumentNullException("value");
-            if (Contains(item)) throw new InvalidOperationException("Element is already the child of another element.");
-            owner.AttachChild(item);
+            if (Contains(item) || item.VisualParent != null) throw new InvalidOperationException("Element is already the child of another element.");
         }
+        internal override void OnAdded(UIElement item) { owner.AttachChild(item); }
         internal override void OnRemoved(UIElement item) { owner.DetachChild(item); }
     }
 

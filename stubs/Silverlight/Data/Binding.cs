@@ -52,6 +52,7 @@ namespace System.Windows.Data
         public bool ValidatesOnDataErrors { get; set; }
         public bool ValidatesOnNotifyDataErrors { get; set; }
         public bool NotifyOnValidationError { get; set; }
+        public bool BindsDirectlyToSource { get; set; }
     }
 
     public abstract class BindingExpressionBase { }
@@ -60,6 +61,7 @@ namespace System.Windows.Data
     {
         readonly DependencyObject target;
         readonly List<INotifyPropertyChanged> watched = new List<INotifyPropertyChanged>();
+        readonly List<DependencyObject> watchedObjects = new List<DependencyObject>();
         bool updatingTarget;
         object leafObject;
         PropertyInfo leafProperty;
@@ -99,8 +101,7 @@ namespace System.Windows.Data
         /// <summary>Reads the source again and sets the target.</summary>
         internal void Refresh()
         {
-            foreach (var n in watched) n.PropertyChanged -= SourcePropertyChanged;
-            watched.Clear();
+            Unwatch();
             leafObject = null; leafProperty = null;
 
             object source = ResolveSource();
@@ -133,6 +134,8 @@ namespace System.Windows.Data
                 if (current == null) return null;
                 var npc = current as INotifyPropertyChanged;
                 if (npc != null) { npc.PropertyChanged += SourcePropertyChanged; watched.Add(npc); }
+                var dobj = current as DependencyObject;
+                if (dobj != null && dobj != target) { dobj.ValueChanged += SourceValueChanged; watchedObjects.Add(dobj); }
                 string name = part;
                 int index = -1;
                 int br = part.IndexOf('[');
@@ -157,6 +160,15 @@ namespace System.Windows.Data
         }
 
         void SourcePropertyChanged(object sender, PropertyChangedEventArgs e) { Refresh(); }
+        void SourceValueChanged(object sender, DependencyPropertyChangedEventArgs e) { if (!updatingTarget) Refresh(); }
+
+        void Unwatch()
+        {
+            foreach (var n in watched) n.PropertyChanged -= SourcePropertyChanged;
+            watched.Clear();
+            foreach (var o in watchedObjects) o.ValueChanged -= SourceValueChanged;
+            watchedObjects.Clear();
+        }
 
         /// <summary>The target's value changed: a TwoWay binding writes it to the source (unless updates are Explicit).</summary>
         internal void TargetChanged()
@@ -189,11 +201,7 @@ namespace System.Windows.Data
             return value;
         }
 
-        internal void Detach()
-        {
-            foreach (var n in watched) n.PropertyChanged -= SourcePropertyChanged;
-            watched.Clear();
-        }
+        internal void Detach() { Unwatch(); }
     }
 
     public static class BindingOperations

@@ -70,7 +70,19 @@ namespace System.Windows.Markup
             string key = xmlns + "|" + name;
             Type found;
             lock (types) if (types.TryGetValue(key, out found)) return found;
-            var assemblies = new[] { typeof(XamlLoader).Assembly }.Concat(AppDomain.CurrentDomain.GetAssemblies().Where(a => a != typeof(XamlLoader).Assembly)).ToList();
+            // the presentation xmlns takes the stand-in and the assemblies built on it; a clr-namespace any loaded assembly
+            Assembly sl = typeof(XamlLoader).Assembly;
+            bool clr = xmlns.StartsWith("clr-namespace:") || xmlns.StartsWith("using:");
+            var assemblies = new[] { sl }.Concat(AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => a != sl && (clr || a.GetReferencedAssemblies().Any(r => r.Name == sl.GetName().Name)))).ToList();
+            int named = xmlns.IndexOf(";assembly=");
+            if (named > 0)
+            {
+                // the assembly a clr-namespace names, when it is not loaded yet
+                try { assemblies.Add(Assembly.Load(xmlns.Substring(named + ";assembly=".Length).Trim())); }
+                catch (IOException) { }
+                catch (BadImageFormatException) { }
+            }
             foreach (string ns in Namespaces(xmlns))
                 foreach (Assembly a in assemblies)
                 {
@@ -109,9 +121,14 @@ namespace System.Windows.Markup
 
         readonly object component;
         object scope;
-        readonly List<object> parents = new List<object>();
+        readonly List<object> parents;
 
-        public XamlBuilder(object component) { this.component = component; }
+        /// <summary>outer: the objects around a template, whose Resources its content's StaticResource still sees.</summary>
+        public XamlBuilder(object component, IEnumerable<object> outer = null)
+        {
+            this.component = component;
+            parents = outer == null ? new List<object>() : outer.ToList();
+        }
 
         /// <summary>Builds the element (or applies it to the existing object) and returns it.</summary>
         public object Element(XElement e, object existing)
@@ -158,17 +175,23 @@ namespace System.Windows.Markup
             return false;
         }
 
-        /// <summary>Templates are kept, not built: the XAML of their content goes into an XamlText property where the type has one.</summary>
-        static void Template(XElement e, object template)
+        /// <summary>Templates are kept, not built: the template's Factory (or XamlText) gets its content, built anew at each call with its events hooked to the component.</summary>
+        void Template(XElement e, object template)
         {
-            PropertyInfo text = template.GetType().GetProperty("XamlText", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             XElement content = e.Elements().FirstOrDefault(c => !c.Name.LocalName.Contains("."));
-            if (text == null || content == null) return;
+            if (content == null) return;
             var copy = new XElement(content);
-            for (XElement p = content; p != null; p = p.Parent)
+            for (XElement p = e; p != null; p = p.Parent)
                 foreach (XAttribute a in p.Attributes().Where(a => a.IsNamespaceDeclaration))
                     if (copy.Attribute(a.Name) == null) copy.Add(new XAttribute(a.Name, a.Value));
-            text.SetValue(template, copy.ToString(SaveOptions.DisableFormatting), null);
+            string xaml = copy.ToString(SaveOptions.DisableFormatting);
+            object owner = component;
+            var outer = parents.ToList();
+            PropertyInfo factory = template.GetType().GetProperty("Factory", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            if (factory != null && factory.PropertyType == typeof(Func<DependencyObject>))
+                factory.SetValue(template, (Func<DependencyObject>)(() => (DependencyObject)new XamlBuilder(owner, outer).Element(XDocument.Parse(xaml, LoadOptions.SetLineInfo).Root, null)), null);
+            PropertyInfo text = template.GetType().GetProperty("XamlText", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            if (text != null) text.SetValue(template, xaml, null);
         }
 
         void Attribute(XElement e, object obj, XAttribute a)
@@ -291,7 +314,8 @@ namespace System.Windows.Markup
             if (type == typeof(object))
             {
                 // a Setter's Value takes the type of the property it sets
-                DependencyProperty dp = target == null ? null : Property(target.GetType(), "Property") != null ? Property(target.GetType(), "Property").GetValue(target, null) as DependencyProperty : null;
+                PropertyInfo property = target == null ? null : Property(target.GetType(), "Property");
+                DependencyProperty dp = property == null ? null : property.GetValue(target, null) as DependencyProperty;
                 return dp == null ? s : XamlValues.FromString(s, dp.PropertyType, e);
             }
             if (type == typeof(DependencyProperty)) return FindProperty(e, s);
@@ -316,10 +340,10 @@ namespace System.Windows.Markup
         void Hook(XElement e, object obj, EventInfo ev, string method)
         {
             if (component == null) return;
-            MethodInfo m = null;
-            for (Type t = component.GetType(); m == null && t != null; t = t.BaseType)
-                m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).FirstOrDefault(x => x.Name == method);
-            Delegate d = m == null ? null : Delegate.CreateDelegate(ev.EventHandlerType, component, m, false);
+            Delegate d = null;
+            for (Type t = component.GetType(); d == null && t != null; t = t.BaseType)
+                foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (d == null && m.Name == method) d = Delegate.CreateDelegate(ev.EventHandlerType, component, m, false);
             if (d == null) throw Error(e, "No method " + method + " on " + component.GetType().Name + " fits the event " + ev.Name, null);
             ev.GetAddMethod(true).Invoke(obj, new object[] { d });
         }
@@ -334,7 +358,7 @@ namespace System.Windows.Markup
                 {
                     var text = node as XText;
                     if (text == null || string.IsNullOrWhiteSpace(text.Value)) continue;
-                    string s = text.Value.Trim();
+                    string s = Text(text);
                     PropertyInfo textProperty = hasElements ? null : Property(obj.GetType(), "Text");
                     if (textProperty != null && textProperty.GetSetMethod() != null) textProperty.SetValue(obj, s, null);
                     else Content(e, obj, s, null);
@@ -344,11 +368,28 @@ namespace System.Windows.Markup
             }
         }
 
+        /// <summary>Text content with its white space collapsed, trimmed at the start and end of the element.</summary>
+        static string Text(XText text)
+        {
+            string s = System.Text.RegularExpressions.Regex.Replace(text.Value, @"\s+", " ");
+            if (text.PreviousNode == null) s = s.TrimStart();
+            if (text.NextNode == null) s = s.TrimEnd();
+            return s;
+        }
+
         /// <summary>A child element or text: added to a dictionary or list, else set to the content property.</summary>
         void Content(XElement at, object obj, object value, XElement valueElement)
         {
             if (IsDictionary(obj)) { AddResource(obj, valueElement, value); return; }
             string name = ContentProperty(obj.GetType());
+            Type run = name == "Inlines" && value is string ? XamlLoader.ResolveType("", "Run") : null;
+            if (run != null)
+            {
+                // text among a TextBlock's inline elements is a Run
+                object r = Activator.CreateInstance(run);
+                Set(at, r, "Text", value);
+                value = r;
+            }
             if (name != null && Set(at, obj, name, value)) return;
             if (name == null && IsCollection(obj.GetType())) { XamlValues.Add(obj, value); return; }
             Skip(obj.GetType().Name + " content " + (name ?? "(none)"));
@@ -407,12 +448,16 @@ namespace System.Windows.Markup
                 object value;
                 var c = node as XElement;
                 if (c != null) value = Element(c, null);
-                else if (node is XText && !string.IsNullOrWhiteSpace(((XText)node).Value)) value = ((XText)node).Value.Trim();
+                else if (node is XText && !string.IsNullOrWhiteSpace(((XText)node).Value)) value = Text((XText)node);
                 else continue;
-                if (target != null && IsDictionary(target) && !(IsDictionary(value) && name == "Resources" && p.Elements().Count() == 1)) AddResource(target, c, value);
+                bool whole = name == "Resources" && IsDictionary(value) && p.Elements().Count() == 1;
+                if (target != null && IsDictionary(target) && !whole) AddResource(target, c, value);
                 else if (target != null && !IsDictionary(target)) XamlValues.Add(target, value);
                 else if (attached) Assign(p, obj, owner, name, value, null);
-                else if (!Set(p, obj, name, value)) Skip((owner ?? obj.GetType()).Name + "." + name);
+                else if (Set(p, obj, name, value)) continue;
+                else if (whole && target is IDictionary)
+                    foreach (DictionaryEntry entry in (IDictionary)value) ((IDictionary)target)[entry.Key] = entry.Value;
+                else Skip((owner ?? obj.GetType()).Name + "." + name);
             }
         }
 
@@ -455,6 +500,14 @@ namespace System.Windows.Markup
             string first = args.Count > 0 ? args[0].Value : "";
             if (x && local == "Null") return null;
             if (x && local == "Type") return XamlLoader.ResolveType(e, first);
+            if (local == "TemplateBinding") return Ignored;
+            Type relative = local == "RelativeSource" ? XamlLoader.ResolveType("", "RelativeSource") : null;
+            if (relative != null)
+            {
+                object source = Activator.CreateInstance(relative);
+                Set(e, source, "Mode", first);
+                return source;
+            }
             if (local == "StaticResource")
             {
                 object found;
@@ -498,13 +551,17 @@ namespace System.Windows.Markup
             return true;
         }
 
-        /// <summary>{Binding ...}: a System.Windows.Data.Binding set with SetBinding where the stand-in has both; otherwise left out.</summary>
+        /// <summary>{Binding ...}: a System.Windows.Data.Binding set with BindingOperations.SetBinding where the stand-in has both; otherwise left out.</summary>
         void Bind(XElement e, object obj, Type owner, string name, List<KeyValuePair<string, string>> args)
         {
             Type bindingType = typeof(XamlLoader).Assembly.GetType("System.Windows.Data.Binding");
             DependencyProperty dp = obj is DependencyObject ? DependencyProperty.Find(owner, name) : null;
-            MethodInfo setBinding = obj.GetType().GetMethods().FirstOrDefault(m => m.Name == "SetBinding" && m.GetParameters().Length == 2);
-            if (bindingType == null || dp == null || setBinding == null) { Skip("{Binding} on " + owner.Name + "." + name); return; }
+            Type operations = typeof(XamlLoader).Assembly.GetType("System.Windows.Data.BindingOperations");
+            MethodInfo setBinding = operations == null ? null : operations.GetMethods().FirstOrDefault(m => m.Name == "SetBinding" && m.GetParameters().Length == 3);
+            PropertyInfo holder = owner.IsInstanceOfType(obj) ? Property(obj.GetType(), name) : null;
+            bool direct = bindingType != null && holder != null && holder.PropertyType.IsAssignableFrom(bindingType)
+                && (holder.PropertyType != typeof(object) || obj.GetType().Name == "Setter");
+            if (bindingType == null || !direct && (dp == null || setBinding == null)) { Skip("{Binding} on " + owner.Name + "." + name); return; }
             object binding = Activator.CreateInstance(bindingType);
             foreach (var arg in args)
             {
@@ -519,7 +576,9 @@ namespace System.Windows.Markup
                 }
                 if (!Set(e, binding, arg.Key ?? "Path", value)) Skip("Binding." + arg.Key);
             }
-            setBinding.Invoke(obj, new[] { dp, binding });
+            // a property that holds a binding (DataGridTextColumn.Binding, a Setter's Value) takes the Binding itself
+            if (direct) holder.SetValue(obj, binding, null);
+            else setBinding.Invoke(null, new[] { obj, dp, binding });
         }
     }
 }

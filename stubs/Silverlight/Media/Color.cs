@@ -1,6 +1,4 @@
 // Stands in for Silverlight 5's System.Windows.Media.Color (no registry serves Silverlight).
-using System.Globalization;
-
 namespace System.Windows.Media
 {
     public struct Color
@@ -21,27 +19,5 @@ namespace System.Windows.Media
         public override int GetHashCode() { return (A << 24) | (R << 16) | (G << 8) | B; }
         public override string ToString() { return "#" + A.ToString("X2") + R.ToString("X2") + G.ToString("X2") + B.ToString("X2"); }
         public string ToString(IFormatProvider provider) { return ToString(); }
-
-        /// <summary>Parses "#AARRGGBB", "#RRGGBB", "#ARGB", "#RGB" or a name of Colors (used by the XAML reader).</summary>
-        internal static Color Parse(string s)
-        {
-            s = s.Trim();
-            if (s.StartsWith("#"))
-            {
-                string h = s.Substring(1);
-                if (h.Length == 3 || h.Length == 4)
-                {
-                    var e = new Text.StringBuilder();
-                    foreach (char ch in h) e.Append(ch).Append(ch);
-                    h = e.ToString();
-                }
-                if (h.Length == 6) h = "FF" + h;
-                uint v = uint.Parse(h, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
-                return FromArgb((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
-            }
-            var p = typeof(Colors).GetProperty(s, Reflection.BindingFlags.Public | Reflection.BindingFlags.Static | Reflection.BindingFlags.IgnoreCase);
-            if (p == null) throw new FormatException("Unknown colour: " + s);
-            return (Color)p.GetValue(null, null);
-        }
     }
 }

@@ -6,13 +6,9 @@ namespace System.Windows.Media
         static Color C(uint v) { return Color.FromArgb((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v); }
         public static Color Black { get { return C(0xFF000000); } }
         public static Color Blue { get { return C(0xFF0000FF); } }
-        public static Color Brown { get { return C(0xFFA52A2A); } }
-        public static Color Cyan { get { return C(0xFF00FFFF); } }
-        public static Color DarkGray { get { return C(0xFFA9A9A9); } }
         public static Color Gray { get { return C(0xFF808080); } }
         public static Color Green { get { return C(0xFF008000); } }
         public static Color LightGray { get { return C(0xFFD3D3D3); } }
-        public static Color Magenta { get { return C(0xFFFF00FF); } }
         public static Color Orange { get { return C(0xFFFFA500); } }
         public static Color Purple { get { return C(0xFF800080); } }
         public static Color Red { get { return C(0xFFFF0000); } }

@@ -1,42 +1,16 @@
-// Stands in for Silverlight 5's System.Windows.Media geometries (ellipse, line, group, path with its figures and segments),
-// point and double collections, and the path markup that XAML writes in Data (no registry serves Silverlight).
+// Stands in for Silverlight 5's System.Windows.Media geometries (group, path with its figures and segments),
+// point and double collections (no registry serves Silverlight).
 using System.Collections.Generic;
-using System.Linq;
 
 namespace System.Windows.Media
 {
     public enum FillRule { EvenOdd, Nonzero }
     public enum SweepDirection { Counterclockwise, Clockwise }
-    public enum PenLineCap { Flat, Square, Round, Triangle }
     public enum PenLineJoin { Miter, Bevel, Round }
 
-    public sealed class PointCollection : PresentationFrameworkCollection<Point>
-    {
-        public PointCollection() { }
-        internal PointCollection(IEnumerable<Point> points) { foreach (var p in points) Add(p); }
-    }
+    public sealed class PointCollection : PresentationFrameworkCollection<Point> { }
 
     public sealed class DoubleCollection : PresentationFrameworkCollection<double> { }
-
-    public sealed class EllipseGeometry : Geometry
-    {
-        public static readonly DependencyProperty CenterProperty = DependencyProperty.Register("Center", typeof(Point), typeof(EllipseGeometry), null);
-        public static readonly DependencyProperty RadiusXProperty = DependencyProperty.Register("RadiusX", typeof(double), typeof(EllipseGeometry), null);
-        public static readonly DependencyProperty RadiusYProperty = DependencyProperty.Register("RadiusY", typeof(double), typeof(EllipseGeometry), null);
-        public Point Center { get { return (Point)GetValue(CenterProperty); } set { SetValue(CenterProperty, value); } }
-        public double RadiusX { get { return (double)GetValue(RadiusXProperty); } set { SetValue(RadiusXProperty, value); } }
-        public double RadiusY { get { return (double)GetValue(RadiusYProperty); } set { SetValue(RadiusYProperty, value); } }
-        internal override Rect RawBounds { get { return new Rect(Center.X - Math.Abs(RadiusX), Center.Y - Math.Abs(RadiusY), 2 * Math.Abs(RadiusX), 2 * Math.Abs(RadiusY)); } }
-    }
-
-    public sealed class LineGeometry : Geometry
-    {
-        public static readonly DependencyProperty StartPointProperty = DependencyProperty.Register("StartPoint", typeof(Point), typeof(LineGeometry), null);
-        public static readonly DependencyProperty EndPointProperty = DependencyProperty.Register("EndPoint", typeof(Point), typeof(LineGeometry), null);
-        public Point StartPoint { get { return (Point)GetValue(StartPointProperty); } set { SetValue(StartPointProperty, value); } }
-        public Point EndPoint { get { return (Point)GetValue(EndPointProperty); } set { SetValue(EndPointProperty, value); } }
-        internal override Rect RawBounds { get { return new Rect(StartPoint, EndPoint); } }
-    }
 
     public sealed class GeometryCollection : PresentationFrameworkCollection<Geometry> { }
 
@@ -78,12 +52,6 @@ namespace System.Windows.Media
                     foreach (var p in f.Flatten()) r.Union(p);
                 return r;
             }
-        }
-
-        /// <summary>Reads path markup ("M 0,0 L 10,10 C ... Z"; F0/F1 for the fill rule), as XAML's Data attribute holds it.</summary>
-        internal static PathGeometry Parse(string data)
-        {
-            return new PathMarkupReader(data).Read();
         }
     }
 
@@ -241,121 +209,6 @@ namespace System.Windows.Media
                 pts.Add(new Point(cos * ex - sin * ey + cx, sin * ex + cos * ey + cy));
             }
             pts.Add(p1);
-        }
-    }
-
-    /// <summary>Reads the path mini-language: M L H V C S Q T A Z (upper case absolute, lower case relative), F0/F1.</summary>
-    sealed class PathMarkupReader
-    {
-        readonly string s;
-        int i;
-
-        public PathMarkupReader(string data) { s = data ?? ""; }
-
-        public PathGeometry Read()
-        {
-            var g = new PathGeometry();
-            PathFigure fig = null;
-            Point cur = new Point(), start = new Point(), lastCtrl = new Point();
-            char cmd = ' ', prev = ' ';
-            while (true)
-            {
-                SkipSpace();
-                if (i >= s.Length) break;
-                if (char.IsLetter(s[i])) cmd = s[i++];
-                else if (cmd == ' ') throw new FormatException("Path markup must start with a command: " + s);
-                else if (cmd == 'M') cmd = 'L';
-                else if (cmd == 'm') cmd = 'l';
-                bool rel = char.IsLower(cmd);
-                Point o = rel ? cur : new Point();
-                switch (char.ToUpperInvariant(cmd))
-                {
-                    case 'F': g.FillRule = Number() == 0 ? FillRule.EvenOdd : FillRule.Nonzero; break;
-                    case 'M':
-                        cur = start = Pt(o);
-                        fig = new PathFigure { StartPoint = cur, IsClosed = false };
-                        g.Figures.Add(fig);
-                        break;
-                    case 'L': cur = Pt(o); Add(ref fig, g, cur, new LineSegment { Point = cur }); break;
-                    case 'H': cur = new Point(Number() + o.X, cur.Y); Add(ref fig, g, cur, new LineSegment { Point = cur }); break;
-                    case 'V': cur = new Point(cur.X, Number() + o.Y); Add(ref fig, g, cur, new LineSegment { Point = cur }); break;
-                    case 'C':
-                        {
-                            Point p1 = Pt(o), p2 = Pt(o), p3 = Pt(o);
-                            Add(ref fig, g, cur, new BezierSegment { Point1 = p1, Point2 = p2, Point3 = p3 });
-                            lastCtrl = p2; cur = p3;
-                            break;
-                        }
-                    case 'S':
-                        {
-                            char pu = char.ToUpperInvariant(prev);
-                            Point p1 = pu == 'C' || pu == 'S' ? new Point(2 * cur.X - lastCtrl.X, 2 * cur.Y - lastCtrl.Y) : cur;
-                            Point p2 = Pt(o), p3 = Pt(o);
-                            Add(ref fig, g, cur, new BezierSegment { Point1 = p1, Point2 = p2, Point3 = p3 });
-                            lastCtrl = p2; cur = p3;
-                            break;
-                        }
-                    case 'Q':
-                        {
-                            Point p1 = Pt(o), p2 = Pt(o);
-                            Add(ref fig, g, cur, new QuadraticBezierSegment { Point1 = p1, Point2 = p2 });
-                            lastCtrl = p1; cur = p2;
-                            break;
-                        }
-                    case 'T':
-                        {
-                            char pu = char.ToUpperInvariant(prev);
-                            Point p1 = pu == 'Q' || pu == 'T' ? new Point(2 * cur.X - lastCtrl.X, 2 * cur.Y - lastCtrl.Y) : cur;
-                            Point p2 = Pt(o);
-                            Add(ref fig, g, cur, new QuadraticBezierSegment { Point1 = p1, Point2 = p2 });
-                            lastCtrl = p1; cur = p2;
-                            break;
-                        }
-                    case 'A':
-                        {
-                            double w = Number(), h = Number(), rot = Number();
-                            bool large = Number() != 0, sweep = Number() != 0;
-                            cur = Pt(o);
-                            Add(ref fig, g, cur, new ArcSegment { Size = new Size(Math.Abs(w), Math.Abs(h)), RotationAngle = rot, IsLargeArc = large, SweepDirection = sweep ? SweepDirection.Clockwise : SweepDirection.Counterclockwise, Point = cur });
-                            break;
-                        }
-                    case 'Z':
-                        if (fig != null) fig.IsClosed = true;
-                        cur = start;
-                        fig = null;
-                        break;
-                    default: throw new FormatException("Unknown path command '" + cmd + "': " + s);
-                }
-                prev = cmd;
-            }
-            return g;
-        }
-
-        static void Add(ref PathFigure fig, PathGeometry g, Point from, PathSegment seg)
-        {
-            if (fig == null)
-            {
-                // a segment after Z starts a new figure at the current point
-                Point start = g.Figures.Count > 0 ? g.Figures[g.Figures.Count - 1].StartPoint : new Point();
-                fig = new PathFigure { StartPoint = start };
-                g.Figures.Add(fig);
-            }
-            fig.Segments.Add(seg);
-        }
-
-        Point Pt(Point o) { double x = Number(); double y = Number(); return new Point(x + o.X, y + o.Y); }
-
-        void SkipSpace() { while (i < s.Length && (char.IsWhiteSpace(s[i]) || s[i] == ',')) i++; }
-
-        double Number()
-        {
-            SkipSpace();
-            int b = i;
-            if (i < s.Length && (s[i] == '+' || s[i] == '-')) i++;
-            while (i < s.Length && (char.IsDigit(s[i]) || s[i] == '.')) i++;
-            if (i < s.Length && (s[i] == 'e' || s[i] == 'E')) { i++; if (i < s.Length && (s[i] == '+' || s[i] == '-')) i++; while (i < s.Length && char.IsDigit(s[i])) i++; }
-            if (b == i) throw new FormatException("Number expected at " + b + " in path markup: " + s);
-            return double.Parse(s.Substring(b, i - b), Globalization.CultureInfo.InvariantCulture);
         }
     }
 }

@@ -3,8 +3,6 @@
 namespace System.Windows.Media
 {
     public enum GradientSpreadMethod { Pad, Reflect, Repeat }
-    public enum BrushMappingMode { Absolute, RelativeToBoundingBox }
-    public enum ColorInterpolationMode { ScRgbLinearInterpolation, SRgbLinearInterpolation }
 
     public sealed class GradientStop : DependencyObject
     {
@@ -20,29 +18,17 @@ namespace System.Windows.Media
     {
         public static readonly DependencyProperty GradientStopsProperty = DependencyProperty.Register("GradientStops", typeof(GradientStopCollection), typeof(GradientBrush), null);
         public static readonly DependencyProperty SpreadMethodProperty = DependencyProperty.Register("SpreadMethod", typeof(GradientSpreadMethod), typeof(GradientBrush), null);
-        public static readonly DependencyProperty MappingModeProperty = DependencyProperty.Register("MappingMode", typeof(BrushMappingMode), typeof(GradientBrush), new PropertyMetadata(BrushMappingMode.RelativeToBoundingBox));
-        public static readonly DependencyProperty ColorInterpolationModeProperty = DependencyProperty.Register("ColorInterpolationMode", typeof(ColorInterpolationMode), typeof(GradientBrush), new PropertyMetadata(ColorInterpolationMode.SRgbLinearInterpolation));
 
         protected GradientBrush() { GradientStops = new GradientStopCollection(); }
 
         public GradientStopCollection GradientStops { get { return (GradientStopCollection)GetValue(GradientStopsProperty); } set { SetValue(GradientStopsProperty, value); } }
         public GradientSpreadMethod SpreadMethod { get { return (GradientSpreadMethod)GetValue(SpreadMethodProperty); } set { SetValue(SpreadMethodProperty, value); } }
-        public BrushMappingMode MappingMode { get { return (BrushMappingMode)GetValue(MappingModeProperty); } set { SetValue(MappingModeProperty, value); } }
-        public ColorInterpolationMode ColorInterpolationMode { get { return (ColorInterpolationMode)GetValue(ColorInterpolationModeProperty); } set { SetValue(ColorInterpolationModeProperty, value); } }
     }
 
     public sealed class LinearGradientBrush : GradientBrush
     {
         public static readonly DependencyProperty StartPointProperty = DependencyProperty.Register("StartPoint", typeof(Point), typeof(LinearGradientBrush), null);
         public static readonly DependencyProperty EndPointProperty = DependencyProperty.Register("EndPoint", typeof(Point), typeof(LinearGradientBrush), new PropertyMetadata(new Point(1, 1)));
-
-        public LinearGradientBrush() { }
-        public LinearGradientBrush(GradientStopCollection gradientStopCollection, double angle)
-        {
-            GradientStops = gradientStopCollection;
-            double r = angle * Math.PI / 180;
-            EndPoint = new Point(Math.Cos(r), Math.Sin(r));
-        }
 
         public Point StartPoint { get { return (Point)GetValue(StartPointProperty); } set { SetValue(StartPointProperty, value); } }
         public Point EndPoint { get { return (Point)GetValue(EndPointProperty); } set { SetValue(EndPointProperty, value); } }

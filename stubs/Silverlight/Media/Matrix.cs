@@ -5,26 +5,19 @@ namespace System.Windows.Media
 {
     public struct Matrix
     {
-        bool set;
-        double m11, m12, m21, m22;
-
         public Matrix(double m11, double m12, double m21, double m22, double offsetX, double offsetY) : this()
         {
-            set = true;
-            this.m11 = m11; this.m12 = m12; this.m21 = m21; this.m22 = m22; OffsetX = offsetX; OffsetY = offsetY;
+            M11 = m11; M12 = m12; M21 = m21; M22 = m22; OffsetX = offsetX; OffsetY = offsetY;
         }
 
         public static Matrix Identity { get { return new Matrix(1, 0, 0, 1, 0, 0); } }
         public bool IsIdentity { get { return M11 == 1 && M12 == 0 && M21 == 0 && M22 == 1 && OffsetX == 0 && OffsetY == 0; } }
-        // a default(Matrix) is the identity, as in Silverlight
-        public double M11 { get { return set ? m11 : 1; } set { Init(); m11 = value; } }
-        public double M12 { get { return set ? m12 : 0; } set { Init(); m12 = value; } }
-        public double M21 { get { return set ? m21 : 0; } set { Init(); m21 = value; } }
-        public double M22 { get { return set ? m22 : 1; } set { Init(); m22 = value; } }
+        public double M11 { get; set; }
+        public double M12 { get; set; }
+        public double M21 { get; set; }
+        public double M22 { get; set; }
         public double OffsetX { get; set; }
         public double OffsetY { get; set; }
-
-        void Init() { if (!set) { set = true; m11 = 1; m22 = 1; } }
 
         public Point Transform(Point p)
         {

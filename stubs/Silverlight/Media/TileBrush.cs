@@ -16,24 +16,7 @@ namespace System.Windows.Media
 
     public sealed class ImageBrush : TileBrush
     {
-        public static readonly DependencyProperty ImageSourceProperty = DependencyProperty.Register("ImageSource", typeof(ImageSource), typeof(ImageBrush), new PropertyMetadata(null, OnImageSourceChanged));
-
+        public static readonly DependencyProperty ImageSourceProperty = DependencyProperty.Register("ImageSource", typeof(ImageSource), typeof(ImageBrush), null);
         public ImageSource ImageSource { get { return (ImageSource)GetValue(ImageSourceProperty); } set { SetValue(ImageSourceProperty, value); } }
-
-        public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;
-        public event EventHandler<RoutedEventArgs> ImageOpened;
-
-        // the brush reports its image's opening and failure as its own
-        static void OnImageSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            var brush = (ImageBrush)d;
-            var old = e.OldValue as Imaging.BitmapImage;
-            if (old != null) { old.ImageOpened -= brush.OnOpened; old.ImageFailed -= brush.OnFailed; }
-            var bi = e.NewValue as Imaging.BitmapImage;
-            if (bi != null) { bi.ImageOpened += brush.OnOpened; bi.ImageFailed += brush.OnFailed; }
-        }
-
-        void OnOpened(object sender, RoutedEventArgs e) { var h = ImageOpened; if (h != null) h(this, e); }
-        void OnFailed(object sender, ExceptionRoutedEventArgs e) { var h = ImageFailed; if (h != null) h(this, e); }
     }
 }

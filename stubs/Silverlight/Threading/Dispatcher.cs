@@ -22,7 +22,22 @@ namespace System.Windows.Threading
 
         public DispatcherOperation BeginInvoke(Delegate d, params object[] args)
         {
-            return BeginInvoke(() => d.DynamicInvoke(args));
+            return BeginInvoke(() =>
+            {
+                try { d.DynamicInvoke(args); }
+                catch (System.Reflection.TargetInvocationException e) when (e.InnerException != null)
+                {
+                    System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                }
+            });
+        }
+
+        /// <summary>Runs one piece of work; what it throws goes to Application.UnhandledException, as on the plug-in's
+        /// UI thread, and on out of the loop unless a handler marks it handled.</summary>
+        internal static void Run(Action a)
+        {
+            try { a(); }
+            catch (Exception e) when (Application.Current != null && Application.Current.RaiseUnhandledException(e)) { }
         }
 
         /// <summary>Runs the queued work (and what it queues) until nothing is left; returns how many items ran.</summary>
@@ -37,7 +52,7 @@ namespace System.Windows.Threading
                     if (queue.Count == 0) break;
                     a = queue.Dequeue();
                 }
-                a();
+                Run(a);
                 n++;
             }
             return n;
@@ -48,7 +63,7 @@ namespace System.Windows.Threading
         {
             int n = 0;
             foreach (var t in Timers.ToArray())
-                if (t.IsEnabled && DateTime.UtcNow - t.LastTick >= t.Interval) { t.RaiseTick(); n++; }
+                if (t.IsEnabled && DateTime.UtcNow - t.LastTick >= t.Interval) { Run(t.RaiseTick); n++; }
             return n;
         }
     }

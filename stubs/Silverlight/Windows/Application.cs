@@ -27,6 +27,15 @@ namespace System.Windows
         public bool Handled { get; set; }
     }
 
+    public delegate void CheckAndDownloadUpdateCompletedEventHandler(object sender, CheckAndDownloadUpdateCompletedEventArgs e);
+
+    public class CheckAndDownloadUpdateCompletedEventArgs : EventArgs
+    {
+        internal CheckAndDownloadUpdateCompletedEventArgs(bool updateAvailable, Exception error) { UpdateAvailable = updateAvailable; Error = error; }
+        public bool UpdateAvailable { get; private set; }
+        public Exception Error { get; private set; }
+    }
+
     public enum InstallState { NotInstalled, Installing, Installed, InstallFailed }
 
     public class Application
@@ -68,6 +77,17 @@ namespace System.Windows
         public event StartupEventHandler Startup;
         public event EventHandler Exit;
         public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
+        public event CheckAndDownloadUpdateCompletedEventHandler CheckAndDownloadUpdateCompleted;
+
+        /// <summary>There is no newer package to fetch here: the check completes with no update.</summary>
+        public void CheckAndDownloadUpdateAsync()
+        {
+            Deployment.Current.Dispatcher.BeginInvoke(() =>
+            {
+                var h = CheckAndDownloadUpdateCompleted;
+                if (h != null) h(this, new CheckAndDownloadUpdateCompletedEventArgs(false, null));
+            });
+        }
 
         /// <summary>The host starts the application: Startup is raised with the plug-in's init parameters.</summary>
         public void RaiseStartup(IDictionary<string, string> initParams)

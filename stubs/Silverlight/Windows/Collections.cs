@@ -10,6 +10,7 @@ namespace System.Windows
 
         /// <summary>Called before an item joins (it may throw) and after one left.</summary>
         internal virtual void OnAdding(T item) { }
+        internal virtual void OnAdded(T item) { }
         internal virtual void OnRemoved(T item) { }
 
         public int Count { get { return items.Count; } }
@@ -17,10 +18,10 @@ namespace System.Windows
         public T this[int index]
         {
             get { return items[index]; }
-            set { T old = items[index]; OnAdding(value); items[index] = value; OnRemoved(old); }
+            set { T old = items[index]; OnAdding(value); items[index] = value; OnRemoved(old); OnAdded(value); }
         }
-        public void Add(T value) { OnAdding(value); items.Add(value); }
-        public void Insert(int index, T value) { OnAdding(value); items.Insert(index, value); }
+        public void Add(T value) { OnAdding(value); items.Add(value); OnAdded(value); }
+        public void Insert(int index, T value) { OnAdding(value); items.Insert(index, value); OnAdded(value); }
         public bool Remove(T value)
         {
             int i = items.IndexOf(value);

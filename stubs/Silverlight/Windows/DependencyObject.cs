@@ -139,7 +139,12 @@ namespace System.Windows
             if (Bindings != null)
                 foreach (var b in Bindings.ToArray())
                     if (b.TargetProperty == dp) b.TargetChanged();
+            var h = ValueChanged;
+            if (h != null) h(this, args);
         }
+
+        /// <summary>Any dependency property of this object changed (bindings whose path goes through it listen).</summary>
+        internal event EventHandler<DependencyPropertyChangedEventArgs> ValueChanged;
 
         /// <summary>The bindings set on this object's properties (SetBinding).</summary>
         internal List<System.Windows.Data.BindingExpression> Bindings;

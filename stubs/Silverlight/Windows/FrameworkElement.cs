@@ -85,15 +85,20 @@ namespace System.Windows
         internal override Size MeasureCore(Size availableSize)
         {
             var m = Margin;
-            return new Size(Math.Max(0, ActualWidth + m.Left + m.Right), Math.Max(0, ActualHeight + m.Top + m.Bottom));
+            Size own = MeasureOverride(new Size(Math.Max(0, availableSize.Width - m.Left - m.Right), Math.Max(0, availableSize.Height - m.Top - m.Bottom)));
+            double w = double.IsNaN(Width) ? Math.Max(own.Width, ActualWidth) : Width, h = double.IsNaN(Height) ? Math.Max(own.Height, ActualHeight) : Height;
+            return new Size(Math.Max(0, w + m.Left + m.Right), Math.Max(0, h + m.Top + m.Bottom));
         }
 
         internal override void ArrangeCore(Rect finalRect)
         {
             var m = Margin;
-            arrangedSize = new Size(Math.Max(0, finalRect.Width - m.Left - m.Right), Math.Max(0, finalRect.Height - m.Top - m.Bottom));
+            arrangedSize = ArrangeOverride(new Size(Math.Max(0, finalRect.Width - m.Left - m.Right), Math.Max(0, finalRect.Height - m.Top - m.Bottom)));
             QueueSizeChanged();
         }
+
+        protected virtual Size MeasureOverride(Size availableSize) { return new Size(); }
+        protected virtual Size ArrangeOverride(Size finalSize) { return finalSize; }
 
         static void SizePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) { ((FrameworkElement)d).QueueSizeChanged(); }
 
@@ -195,14 +200,27 @@ namespace System.Windows
 
         static void DataContextPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) { ((FrameworkElement)d).RefreshBindings(); }
 
-        /// <summary>Re-reads the bindings of this element and its children (the data context or the tree changed).</summary>
+        object knownDataContext;
+
+        public event DependencyPropertyChangedEventHandler DataContextChanged;
+
+        /// <summary>The data context or the tree changed: each element below whose DataContext is now another raises
+        /// DataContextChanged, and the bindings are read again.</summary>
         internal void RefreshBindings()
         {
-            foreach (var el in SelfAndDescendants())
+            foreach (var el in SelfAndDescendants().ToList())
             {
                 var fe = el as FrameworkElement;
-                if (fe == null || fe.Bindings == null) continue;
-                foreach (var b in fe.Bindings.ToArray()) b.Refresh();
+                if (fe == null) continue;
+                object dc = fe.DataContext, old = fe.knownDataContext;
+                if (!ReferenceEquals(dc, old))
+                {
+                    fe.knownDataContext = dc;
+                    var h = fe.DataContextChanged;
+                    if (h != null) h(fe, new DependencyPropertyChangedEventArgs(DataContextProperty, old, dc));
+                }
+                if (fe.Bindings != null)
+                    foreach (var b in fe.Bindings.ToArray()) b.Refresh();
             }
         }
 

@@ -33,16 +33,16 @@ namespace System.Windows
         public static readonly RoutedEvent MouseRightButtonUpEvent = new RoutedEvent("MouseRightButtonUp", true);
         public static readonly RoutedEvent MouseWheelEvent = new RoutedEvent("MouseWheel", true);
         public static readonly RoutedEvent TextInputEvent = new RoutedEvent("TextInput", true);
-        internal static readonly RoutedEvent MouseMoveEvent = new RoutedEvent("MouseMove", true);
-        internal static readonly RoutedEvent MouseEnterEvent = new RoutedEvent("MouseEnter", false);
-        internal static readonly RoutedEvent MouseLeaveEvent = new RoutedEvent("MouseLeave", false);
-        internal static readonly RoutedEvent GotFocusEvent = new RoutedEvent("GotFocus", true);
-        internal static readonly RoutedEvent LostFocusEvent = new RoutedEvent("LostFocus", true);
-        internal static readonly RoutedEvent LostMouseCaptureEvent = new RoutedEvent("LostMouseCapture", false);
-        internal static readonly RoutedEvent DropEvent = new RoutedEvent("Drop", true);
-        internal static readonly RoutedEvent DragEnterEvent = new RoutedEvent("DragEnter", true);
-        internal static readonly RoutedEvent DragLeaveEvent = new RoutedEvent("DragLeave", true);
-        internal static readonly RoutedEvent DragOverEvent = new RoutedEvent("DragOver", true);
+        public static readonly RoutedEvent MouseMoveEvent = new RoutedEvent("MouseMove", true);
+        public static readonly RoutedEvent MouseEnterEvent = new RoutedEvent("MouseEnter", false);
+        public static readonly RoutedEvent MouseLeaveEvent = new RoutedEvent("MouseLeave", false);
+        public static readonly RoutedEvent GotFocusEvent = new RoutedEvent("GotFocus", true);
+        public static readonly RoutedEvent LostFocusEvent = new RoutedEvent("LostFocus", true);
+        public static readonly RoutedEvent LostMouseCaptureEvent = new RoutedEvent("LostMouseCapture", false);
+        public static readonly RoutedEvent DropEvent = new RoutedEvent("Drop", true);
+        public static readonly RoutedEvent DragEnterEvent = new RoutedEvent("DragEnter", true);
+        public static readonly RoutedEvent DragLeaveEvent = new RoutedEvent("DragLeave", true);
+        public static readonly RoutedEvent DragOverEvent = new RoutedEvent("DragOver", true);
 
         sealed class Handler
         {
@@ -96,7 +96,9 @@ namespace System.Windows
             if (child.VisualParent != null) throw new InvalidOperationException("Element is already the child of another element.");
             if (IsAncestorOrSelf(child)) throw new InvalidOperationException("Element is already the child of another element.");
             child.VisualParent = this;
-            if (IsLoadedInTree || IsLive) child.JoinTree();
+            var fe = child as FrameworkElement;
+            if (fe != null) fe.RefreshBindings();
+            if ((IsLoadedInTree || IsLive) && VisualChildren.Contains(child)) child.JoinTree();
         }
 
         internal void DetachChild(UIElement child)
@@ -104,6 +106,8 @@ namespace System.Windows
             if (child == null || child.VisualParent != this) return;
             child.VisualParent = null;
             child.LeaveTree();
+            var fe = child as FrameworkElement;
+            if (fe != null) fe.RefreshBindings();
         }
 
         bool IsAncestorOrSelf(UIElement e)
@@ -266,6 +270,7 @@ namespace System.Windows
             }
             else if (VisualParent is StackPanel) { var o = ((StackPanel)VisualParent).OffsetOf(this); x = o.X; y = o.Y; }
             else if (VisualParent is Grid) { var o = ((Grid)VisualParent).OffsetOf(this); x = o.X; y = o.Y; }
+            else if (VisualParent is ScrollViewer) { var o = ((ScrollViewer)VisualParent).ContentOffset; x = o.X; y = o.Y; }
             var fe = this as FrameworkElement;
             if (fe != null) { x += fe.Margin.Left; y += fe.Margin.Top; }
             return new Point(x, y);

@@ -12,7 +12,7 @@ namespace System.Windows
     public enum TextTrimming { None, WordEllipsis }
     public enum FlowDirection { LeftToRight, RightToLeft }
     public enum GridUnitType { Auto, Pixel, Star }
-    public enum LineStackingStrategy { MaxHeight, BlockLineHeight }
+    public enum LineStackingStrategy { MaxHeight, BlockLineHeight, BaselineToBaseline }
     public enum DurationType { Automatic, TimeSpan, Forever }
 
     public struct Thickness

@@ -30,5 +30,7 @@ namespace ValriLia.Web.Models {
         AllResource,
         [EnumMember]
         MediaResource,
+        [EnumMember]
+        Paper,
     }
 }

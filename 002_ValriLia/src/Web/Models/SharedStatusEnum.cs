@@ -29,5 +29,17 @@ namespace ValriLia.Web.Models
         MissionShared = 9,
         [EnumMember]
         Expired = 10,
+        [EnumMember]
+        Private = 11,
+        [EnumMember]
+        Claim = 12,
+        [EnumMember]
+        Uploaded = 13,
+        [EnumMember]
+        UploadFailed = 14,
+        [EnumMember]
+        ShareFailed = 15,
+        [EnumMember]
+        UpdateFailed = 16,
     }
 }

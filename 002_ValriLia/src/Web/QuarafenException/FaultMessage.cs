@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 namespace ValriLia.Web.QuarafenException
 {
     /// <summary>
-    /// This is the fault payload sent over WCF. Only Message and ErrorCode are serialized.
+    /// This is the fault payload sent over WCF. Every member but Exception is serialized.
     /// </summary>
     [DataContract]
     public class FaultMessage
@@ -20,6 +20,21 @@ namespace ValriLia.Web.QuarafenException
 
         [DataMember]
         public int ErrorCode { get; set; }
+
+        [DataMember]
+        public string ExceptionType { get; set; }
+
+        [DataMember]
+        public string Track { get; set; }
+
+        [DataMember]
+        public string GuidName { get; set; }
+
+        [DataMember]
+        public string IsBroken { get; set; }
+
+        [DataMember]
+        public string Version { get; set; }
 
         /// <summary>
         /// This is not a DataMember, so it is lost when the message crosses the service boundary.

@@ -53,7 +53,7 @@ namespace System.Windows.Media.Effects
             return (d, e) => ((ShaderEffect)d).Constants[register] = e.NewValue;
         }
 
-        protected static PropertyChangedCallback PixelShaderSamplerCallback(int register)
+        static PropertyChangedCallback PixelShaderSamplerCallback(int register)
         {
             return (d, e) => ((ShaderEffect)d).Samplers[register] = e.NewValue;
         }

@@ -361,7 +361,7 @@ namespace System.ServiceModel.DomainServices.Client
 
         static Exception Wrap(string prefix, Exception ex)
         {
-            return ex is DomainOperationException ? new DomainOperationException(prefix + ex.Message, ex) : new DomainOperationException(prefix + ex.Message, ex);
+            return new DomainOperationException(prefix + ex.Message, ex);
         }
 
         void Busy(ref int counter, int delta, string property)

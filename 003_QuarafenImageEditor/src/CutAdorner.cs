@@ -8,7 +8,7 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Controls.Primitives;
 
-namespace ValriLia
+namespace Quarafen.ImageEditor
 {
     public partial class CutAdorner : UserControl
     {
