@@ -33,6 +33,11 @@ namespace ValriLia
             }
         }
 
+        protected void AddUndo(string property, object oldValue, object newValue)
+        {
+            AddUndo(this, property, oldValue, newValue);
+        }
+
         protected static void AddUndo(ObservableCollection<T> list, T item, bool isadd)
         {
             if (UndoManager.IsUndoEnable && !UndoManager.IsIniting)

@@ -1134,7 +1134,7 @@ namespace ValriLia
                 {
                     if (isfirstget)
                     {
-                        Helps.GetMideoThrumb(picpath, basicvideopath, hasv,false);
+                        Helps.GetMideoThrumb(picpath, basicvideopath, hasv,false, 0);
                         return GetStorageMediaImage(imagename, ext, hasv,false);
                     }
                     return null;

@@ -684,11 +684,11 @@ namespace ValriLia
         {
             Loader.HideLoading();
             Loader.ShowOpDialog( "系统消息", new HyperlinkHelp( "更新成功", "您已更新到最新版本图旺旺\n点击【重启软件】将自动保存当前文档并进入新版本。", "查看更新了什么?", "https://www.vendor.example/upgradelog.html" ),
-                    OPDialogButtons.Submit | OPDialogButtons.Close, submitButtonText: "重启软件", on_Submit: delegate
+                    OPDialogButtons.Submit | OPDialogButtons.Close, submitText: "重启软件", onSubmit: delegate
                     {
                         TriggerUpdateReopen(newappid);
-                    }, cancelButtonText: "取消",
-                    on_Cancel: null, closeButtonText: "关闭", on_Close: null, isIssues: false );
+                    }, cancelText: "取消",
+                    onCancel: null, closeText: "关闭", onClose: null, enableMaskClose: false );
         }
         private static void TriggerUpdateReopen(string newappid)
         {
@@ -707,7 +707,7 @@ namespace ValriLia
             }
             catch { }
             Loader.HideLoading();
-            Loader.ShowOpDialog( "系统消息", new HyperlinkHelp( "更新成功", "您已更新到最新版本图旺旺\n请重启软件使用新版本。", "查看更新了什么?", "https://www.vendor.example/upgradelog.html" ), null, "关闭", isIssues: false );
+            Loader.ShowOpDialog( "系统消息", new HyperlinkHelp( "更新成功", "您已更新到最新版本图旺旺\n请重启软件使用新版本。", "查看更新了什么?", "https://www.vendor.example/upgradelog.html" ), null, "关闭", issumbitAfterclose: false );
         }
 
         #region IDisposable Members

@@ -12,13 +12,19 @@ namespace ValriLia
 
         private bool _isunselectcontainer = true;
 
+        /// <summary>Whether UndoManager may merge this entry with a repeat of it (see MoldViewModel.MoveLayer).</summary>
+        public bool RedoCanMerge { get; private set; }
+        public bool UndoCanMerge { get; private set; }
+
 
         /// <summary>
         /// With dofirst, execute runs at once with recording off, so its own edits create no
         /// entries. The constructor never adds this entry, so the caller must add it.
         /// </summary>
-        public UndoableAction(Action execute, Action unexecute, bool isunselectcontainer = true, bool dofirst = true)
+        public UndoableAction(Action execute, Action unexecute, bool isunselectcontainer = true, bool dofirst = true, bool redocanmerge = false, bool undocanmerge = false)
         {
+            RedoCanMerge = redocanmerge;
+            UndoCanMerge = undocanmerge;
             _isunselectcontainer = isunselectcontainer;
             ExecuteDelegate = execute;
             UnexecuteDelegate = unexecute;

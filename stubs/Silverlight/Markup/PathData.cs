@@ -27,7 +27,7 @@ namespace System.Windows.Markup
             SkipSpace();
             if (i + 1 < s.Length && s[i] == 'F')
             {
-                Set(geometry, "FillRule", Enum.Parse(XamlValues.Type("System.Windows.Media.FillRule"), s[i + 1] == '1' ? "Nonzero" : "EvenOdd"));
+                Set(geometry, "FillRule", Enum.Parse(XamlValues.StandIn("System.Windows.Media.FillRule"), s[i + 1] == '1' ? "Nonzero" : "EvenOdd"));
                 i += 2;
             }
             while (SkipSpace())
@@ -94,7 +94,7 @@ namespace System.Windows.Markup
                         bool large = Num() != 0, sweep = Num() != 0;
                         current = Pt(origin);
                         XamlValues.Add(segments, Create("ArcSegment", "Point", current, "Size", new Size(Math.Abs(rx), Math.Abs(ry)), "RotationAngle", angle,
-                            "IsLargeArc", large, "SweepDirection", Enum.Parse(XamlValues.Type("System.Windows.Media.SweepDirection"), sweep ? "Clockwise" : "Counterclockwise")));
+                            "IsLargeArc", large, "SweepDirection", Enum.Parse(XamlValues.StandIn("System.Windows.Media.SweepDirection"), sweep ? "Clockwise" : "Counterclockwise")));
                         break;
                     default:
                         throw new FormatException("Unknown path command '" + cmd + "' in " + s);
@@ -139,7 +139,7 @@ namespace System.Windows.Markup
 
         static object Create(string name, params object[] properties)
         {
-            object o = Activator.CreateInstance(XamlValues.Type("System.Windows.Media." + name));
+            object o = Activator.CreateInstance(XamlValues.StandIn("System.Windows.Media." + name));
             for (int k = 0; k < properties.Length; k += 2) Set(o, (string)properties[k], properties[k + 1]);
             return o;
         }
@@ -154,7 +154,7 @@ namespace System.Windows.Markup
         {
             PropertyInfo p = o.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
             object list = p.GetValue(o, null);
-            if (list == null) p.SetValue(o, list = Activator.CreateInstance(XamlValues.Type("System.Windows.Media." + collectionType)), null);
+            if (list == null) p.SetValue(o, list = Activator.CreateInstance(XamlValues.StandIn("System.Windows.Media." + collectionType)), null);
             return list;
         }
     }

@@ -47,10 +47,10 @@ namespace System.Windows.Markup
                     return Color(s, type);
                 case "Brush":
                 case "SolidColorBrush":
-                    return New(Type("System.Windows.Media.SolidColorBrush"), Color(s, Type("System.Windows.Media.Color")));
+                    return New(StandIn("System.Windows.Media.SolidColorBrush"), Color(s, StandIn("System.Windows.Media.Color")));
                 case "GridLength":
                     if (s.Equals("Auto", StringComparison.OrdinalIgnoreCase)) return Static(type, "Auto");
-                    if (s.EndsWith("*")) return New(type, s == "*" ? 1.0 : Double(s.TrimEnd('*')), Enum.Parse(Type("System.Windows.GridUnitType"), "Star"));
+                    if (s.EndsWith("*")) return New(type, s == "*" ? 1.0 : Double(s.TrimEnd('*')), Enum.Parse(StandIn("System.Windows.GridUnitType"), "Star"));
                     return New(type, Double(s));
                 case "Duration":
                     if (s == "Automatic" || s == "Forever") return Static(type, s);
@@ -65,14 +65,14 @@ namespace System.Windows.Markup
                 case "ImageSource":
                 case "BitmapSource":
                 case "BitmapImage":
-                    return New(Type("System.Windows.Media.Imaging.BitmapImage"), new Uri(s, UriKind.RelativeOrAbsolute));
+                    return New(StandIn("System.Windows.Media.Imaging.BitmapImage"), new Uri(s, UriKind.RelativeOrAbsolute));
                 case "Geometry":
                 case "PathGeometry":
                     return PathData.Parse(s);
                 case "Transform":
                 case "MatrixTransform":
-                    object transform = Activator.CreateInstance(Type("System.Windows.Media.MatrixTransform"));
-                    transform.GetType().GetProperty("Matrix").SetValue(transform, FromString(s, Type("System.Windows.Media.Matrix"), scope), null);
+                    object transform = Activator.CreateInstance(StandIn("System.Windows.Media.MatrixTransform"));
+                    transform.GetType().GetProperty("Matrix").SetValue(transform, FromString(s, StandIn("System.Windows.Media.Matrix"), scope), null);
                     return transform;
                 case "Matrix":
                     if (s == "Identity") return Static(type, "Identity");
@@ -87,7 +87,7 @@ namespace System.Windows.Markup
                         Add(list, points ? (object)new Point(n[i], n[i + 1]) : n[i]);
                     return list;
                 case "TextDecorationCollection":
-                    return Static(Type("System.Windows.TextDecorations"), s);
+                    return Static(StandIn("System.Windows.TextDecorations"), s);
             }
             // the named values of a companion class: FontWeights.Bold, FontStyles.Italic, FontStretches.Condensed, Cursors.Hand
             foreach (string companion in new[] { type.Name + "s", type.Name + "es" })
@@ -132,7 +132,7 @@ namespace System.Windows.Markup
         }
 
         /// <summary>A type of the stand-in by its full name.</summary>
-        internal static Type Type(string fullName)
+        internal static Type StandIn(string fullName)
         {
             Type t = typeof(XamlValues).Assembly.GetType(fullName);
             if (t == null) throw new TypeLoadException("The stand-in has no " + fullName);

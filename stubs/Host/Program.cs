@@ -1,0 +1,80 @@
+// Stands in for the Silverlight plug-in's part (no registry serves Silverlight): it points Host.Source at the
+// site, creates the application's entry point as the package's manifest names it, raises Startup, runs the
+// dispatcher's loop until nothing is left to do, prints the tree under RootVisual and ends.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Threading;
+
+namespace ValriLia.Host
+{
+    public static class Program
+    {
+        /// <summary>The entry point that the package's AppManifest.xaml names (EntryPointAssembly, EntryPointType).</summary>
+        public const string EntryPointAssembly = "ValriLia", EntryPointType = "ValriLia.App";
+
+        public static int Main(string[] args)
+        {
+            string site = args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("VALRILIA_SITE") ?? "http://127.0.0.1/";
+            var app = Start(new Uri(new Uri(site), "ClientBin/ValriLia.xap"));
+            if (app == null) return 1;
+            Print(Application.Current.RootVisual, 0, Console.Out);
+            app.RaiseExit();
+            return 0;
+        }
+
+        /// <summary>Creates and starts the application, then runs its queued work until it is idle.</summary>
+        public static Application Start(Uri source)
+        {
+            var type = Assembly.Load(EntryPointAssembly).GetType(EntryPointType);
+            if (type == null)
+            {
+                Console.Error.WriteLine("The package holds no " + EntryPointType + ".");
+                return null;
+            }
+            var app = (Application)Activator.CreateInstance(type);
+            app.Host.Source = source;
+            app.RaiseStartup(new Dictionary<string, string>());
+            RunUntilIdle();
+            return app;
+        }
+
+        /// <summary>The plug-in's loop: queued work, timers that are due, and the frames' Rendering, until nothing runs.</summary>
+        public static void RunUntilIdle(int rounds = 200)
+        {
+            for (int i = 0; i < rounds; i++)
+            {
+                int ran;
+                try
+                {
+                    ran = Dispatcher.Main.RunUntilIdle();
+                }
+                catch (Exception e)
+                {
+                    if (!Application.Current.RaiseUnhandledException(e)) throw;
+                    ran = 1;
+                }
+                if (ran == 0) break;
+            }
+        }
+
+        /// <summary>Prints each element under the root: its type, its name and its text.</summary>
+        public static void Print(DependencyObject element, int depth, TextWriter output)
+        {
+            if (element == null) return;
+            var fe = element as FrameworkElement;
+            string text = element is TextBlock ? ((TextBlock)element).Text
+                : element is TextBox ? ((TextBox)element).Text
+                : element is ContentControl && ((ContentControl)element).Content is string ? (string)((ContentControl)element).Content : null;
+            output.WriteLine(new string(' ', depth * 2) + element.GetType().Name
+                + (fe != null && !string.IsNullOrEmpty(fe.Name) ? " #" + fe.Name : "")
+                + (string.IsNullOrEmpty(text) ? "" : " \"" + text + "\""));
+            int n = VisualTreeHelper.GetChildrenCount(element);
+            for (int i = 0; i < n; i++) Print(VisualTreeHelper.GetChild(element, i), depth + 1, output);
+        }
+    }
+}
