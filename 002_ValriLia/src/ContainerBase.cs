@@ -1007,7 +1007,7 @@ namespace ValriLia
                         }
                         else
                         {
-                            if (this.brushOnBrush.TypeBrush == TypeBrush.SolidColor)
+                            if (this.brushOnBrush.TypeBrush == TypeBrush.SolidBrush)
                             {
                                 this.brushOnEffect.TextureMap = null;
                                 this.brushOnEffect.PaintColor = this.brushOnBrush.SolidColor;

@@ -4,6 +4,7 @@ using ValriLia.Web;
 using System.Windows.Media;
 using System.IO;
 using System.Windows;
+using System.Windows.Documents;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using System.ServiceModel.DomainServices.Client;

@@ -172,7 +172,7 @@ namespace ValriLia
                     // The loading indicator is shown only if the download has not already finished
                     // during Start.
                     downer.Start(true);if(downer!=null)
-                              if(downer.Status==FileDownLoadStatus.Wait||downer.Status==FileDownLoadStatus.Loading)
+                              if(downer.Status==FileDownLoadStatus.Pending||downer.Status==FileDownLoadStatus.Loading)
                             { 
                                 Loader.ShowLoading(new ProgressLoading(downer,true)); 
                             } 

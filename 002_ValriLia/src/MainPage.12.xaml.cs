@@ -369,7 +369,7 @@ namespace ValriLia
                     else
                     {
                         // Installed system fonts with a solid fill are written as vector text.
-                        if (GlobalConfig.systemFonts.Contains(container.FontFamily) && container.ForeFill.TypeBrush == TypeBrush.SolidColorBrush)//如果是系统字库，直接下矢量字
+                        if (GlobalConfig.systemFonts.Contains(container.FontFamily) && container.ForeFill.TypeBrush == TypeBrush.SolidBrush)//如果是系统字库，直接下矢量字
                         {
                             DrawString(container, gfx, document);
                         }
@@ -577,7 +577,7 @@ namespace ValriLia
                         ObservableCollection<GridTextContainer> containersall = table.Containers;
                         // First() throws if a row and column pair has no cell, so every grid
                         // position must have one.
-                        GridTextContainer cell = containersall.Where(k => k.ColumnIndex == j && k.RowIndex == i).First();
+                        GridTextContainer cell = containersall.Where(k => k.Column == j && k.Row == i).First();
                         // Cells with a zero span are covered by a merged cell. Cells with zero
                         // opacity are skipped entirely.
                         if (!(cell.ColumnSpan == 0 || cell.RowSpan == 0 || cell.CellOpacity == 0))

@@ -33,7 +33,7 @@ namespace ValriLia
             // Shadow alpha combines the colour's alpha with the effect opacity. For example, A 200
             // with Opacity 0.5 gives 100. A solid text fill with A 128 then lowers it to about 50.
             shadowColor.A = (byte)(shadowColor.A * cb.ShadowEffectData.Opacity);
-            if (cb.ForeFill.TypeBrush == TypeBrush.SolidColorBrush)
+            if (cb.ForeFill.TypeBrush == TypeBrush.SolidBrush)
                 shadowColor.A = (byte)(shadowColor.A * (cb.ForeFill.SolidColor.A / 255f));
             var shadowBrush = new SolidColorBrush(shadowColor);
             var thickness = cb.borderThickness;
@@ -46,7 +46,7 @@ namespace ValriLia
                 ff += cb.OutLinePath;
             else
                 ff += cb.Path;
-            var geo = this.ConvertPathCached(ff);
+            var geo = ConvertPathCached(ff);
             var bds = geo.Bounds;
             // Empty geometry would create a zero-sized form, and later code divides by bds.Width
             // and bds.Height.
@@ -148,7 +148,7 @@ namespace ValriLia
 
         private void DrawStringPath(TextContainer cb, XGraphics gfx, PdfDocument document, string pathstring, CustomerBrush forebrush)
         {
-            var geo = this.ConvertPathCached(pathstring);
+            var geo = ConvertPathCached(pathstring);
             var bds = geo.Bounds;
             if (bds.Width == 0 || bds.Height == 0)
                 return;
@@ -200,7 +200,7 @@ namespace ValriLia
                 }
                 // Unlike the shadow, the glyph top plus margin is scaled by rr here.
                 y1 = (cb.CanvasTop + (bds.Y + top) * rr) / fix;
-                if (forebrush.TypeBrush == TypeBrush.SolidColorBrush)
+                if (forebrush.TypeBrush == TypeBrush.SolidBrush)
                     gf.DrawRectangle(new XSolidBrush(forebrush.SolidColor.ToXColor(1)), new Rect(bds.X, bds.Y, bds.Width, bds.Height));
                 else if (forebrush.TypeBrush == TypeBrush.RadialGradientBrush)
                 {

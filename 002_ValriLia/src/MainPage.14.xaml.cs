@@ -133,7 +133,7 @@ namespace ValriLia
             // No border is drawn when the thickness is zero or border printing is off.
             if (thic == 0 || !isPrintBorder) return;
             // Solid borders of grid cells are not drawn here.
-            if (paper.GetType() == typeof(GridTextContainer) && paper.BorderBrush.TypeBrush == TypeBrush.Solid) return;
+            if (paper.GetType() == typeof(GridTextContainer) && paper.BorderBrush.TypeBrush == TypeBrush.SolidBrush) return;
             var border = paper.BorderBrush;
             if (border.TypeBrush == TypeBrush.TransParent) return;
 
@@ -150,7 +150,7 @@ namespace ValriLia
             // fully round below.
             var rx = Math.Min(borderRadius, width);
             var ry = Math.Min(borderRadius, height);
-            if (border.TypeBrush == TypeBrush.Solid)
+            if (border.TypeBrush == TypeBrush.SolidBrush)
             {
                 XPen pen = new XPen(border.SolidColor.ToXColor(1), thic / fix);
                 if (borderRadius != 0)
@@ -533,7 +533,7 @@ namespace ValriLia
                     }
                 }
 
-                if (stroke.TypeBrush == TypeBrush.Solid)
+                if (stroke.TypeBrush == TypeBrush.SolidBrush)
                 {
                     gfxForm.DrawRectangle(
                         new XSolidBrush(stroke.SolidColor.ToXColor(1)),
@@ -570,7 +570,7 @@ namespace ValriLia
                 // The form graphics must be disposed before the form is drawn onto the page, so
                 // that its content is complete.
                 gfxForm.Dispose();
-                gfx.DrawImage(form, x, y, width, height, 1);
+                gfx.DrawImage(form, new XRect(x, y, width, height), 1);
             }
         }
     }

@@ -38,15 +38,15 @@ namespace ValriLia
 				{
 					if (cb.FontClass.FontGroup > 1)
 					{
-						// Font groups above 1 are drawn with their source font. If that font is
-						// not in the list, the "MiaoBiTi" font is used.
-						FontClass sourceFont = Enumerable.FirstOrDefault<FontClass>(MoldViewModel.Fonts, (FontClass f2) => f2.Id == cb.FontClass.SourceId);
+						// Font groups above 1 are drawn with a local font of the same group. If
+						// there is none, the "MiaoBiTi" font is used.
+						FontClass sourceFont = Enumerable.FirstOrDefault<FontClass>(MoldViewModel.Fonts, (FontClass f2) => f2.IsLocal && f2.FontGroup == cb.FontClass.FontGroup && f2.FontFamily != cb.FontClass.ID);
 						FontClass resolvedFont = sourceFont ?? Enumerable.FirstOrDefault<FontClass>(MoldViewModel.Fonts, (FontClass f2) => f2.FontName == "MiaoBiTi");
 						font = resolvedFont;
 					}
 					else
 					{
-						font = Enumerable.FirstOrDefault<FontClass>(MoldViewModel.Fonts, (FontClass f2) => f2.Id == cb.FontClass.Id);
+						font = Enumerable.FirstOrDefault<FontClass>(MoldViewModel.Fonts, (FontClass f2) => f2.ID == cb.FontClass.ID);
 					}
 				}
 			}
@@ -164,7 +164,7 @@ namespace ValriLia
 			top = (cb.CanvasTop + scaleY * (Math.Max(10.0 + font.Height, 0.0) + 10.0) * 0.5 + cb.PaddingTop * heightRatio) / fix;
 				switch (customerBrush.TypeBrush)
 				{
-				case TypeBrush.SolidColorBrush:
+				case TypeBrush.SolidBrush:
 					// The rectangle is enlarged by 100 on each side so the clip, not the
 					// rectangle, sets the painted edge.
 					gfx.DrawRectangle(new XSolidBrush(customerBrush.SolidColor.ToXColor(1.0)), new Rect(xRect.X - 100.0, top - 100.0, xRect.Width + 100.0, xRect.Height + 100.0));

@@ -89,7 +89,7 @@ namespace ValriLia
             // r is set by this call and used later as the divisor in the bottom and center
             // baseline offsets.
             Size mtsize = MeasureString2(mytext, fon, cb.IsBold, cb.IsItalic, cb.CharacterSpacing, cb.LineHeight, cb.FontSize, out r);
-            if (forebrush.TypeBrush == TypeBrush.SolidColorBrush)
+            if (forebrush.TypeBrush == TypeBrush.SolidBrush)
             {
                 gfx_unified.DrawRectangle(new XSolidBrush(forebrush.SolidColor.ToXColor(1)), new Rect(re.X, re.Y, re.Width, re.Height));
             }
@@ -561,7 +561,7 @@ namespace ValriLia
                 real_width = new XUnit((cb.Width - t.Right) / GlobalConfig.DPI, XGraphicsUnit.Inch);
                 real_height = new XUnit((cb.Height - t.Bottom) / GlobalConfig.DPI, XGraphicsUnit.Inch);
             }
-            if (backbrush.TypeBrush == TypeBrush.SolidColorBrush)
+            if (backbrush.TypeBrush == TypeBrush.SolidBrush)
             {
                 gfx.DrawRectangle(new XSolidBrush(backbrush.SolidColor.ToXColor(1)), new Rect(real_left, real_top, real_width, real_height));
             }
@@ -671,7 +671,7 @@ namespace ValriLia
             double rrx = Math.Min(Math.Max(rx + left, 0), real_width);
             double rry = Math.Min(Math.Max(rx + left, 0), real_height);
 
-            if (backbrush.TypeBrush == TypeBrush.SolidColorBrush)
+            if (backbrush.TypeBrush == TypeBrush.SolidBrush)
             {
                 // Both corner sizes at 0 means a plain rectangle is drawn instead of a rounded
                 // one.

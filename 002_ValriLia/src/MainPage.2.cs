@@ -444,7 +444,7 @@ public partial class MainPage : UserControl
                 var xform = new XForm(document, w, h);
                 var g = XGraphics.FromForm(xform);
                 g.IntersectClip(new XRect(0, 0, w, h));
-                g.DrawImage(ximage, new System.Windows.Rect(tranX, tranY, iw, ih), 1);
+                g.DrawImage(ximage, new XRect(tranX, tranY, iw, ih), 1);
                 g.Dispose();
                 g = null;
 

@@ -282,7 +282,7 @@ namespace ValriLia
             }
             Action cleanup = () =>
             {
-                Loader.HideLoadingImageMask();
+                Loader.HideLoading();
                 recoverFirstpaper();
                 Loader.SetFocus(this);
             };

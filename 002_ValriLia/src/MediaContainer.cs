@@ -17,7 +17,7 @@ namespace ValriLia
         {
             // Undo recording is switched off while the constructor seeds its fields, so building a
             // container never leaves undo steps behind. It is switched back on as the last step.
-            this.UndoManager.IsUndoEnable = false;
+            UndoManager.IsUndoEnable = false;
             this.foreFill = new MediaBrushValue(tu);
 
             // The container's own fill is transparent, so only the media brush in foreFill is
@@ -37,12 +37,12 @@ namespace ValriLia
             }
             this.IsReplayChild = true;
 
-            this.UndoManager.IsUndoEnable = true;
+            UndoManager.IsUndoEnable = true;
         }
 
         public MediaContainer(string imagename, bool isBorder = false)
         {
-            this.UndoManager.IsUndoEnable = false;
+            UndoManager.IsUndoEnable = false;
             foreFill = new MediaBrushValue(imagename, isBorder);
             Fill.TypeBrush = TypeBrush.TransParent;
             // With only an image name there is no media size to use, so the container starts at a
@@ -50,12 +50,12 @@ namespace ValriLia
             this.width = 200;
             this.height = 200;
             this.IsReplayChild = true;
-            this.UndoManager.IsUndoEnable = true;
+            UndoManager.IsUndoEnable = true;
         }
 
         public MediaContainer(MediaResource tu)
         {
-            this.UndoManager.IsUndoEnable = false;
+            UndoManager.IsUndoEnable = false;
             this.foreFill = new MediaBrushValue(tu);
             Fill.TypeBrush = TypeBrush.TransParent;
             this.width = tu.Width;
@@ -66,12 +66,12 @@ namespace ValriLia
             {
                 this.autoLoop = true;
             }
-            this.UndoManager.IsUndoEnable = true;
+            UndoManager.IsUndoEnable = true;
         }
         //图片容器
         public MediaContainer(ContainerBase cb, MediaResource tu)
         {
-            this.UndoManager.IsUndoEnable = false;
+            UndoManager.IsUndoEnable = false;
             // Copies the look, placement and effects of an existing container so the new media
             // takes over its slot.
             this.BlurData = cb.BlurData;
@@ -117,7 +117,7 @@ namespace ValriLia
             this.showXFlip = cb.ShowXFlip;
             this.showYFlip = cb.ShowYFlip;
 
-            this.UndoManager.IsUndoEnable = true;
+            UndoManager.IsUndoEnable = true;
 
         }
 

@@ -272,7 +272,7 @@ namespace ValriLia
                         shiji = string.Format("mod((t-{0}),2*{1})", s.SkipTime, s.PlayTime);
                     }
                     string chabu = string.Format("{0}*{1}", shiji, Math.Round(point10point3distance / s.PlayTime, 4));
-                    if (s.SpeedStyle == SpeedStyleEnum.Unchange)
+                    if (s.SpeedStyle == SpeedStyleEnum.Normal)
                     {
                         if (s.GoAndBack)
                         {

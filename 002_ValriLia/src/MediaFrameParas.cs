@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ValriLia.Model.Animation;
 using System.Windows;
-using LoadSave;
 
 namespace ValriLia
 {
@@ -316,7 +315,7 @@ namespace ValriLia
                             bool islongtime = checkLongTimeMake(_f,p);
                             if (islongtime)
                             {
-                                string lmov2 = LoadSave.LoadUtils.MakeFilePath("mett", Guid.NewGuid() + ".mov");
+                                string lmov2 = LoadUtils.MakeFilePath("mett", Guid.NewGuid() + ".mov");
                                 string orders = makelayermov(_f, p, isfolder, isMask, lmov2);
                                 prestrings.Insert(0, orders);
                                 // The pre-rendered .mov gets queued first in prestrings so it
@@ -380,7 +379,7 @@ namespace ValriLia
                         {
                             string frompng;
                             string x, y, fromfilter;
-                            this.makeoverlayxy(_f, p, isfolder, isMask, currentlayname, out frompng, out x, out y, out fromfilter);
+                            makeoverlayxy(_f, p, isfolder, isMask, currentlayname, out frompng, out x, out y, out fromfilter);
 
                             tempV += frompng;
 

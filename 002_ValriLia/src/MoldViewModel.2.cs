@@ -707,7 +707,7 @@ namespace ValriLia
 
                         // The progress mask is shown only when the download is still pending or
                         // running after Start. A download that finishes synchronously shows none.
-                        if (idl != null && (idl.Status == FileDownLoadStatus.NotStart || idl.Status == FileDownLoadStatus.Loading))
+                        if (idl != null && (idl.Status == FileDownLoadStatus.Pending || idl.Status == FileDownLoadStatus.Loading))
                         {
                             Loader.ShowLoading(new ProgressLoading(idl,true));
                         }

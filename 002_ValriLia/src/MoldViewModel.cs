@@ -213,7 +213,7 @@ namespace ValriLia
         public static int selectedpaperindex = 0;
         public static string TextEnum;
         private ICommand setCustomerTextCommand;
-        public static CustomerBrush borderBrush = new CustomerBrush( );
+        public static CustomerBrush borderBrush = new CustomerBrush(true, Visibility.Visible, true);
         private ICommand setFontCommand;
         private ICommand setPageBorderCommand;
         private ICommand insertPapersCommand;

@@ -14,8 +14,8 @@ namespace ValriLia
             this.LayoutRoot.Children.Insert(0, pp);
             // The window is sized from the MoldViewModel WW and HH values plus fixed margins of
             // 180 in width and 150 in height.
-            this.Width = Mold.MoldViewModel.WW + 220 - 40;
-            this.Height = Mold.MoldViewModel.HH + 200 - 50;
+            this.Width = MoldViewModel.WW + 220 - 40;
+            this.Height = MoldViewModel.HH + 200 - 50;
 
             this.Closed += new System.EventHandler(PainterWindow_Closed);
             this.Loaded += new RoutedEventHandler(PainterWindow_Loaded);
@@ -25,8 +25,8 @@ namespace ValriLia
             InitializeComponent();
             PenPainter pp = new PenPainter(image);
             this.LayoutRoot.Children.Insert(0, pp);
-            this.Width = Mold.MoldViewModel.WW + 220 - 40;
-            this.Height = Mold.MoldViewModel.HH + 200 - 50;
+            this.Width = MoldViewModel.WW + 220 - 40;
+            this.Height = MoldViewModel.HH + 200 - 50;
 
             this.Closed += new System.EventHandler(PainterWindow_Closed);
             this.Loaded += new RoutedEventHandler(PainterWindow_Loaded);
@@ -36,8 +36,8 @@ namespace ValriLia
             InitializeComponent();
             PenPainter pp = new PenPainter(points, imagewidth, imageheight,image);
             this.LayoutRoot.Children.Insert(0, pp);
-            this.Width = Mold.MoldViewModel.WW + 220 - 40;
-            this.Height = Mold.MoldViewModel.HH + 200 - 50;
+            this.Width = MoldViewModel.WW + 220 - 40;
+            this.Height = MoldViewModel.HH + 200 - 50;
 
             this.Closed += new System.EventHandler(PainterWindow_Closed);
             this.Loaded += new RoutedEventHandler(PainterWindow_Loaded);
@@ -51,8 +51,8 @@ namespace ValriLia
             InitializeComponent();
             PenPainter pp = new PenPainter(points, imagewidth, imageheight);
             this.LayoutRoot.Children.Insert(0, pp);
-            this.Width = Mold.MoldViewModel.WW + 220 - 40;
-            this.Height = Mold.MoldViewModel.HH + 200 - 50;
+            this.Width = MoldViewModel.WW + 220 - 40;
+            this.Height = MoldViewModel.HH + 200 - 50;
 
             this.Closed += new System.EventHandler(PainterWindow_Closed);
             this.Loaded += new RoutedEventHandler(PainterWindow_Loaded);

@@ -873,7 +873,7 @@ namespace ValriLia
             {
                 // While clipping, the size reported by the text block must not change the
                 // reference size.
-                if (this.Adorner.IsCliping())
+                if (Adorner.IsCliping())
                 {
                     return;
                 }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.Automation;
 using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Windows;
@@ -17,16 +17,14 @@ namespace Quarafen.ImageEditor
     /// </summary>
     public static class Helps
     {
-        [DllImport("shell32.dll", EntryPoint = "ShellExecute")]
-        public static extern IntPtr ShellExecute(IntPtr hwnd, string lpOperation, string lpFile, string lpParameters, string lpDirectory, int nShowCmd);
-
         /// <summary>
-        /// 执行命令
+        /// 执行命令: cmd with the given arguments, through the shell's ShellExecute (elevated trust).
         /// </summary>
         /// <param name="para"></param>
         public static void ExcuteCommand(string para)
         {
-            ShellExecute(System.IntPtr.Zero, "open", "cmd", para, null, 1);
+            dynamic shell = AutomationFactory.CreateObject("Shell.Application");
+            shell.ShellExecute("cmd", para, "", "open", 1);
         }
 
         public static T GetOjectFromJson<T>(this T Obj, string jsonstring)

@@ -1,5 +1,5 @@
-// Stands in for the Silverlight plug-in's part (no registry serves Silverlight): it points Host.Source at the
-// site, creates the application's entry point as the package's manifest names it, raises Startup, runs the
+// Stands in for the Silverlight plug-in's part (no registry serves Silverlight): it starts the local server that
+// replaces the site, points Host.Source at it, creates the application's entry point as the package's manifest names it, raises Startup, runs the
 // dispatcher's loop until nothing is left to do, prints the tree under RootVisual and ends.
 using System;
 using System.Collections.Generic;
@@ -19,12 +19,16 @@ namespace ValriLia.Host
 
         public static int Main(string[] args)
         {
-            string site = args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("VALRILIA_SITE") ?? "http://127.0.0.1/";
-            var app = Start(new Uri(new Uri(site), "ClientBin/ValriLia.xap"));
-            if (app == null) return 1;
-            Print(Application.Current.RootVisual, 0, Console.Out);
-            app.RaiseExit();
-            return 0;
+            var server = ValriLia.Server.LocalServer.Start(args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "ValriLiaSite"));
+            try
+            {
+                var app = Start(new Uri(server.BaseUri, "ClientBin/ValriLia.xap"));
+                if (app == null) return 1;
+                Print(Application.Current.RootVisual, 0, Console.Out);
+                app.RaiseExit();
+                return 0;
+            }
+            finally { server.Stop(); }
         }
 
         /// <summary>Creates and starts the application, then runs its queued work until it is idle.</summary>

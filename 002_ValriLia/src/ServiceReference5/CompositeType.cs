@@ -5,7 +5,7 @@ namespace ValriLia.ServiceReference5 {
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
     [System.Runtime.Serialization.DataContractAttribute(Name="CompositeType", Namespace="http://schemas.datacontract.org/2004/07/FileEPwcf")]
-    public class CompositeType : object, System.ComponentModel.INotifyPropertyChanged {
+    public partial class CompositeType : object, System.ComponentModel.INotifyPropertyChanged {
         
         private byte[] FSField;
         

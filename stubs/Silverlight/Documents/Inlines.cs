@@ -63,9 +63,7 @@ namespace System.Windows.Documents
 
     public sealed class InlineCollection : PresentationFrameworkCollection<Inline>
     {
-        internal event Action Changed;
         internal override void OnAdding(Inline item) { if (item == null) throw new ArgumentNullException("value"); }
-        internal void Notify() { var h = Changed; if (h != null) h(); }
 
         public void Add(string text) { Add(new Run { Text = text }); }
 

@@ -1,4 +1,4 @@
-// Stands in for Silverlight 5's System.Windows.Media transforms: translate, scale, rotate, composite and groups (no registry serves Silverlight).
+// Stands in for Silverlight 5's System.Windows.Media transforms: translate, scale, rotate, skew, composite and groups (no registry serves Silverlight).
 
 namespace System.Windows.Media
 {
@@ -41,6 +41,25 @@ namespace System.Windows.Media
         }
     }
 
+    public sealed class SkewTransform : Transform
+    {
+        public static readonly DependencyProperty AngleXProperty = DependencyProperty.Register("AngleX", typeof(double), typeof(SkewTransform), null);
+        public static readonly DependencyProperty AngleYProperty = DependencyProperty.Register("AngleY", typeof(double), typeof(SkewTransform), null);
+        public static readonly DependencyProperty CenterXProperty = DependencyProperty.Register("CenterX", typeof(double), typeof(SkewTransform), null);
+        public static readonly DependencyProperty CenterYProperty = DependencyProperty.Register("CenterY", typeof(double), typeof(SkewTransform), null);
+        public double AngleX { get { return (double)GetValue(AngleXProperty); } set { SetValue(AngleXProperty, value); } }
+        public double AngleY { get { return (double)GetValue(AngleYProperty); } set { SetValue(AngleYProperty, value); } }
+        public double CenterX { get { return (double)GetValue(CenterXProperty); } set { SetValue(CenterXProperty, value); } }
+        public double CenterY { get { return (double)GetValue(CenterYProperty); } set { SetValue(CenterYProperty, value); } }
+        internal override Matrix Value { get { return Skew(AngleX, AngleY, CenterX, CenterY); } }
+
+        internal static Matrix Skew(double ax, double ay, double cx, double cy)
+        {
+            double tx = Math.Tan(ax * Math.PI / 180), ty = Math.Tan(ay * Math.PI / 180);
+            return new Matrix(1, ty, tx, 1, -tx * cy, -ty * cx);
+        }
+    }
+
     /// <summary>Scale, skew, rotate and translate, in that order, about (CenterX, CenterY).</summary>
     public sealed class CompositeTransform : Transform
     {
@@ -70,15 +89,10 @@ namespace System.Windows.Media
                 double cx = CenterX, cy = CenterY;
                 Matrix m = new Matrix(1, 0, 0, 1, -cx, -cy);
                 m = Matrix.Multiply(m, new Matrix(ScaleX, 0, 0, ScaleY, 0, 0));
-                m = Matrix.Multiply(m, Skew(SkewX, SkewY));
+                m = Matrix.Multiply(m, SkewTransform.Skew(SkewX, SkewY, 0, 0));
                 m = Matrix.Multiply(m, RotateTransform.Rotation(Rotation, 0, 0));
                 return Matrix.Multiply(m, new Matrix(1, 0, 0, 1, cx + TranslateX, cy + TranslateY));
             }
-        }
-
-        static Matrix Skew(double ax, double ay)
-        {
-            return new Matrix(1, Math.Tan(ay * Math.PI / 180), Math.Tan(ax * Math.PI / 180), 1, 0, 0);
         }
     }
 

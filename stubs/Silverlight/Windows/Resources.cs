@@ -57,10 +57,7 @@ namespace System.Windows
         object ICollection.SyncRoot { get { return items; } }
     }
 
-    public abstract class SetterBase : DependencyObject
-    {
-        public bool IsSealed { get; internal set; }
-    }
+    public abstract class SetterBase : DependencyObject { }
 
     public sealed class Setter : SetterBase
     {
@@ -80,8 +77,6 @@ namespace System.Windows
         public Type TargetType { get; set; }
         public Style BasedOn { get; set; }
         public SetterBaseCollection Setters { get { return setters; } }
-        public bool IsSealed { get; private set; }
-        public void Seal() { IsSealed = true; }
     }
 
     public abstract class FrameworkTemplate : DependencyObject

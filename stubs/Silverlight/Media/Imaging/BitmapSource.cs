@@ -25,10 +25,7 @@ namespace System.Windows.Media.Imaging
             int w, h;
             int[] p = Decode(streamSource, out w, out h);
             SetPixels(w, h, p);
-            OnSourceSet();
         }
-
-        internal virtual void OnSourceSet() { }
 
         /// <summary>Decodes an image (the first frame of a GIF) into premultiplied ARGB pixels.</summary>
         internal static int[] Decode(Stream stream, out int width, out int height)

@@ -1,0 +1,1085 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using ValriLia.Web.Models;
+
+namespace ValriLia
+{
+    /// <summary>
+    /// Page and layer operations of the design, and the changes of a layer's picture, media,
+    /// vector, path or text that the layers' commands ask for.
+    /// </summary>
+    public partial class MoldViewModel
+    {
+        #region pages
+
+        /// <summary>
+        /// Each file becomes a new page (pictures, video, PDF and Word pages, saved pieces);
+        /// a NaN size lets the page take the file's own size.
+        /// </summary>
+        public void AddPaper(FileInfo[] files)
+        {
+            AddPaper(files, double.NaN, double.NaN);
+        }
+
+        public void AddPaper(FileInfo[] files, double width, double height)
+        {
+            if (files == null)
+                return;
+            Paper before = selectedPaper;
+            for (int i = 0; i < files.Length; i++)
+            {
+                FileInfo file = files[i];
+                string ext = file.Extension.ToLower();
+                if (ext == ".tbf")
+                {
+                    addPapersFromMoldFile(file);
+                }
+                else if (ext == ".tbi" || ext == ".tbl")
+                {
+                    Paper p = ZipOp.UnZip(file.OpenRead(), new Paper()) as Paper;
+                    if (p != null)
+                        AddPaper(p);
+                }
+                else if (ext == ".gif")
+                {
+                    ImageTools.IO.Decoders.AddDecoder<ImageTools.IO.Gif.GifDecoder>();
+                    ImageTools.ExtendedImage image = new ImageTools.ExtendedImage();
+                    using (Stream s = file.OpenRead())
+                        image.SetSource(s);
+                    LoadImage(image, true);
+                }
+                else
+                {
+                    insertbyinfocreatepaperorlayer(true, width, height, i, file);
+                }
+            }
+            if (papers.Count > 0 && selectedPaper == before)
+                SelectedPaper = papers[papers.Count - 1];
+        }
+
+        /// <summary>
+        /// The pages of another design file, added after the selected page.
+        /// </summary>
+        private void addPapersFromMoldFile(FileInfo file)
+        {
+            Mold mold;
+            using (Stream s = file.OpenRead())
+                mold = readMold(s);
+            if (mold == null)
+            {
+                MessageBox.Show(file.Name + "不是有效的源文件");
+                return;
+            }
+            foreach (Paper p in mold.PapersTemplate.Papers.ToList())
+            {
+                p.MakeBrush();
+                AddPaper(p);
+            }
+        }
+
+        /// <summary>
+        /// Several pictures dropped on an image layer: the first replaces the layer's picture, the
+        /// others (and every frame of a GIF) become new pages.
+        /// </summary>
+        public void AddPages(ImageBrushValue brush, IEnumerable<FileInfo> files, bool ismask)
+        {
+            List<FileInfo> list = files == null ? new List<FileInfo>() : files.ToList();
+            if (list.Count == 0)
+                return;
+            int start = 0;
+            if (brush != null && list[0].Extension.ToLower() != ".gif")
+            {
+                BaseImage first = AddBaseImage(list[0], ismask ? 1500 : GlobalConfig.FixPX, ismask ? ResourceTypeEnum.ImageMask : ResourceTypeEnum.Image);
+                if (first != null)
+                    ChangeImageByImageName(brush, first.ID, ResourceTypeEnum.Image);
+                start = 1;
+            }
+            AddPaper(list.Skip(start).ToArray(), selectedPaper == null ? double.NaN : selectedPaper.Width, selectedPaper == null ? double.NaN : selectedPaper.Height);
+        }
+
+        /// <summary>
+        /// Dropped files: a design file (.tbf) is opened, saved pieces (.tbi, .tbl) are added as
+        /// folder layers, a layer file (.tbt) as the layer, pictures and media as layers (or each
+        /// as a page with isaddpaper).
+        /// </summary>
+        public void AddImagesByDrop(FileInfo[] files, bool isaddpaper, double width, double height)
+        {
+            if (files == null)
+                return;
+            if (isaddpaper)
+            {
+                AddPaper(files, width, height);
+                return;
+            }
+            for (int i = 0; i < files.Length; i++)
+            {
+                FileInfo file = files[i];
+                string ext = file.Extension.ToLower();
+                if (ext == ".tbf")
+                {
+                    if (Autoquicksave("打开文件前"))
+                        OpenFile(file);
+                    return;
+                }
+                if (ext == ".tbi" || ext == ".tbl")
+                    inserttbi(file, new Point(i * 20, i * 20));
+                else if (ext == ".tbt")
+                    inserttbt(file);
+                else if (ext == ".gif")
+                    insertgif(file);
+                else if (ext == ".psd" || ext == ".psb")
+                    OpenpsdMold(file, true);
+                else
+                    insertbyinfocreatepaperorlayer(false, width, height, i, file);
+            }
+        }
+
+        /// <summary>
+        /// A saved piece pasted from the layer store, in the middle of the page.
+        /// </summary>
+        public void inserttbi(FileInfo file)
+        {
+            Paper paper = ZipOp.UnZip(file.OpenRead(), new Paper()) as Paper;
+            addGroup(paper, new Point(), false);
+        }
+
+        private void movePaperToIndex(int oldpaperindex, int newpaperindex)
+        {
+            papers.CollectionChanged -= papers_CollectionChanged;
+            forbiddenclear = true;
+            Paper moveit = papers[oldpaperindex];
+            papers.Remove(moveit);
+            papers.Insert(newpaperindex, moveit);
+            selectedPaper = null;
+            forbiddenclear = false;
+            papers.CollectionChanged += papers_CollectionChanged;
+            SelectedPaper = moveit;
+            RaisePropertyChanged("Papers");
+        }
+
+        /// <summary>
+        /// Crops the selected page to the rectangle (page units) and scales the result to the final
+        /// size; layers keep their place relative to the crop.
+        /// </summary>
+        public void ClipPaper(double left, double top, double width, double height, double finalwidth, double finalheight)
+        {
+            Paper p = selectedPaper;
+            if (p == null || width <= 0 || height <= 0)
+                return;
+            UndoablePropertys undo = new UndoablePropertys(p, new string[] { "Width", "Height" });
+            UndoManager.IsUndoEnable = false;
+            foreach (ContainerBase cb in p.Containers)
+            {
+                cb.CanvasLeft -= left;
+                cb.CanvasTop -= top;
+            }
+            p.Width = width;
+            p.Height = height;
+            if (finalwidth > 0 && finalheight > 0 && (finalwidth != width || finalheight != height))
+                p.ReSize(0, 0, finalwidth / width, finalheight / height);
+            p.MakeBrush();
+            undo.PropertysChanged();
+            UndoManager.ClearAll();
+            RaisePropertyChanged("SelectedPaper");
+        }
+
+        /// <summary>
+        /// Rebuilds the pages after the unit, DPI or display settings changed.
+        /// </summary>
+        public void ResizePaper()
+        {
+            foreach (Paper p in papers)
+            {
+                p.RaiseDPI();
+                p.MakeBrush();
+            }
+            RaisePropertyChanged("SelectedPaper");
+        }
+
+        /// <summary>
+        /// Scales a page and its layers.
+        /// </summary>
+        public void ResizePaper(Paper paper, double startleft, double starttop, double widthscale, double heightscale)
+        {
+            if (paper == null)
+                return;
+            bool enable = UndoManager.IsUndoEnable;
+            UndoManager.IsUndoEnable = false;
+            paper.ReSize(startleft, starttop, widthscale, heightscale);
+            paper.MakeBrush();
+            UndoManager.IsUndoEnable = enable;
+        }
+
+        /// <summary>
+        /// For a very large export the selected page is cut into tiles no wider or higher than the
+        /// largest bitmap the export can draw; the pages are kept in PaperTemplate first
+        /// (recoverOldPapers brings them back). columnrow gets the number of columns (X) and rows
+        /// (Y).
+        /// </summary>
+        public List<Paper> splitSelectedPaper1(ref Point columnrow, out bool hasSplit)
+        {
+            Paper p = selectedPaper ?? papers[0];
+            const double maxside = 10000;
+            int columns = (int)Math.Ceiling(p.Width / maxside);
+            int rows = (int)Math.Ceiling(p.Height / maxside);
+            columnrow = new Point(Math.Max(1, columns), Math.Max(1, rows));
+            hasSplit = columns > 1 || rows > 1;
+            if (!hasSplit)
+                return new List<Paper>() { p };
+            UndoManager.IsIniting = true;
+            paperTemplate.Papers = Helps.DeepClone(papers);
+            double w = p.Width / columns, h = p.Height / rows;
+            List<Paper> tiles = new List<Paper>();
+            for (int r = 0; r < rows; r++)
+            {
+                for (int c = 0; c < columns; c++)
+                {
+                    Paper tile = Helps.DeepClone(p);
+                    foreach (ContainerBase cb in tile.Containers)
+                    {
+                        cb.CanvasLeft -= c * w;
+                        cb.CanvasTop -= r * h;
+                    }
+                    tile.Width = w;
+                    tile.Height = h;
+                    tile.MakeBrush();
+                    tiles.Add(tile);
+                }
+            }
+            ObservableCollection<Paper> split = new ObservableCollection<Paper>(tiles);
+            selectedPaper = null;
+            Papers = split;
+            SelectedPaper = split[0];
+            UndoManager.IsIniting = false;
+            return tiles;
+        }
+
+        #endregion
+
+        #region layers
+
+        /// <summary>
+        /// A drawn path (page units after dividing by the editor's scale) as a path layer.
+        /// </summary>
+        public void AddPath(Geometry geometry, double scale, bool isline, bool isfill)
+        {
+            if (geometry == null)
+                return;
+            if (scale <= 0) scale = 1;
+            Rect bounds = geometry.Bounds;
+            string data = Helps.GeometryToString(geometry, -bounds.X, -bounds.Y);
+            PathResource pr = new PathResource() { Data = data, Width = bounds.Width, Height = bounds.Height, IsLocal = true };
+            PathResources.Add(pr);
+            PathContainer pc = new PathContainer();
+            UndoManager.IsUndoEnable = false;
+            pc.FileName = pr.ID;
+            pc.Width = bounds.Width / scale;
+            pc.Height = bounds.Height / scale;
+            pc.CanvasLeft = bounds.X / scale;
+            pc.CanvasTop = bounds.Y / scale;
+            pc.ShowStroke = isline ? Visibility.Visible : Visibility.Collapsed;
+            pc.ShowForeFill = isfill ? Visibility.Visible : Visibility.Collapsed;
+            UndoManager.IsUndoEnable = true;
+            AddContainer(pc);
+        }
+
+        /// <summary>
+        /// A pasted or painted bitmap as a picture layer (ispage: as a new page instead).
+        /// </summary>
+        public void AddImageContainer(BitmapSource bitmap, bool ispage, bool iscenter)
+        {
+            if (bitmap == null)
+                return;
+            string id = Guid.NewGuid() + ".png";
+            WriteableBitmap wb = bitmap as WriteableBitmap ?? new WriteableBitmap(bitmap);
+            LoadUtils.SaveICOToStore(wb, id);
+            BaseImage image = new BaseImage(id, wb, wb.PixelWidth, wb.PixelHeight, ResourceTypeEnum.Image) { IsLocal = true };
+            AddToLayouterImages(image);
+            if (ispage)
+            {
+                AddPaper(new Paper(image, true, wb.PixelWidth, wb.PixelHeight));
+                return;
+            }
+            AddContainer(CreateContainer(image), new Point(), 0, true);
+        }
+
+        /// <summary>
+        /// The layers inside the dragged rectangle (or crossing it with union) as one selection
+        /// group.
+        /// </summary>
+        public void SelectLayers(Point start, Point end, bool isunion)
+        {
+            if (containers == null)
+                return;
+            SelectedContainer = null;
+            GroupContainer group = new GroupContainer(containers, start, end, isunion);
+            selectGroup(group);
+        }
+
+        public void SelectAllLayers()
+        {
+            if (containers == null || containers.Count == 0)
+                return;
+            SelectedContainer = null;
+            resetCanvasZindex();
+            GroupContainer group = new GroupContainer(new ObservableCollection<ContainerBase>(containers.Where(c => c.IsHitable == Visibility.Visible)));
+            selectGroup(group);
+        }
+
+        private void selectGroup(GroupContainer group)
+        {
+            int count = group.BaseContainers == null ? 0 : group.BaseContainers.Count;
+            if (count == 0)
+                return;
+            if (count == 1)
+            {
+                ContainerBase single = group.BaseContainers[0];
+                group.BaseContainers.Clear();
+                SelectedContainer = single;
+                return;
+            }
+            group.updatecollectedchange();
+            forbiddenclear = true;
+            containers.Add(group);
+            forbiddenclear = false;
+            SelectedContainer = group;
+        }
+
+        /// <summary>
+        /// The selection group becomes a folder layer (one layer holding the others).
+        /// </summary>
+        public void togroup(bool isquiet)
+        {
+            GroupContainer group = selectedcontainer as GroupContainer;
+            if (group == null || containers == null)
+                return;
+            if (!isquiet && MessageBox.Show("将选中的图层组合成一个图层？", "组合", MessageBoxButton.OKCancel) != MessageBoxResult.OK)
+                return;
+            ObservableCollection<ContainerBase> list = containers;
+            List<ContainerBase> members = group.BaseContainers.ToList();
+            int index = members.Select(m => list.IndexOf(m)).Where(i => i >= 0).DefaultIfEmpty(list.Count).Min();
+            selectedcontainer = null;
+            FolderContainer folder = group.tofolder();
+            forbiddenclear = true;
+            list.Remove(group);
+            forbiddenclear = false;
+            UndoManager.Add(new UndoableAction(
+                () =>
+                {
+                    foreach (ContainerBase m in members) list.Remove(m);
+                    list.Insert(Math.Min(index, list.Count), folder);
+                },
+                () =>
+                {
+                    list.Remove(folder);
+                    int i = Math.Min(index, list.Count);
+                    foreach (ContainerBase m in members) list.Insert(i++, m);
+                }));
+            folder.MakeBrush();
+            SelectedContainer = folder;
+        }
+
+        /// <summary>
+        /// Takes the layers out of the selected folder layer.
+        /// </summary>
+        public void delfolder()
+        {
+            FolderContainer folder = selectedcontainer as FolderContainer;
+            if (folder == null || folder is GroupContainer)
+                return;
+            delfoldercontainer(folder);
+        }
+
+        public void delfoldercontainer(ContainerBase item)
+        {
+            FolderContainer folder = item as FolderContainer;
+            ObservableCollection<ContainerBase> list = containers;
+            if (folder == null || folder.Child == null || list == null || !list.Contains(folder))
+                return;
+            int index = list.IndexOf(folder);
+            List<ContainerBase> members = folder.Child.Containers.ToList();
+            double sx = folder.Child.Width > 0 ? folder.Width / folder.Child.Width : 1;
+            double sy = folder.Child.Height > 0 ? folder.Height / folder.Child.Height : 1;
+            if (selectedcontainer == folder)
+                SelectedContainer = null;
+            UndoManager.Add(new UndoableAction(
+                () =>
+                {
+                    list.Remove(folder);
+                    folder.Child.Containers.Clear();
+                    int i = Math.Min(index, list.Count);
+                    foreach (ContainerBase m in members)
+                    {
+                        m.ReSize(0, 0, sx, sy);
+                        m.CanvasLeft += folder.CanvasLeft;
+                        m.CanvasTop += folder.CanvasTop;
+                        m.InGroupVisibility = Visibility.Collapsed;
+                        m.MakeBrush();
+                        list.Insert(i++, m);
+                    }
+                },
+                () =>
+                {
+                    foreach (ContainerBase m in members)
+                    {
+                        list.Remove(m);
+                        m.CanvasLeft -= folder.CanvasLeft;
+                        m.CanvasTop -= folder.CanvasTop;
+                        m.ReSize(0, 0, 1 / sx, 1 / sy);
+                        folder.Child.Containers.Add(m);
+                    }
+                    list.Insert(Math.Min(index, list.Count), folder);
+                    folder.MakeBrush();
+                }));
+        }
+
+        /// <summary>
+        /// Replaces a layer (the selected one by default) by a picture layer of its rendering,
+        /// in the same place; inpaper: the layer is inside that folder page.
+        /// </summary>
+        public void convertoimagecontainer(BaseImage image, ContainerBase cb = null, Paper inpaper = null)
+        {
+            ContainerBase original = cb ?? selectedcontainer;
+            if (image == null || original == null)
+                return;
+            AddToLayouterImages(image);
+            ImageContainer ic = new ImageContainer(original, image);
+            ic.MakeBrush();
+            ObservableCollection<ContainerBase> list = inpaper != null ? inpaper.Containers : containers;
+            if (list == containers)
+            {
+                replaceContainer(ic, original);
+                return;
+            }
+            int index = list.IndexOf(original);
+            if (index < 0)
+                return;
+            UndoManager.Add(new UndoableAction(
+                () => { list.Remove(original); list.Insert(index, ic); },
+                () => { list.Remove(ic); list.Insert(index, original); }));
+        }
+
+        /// <summary>
+        /// Re-measures every text layer at 1:1 (after fonts were loaded or changed).
+        /// </summary>
+        public void RefleshTextLayers()
+        {
+            List<ContainerBase> texts = new List<ContainerBase>();
+            foreach (Paper p in papers)
+                p.GetTextContainers(texts);
+            foreach (ContainerBase t in texts)
+            {
+                t.resetsize();
+                t.MakeBrush();
+            }
+        }
+
+        /// <summary>
+        /// Inserts an object by kind (the insert menu and its shortcuts).
+        /// </summary>
+        public void addobject(string kind)
+        {
+            switch (kind)
+            {
+                case "resource":
+                    addResource(ResourceTypeEnum.AllResource);
+                    break;
+                case "image":
+                    addResource(ResourceTypeEnum.ImageandVector);
+                    break;
+                case "path":
+                    addResource(ResourceTypeEnum.Path);
+                    break;
+                case "media":
+                    addMediaResource();
+                    break;
+                case "text":
+                    TextContainer text = new TextContainer("双击编辑文字", false);
+                    AddContainer(text, new Point(), 0, true);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The layer list and commands bound to the selection are read again.
+        /// </summary>
+        public void UpdateCommand()
+        {
+            RaisePropertyChanged("containersForLayer");
+            RaisePropertyChanged("SelectedContainer");
+            RaisePropertyChanged("SelectedContainerForlayer");
+        }
+
+        public void UpdatePCommand()
+        {
+            RaisePropertyChanged("Papers");
+            RaisePropertyChanged("SelectedPaper");
+        }
+
+        /// <summary>
+        /// Saves the selected layer as a piece of the user's library.
+        /// </summary>
+        public void SaveResource()
+        {
+            MainPage page = (Application.Current.RootVisual as BusyIndicator) == null ? null : (Application.Current.RootVisual as BusyIndicator).Content as MainPage;
+            if (page != null && selectedcontainer != null)
+                page.SaveResource(false);
+        }
+
+        /// <summary>
+        /// The layers under a point (other than the selected one) in a menu, to pick one that is
+        /// covered.
+        /// </summary>
+        public void ShowCrossContainers(Point p, MouseButtonEventArgs e, bool isall)
+        {
+            ShowCrossContainers(p, null, e, isall);
+        }
+
+        public void ShowCrossContainers(Point p, ContainerBase cb, MouseButtonEventArgs e, bool isall)
+        {
+            if (containers == null)
+                return;
+            List<ContainerBase> under = new List<ContainerBase>();
+            foreach (ContainerBase c in containers.Reverse())
+            {
+                if (c == cb || c is GroupContainer || c.IsHitable != Visibility.Visible)
+                    continue;
+                Rect r = c.getRect();
+                r.X += c.CanvasLeft;
+                r.Y += c.CanvasTop;
+                if (r.Contains(p))
+                    under.Add(c);
+            }
+            if (under.Count == 0 || (!isall && under.Count < 2))
+                return;
+            SelectLayermenu menu = new SelectLayermenu(under);
+            Grid grid = new Grid();
+            grid.Children.Add(menu);
+            Popup popup = new Popup();
+            popup.Child = grid;
+            Point at = e == null ? p : e.GetPosition(null);
+            popup.HorizontalOffset = at.X;
+            popup.VerticalOffset = at.Y;
+            popup.IsOpen = true;
+        }
+
+        #endregion
+
+        #region pictures and media of a layer
+
+        /// <summary>
+        /// Puts the picture with this ID into the brush, as one undo step.
+        /// </summary>
+        public void ChangeImageByImageName(ImageBrushValue brush, string imagename, ResourceTypeEnum rt)
+        {
+            if (brush == null || string.IsNullOrEmpty(imagename))
+                return;
+            BaseImage image = GetImage(imagename, true);
+            if (image == null)
+            {
+                image = new BaseImage(imagename, rt);
+                AddToLayouterImages(image);
+            }
+            UndoablePropertys undo = new UndoablePropertys(brush, new string[] { "ImageBrushUrl", "Width", "Height", "TranX", "TranY" });
+            brush.ChangeImage(image, false);
+            undo.PropertysChanged();
+        }
+
+        /// <summary>
+        /// Picks another picture for the brush (isformat: the box takes the new picture's size).
+        /// </summary>
+        public void ChangeImage(ImageBrushValue brush, bool isformat, Visibility cantile, bool ismask)
+        {
+            if (brush == null)
+                return;
+            editingimagebrush = brush;
+            LoadResourceWindow window = new LoadResourceWindow(brush.ImageFrom);
+            EventHandler closed = null;
+            closed = (s, e) =>
+            {
+                window.Closed -= closed;
+                BaseImage image = window.ResultFile as BaseImage;
+                if (window.DialogResult != true || image == null)
+                    return;
+                AddToLayouterImages(image);
+                if (isformat)
+                {
+                    UndoablePropertys undo = new UndoablePropertys(brush, new string[] { "ImageBrushUrl", "Width", "Height", "TranX", "TranY" });
+                    brush.ChangeImageNewSize(image);
+                    undo.PropertysChanged();
+                }
+                else
+                    ChangeImageByImageName(brush, image.ID, ismask ? ResourceTypeEnum.ImageMask : ResourceTypeEnum.Image);
+            };
+            window.Closed += closed;
+            window.ShowDialog();
+        }
+
+        /// <summary>
+        /// The picture comes from the phone (the upload page's QR code).
+        /// </summary>
+        public void ChangeImageFromMobile(ImageBrushValue brush, Visibility cantile, bool ismask)
+        {
+            if (brush == null)
+                return;
+            AddMobileImageDialog dialog = new AddMobileImageDialog();
+            EventHandler closed = null;
+            closed = (s, e) =>
+            {
+                dialog.Closed -= closed;
+                if (dialog.DialogResult != true || string.IsNullOrEmpty(dialog.resultfilename))
+                    return;
+                ChangeImageByImageName(brush, dialog.resultfilename, ResourceTypeEnum.Image);
+            };
+            dialog.Closed += closed;
+            dialog.ShowDialog();
+        }
+
+        /// <summary>
+        /// A cut (smaller) copy of a picture replaced the one a brush uses.
+        /// </summary>
+        public void ChangeBaseImageByBaseImage(ImageBrushValue brush, BaseImage image)
+        {
+            if (brush == null || image == null)
+                return;
+            AddToLayouterImages(image);
+            bool enable = UndoManager.IsUndoEnable;
+            UndoManager.IsUndoEnable = false;
+            brush.ChangeImage(image, false);
+            UndoManager.IsUndoEnable = enable;
+        }
+
+        /// <summary>
+        /// Reads a picture again from the store (isreload: also its full-size file).
+        /// </summary>
+        public void ReloadImage(string imagename, bool isreload)
+        {
+            BaseImage image = GetImage(imagename, true);
+            if (image == null)
+            {
+                image = LoadUtils.GetStorageBaseImage(imagename, ResourceTypeEnum.Image);
+                if (image == null)
+                {
+                    MessageBox.Show("图片不存在");
+                    return;
+                }
+                image.ID = imagename;
+                AddToLayouterImages(image);
+            }
+            else if (isreload)
+            {
+                image.SetBigImage();
+            }
+            else
+            {
+                image.Image = LoadUtils.GetStorageImage(imagename, ResourceTypeEnum.Image);
+            }
+            foreach (Paper p in papers)
+                p.MakeBrush();
+        }
+
+        public void ReLoadOrCutImage(BaseImage image)
+        {
+            if (image == null)
+                return;
+            if (!CutImage(image))
+                ReloadImage(image.ID, false);
+        }
+
+        /// <summary>
+        /// Cuts a picture down to the size it is shown at (a smaller copy saves memory); false when
+        /// nothing needed cutting.
+        /// </summary>
+        public bool CutImage(BaseImage image)
+        {
+            if (image == null)
+                return false;
+            return image.CutImage(1, true, false);
+        }
+
+        public void CutAllImage(bool israisechange)
+        {
+            foreach (BaseImage image in LayouterImages.ToList())
+            {
+                if (image != null && image.ID != null && image.ID.Contains("."))
+                    image.CutImage(1, israisechange, false);
+            }
+        }
+
+        /// <summary>
+        /// Opens the picture in the image editor; the result is saved as a new picture.
+        /// </summary>
+        public void EditImage(ImageBrushValue brush)
+        {
+            if (brush == null || brush.ImageFrom == null || brush.ImageFrom.Image == null)
+                return;
+            editingimagebrush = brush;
+            ImageEditWindow window = new ImageEditWindow(brush.ImageFrom.Image, LoadUtils.MakeFolderPath("image"));
+            EventHandler closed = null;
+            closed = (s, e) =>
+            {
+                window.Closed -= closed;
+                BitmapSource result = window.DialogResult == true ? window.GetResultImage() : null;
+                window.clearmemory();
+                if (result == null)
+                    return;
+                string id = Guid.NewGuid() + ".png";
+                WriteableBitmap wb = result as WriteableBitmap ?? new WriteableBitmap(result);
+                LoadUtils.SaveICOToStore(wb, id);
+                BaseImage image = new BaseImage(id, wb, wb.PixelWidth, wb.PixelHeight, ResourceTypeEnum.Image) { IsLocal = true };
+                AddToLayouterImages(image);
+                ChangeImageByImageName(brush, id, ResourceTypeEnum.Image);
+            };
+            window.Closed += closed;
+            window.ShowDialog();
+        }
+
+        /// <summary>
+        /// Changes the pixel size of the brush's picture.
+        /// </summary>
+        public void PixelChange(ImageBrushValue brush)
+        {
+            if (brush == null || brush.ImageFrom == null || brush.ImageFrom.Image == null)
+                return;
+            BaseImage image = brush.ImageFrom;
+            SetdoubleWindow w = new SetdoubleWindow();
+            EventHandler closed = null;
+            closed = (s, e) =>
+            {
+                w.Closed -= closed;
+                if (w.DialogResult != true || w.Value <= 0 || w.Value == 1)
+                    return;
+                int width = Math.Max(1, (int)(image.Image.PixelWidth * w.Value));
+                int height = Math.Max(1, (int)(image.Image.PixelHeight * w.Value));
+                WriteableBitmap source = image.Image as WriteableBitmap ?? new WriteableBitmap(image.Image);
+                WriteableBitmap resized = source.Resize(width, height, WriteableBitmapExtensions.Interpolation.Bilinear);
+                string id = Guid.NewGuid() + ".png";
+                LoadUtils.SaveICOToStore(resized, id);
+                BaseImage newimage = new BaseImage(id, resized, width, height, ResourceTypeEnum.Image) { IsLocal = true };
+                AddToLayouterImages(newimage);
+                ChangeImageByImageName(brush, id, ResourceTypeEnum.Image);
+            };
+            w.Closed += closed;
+            w.ShowDialog();
+        }
+
+        /// <summary>
+        /// The selected picture layer becomes a video layer (a video picked in the media window).
+        /// </summary>
+        public void ChangeToMedia()
+        {
+            ContainerBase original = selectedcontainer;
+            if (original == null)
+                return;
+            LoadMediaWindow window = new LoadMediaWindow(true);
+            EventHandler closed = null;
+            closed = (s, e) =>
+            {
+                window.Closed -= closed;
+                MediaResource media = window.ResultFile as MediaResource;
+                if (window.DialogResult != true || media == null)
+                    return;
+                AddToLayouterMedias(media);
+                MediaContainer mc = new MediaContainer(original, media);
+                mc.MakeBrush();
+                replaceContainer(mc, original);
+            };
+            window.Closed += closed;
+            window.ShowDialog();
+        }
+
+        /// <summary>
+        /// The selected video layer becomes a picture layer showing its first frame.
+        /// </summary>
+        public void ChangeToImage()
+        {
+            MediaContainer original = selectedcontainer as MediaContainer;
+            if (original == null)
+                return;
+            MediaResource media = original.ForeFill == null ? null : original.ForeFill.ImageFrom;
+            if (media == null || media.Image == null)
+                return;
+            string id = Guid.NewGuid() + ".png";
+            WriteableBitmap wb = new WriteableBitmap(media.Image);
+            LoadUtils.SaveICOToStore(wb, id);
+            BaseImage image = new BaseImage(id, wb, wb.PixelWidth, wb.PixelHeight, ResourceTypeEnum.Image) { IsLocal = true };
+            AddToLayouterImages(image);
+            ImageContainer ic = new ImageContainer(original, image);
+            ic.MakeBrush();
+            replaceContainer(ic, original);
+        }
+
+        /// <summary>
+        /// The layers picked in the media panel are put into one folder layer.
+        /// </summary>
+        public void ChangeToObject(IEnumerable<ContainerBase> list)
+        {
+            if (list == null || containers == null)
+                return;
+            List<ContainerBase> members = list.Where(c => containers.Contains(c)).ToList();
+            if (members.Count == 0)
+                return;
+            SelectedContainer = null;
+            resetCanvasZindex();
+            GroupContainer group = new GroupContainer(new ObservableCollection<ContainerBase>(members));
+            selectGroup(group);
+            togroup(true);
+        }
+
+        private void pickMedia(MediaBrushValue brush, bool issound)
+        {
+            if (brush == null)
+                return;
+            LoadMediaWindow window = new LoadMediaWindow(true);
+            EventHandler closed = null;
+            closed = (s, e) =>
+            {
+                window.Closed -= closed;
+                MediaResource media = window.ResultFile as MediaResource;
+                if (window.DialogResult != true || media == null)
+                    return;
+                if (issound && !media.HasA)
+                {
+                    MessageBox.Show("该文件没有声音");
+                    return;
+                }
+                AddToLayouterMedias(media);
+                UndoablePropertys undo = new UndoablePropertys(brush, new string[] { "ImageBrushUrl" });
+                brush.ImageBrushUrl = media.ID;
+                brush.MakeBrush();
+                undo.PropertysChanged();
+            };
+            window.Closed += closed;
+            window.ShowDialog();
+        }
+
+        public void ChangeMedia(MediaBrushValue brush)
+        {
+            pickMedia(brush, false);
+        }
+
+        public void ChangeMusic(MediaBrushValue brush)
+        {
+            pickMedia(brush, true);
+        }
+
+        /// <summary>
+        /// Cuts the video to the part shown (CutMediaInfo keeps where it is used).
+        /// </summary>
+        public void CutMedia(MediaBrushValue brush)
+        {
+            if (brush == null || brush.ImageFrom == null || selectedcontainer == null)
+                return;
+            CutMediaInfo info = new CutMediaInfo(brush, new Size(selectedcontainer.Width, selectedcontainer.Height));
+            brush.ImageFrom.AddUsedtolist(info);
+            brush.MakeBrush();
+        }
+
+        /// <summary>
+        /// Opens the video's file in the system's player or editor.
+        /// </summary>
+        public void EditMedia(MediaBrushValue brush)
+        {
+            if (brush == null || brush.ImageFrom == null)
+                return;
+            string file = LoadUtils.MakeFilePath("mediaresource", brush.ImageFrom.MediaFileName ?? brush.ImageFrom.ID);
+            if (!File.Exists(file))
+            {
+                MessageBox.Show("文件不存在");
+                return;
+            }
+            Helps.ExcuteEXECommand(file, "");
+        }
+
+        #endregion
+
+        #region vectors, paths, texts
+
+        public void ChangeVector(VectorContainer container)
+        {
+            if (container == null)
+                return;
+            ResourceDialog window = ResourceWindows.ImageandVectorWindow;
+            EventHandler closed = null;
+            closed = (s, e) =>
+            {
+                window.Closed -= closed;
+                VectorResource vector = window.ResultFile as VectorResource;
+                if (window.DialogResult != true || vector == null)
+                    return;
+                vector = GetVector(vector);
+                UndoablePropertys undo = new UndoablePropertys(container, new string[] { "FileName" });
+                container.FileName = vector.ID;
+                container.MakeBrush();
+                undo.PropertysChanged();
+            };
+            window.Closed += closed;
+            window.ShowDialog();
+        }
+
+        public void ChangePath(PathContainer container)
+        {
+            if (container == null)
+                return;
+            ResourceDialog window = ResourceWindows.PathWindow;
+            EventHandler closed = null;
+            closed = (s, e) =>
+            {
+                window.Closed -= closed;
+                PathResource path = window.ResultFile as PathResource;
+                if (window.DialogResult != true || path == null)
+                    return;
+                path = GetPath(path);
+                UndoablePropertys undo = new UndoablePropertys(container, new string[] { "FileName" });
+                container.FileName = path.ID;
+                container.MakeBrush();
+                undo.PropertysChanged();
+            };
+            window.Closed += closed;
+            window.ShowDialog();
+        }
+
+        /// <summary>
+        /// A text layer becomes a path layer of its outlines (hollow text), keeping fill and stroke
+        /// as chosen.
+        /// </summary>
+        public void ConvertTextToHollow(TextContainer text, bool usefill, bool usestroke, bool isselect)
+        {
+            if (text == null)
+                return;
+            PathContainer hollow = text.ToHollowPath(usefill, usestroke);
+            if (hollow == null)
+            {
+                MessageBox.Show("转换失败");
+                return;
+            }
+            hollow.MakeBrush();
+            replaceContainer(hollow, text);
+            if (!isselect)
+                SelectedContainer = null;
+        }
+
+        /// <summary>
+        /// A hollow-text path layer back to the text layer it was made from.
+        /// </summary>
+        public void ConvertHollowToText(PathContainer path, bool isselect)
+        {
+            if (path == null)
+                return;
+            TextContainer text = path.ToTextContainer();
+            if (text == null)
+            {
+                MessageBox.Show("该图形不是由文字转换的");
+                return;
+            }
+            text.MakeBrush();
+            replaceContainer(text, path);
+            if (!isselect)
+                SelectedContainer = null;
+        }
+
+        /// <summary>
+        /// An ink (scanned lettering) picture layer becomes a text layer with the given text in
+        /// its suggested font, in the same place.
+        /// </summary>
+        public void ConvertInkToText(ImageContainer image, string text)
+        {
+            if (image == null)
+                return;
+            TextContainer tc = image.AttachedText != null ? Helps.DeepClone(image.AttachedText) : new TextContainer(text, false);
+            UndoManager.IsUndoEnable = false;
+            if (!string.IsNullOrEmpty(text))
+                tc.Text = text;
+            tc.CanvasLeft = image.CanvasLeft;
+            tc.CanvasTop = image.CanvasTop;
+            tc.Width = image.Width;
+            tc.Height = image.Height;
+            tc.RotateAngle = image.RotateAngle;
+            UndoManager.IsUndoEnable = true;
+            tc.MakeBrush();
+            replaceContainer(tc, image);
+        }
+
+        #endregion
+
+        #region AI
+
+        /// <summary>
+        /// Changing the text inside a picture is an AI service paid with points: the dialog picks
+        /// the region and the new text, and the order check runs before anything is sent.
+        /// </summary>
+        public void AIEditImageDialog(ImageBrushValue brush)
+        {
+            if (brush == null || brush.ImageFrom == null)
+                return;
+            if (!WebContext.Current.User.IsAuthenticated)
+            {
+                MessageBox.Show("请先登陆！");
+                MainPage.Login.ShowLogin();
+                return;
+            }
+            editingimagebrush = brush;
+            ModifyImageTextWindow2 window = new ModifyImageTextWindow2();
+            window.SelectedImageFileName = LoadUtils.MakeFilePath("image", brush.ImageFrom.ID);
+            window.ShowDialog();
+        }
+
+        /// <summary>
+        /// Starts the screenshot that picks the text to replace (the page draws the rectangle).
+        /// </summary>
+        public void ScreenshotChangeText()
+        {
+            MainPage.BeginScreenshotForText();
+        }
+
+        /// <summary>
+        /// The screenshot of the text to replace: its picture becomes a picture layer at the
+        /// rectangle, whose AI command changes the text.
+        /// </summary>
+        public void ChangeTextForScreenshot(Rect rect, byte[] jpg)
+        {
+            if (jpg == null || jpg.Length == 0)
+                return;
+            string id = Guid.NewGuid() + ".jpg";
+            LoadUtils.SaveFileToStore(id, "image", jpg, false);
+            BaseImage image = new BaseImage(id, ResourceTypeEnum.Image) { IsLocal = true };
+            AddToLayouterImages(image);
+            ImageContainer ic = new ImageContainer(image);
+            UndoManager.IsUndoEnable = false;
+            ic.CanvasLeft = rect.X;
+            ic.CanvasTop = rect.Y;
+            ic.Width = rect.Width;
+            ic.Height = rect.Height;
+            UndoManager.IsUndoEnable = true;
+            AddContainer(ic);
+            if (ic.ForeFill != null && ic.ForeFill.ImageBrushValue != null)
+                AIEditImageDialog(ic.ForeFill.ImageBrushValue);
+        }
+
+        /// <summary>
+        /// The product record a design uploaded to the phone gets.
+        /// </summary>
+        public Product GetProductForJson()
+        {
+            Product product = new Product();
+            product.Title = Title;
+            product.FileID = GetFileID();
+            product.Width = papers.Count == 0 ? 0 : (int)papers[0].Width;
+            product.Height = papers.Count == 0 ? 0 : (int)papers[0].Height;
+            product.PageCount = papers.Count;
+            product.UserName = WebContext.Current.User.Name;
+            return product;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,239 @@
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Automation.Peers;
+using System.Windows.Automation.Provider;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using Quarafen.ImageEditor;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ValriLia.Tests
+{
+    /// <summary>
+    /// The image editor as 002's ImageEditWindow opens it (a bitmap, the cache path, the tool's index), driven
+    /// through its tools. The stand-in draws nothing, so a result that a tool makes by rendering a visual is
+    /// transparent: those tests read the sizes the tool computes; pixels are read where the tool writes them.
+    /// </summary>
+    public class ImageEditorTests
+    {
+        const int Red = unchecked((int)0xFFFF0000);
+        const int Blue = unchecked((int)0xFF0000FF);
+
+        /// <summary>A picture of width by height: the left half red, the right half blue, the last row transparent.</summary>
+        internal static WriteableBitmap MakePicture(int width, int height)
+        {
+            var picture = new WriteableBitmap(width, height);
+            for (int y = 0; y < height - 1; y++)
+                for (int x = 0; x < width; x++)
+                    picture.Pixels[y * width + x] = x < width / 2 ? Red : Blue;
+            return picture;
+        }
+
+        internal static ImageEditor Open(BitmapSource picture, int actionindex)
+        {
+            if (Application.Current == null) new Application();
+            if (Application.Current.RootVisual == null) Application.Current.RootVisual = new Grid();
+            return new ImageEditor(picture, Path.GetTempPath() + "ValriLia.Tests" + Path.DirectorySeparatorChar, actionindex);
+        }
+
+        internal static PropertyBase Tool(ImageEditor editor)
+        {
+            return ((EditorViewModel)editor.DataContext).EditingProperty;
+        }
+
+        /// <summary>Puts a tool's control in the shown tree with the tool as its data, as the editor's presenter shows it.</summary>
+        internal static T Show<T>(T control, object tool) where T : FrameworkElement
+        {
+            control.DataContext = tool;
+            ((Grid)Application.Current.RootVisual).Children.Add(control);
+            System.Windows.Threading.Dispatcher.Main.RunUntilIdle();
+            return control;
+        }
+
+        internal static void Click(Button button)
+        {
+            ((IInvokeProvider)new ButtonAutomationPeer(button)).Invoke();
+        }
+
+        static void Press(UIElement element, double x, double y)
+        {
+            element.RaiseEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs(new Point(x, y)));
+            element.RaiseEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs(new Point(x, y)));
+        }
+
+        static Button[] Buttons(DependencyObject root)
+        {
+            var found = new System.Collections.Generic.List<Button>();
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(root); i++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(root, i);
+                if (child is Button) found.Add((Button)child);
+                found.AddRange(Buttons(child));
+            }
+            return found.ToArray();
+        }
+
+        [Fact]
+        public void CropKeepsTheFrameOfTheCutTool()
+        {
+            ImageEditor editor = Open(MakePicture(40, 30), 0);
+            var cut = Assert.IsType<CutProperty>(Tool(editor));
+            var control = Show(new CutControl(), cut);
+            var frame = (CutAdorner)control.FindName("ad");
+            frame.Width = 20; frame.Height = 10; frame._x = 5; frame._y = 4;
+            cut.Width = 20; cut.Height = 10;
+
+            WriteableBitmap result = editor.GetResult();
+
+            Assert.Equal(new[] { 20, 10 }, new[] { result.PixelWidth, result.PixelHeight });
+            Assert.Same(result, editor.GetResultImage());
+            Assert.Equal(new[] { 0.0, 0.0 }, new[] { frame._x, frame._y });
+            Assert.Equal(false, cut.IsAutoCatch(null));
+            Assert.False(editor.IsPayed());
+        }
+
+        [Fact]
+        public void ResizeTakesTheSizeTypedInItsDialogWithTheSidesInProportion()
+        {
+            ImageEditor editor = Open(MakePicture(40, 30), 0);
+            var cut = (CutProperty)Tool(editor);
+
+            cut.ResizeCommand.Execute(null);
+            var dialog = Assert.IsType<ResizeWidow>(ChildWindow.OpenWindows.Last());
+            Click(Buttons(dialog)[1]);
+            Assert.Null(editor.GetResultImage());
+
+            cut.ResizeCommand.Execute(null);
+            dialog = (ResizeWidow)ChildWindow.OpenWindows.Last();
+            ((NumericUpDown)dialog.FindName("PXWidth")).Value = 20;
+            Click(Buttons(dialog)[0]);
+
+            BitmapSource result = editor.GetResultImage();
+            Assert.Equal(new[] { 20, 15 }, new[] { result.PixelWidth, result.PixelHeight });
+            Assert.Equal(new[] { 20.0, 15.0 }, new[] { cut.Width, cut.Height });
+        }
+
+        [Fact]
+        public void RestoreButtonPutsTheFirstPictureBack()
+        {
+            WriteableBitmap picture = MakePicture(40, 30);
+            ImageEditor editor = Open(picture, 0);
+            ((CutProperty)Tool(editor)).CutToBest(new Size(8, 6));
+            Assert.Equal(8, editor.GetResultImage().PixelWidth);
+
+            Click(editor.st.Children.OfType<Button>().First());
+
+            Assert.Null(editor.GetResultImage());
+            Assert.Same(picture, Tool(editor).EditingImage);
+            Assert.Equal(new[] { 40, 30 }, new[] { Tool(editor).ImageWidth, Tool(editor).ImageHeight });
+        }
+
+        [Fact]
+        public void RotateTurnsTheSidesAndFlipsWaitToBeApplied()
+        {
+            ImageEditor editor = Open(MakePicture(40, 30), 1);
+            var rotate = Assert.IsType<RotateProperty>(Tool(editor));
+            Show(new RotateControl(), rotate);
+
+            rotate.LeftRotatecommand.Execute(null);
+            Assert.Equal(270.0, rotate.RotateAngle);
+            Assert.Equal(new[] { 30, 40 }, new[] { rotate.ImageWidth, rotate.ImageHeight });
+            rotate.XFlipRotateCommand.Execute(null);
+            rotate.YFlipRotateCommand.Execute(null);
+            rotate.YFlipRotateCommand.Execute(null);
+            Assert.Null(rotate.IsAutoCatch(null));
+            Assert.NotNull(rotate.XFlipEffect);
+            Assert.Null(rotate.YFlipEffect);
+
+            editor.unloadCatch();
+
+            BitmapSource result = editor.GetResultImage();
+            Assert.Equal(new[] { 30, 40 }, new[] { result.PixelWidth, result.PixelHeight });
+            Assert.Equal(0.0, rotate.RotateAngle);
+            Assert.False(rotate.IsXFlipRotate);
+            Assert.Equal(false, rotate.IsAutoCatch(null));
+        }
+
+        [Fact]
+        public void EraserAndRestoreBrushMarkWorkThatLeavingTheToolApplies()
+        {
+            ImageEditor editor = Open(MakePicture(40, 30), 4);
+            var eraser = Assert.IsType<EraserProperty>(Tool(editor));
+            Show(new EraserControl(), eraser);
+            Assert.Equal(false, eraser.IsAutoCatch(null));
+
+            var rub = Show(new PaintingControl(), eraser.tools[0]);
+            Press((UIElement)rub.FindName("hitpresenter"), 5, 5);
+            var restore = Show(new PaintRevert(), eraser.tools[2]);
+            Press((UIElement)restore.FindName("inkPresenter"), 25, 5);
+            Assert.Equal(new bool?[] { true, null, true }, eraser.tools.Select(brush => brush.IsPainted));
+            Assert.Null(eraser.IsAutoCatch(null));
+
+            editor.unloadCatch();
+
+            BitmapSource result = editor.GetResultImage();
+            Assert.NotNull(result);
+            Assert.Equal(new[] { 40, 30 }, new[] { result.PixelWidth, result.PixelHeight });
+        }
+
+        [Fact]
+        public void MagicWandKeysOutTheColourUnderThePointerAndSkipsTransparentPixels()
+        {
+            ImageEditor editor = Open(MakePicture(40, 30), 4);
+            var eraser = (EraserProperty)Tool(editor);
+            var wand = Show(new magicBrush(), eraser.tools[1]);
+            var image = (Image)wand.FindName("inkPresenter");
+            var key = (ColorKeyAlpha1Effect)image.Effect;
+            ImageSource before = image.Source;
+
+            Press(image, 10, 29);
+            Assert.Same(before, image.Source);
+            Assert.True(eraser.tools[1].IsPainted);
+
+            Press(image, 30, 15);
+            Assert.NotSame(before, image.Source);
+            Assert.Equal(new Point(0.75, 0.5), key.CenterValue);
+            Assert.Equal(Colors.Transparent, key.ColorKeyValue);
+        }
+
+        [Fact]
+        public void PaintBrushResultIsTheEditedPictureAtItsSize()
+        {
+            ImageEditor editor = Open(MakePicture(40, 30), 5);
+            var paint = Assert.IsType<PaintProperty>(Tool(editor));
+            Show(new PaintControl(), paint);
+            var brush = Show(new PaintingControl(), paint.tools[0]);
+            Press((UIElement)brush.FindName("hitpresenter"), 5, 5);
+            Assert.Null(paint.IsAutoCatch(null));
+
+            WriteableBitmap result = editor.GetResult();
+
+            Assert.Same(result, editor.GetResultImage());
+            Assert.Equal(new[] { 40, 30 }, new[] { result.PixelWidth, result.PixelHeight });
+            Assert.Equal(false, paint.IsAutoCatch(null));
+        }
+
+        [Fact]
+        public void ColourEffectIsPendingUntilAppliedAndThenReset()
+        {
+            ImageEditor editor = Open(MakePicture(40, 30), 2);
+            var colour = Assert.IsType<ColorProperty>(Tool(editor));
+            Show(new ColorControl(), colour);
+            var effect = (ScphEffect)colour.ScphEffect;
+            effect.BrightnessValue = 0.3;
+            Assert.Null(colour.IsAutoCatch(null));
+
+            editor.unloadCatch();
+
+            BitmapSource result = editor.GetResultImage();
+            Assert.Equal(new[] { 40, 30 }, new[] { result.PixelWidth, result.PixelHeight });
+            Assert.True(effect.isdefault());
+            Assert.Equal(false, colour.IsAutoCatch(null));
+        }
+    }
+}
