@@ -13,6 +13,7 @@ using System.Windows.Shapes;
 using ValriLia.Gif;
 using ValriLia.OrderServiceReference;
 using ValriLia.Web;
+using ValriLia.LoginUI;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 

@@ -354,6 +354,16 @@ namespace ValriLia
         public ObservableCollection<ContainerBase> Containers
         {
             get { return containers; }
+            set
+            {
+                if (containers != null)
+                    containers.CollectionChanged -= containers_CollectionChanged;
+                containers = value;
+                if (containers != null)
+                    containers.CollectionChanged += containers_CollectionChanged;
+                RaisePropertyChanged("Containers");
+                RaisePropertyChanged("containersForLayer");
+            }
         }
 
         /// <summary>

@@ -276,7 +276,7 @@ namespace ValriLia
                 return;
             if (scale <= 0) scale = 1;
             Rect bounds = geometry.Bounds;
-            string data = Helps.GeometryToString(geometry, -bounds.X, -bounds.Y);
+            string data = geometryData(geometry, -bounds.X, -bounds.Y);
             PathResource pr = new PathResource() { Data = data, Width = bounds.Width, Height = bounds.Height, IsLocal = true };
             PathResources.Add(pr);
             PathContainer pc = new PathContainer();
@@ -286,10 +286,64 @@ namespace ValriLia
             pc.Height = bounds.Height / scale;
             pc.CanvasLeft = bounds.X / scale;
             pc.CanvasTop = bounds.Y / scale;
-            pc.ShowStroke = isline ? Visibility.Visible : Visibility.Collapsed;
-            pc.ShowForeFill = isfill ? Visibility.Visible : Visibility.Collapsed;
+            pc.Stroke.TypeBrush = isline ? TypeBrush.SolidBrush : TypeBrush.TransParent;
+            pc.ForeFill.TypeBrush = isfill ? TypeBrush.SolidBrush : TypeBrush.TransParent;
             UndoManager.IsUndoEnable = true;
             AddContainer(pc);
+        }
+
+        /// <summary>
+        /// The path mini-language of a drawn geometry, moved by (dx, dy).
+        /// </summary>
+        private static string geometryData(Geometry geometry, double dx, double dy)
+        {
+            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            Func<Point, string> pt = q => (q.X + dx).ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + (q.Y + dy).ToString(System.Globalization.CultureInfo.InvariantCulture);
+            PathGeometry pg = geometry as PathGeometry;
+            if (pg == null)
+            {
+                Rect r = geometry.Bounds;
+                return "M" + pt(new Point(r.Left, r.Top)) + " L" + pt(new Point(r.Right, r.Top)) + " L" + pt(new Point(r.Right, r.Bottom)) + " L" + pt(new Point(r.Left, r.Bottom)) + " z";
+            }
+            foreach (PathFigure f in pg.Figures)
+            {
+                sb.Append("M").Append(pt(f.StartPoint));
+                foreach (PathSegment seg in f.Segments)
+                {
+                    if (seg is LineSegment)
+                        sb.Append(" L").Append(pt((seg as LineSegment).Point));
+                    else if (seg is PolyLineSegment)
+                        foreach (Point q in (seg as PolyLineSegment).Points) sb.Append(" L").Append(pt(q));
+                    else if (seg is BezierSegment)
+                    {
+                        BezierSegment b = seg as BezierSegment;
+                        sb.Append(" C").Append(pt(b.Point1)).Append(" ").Append(pt(b.Point2)).Append(" ").Append(pt(b.Point3));
+                    }
+                    else if (seg is PolyBezierSegment)
+                    {
+                        PointCollection ps = (seg as PolyBezierSegment).Points;
+                        for (int i = 0; i + 2 < ps.Count; i += 3)
+                            sb.Append(" C").Append(pt(ps[i])).Append(" ").Append(pt(ps[i + 1])).Append(" ").Append(pt(ps[i + 2]));
+                    }
+                    else if (seg is QuadraticBezierSegment)
+                    {
+                        QuadraticBezierSegment b = seg as QuadraticBezierSegment;
+                        sb.Append(" Q").Append(pt(b.Point1)).Append(" ").Append(pt(b.Point2));
+                    }
+                    else if (seg is ArcSegment)
+                    {
+                        ArcSegment a = seg as ArcSegment;
+                        sb.Append(" A").Append(a.Size.Width.ToString(System.Globalization.CultureInfo.InvariantCulture)).Append(",").Append(a.Size.Height.ToString(System.Globalization.CultureInfo.InvariantCulture))
+                          .Append(" ").Append(a.RotationAngle.ToString(System.Globalization.CultureInfo.InvariantCulture))
+                          .Append(" ").Append(a.IsLargeArc ? "1" : "0").Append(" ").Append(a.SweepDirection == SweepDirection.Clockwise ? "1" : "0")
+                          .Append(" ").Append(pt(a.Point));
+                    }
+                }
+                if (f.IsClosed)
+                    sb.Append(" z");
+                sb.Append(" ");
+            }
+            return sb.ToString().Trim();
         }
 
         /// <summary>
@@ -751,17 +805,19 @@ namespace ValriLia
             if (brush == null || brush.ImageFrom == null || brush.ImageFrom.Image == null)
                 return;
             BaseImage image = brush.ImageFrom;
-            SetdoubleWindow w = new SetdoubleWindow();
+            SetdoubleWindow w = new SetdoubleWindow(4, 0.1, 1, 2, 0.1, "修改像素", "缩放比例", "倍", "按比例改变图片的像素大小");
             EventHandler closed = null;
             closed = (s, e) =>
             {
                 w.Closed -= closed;
-                if (w.DialogResult != true || w.Value <= 0 || w.Value == 1)
+                double value = w.ReturnValue.Value;
+                if (w.DialogResult != true || value <= 0 || value == 1)
                     return;
-                int width = Math.Max(1, (int)(image.Image.PixelWidth * w.Value));
-                int height = Math.Max(1, (int)(image.Image.PixelHeight * w.Value));
+                int width = Math.Max(1, (int)(image.Image.PixelWidth * value));
+                int height = Math.Max(1, (int)(image.Image.PixelHeight * value));
                 WriteableBitmap source = image.Image as WriteableBitmap ?? new WriteableBitmap(image.Image);
-                WriteableBitmap resized = source.Resize(width, height, WriteableBitmapExtensions.Interpolation.Bilinear);
+                WriteableBitmap resized = new WriteableBitmap(width, height);
+                resized.Blit(new Rect(0, 0, width, height), source, new Rect(0, 0, source.PixelWidth, source.PixelHeight));
                 string id = Guid.NewGuid() + ".png";
                 LoadUtils.SaveICOToStore(resized, id);
                 BaseImage newimage = new BaseImage(id, resized, width, height, ResourceTypeEnum.Image) { IsLocal = true };
@@ -819,20 +875,38 @@ namespace ValriLia
         }
 
         /// <summary>
-        /// The layers picked in the media panel are put into one folder layer.
+        /// A file dropped on the media panel takes the place of the selected layer's content: a
+        /// picture makes it a picture layer, a video or sound a media layer, in the same place.
         /// </summary>
-        public void ChangeToObject(IEnumerable<ContainerBase> list)
+        public void ChangeToObject(FileInfo[] files)
         {
-            if (list == null || containers == null)
+            ContainerBase original = selectedcontainer;
+            if (files == null || files.Length == 0 || original == null)
                 return;
-            List<ContainerBase> members = list.Where(c => containers.Contains(c)).ToList();
-            if (members.Count == 0)
+            FileInfo file = files[0];
+            ContainerBase replacement = null;
+            if (Helps.IsImage(file.Extension))
+            {
+                BaseImage image = AddBaseImage(file, GlobalConfig.FixPX, ResourceTypeEnum.Image);
+                if (image != null)
+                    replacement = new ImageContainer(original, image);
+            }
+            else if (Helps.IsMedia(file.Extension))
+            {
+                MediaResource media = Helps.initMedia(file);
+                if (media != null)
+                {
+                    AddToLayouterMedias(media);
+                    replacement = new MediaContainer(original, media);
+                }
+            }
+            if (replacement == null)
+            {
+                MessageBox.Show("不支持该文件");
                 return;
-            SelectedContainer = null;
-            resetCanvasZindex();
-            GroupContainer group = new GroupContainer(new ObservableCollection<ContainerBase>(members));
-            selectGroup(group);
-            togroup(true);
+            }
+            replacement.MakeBrush();
+            replaceContainer(replacement, original);
         }
 
         private void pickMedia(MediaBrushValue brush, bool issound)
@@ -855,7 +929,6 @@ namespace ValriLia
                 AddToLayouterMedias(media);
                 UndoablePropertys undo = new UndoablePropertys(brush, new string[] { "ImageBrushUrl" });
                 brush.ImageBrushUrl = media.ID;
-                brush.MakeBrush();
                 undo.PropertysChanged();
             };
             window.Closed += closed;
@@ -881,7 +954,6 @@ namespace ValriLia
                 return;
             CutMediaInfo info = new CutMediaInfo(brush, new Size(selectedcontainer.Width, selectedcontainer.Height));
             brush.ImageFrom.AddUsedtolist(info);
-            brush.MakeBrush();
         }
 
         /// <summary>
@@ -956,12 +1028,38 @@ namespace ValriLia
         {
             if (text == null)
                 return;
-            PathContainer hollow = text.ToHollowPath(usefill, usestroke);
-            if (hollow == null)
+            FontClass fc = text.FontClass ?? GetFontByID(text.FontFamily);
+            if (fc == null || string.IsNullOrEmpty(text.Text))
             {
                 MessageBox.Show("转换失败");
                 return;
             }
+            MainPage.RegisterFontToPool(fc);
+            string data = GetPathHelper.GetTextPath1(Helps.ResetText(text.Text, text.TextOrientation), fc.FontFamily, fc.FontName, (int)text.TextAlign,
+                text.LineHeight, text.CharacterSpacing, 400, text.IsBold, text.IsItalic, text.IsUnderline, fc.BaseLineOffset, fc.IsCustomerFont, 0, fc.ID);
+            Geometry geo = string.IsNullOrEmpty(data) ? null : new StringToPathGeometryConverter().Convert(data);
+            if (geo == null || geo.Bounds.Width == 0 || geo.Bounds.Height == 0)
+            {
+                MessageBox.Show("转换失败");
+                return;
+            }
+            PathResource pr = new PathResource() { Data = data, Width = geo.Bounds.Width, Height = geo.Bounds.Height, IsLocal = true };
+            PathResources.Add(pr);
+            PathContainer hollow = new PathContainer();
+            UndoManager.IsUndoEnable = false;
+            hollow.FileName = pr.ID;
+            hollow.CanvasLeft = text.CanvasLeft;
+            hollow.CanvasTop = text.CanvasTop;
+            hollow.Width = text.Width;
+            hollow.Height = text.Height;
+            hollow.RotateAngle = text.RotateAngle;
+            hollow.TextInfo = Helps.DeepClone(text);
+            if (usefill)
+                hollow.ForeFill = Helps.DeepClone(text.ForeFill);
+            else
+                hollow.ForeFill.TypeBrush = TypeBrush.TransParent;
+            hollow.Stroke.TypeBrush = usestroke ? TypeBrush.SolidBrush : TypeBrush.TransParent;
+            UndoManager.IsUndoEnable = true;
             hollow.MakeBrush();
             replaceContainer(hollow, text);
             if (!isselect)
@@ -975,12 +1073,19 @@ namespace ValriLia
         {
             if (path == null)
                 return;
-            TextContainer text = path.ToTextContainer();
-            if (text == null)
+            if (!path.IsHollowText)
             {
                 MessageBox.Show("该图形不是由文字转换的");
                 return;
             }
+            TextContainer text = Helps.DeepClone(path.TextInfo);
+            UndoManager.IsUndoEnable = false;
+            text.CanvasLeft = path.CanvasLeft;
+            text.CanvasTop = path.CanvasTop;
+            text.Width = path.Width;
+            text.Height = path.Height;
+            text.RotateAngle = path.RotateAngle;
+            UndoManager.IsUndoEnable = true;
             text.MakeBrush();
             replaceContainer(text, path);
             if (!isselect)
@@ -1029,7 +1134,7 @@ namespace ValriLia
             }
             editingimagebrush = brush;
             ModifyImageTextWindow2 window = new ModifyImageTextWindow2();
-            window.SelectedImageFileName = LoadUtils.MakeFilePath("image", brush.ImageFrom.ID);
+            window.SetSelectedImageFileName(LoadUtils.MakeFilePath("image", brush.ImageFrom.ID));
             window.ShowDialog();
         }
 
@@ -1061,8 +1166,8 @@ namespace ValriLia
             ic.Height = rect.Height;
             UndoManager.IsUndoEnable = true;
             AddContainer(ic);
-            if (ic.ForeFill != null && ic.ForeFill.ImageBrushValue != null)
-                AIEditImageDialog(ic.ForeFill.ImageBrushValue);
+            if (ic.ForeFill != null)
+                AIEditImageDialog(ic.ForeFill);
         }
 
         /// <summary>
