@@ -71,7 +71,7 @@ namespace ValriLia
         #region grid and rulers
 
         bool showGrid = Config.showGrid;
-        bool showRef = Config.showRef;
+        bool showRef = true;
         double maskOpacity = Config.maskOpacity;
         string gridDW = Config.gridDW;
         double gridWidth = Config.gridWidth;
@@ -392,7 +392,7 @@ namespace ValriLia
         {
             if (viewModel == null || viewModel.Papers.Count == 0)
                 return;
-            int index = MoldViewModel.selectedpaperindex;
+            int index = selectedPaperIndex;
             if (index < 0 || index >= viewModel.Papers.Count)
                 index = 0;
             viewModel.SelectedPaper = viewModel.Papers[index];
@@ -451,7 +451,10 @@ namespace ValriLia
                 w.Key("Opct"); w.UnitFloat("#Prc", Math.Round(shadow.Opacity * shadow.Color.A / 255d * 100));
                 w.Key("uglg"); w.Bool(false);
                 // Photoshop's angle is where the light comes from: the opposite of the shadow's direction.
-                w.Key("lagl"); w.UnitFloat("#Ang", (shadow.Direction + 180) % 360 - 180);
+                double angle = shadow.Direction - 180;
+                while (angle <= -180) angle += 360;
+                while (angle > 180) angle -= 360;
+                w.Key("lagl"); w.UnitFloat("#Ang", angle);
                 w.Key("Dstn"); w.UnitFloat("#Pxl", shadow.ShadowDepth);
                 w.Key("Ckmt"); w.UnitFloat("#Pxl", 0);
                 w.Key("blur"); w.UnitFloat("#Pxl", shadow.BlurRadius);
@@ -563,7 +566,7 @@ namespace ValriLia
                 dialog.Closed += (s, a) =>
                 {
                     if (dialog.DialogResult != true)
-                        recoverPoint("导出gif取消");
+                        recoverPoint("用户取消");
                 };
                 dialog.ShowDialog();
             }
@@ -583,7 +586,7 @@ namespace ValriLia
         {
             try
             {
-                MoldViewModel.selectedpaperindex = Math.Max(0, viewModel.Papers.IndexOf(viewModel.SelectedPaper));
+                MoldViewModel.selectedpaperindex = selectedPaperIndex = Math.Max(0, viewModel.Papers.IndexOf(viewModel.SelectedPaper));
                 viewModel.SelectedPaper.UpdateIsVisibleInPaper();
                 var ws = WcfFactory<CheckOrderServiceClient, ICheckOrderService>.CreateServiceClient();
                 var resxml = viewModel.getResourcesForExport();
@@ -606,7 +609,7 @@ namespace ValriLia
                             if (smd.DialogResult == true)
                                 startmedia(format, 24, false);
                             else
-                                recoverPoint("导出视频取消");
+                                recoverPoint("用户取消");
                         };
                         smd.ShowDialog();
                     }
@@ -660,15 +663,15 @@ namespace ValriLia
         }
 
         /// <summary>
-        /// The selected page's layers in capture groups, bottom to top: the first group is the page itself, then
-        /// each video, animated layer or animated folder is a group of its own, and the still layers between them
-        /// are grouped together.
+        /// The selected page's layers in capture groups, bottom to top: the first group is the page with the still
+        /// layers under the first video or animated layer; then each video, animated layer or animated folder is a
+        /// group of its own, and the still layers between them are grouped together.
         /// </summary>
         private static List<List<ContainerBase>> splitcontainers()
         {
             var groups = new List<List<ContainerBase>>();
-            groups.Add(new List<ContainerBase>());
-            List<ContainerBase> still = null;
+            List<ContainerBase> still = new List<ContainerBase>();
+            groups.Add(still);
             foreach (ContainerBase cb in viewModel.SelectedPaper.Containers)
             {
                 if (cb is MediaContainer || cb.HasSetAnimationLayer(true))

@@ -99,10 +99,15 @@ namespace ValriLia
                 GlobalConfig.ImageNullDefault = makeDefaultImage("nullimage", "");
             foreach (BaseImage b in new BaseImage[] { ImageUnfoundDefault, ImageMaskDefault, ewmDefault, tubiaoDefault, HomeDefault })
                 AddToLayouterImages(b);
+            // Every page's background sound starts as the empty media, so it must exist before the
+            // first page is made.
+            if (GlobalConfig.MediaNullDefault == null)
+                GlobalConfig.MediaNullDefault = new MediaResource("nullmedia", "", null);
             nullmedia = GlobalConfig.MediaNullDefault;
-            if (nullmedia != null)
-                AddToLayouterMedias(nullmedia);
-            unfoundmedia = nullmedia;
+            unfoundmedia = new MediaResource("unfoundmedia", "", null);
+            unfoundmedia.Image = GlobalConfig.makestringImage("视频丢失", Colors.Gray, 200, 200);
+            AddToLayouterMedias(nullmedia);
+            AddToLayouterMedias(unfoundmedia);
         }
 
         private static BaseImage makeDefaultImage(string id, string text)
@@ -339,8 +344,9 @@ namespace ValriLia
                     containers.CollectionChanged += containers_CollectionChanged;
                 if (value != null)
                 {
-                    selectedpaperindex = Math.Max(0, papers.IndexOf(value));
-                    GlobalConfig.CurScaleValue = value.ScaleValue;
+                    selectedpaperindex = papers == null ? 0 : Math.Max(0, papers.IndexOf(value));
+                    if (value.ScaleValue > 0)
+                        GlobalConfig.CurScaleValue = value.ScaleValue;
                 }
                 RaisePropertyChanged("SelectedPaper");
                 RaisePropertyChanged("Containers");
@@ -391,8 +397,9 @@ namespace ValriLia
                 if (old != null)
                 {
                     old.IsSelected = 0;
-                    // A selection group that loses the selection gives its layers back.
-                    if (old is GroupContainer && !(value is GroupContainer) && containers != null && containers.Contains(old))
+                    // A selection group that loses the selection puts what was done to it (moved,
+                    // turned, scaled) back on its layers.
+                    if (old.GetType() == typeof(GroupContainer) && containers != null)
                         releaseGroup(old as GroupContainer);
                 }
                 selectedcontainer = value;
@@ -418,7 +425,8 @@ namespace ValriLia
                 if (group.BaseContainers != null)
                     foreach (ContainerBase cb in group.BaseContainers)
                         cb.InGroupVisibility = Visibility.Collapsed;
-                containers.Remove(group);
+                if (containers.Contains(group))
+                    containers.Remove(group);
             }
             catch (Exception)
             {
@@ -633,8 +641,11 @@ namespace ValriLia
         {
             if (cb == null || containers == null)
                 return;
+            bool enable = UndoManager.IsUndoEnable;
+            UndoManager.IsUndoEnable = false;
             cb.InGroupVisibility = Visibility.Collapsed;
             cb.MakeBrush();
+            UndoManager.IsUndoEnable = enable;
             containers.Add(cb);
             SelectedContainer = cb;
         }
@@ -780,12 +791,20 @@ namespace ValriLia
             BaseImage found = LayouterImages.LastOrDefault(p => p != null && p.ID == id);
             if (found != null || isnullwhenunfound)
                 return found;
-            found = LoadUtils.GetStorageBaseImage(id, ResourceTypeEnum.Image);
-            if (found != null && found.Width > 0)
+            if (LoadUtils.IsInStore(id, "image"))
             {
-                found.ID = id;
-                LayouterImages.Add(found);
-                return found;
+                try
+                {
+                    found = new BaseImage(id, ResourceTypeEnum.Image);
+                    if (found.Width > 0)
+                    {
+                        LayouterImages.Add(found);
+                        return found;
+                    }
+                }
+                catch (Exception)
+                {
+                }
             }
             return ImageUnfoundDefault;
         }

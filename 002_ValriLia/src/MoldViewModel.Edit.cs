@@ -9,13 +9,15 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using Quarafen.ImageEditor;
 using ValriLia.Web.Models;
 
 namespace ValriLia
 {
     /// <summary>
-    /// Page and layer operations of the design, and the changes of a layer's picture, media,
-    /// vector, path or text that the layers' commands ask for.
+    /// Page and layer operations of the design, the changes of a layer's picture, media, vector,
+    /// path or text that the layers' commands ask for, and the commands the editor's toolbar and
+    /// menus bind (their fields are in MoldViewModel.cs).
     /// </summary>
     public partial class MoldViewModel
     {
@@ -389,6 +391,10 @@ namespace ValriLia
             selectGroup(group);
         }
 
+        /// <summary>
+        /// A selection group is not a layer of the page: the adorner shows it while its members
+        /// stay in place (a single member is selected by itself).
+        /// </summary>
         private void selectGroup(GroupContainer group)
         {
             int count = group.BaseContainers == null ? 0 : group.BaseContainers.Count;
@@ -397,14 +403,10 @@ namespace ValriLia
             if (count == 1)
             {
                 ContainerBase single = group.BaseContainers[0];
-                group.BaseContainers.Clear();
+                single.InGroupVisibility = Visibility.Collapsed;
                 SelectedContainer = single;
                 return;
             }
-            group.updatecollectedchange();
-            forbiddenclear = true;
-            containers.Add(group);
-            forbiddenclear = false;
             SelectedContainer = group;
         }
 
@@ -436,7 +438,11 @@ namespace ValriLia
                 {
                     list.Remove(folder);
                     int i = Math.Min(index, list.Count);
-                    foreach (ContainerBase m in members) list.Insert(i++, m);
+                    foreach (ContainerBase m in members)
+                    {
+                        m.InGroupVisibility = Visibility.Collapsed;
+                        list.Insert(i++, m);
+                    }
                 }));
             folder.MakeBrush();
             SelectedContainer = folder;
@@ -1183,6 +1189,335 @@ namespace ValriLia
             product.PageCount = papers.Count;
             product.UserName = WebContext.Current.User.Name;
             return product;
+        }
+
+        #endregion
+
+        #region commands
+
+        public ICommand NewCommand
+        {
+            get { if (newCommand == null) newCommand = new RelayCommand(creatnewfile); return newCommand; }
+        }
+
+        public ICommand OpenCommand
+        {
+            get { if (openCommand == null) openCommand = new RelayCommand(openbykey); return openCommand; }
+        }
+
+        public ICommand FromCommand
+        {
+            get { if (fromCommand == null) fromCommand = new RelayCommand(creatfromfile); return fromCommand; }
+        }
+
+        public ICommand UndoCommand
+        {
+            get { if (_undoCommand == null) _undoCommand = new RelayCommand(() => UndoManager.Undo()); return _undoCommand; }
+        }
+
+        public ICommand RedoCommand
+        {
+            get { if (_redoCommand == null) _redoCommand = new RelayCommand(() => UndoManager.Redo()); return _redoCommand; }
+        }
+
+        public ICommand NextpaperCommand
+        {
+            get { if (_nextpaperCommand == null) _nextpaperCommand = new RelayCommand(() => movePaperSelection(1)); return _nextpaperCommand; }
+        }
+
+        public ICommand PrevpaperCommand
+        {
+            get { if (_prevpaperCommand == null) _prevpaperCommand = new RelayCommand(() => movePaperSelection(-1)); return _prevpaperCommand; }
+        }
+
+        private void movePaperSelection(int step)
+        {
+            if (papers == null || papers.Count == 0)
+                return;
+            int index = papers.IndexOf(selectedPaper) + step;
+            if (index >= 0 && index < papers.Count)
+                SelectedPaper = papers[index];
+        }
+
+        public ICommand CreateHistoriesCommand
+        {
+            get { if (createHistoriesCommand == null) createHistoriesCommand = new RelayCommand(createHistory); return createHistoriesCommand; }
+        }
+
+        public ICommand GetHistoriesCommand
+        {
+            get { if (getHistoriesCommand == null) getHistoriesCommand = new RelayCommand(UpdateHistories); return getHistoriesCommand; }
+        }
+
+        /// <summary>
+        /// Deletes every snapshot the user made (after asking).
+        /// </summary>
+        public ICommand ClearHistoriesCommand
+        {
+            get
+            {
+                if (clearHistoriesCommand == null)
+                    clearHistoriesCommand = new RelayCommand(() =>
+                    {
+                        if (MessageBox.Show("确定删除所有本地快照?", "删除确认", MessageBoxButton.OKCancel) != MessageBoxResult.OK)
+                            return;
+                        foreach (fileandtime f in histories.ToList())
+                            DeleteHistory(f);
+                        UpdateHistories();
+                    });
+                return clearHistoriesCommand;
+            }
+        }
+
+        public ICommand TogroupCommand
+        {
+            get { if (togroupCommand == null) togroupCommand = new RelayCommand(() => togroup(false)); return togroupCommand; }
+        }
+
+        public ICommand DelFolderCommand
+        {
+            get { if (delFolderCommand == null) delFolderCommand = new RelayCommand(delfolder); return delFolderCommand; }
+        }
+
+        public ICommand EditingFolderCommand
+        {
+            get
+            {
+                if (editingFolderCommand == null)
+                    editingFolderCommand = new RelayCommand(() =>
+                    {
+                        if (IseditingFolder == Visibility.Visible)
+                            IseditingFolder = Visibility.Collapsed;
+                        else
+                            editFolder();
+                    });
+                return editingFolderCommand;
+            }
+        }
+
+        public ICommand SelectallCommand
+        {
+            get { if (selectallCommand == null) selectallCommand = new RelayCommand(SelectAllLayers); return selectallCommand; }
+        }
+
+        public ICommand RefleshCommand
+        {
+            get { if (refleshCommand == null) refleshCommand = new RelayCommand(RefleshTextLayers); return refleshCommand; }
+        }
+
+        public ICommand InsertCommand
+        {
+            get { if (insertCommand == null) insertCommand = new RelayCommand(() => addobject("text")); return insertCommand; }
+        }
+
+        /// <summary>
+        /// Find and replace of texts.
+        /// </summary>
+        public ICommand ReplaceTextCommand
+        {
+            get
+            {
+                if (replaceTextCommand == null)
+                    replaceTextCommand = new RelayCommand(() =>
+                    {
+                        rt = new ReplaceTextDialog();
+                        rt.DataContext = this;
+                        rt.ShowDialog();
+                    });
+                return replaceTextCommand;
+            }
+        }
+
+        /// <summary>
+        /// Replaces one picture by another wherever the design uses it.
+        /// </summary>
+        public ICommand ReplaceImageCommand
+        {
+            get
+            {
+                if (replaceImageCommand == null)
+                    replaceImageCommand = new RelayCommand(() =>
+                    {
+                        ReplaceImageWindow w = new ReplaceImageWindow();
+                        EventHandler closed = null;
+                        closed = (s, e) =>
+                        {
+                            w.Closed -= closed;
+                            BaseImage source = w.SourceResultFile as BaseImage;
+                            BaseImage target = w.TargetResultFile as BaseImage;
+                            if (w.DialogResult != true || source == null || target == null)
+                                return;
+                            AddToLayouterImages(target);
+                            UndoManager.IsUndoEnable = false;
+                            foreach (Paper p in papers)
+                                p.ReplaceImage(source, target, false);
+                            UndoManager.IsUndoEnable = true;
+                            UndoManager.ClearAll();
+                        };
+                        w.Closed += closed;
+                        w.Show();
+                    });
+                return replaceImageCommand;
+            }
+        }
+
+        /// <summary>
+        /// Batch merge: one new page per data row, with the mapped texts, pictures and layers
+        /// replaced by the row's values.
+        /// </summary>
+        public ICommand SeriesReplaceCommand
+        {
+            get
+            {
+                if (seriesReplaceCommand == null)
+                    seriesReplaceCommand = new RelayCommand(() =>
+                    {
+                        if (selectedPaper == null)
+                            return;
+                        Paper template = selectedPaper;
+                        ReplaceDialog w = new ReplaceDialog(template);
+                        EventHandler closed = null;
+                        closed = (s, e) =>
+                        {
+                            w.Closed -= closed;
+                            if (w.DialogResult == true && w.ReplaceMappings != null)
+                                seriesReplace(template, w.ReplaceMappings);
+                        };
+                        w.Closed += closed;
+                        w.ShowDialog();
+                    });
+                return seriesReplaceCommand;
+            }
+        }
+
+        private void seriesReplace(Paper template, List<List<KeyValuePair<object, string>>> rows)
+        {
+            Loader.ShowLoading("生成中");
+            try
+            {
+                List<ContainerBase> sourceLayers = new List<ContainerBase>();
+                template.GetContainerBaseForReplace(sourceLayers);
+                foreach (List<KeyValuePair<object, string>> row in rows)
+                {
+                    UndoManager.IsIniting = true;
+                    Paper page = Helps.DeepClone(template);
+                    List<ContainerBase> layers = new List<ContainerBase>();
+                    page.GetContainerBaseForReplace(layers);
+                    foreach (KeyValuePair<object, string> map in row)
+                    {
+                        string value = map.Value ?? "";
+                        if (map.Key is string)
+                        {
+                            page.ReplaceAllText(map.Key as string, value, typeof(string));
+                        }
+                        else if (map.Key is BaseImage)
+                        {
+                            BaseImage image = imageFromValue(value);
+                            if (image != null)
+                                page.ReplaceImage(map.Key as BaseImage, image, false);
+                        }
+                        else if (map.Key is ContainerBase)
+                        {
+                            int index = sourceLayers.IndexOf(map.Key as ContainerBase);
+                            if (index < 0 || index >= layers.Count)
+                                continue;
+                            ContainerBase layer = layers[index];
+                            if (layer is TextContainer)
+                                (layer as TextContainer).Text = value;
+                            else if (layer is ImageContainer && (layer as ImageContainer).ForeFill != null)
+                            {
+                                BaseImage image = imageFromValue(value);
+                                if (image != null)
+                                    (layer as ImageContainer).ForeFill.ChangeImage(image, false);
+                            }
+                        }
+                    }
+                    page.MakeBrush();
+                    UndoManager.IsIniting = false;
+                    papers.Add(page);
+                }
+                UndoManager.ClearAll();
+            }
+            finally
+            {
+                UndoManager.IsIniting = false;
+                Loader.HideLoading();
+            }
+        }
+
+        /// <summary>
+        /// A picture named by a data cell: a file path, or the ID of a loaded picture.
+        /// </summary>
+        private static BaseImage imageFromValue(string value)
+        {
+            if (string.IsNullOrEmpty(value))
+                return null;
+            if (File.Exists(value))
+                return AddBaseImage(new FileInfo(value), GlobalConfig.FixPX, ResourceTypeEnum.Image);
+            return GetImage(value, true);
+        }
+
+        /// <summary>
+        /// Cuts out the selected picture layer's subject (the matting service), as a new picture.
+        /// </summary>
+        public ICommand MatImageCommand
+        {
+            get
+            {
+                if (matImageCommand == null)
+                    matImageCommand = new RelayCommand(matImage);
+                return matImageCommand;
+            }
+        }
+
+        private void matImage()
+        {
+            ImageContainer ic = selectedcontainer as ImageContainer;
+            if (ic == null || ic.ForeFill == null || ic.ForeFill.ImageFrom == null)
+            {
+                MessageBox.Show("请先选择一个图片图层");
+                return;
+            }
+            ImageBrushValue brush = ic.ForeFill;
+            FileInfo file = LoadUtils.MakeFileInfo("image", brush.ImageFrom.ID);
+            if (!file.Exists)
+            {
+                MessageBox.Show("请先保存图片");
+                return;
+            }
+            MatModeSelectDialog modes = new MatModeSelectDialog();
+            EventHandler modeclosed = null;
+            modeclosed = (s, e) =>
+            {
+                modes.Closed -= modeclosed;
+                MatModeClass mode = modes.modeListbox.SelectedItem as MatModeClass;
+                if (modes.DialogResult != true || mode == null)
+                    return;
+                BitmapSource source = brush.ImageFrom.Image;
+                int pw = source == null ? (int)brush.ImageFrom.Width : source.PixelWidth;
+                int ph = source == null ? (int)brush.ImageFrom.Height : source.PixelHeight;
+                MatCALTEVODialog mat = new MatCALTEVODialog(file, brush.TranX, brush.TranY, brush.Width, brush.Height, pw, ph, mode.Mode);
+                EventHandler matclosed = null;
+                matclosed = (s2, e2) =>
+                {
+                    mat.Closed -= matclosed;
+                    BitmapSource result = mat.img.Source as BitmapSource;
+                    if (mat.DialogResult != true || result == null)
+                        return;
+                    string id = Guid.NewGuid() + ".png";
+                    WriteableBitmap wb = new WriteableBitmap(result);
+                    LoadUtils.SaveICOToStore(wb, id);
+                    BaseImage image = new BaseImage(id, wb, wb.PixelWidth, wb.PixelHeight, ResourceTypeEnum.Image) { IsLocal = true };
+                    AddToLayouterImages(image);
+                    UndoablePropertys undo = new UndoablePropertys(brush, new string[] { "ImageBrushUrl", "Width", "Height", "TranX", "TranY" });
+                    brush.ChangeImageNewSize(image);
+                    undo.PropertysChanged();
+                };
+                mat.Closed += matclosed;
+                mat.ShowDialog();
+            };
+            modes.Closed += modeclosed;
+            modes.ShowDialog();
         }
 
         #endregion

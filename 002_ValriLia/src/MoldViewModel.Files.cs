@@ -58,6 +58,7 @@ namespace ValriLia
         /// </summary>
         public void SaveMoldToStream(Stream stream)
         {
+            bool initing = UndoManager.IsIniting;
             UndoManager.IsIniting = true;
             try
             {
@@ -80,7 +81,7 @@ namespace ValriLia
             }
             finally
             {
-                UndoManager.IsIniting = false;
+                UndoManager.IsIniting = initing;
             }
         }
 
@@ -202,7 +203,6 @@ namespace ValriLia
         {
             try
             {
-                SelectedContainer = null;
                 string temp = path + ".saving";
                 using (FileStream fs = new FileStream(temp, FileMode.Create, FileAccess.Write))
                 {
