@@ -241,7 +241,6 @@ namespace ValriLia
         {
             Status = FileDownLoadStatus.Pending;
             webClient = new WebClient();
-            webClient.AllowReadStreamBuffering = true;
             webClient.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
 
             if (RequestHeaders != null)

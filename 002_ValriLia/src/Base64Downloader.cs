@@ -239,7 +239,6 @@ namespace ValriLia
             Status = FileDownLoadStatus.Pending;
 
             webClient = new WebClient();
-            webClient.AllowReadStreamBuffering = true;
             // Form encoding matches the name=value pairs built in the constructor.
             webClient.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
             webClient.Encoding = Encoding.UTF8;

@@ -37,5 +37,30 @@ namespace ValriLia
             {
             }
         }
+
+        /// <summary>An informational line, sent the same way as an error report.</summary>
+        public static void Info(string message)
+        {
+            Error("Info", message);
+        }
+
+        static readonly System.Collections.Generic.Dictionary<string, Tuple<string, DateTime>> longRuns = new System.Collections.Generic.Dictionary<string, Tuple<string, DateTime>>();
+
+        /// <summary>Marks the start of a long step; EndLongRun with the same tag reports how long it took.</summary>
+        public static void BeginLongRun(string tag, string message)
+        {
+            lock (longRuns) longRuns[tag] = Tuple.Create(message, DateTime.Now);
+        }
+
+        public static void EndLongRun(string tag)
+        {
+            Tuple<string, DateTime> run;
+            lock (longRuns)
+            {
+                if (!longRuns.TryGetValue(tag, out run)) return;
+                longRuns.Remove(tag);
+            }
+            Info(tag + " " + run.Item1 + " " + (int)(DateTime.Now - run.Item2).TotalMilliseconds + "ms");
+        }
     }
 }

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Controls.Primitives;
+using Quarafen.CommonControls;
 //颜色编辑组件
 namespace ValriLia
 {

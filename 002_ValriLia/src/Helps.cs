@@ -30,13 +30,11 @@ using System.Windows.Threading;
 using ValriLia.GB2312;
 using ValriLia.Web;
 using ValriLia.Controls;
-using ValriLia.Web.Hosts;
 using QuarafenNative.Utility;
 using ValriLia.LoginUI;
 using System.Windows.Resources;
 using System.Windows.Markup;
 using GeneralInterFace;
-using ValriLia.Control;
 using System.Windows.Navigation;
 using System.ServiceModel;
 
@@ -2932,7 +2930,7 @@ namespace ValriLia
         /// </summary>
         /// <param name="extension"></param>
         /// <returns></returns>
-        public static bool IsImage(string extension)
+        public static bool IsImage(this string extension)
         {
             extension = extension.ToLower();
               if(extension == ".jpg" || extension == ".jpeg" || extension == ".tiff" || extension == ".tif" || extension == ".bmp" || extension == ".png" || extension == ".webp" ||extension==".cr2" || extension==".raw")

@@ -11,7 +11,6 @@ using System.ServiceModel.DomainServices.Client;
 using System.Xml.Linq;
 using System.IO;
 using System.ServiceModel.DomainServices.Client.ApplicationServices;
-using System.ServiceModel.DomainServices.Client.Web;
 
 namespace ValriLia
 {

@@ -138,7 +138,6 @@ namespace ValriLia
                 int code = 0;
                 int.TryParse(ImageEditor.orderno, out code);
                 WebClient wc = new WebClient();
-                wc.AllowReadStreamBuffering = true;
                 wc.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
                 string url = string.Format("http://www.points-shop.example/account/PointCallBack?code={0}&remark={1}", code, "用户取消");
                 wc.Encoding = System.Text.Encoding.UTF8;

@@ -631,7 +631,7 @@ namespace ValriLia
         {
             try
             {
-                string iccPath = ICM.WindowsColorSystem
+                string iccPath = QuarafenNative.Utility.NativeDllHP
                     .GetCALTEVOPath("JapanColor2001Coated.icc");
                 if (!System.IO.File.Exists(iccPath))
                 {

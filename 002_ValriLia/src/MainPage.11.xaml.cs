@@ -419,7 +419,7 @@ namespace ValriLia
             // whatever another file's unfinished session left there.
             if (!string.IsNullOrEmpty(Config.resourcePath))
                 return Config.resourcePath + "\\PDFtemp";
-            return ICM.WindowsColorSystem.GetCALTEVOPath("PdfTemp");
+            return QuarafenNative.Utility.NativeDllHP.GetCALTEVOPath("PdfTemp");
         }
 
         static string GetPdfPageFilePath(string sessionDir, int pos)

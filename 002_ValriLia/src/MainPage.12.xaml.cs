@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.ObjectModel;
-using System.Json;
 using System.Windows;
 using System.Windows.Browser;
 using System.Windows.Controls;
@@ -23,10 +22,8 @@ using FirstLook.ServiceModel.DomainServices.Client;
 using System.ServiceModel.DomainServices.Client;
 using ValriLia.Web;
 using LoginInterFace;
-using System.Windows.Controls.DataVisualization.Charting;
 using ZXing.Common;
 using ZXing;
-using System.Windows.Controls.Input;
 using ImageTools.IO.Png;
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
@@ -36,7 +33,6 @@ using System.Security.Cryptography;
 using PdfSharp.Pdf;
 using ValriLia.Web.Services;
 using System.ServiceModel.Syndication;
-using System.Windows.Controls.Layout.Toolkit;
 
 
 

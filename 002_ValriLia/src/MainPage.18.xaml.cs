@@ -16,7 +16,6 @@ using System.Windows.Controls.Primitives;
 using ValriLia.Web;
 using Quarafen.ImageEditor;
 using System.Windows.Media.Imaging;
-using System.Windows.Controls.DomainServices;
 using System.Windows.Browser;
 namespace ValriLia
 {

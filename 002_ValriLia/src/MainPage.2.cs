@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
-using System.ServiceModel.DomainServices.Client.Web;
 using System.Text;
 using System.Windows;
 using System.Windows.Browser;

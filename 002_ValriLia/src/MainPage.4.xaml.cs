@@ -13,7 +13,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Windows.Media.Imaging;
 using System.Windows.Resources;
-using System.Windows.Controls.Data.DataForm;
 using System.Linq;
 using ValriLia.LoginUI;
     using ValriLia.Web.Models;

@@ -27,7 +27,6 @@ using Microsoft.CSharp.RuntimeBinder;
 using ImageTools;
 using Quarafen.ImageEditor;
 using ImageTools.IO;
-using System.Windows.Controls.DomainServices;
 
 namespace ValriLia
 {

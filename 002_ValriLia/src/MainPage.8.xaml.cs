@@ -179,6 +179,19 @@ namespace ValriLia
         }
         
 
+        /// <summary>Writes one paper, as it stands on screen, into the stream: PNG for "png", JPEG otherwise.</summary>
+        private void saveimage(Stream fs, string fileext, Paper paper)
+        {
+            int width = (int)paper.Width;
+            int height = (int)paper.Height;
+            int rowCount = height % ROW_SPLIT_HEIGHT == 0 ? height / ROW_SPLIT_HEIGHT : height / ROW_SPLIT_HEIGHT + 1;
+            FrameworkElement canvas = GetClickedItem(PaperLBX.ItemContainerGenerator.ContainerFromItem(paper), typeof(Canvas)) as Canvas;
+            if (fileext == "png")
+                savepng(width, height, ROW_SPLIT_HEIGHT, rowCount, 1.0, 1.0, canvas, fs);
+            else
+                savejpg(width, height, ROW_SPLIT_HEIGHT, rowCount, 1.0, 1.0, MeasureCacheMaxCount, (int)GlobalConfig.DPI, canvas, fs);
+        }
+
         private bool Copytosavedialog(string temppath, string ext = "", string defaultfilename = "")
         {
             defaultfilename = defaultfilename == "" ? string.Format("{0:yyyyMMddHHmmss}", DateTime.Now) : defaultfilename;

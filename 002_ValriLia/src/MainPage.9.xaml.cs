@@ -21,7 +21,6 @@ using ImageTools;
 using SW = System.Windows;
 using Quarafen.ImageEditor;
 using SW1 = System.Windows.Controls;
-using System.ServiceModel.DomainServices.Client.Web;
 using System.ServiceModel.Web;
 namespace ValriLia
 {

@@ -159,10 +159,10 @@ namespace ValriLia
                         int waitcount = MeasureCacheMaxCount;
                         for (int ii = 0; ii < waitcount; ii++)
                         {
-                            // ii == 199 forces a final check even when the file has not appeared.
+                            // The last round (ii == waitcount - 1) forces a final check even when the file has not appeared.
                             // The branch below then treats a missing or zero-length file as a
                             // failed merge.
-                            if (File.Exists(mergefilename) || ii == 199)
+                            if (File.Exists(mergefilename) || ii == waitcount - 1)
                             {
                                 if (File.Exists(mergefilename) && Helps.FileIsUsed(mergefilename))
                                 {
@@ -172,7 +172,7 @@ namespace ValriLia
                                 {
                                     System.Threading.Thread.Sleep(TILING_SIZE);
                                     var finfo = new FileInfo(mergefilename);
-                                    if ((ii == 199 && !File.Exists(mergefilename)) || finfo.Length == 0)
+                                    if ((ii == waitcount - 1 && !File.Exists(mergefilename)) || finfo.Length == 0)
                                     {
                                         if (scale <= 0.3)
                                         {

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using GeneralInterFace;
-using GeneralInterFace.Entity;
 using ValriLia.Web;
 using ValriLia.OrderServiceReference;
 using System.Net.Sockets;

@@ -41,7 +41,7 @@ namespace ValriLia
             // Only in that case, and only when frames become pages, is the blank starting page
             // dropped after the new pages are added.
             if (Papers.Count == 1 && SelectedPaper.Containers.Count == 0
-                && SelectedPaper.Fill.TypeBrush == ColorTypeEnum.Solid
+                && SelectedPaper.Fill.TypeBrush == TypeBrush.SolidBrush
                 && SelectedPaper.Fill.SolidColor == Colors.White)
             {
                 if (istopaper)

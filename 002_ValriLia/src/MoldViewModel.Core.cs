@@ -95,8 +95,6 @@ namespace ValriLia
             ewmDefault = makeDefaultImage("ewm", "二维码");
             tubiaoDefault = makeDefaultImage("tubiao", "图标");
             HomeDefault = makeDefaultImage("home", "图片");
-            if (GlobalConfig.ImageNullDefault == null)
-                GlobalConfig.ImageNullDefault = makeDefaultImage("nullimage", "");
             foreach (BaseImage b in new BaseImage[] { ImageUnfoundDefault, ImageMaskDefault, ewmDefault, tubiaoDefault, HomeDefault })
                 AddToLayouterImages(b);
             // Every page's background sound starts as the empty media, so it must exist before the
@@ -725,13 +723,13 @@ namespace ValriLia
         }
 
         /// <summary>
-        /// Sets a new page's zoom so that the whole page shows in the work area.
+        /// Sets a new page's zoom (in percent) so that the whole page shows in the work area.
         /// </summary>
         private void paperfittoscreen(Paper p)
         {
-            if (p == null)
+            if (p == null || p.Width <= 0 || p.Height <= 0 || WW <= 0 || HH <= 0)
                 return;
-            p.ScaleValue = 1;
+            p.ScaleValue = Math.Min(WW / p.Width, HH / p.Height) * 100;
         }
 
         #endregion

@@ -222,46 +222,40 @@ namespace ValriLia
         }
 
         /// <summary>
-        /// For a very large export the selected page is cut into tiles no wider or higher than the
-        /// largest bitmap the export can draw; the pages are kept in PaperTemplate first
-        /// (recoverOldPapers brings them back). columnrow gets the number of columns (X) and rows
-        /// (Y).
+        /// Largest side, in pixels, of one tile of a very large export.
         /// </summary>
-        public List<Paper> splitSelectedPaper1(ref Point columnrow, out bool hasSplit)
+        private const double MaxSplitSide = 8000;
+
+        /// <summary>
+        /// Prepares a very large export of the selected page: the pages are kept in PaperTemplate
+        /// (recoverOldPapers brings them back), the selected page becomes the only page, and its
+        /// area is cut into tiles no larger than MaxSplitSide, row by row. columnrow gets the
+        /// number of columns (X) and rows (Y); hasSplit tells whether the pages were changed.
+        /// </summary>
+        public List<Rect> splitSelectedPaper1(ref Point columnrow, out bool hasSplit)
         {
             Paper p = selectedPaper ?? papers[0];
-            const double maxside = 10000;
-            int columns = (int)Math.Ceiling(p.Width / maxside);
-            int rows = (int)Math.Ceiling(p.Height / maxside);
-            columnrow = new Point(Math.Max(1, columns), Math.Max(1, rows));
-            hasSplit = columns > 1 || rows > 1;
-            if (!hasSplit)
-                return new List<Paper>() { p };
-            UndoManager.IsIniting = true;
-            paperTemplate.Papers = Helps.DeepClone(papers);
+            int columns = Math.Max(1, (int)Math.Ceiling(p.Width / MaxSplitSide));
+            int rows = Math.Max(1, (int)Math.Ceiling(p.Height / MaxSplitSide));
+            columnrow = new Point(columns, rows);
+            hasSplit = columns > 1 || rows > 1 || papers.Count > 1;
+            List<Rect> tiles = new List<Rect>();
             double w = p.Width / columns, h = p.Height / rows;
-            List<Paper> tiles = new List<Paper>();
             for (int r = 0; r < rows; r++)
-            {
                 for (int c = 0; c < columns; c++)
+                    tiles.Add(new Rect(c * w, r * h, w, h));
+            if (hasSplit)
+            {
+                UndoManager.IsIniting = true;
+                paperTemplate.Papers = Helps.DeepClone(papers);
+                if (papers.Count > 1)
                 {
-                    Paper tile = Helps.DeepClone(p);
-                    foreach (ContainerBase cb in tile.Containers)
-                    {
-                        cb.CanvasLeft -= c * w;
-                        cb.CanvasTop -= r * h;
-                    }
-                    tile.Width = w;
-                    tile.Height = h;
-                    tile.MakeBrush();
-                    tiles.Add(tile);
+                    selectedPaper = null;
+                    Papers = new ObservableCollection<Paper>() { p };
+                    SelectedPaper = p;
                 }
+                UndoManager.IsIniting = false;
             }
-            ObservableCollection<Paper> split = new ObservableCollection<Paper>(tiles);
-            selectedPaper = null;
-            Papers = split;
-            SelectedPaper = split[0];
-            UndoManager.IsIniting = false;
             return tiles;
         }
 

@@ -9,6 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using ICSharpCode.SharpZipLib.Zip;
+using GeneralInterFace;
 using ValriLia.Web.Models;
 
 namespace ValriLia
@@ -506,25 +507,96 @@ namespace ValriLia
         }
 
         /// <summary>
-        /// Opens a design from the template store (the pages of a product) in place of this one.
+        /// Opens a template of the store (a product) in place of this design: its file is
+        /// downloaded, then read as a design file, a design as JSON, or a single page.
         /// </summary>
-        public void ChangeSelectingPapers(Paper paper, string title)
+        public void ChangeSelectingPapers(Product product)
         {
-            if (paper == null)
+            if (product == null)
                 return;
-            filepath = null;
-            setMold(new Mold(title ?? "", paper, GlobalConfig.DPI), null);
+            downloadProduct(new ResourceDownloader(product.ID.ToString(), product.FileID, "Product", product.Title), product.Title);
         }
 
         /// <summary>
-        /// The same with a whole design (pages and resources).
+        /// The same for the product with this number (typed in the template search box).
         /// </summary>
-        public void ChangeSelectingPapers(MoldAndResource mold)
+        public void ChangeSelectingPapers(int productid)
         {
-            if (mold == null || mold.Mold == null)
-                return;
-            filepath = null;
-            setMold(mold.Mold, mold.MoldResources);
+            downloadProduct(new ResourceDownloader(productid.ToString(), "Product", productid.ToString()), null);
+        }
+
+        private void downloadProduct(ResourceDownloader downloader, string title)
+        {
+            downloader.downloadCompleted += (s, e) =>
+            {
+                Loader.HideLoading();
+                if (e == null || e.Result == null)
+                {
+                    MessageBox.Show("加载错误：" + (e == null ? "" : e.ErrorMessage));
+                    return;
+                }
+                byte[] bytes;
+                using (MemoryStream ms = new MemoryStream())
+                {
+                    e.Result.CopyTo(ms);
+                    bytes = ms.ToArray();
+                }
+                if (!openMoldBytes(bytes, title))
+                    MessageBox.Show("模板格式错误");
+            };
+            downloader.Start(true);
+            if (downloader.Status == FileDownLoadStatus.Pending || downloader.Status == FileDownLoadStatus.Loading)
+                Loader.ShowLoading(new ProgressLoading(downloader, true));
+        }
+
+        /// <summary>
+        /// A design given as bytes: a design file, a design as JSON (MoldAndResource), or one page
+        /// packed by ZipOp.
+        /// </summary>
+        private bool openMoldBytes(byte[] bytes, string title)
+        {
+            Mold mold = null;
+            try
+            {
+                mold = readMold(new MemoryStream(bytes));
+            }
+            catch (Exception)
+            {
+            }
+            if (mold != null)
+            {
+                filepath = null;
+                setMold(mold, null);
+                return true;
+            }
+            try
+            {
+                MoldAndResource m = new DataContractJsonSerializer(typeof(MoldAndResource)).ReadObject(new MemoryStream(bytes)) as MoldAndResource;
+                if (m != null && m.Mold != null && m.Mold.PapersTemplate != null && m.Mold.PapersTemplate.Papers != null && m.Mold.PapersTemplate.Papers.Count > 0)
+                {
+                    filepath = null;
+                    setMold(m.Mold, m.MoldResources);
+                    return true;
+                }
+            }
+            catch (Exception)
+            {
+            }
+            try
+            {
+                Paper paper = ZipOp.UnZip(new MemoryStream(bytes), new Paper()) as Paper;
+                if (paper != null)
+                {
+                    filepath = null;
+                    setMold(new Mold(title ?? "", paper, GlobalConfig.DPI), null);
+                    return true;
+                }
+            }
+            catch (Exception)
+            {
+                UndoManager.IsIniting = false;
+            }
+            return false;
         }
 
         #endregion

@@ -207,7 +207,7 @@ namespace ValriLia
 
         private ICommand compressCommand;
 
-        private ImageBrushValue editingimagebrush;
+        internal ImageBrushValue editingimagebrush;
         private ICommand selectallCommand;
         private ICommand splitPaperCommand;
         public static int selectedpaperindex = 0;

@@ -13,7 +13,6 @@ using System.Windows.Media.Animation;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.NetworkInformation;
-using System.Windows.Controls.Data;
 using System.Dynamic;
 using System.Runtime.Serialization.Json;
 

@@ -38,6 +38,9 @@ namespace ValriLia {
             }
         }
 
+        /// <summary>Index of the stop's colour in a swatch list; 0 unless set.</summary>
+        public int ColorIndex { get; set; }
+
         public GradientStop ConverToGradientStop() {
             return new GradientStop {
                 Color = this.Color,

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
-using System.Windows.Controls.DomainServices;
 using ValriLia.Views;
 using ValriLia.Web.Models;
 using ValriLia.Web.Services;

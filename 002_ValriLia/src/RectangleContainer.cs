@@ -143,7 +143,7 @@ namespace ValriLia
             get
             {
                 if (changeCommand == null)
-                    changeCommand = new RelayCommand(ChangePath);
+                    changeCommand = new RelayCommand(editpath);
                 return changeCommand;
             }
         }

@@ -16,11 +16,11 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows.Threading;
 using ValriLia.Web.Models;
-using System.Windows.Controls.DomainServices;
 using System.Windows.Browser;
 using ValriLia.Views;
 using System.Windows.Data;
 using Quarafen;
+using Quarafen.CommonControls;
 using System.Linq;
 
 namespace ValriLia

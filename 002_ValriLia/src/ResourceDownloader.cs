@@ -339,7 +339,6 @@ namespace ValriLia
             Status = FileDownLoadStatus.Pending;
 
             webClient = new WebClient();
-            webClient.AllowReadStreamBuffering = true;
             webClient.OpenReadCompleted += new OpenReadCompletedEventHandler(webClient_OpenReadCompleted);
             webClient.DownloadProgressChanged += new DownloadProgressChangedEventHandler(webClient_DownloadProgressChanged);
 

@@ -33,6 +33,7 @@ namespace ValriLia
             ma.Source = bsource1;
             Uri u1 = new Uri(string.Format("https://resource.imagestore.example/UserICO/{0}.jpg", fileName),UriKind.Absolute);
             BitmapImage b = new BitmapImage(u1);
+            b.ImageFailed += bgsource1_ImageFailed;
             prev.Source = b;
             this.filename = fileName;
             Title.Text = title;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace ValriLia
@@ -36,8 +37,10 @@ namespace ValriLia
 
         /// <summary>
         /// While true, a change of the same property of the same object as the last entry joins that
-        /// entry (a slider drag or typing is one step). It is set after each property entry and
-        /// turned off by the editors when they lose focus, and by Undo, Redo and ClearAll.
+        /// entry (a slider drag or typing is one step), and so does a repeat of a step that may be
+        /// merged (UndoableAction's RedoCanMerge and UndoCanMerge). It is set after such an entry and
+        /// turned off by the editors when they lose focus, by any other entry, and by Undo, Redo and
+        /// ClearAll.
         /// </summary>
         public static bool isMerge;
 
@@ -83,9 +86,26 @@ namespace ValriLia
                     return;
                 }
             }
+            UndoableAction step = action as UndoableAction;
+            bool mergeable = step != null && step.RedoCanMerge && step.UndoCanMerge;
+            if (isMerge && mergeable && undoList.Count > 0)
+            {
+                // Repeated steps (a layer moved up or down key by key) fold into the last one:
+                // redo runs both in order, undo reverses both in the opposite order.
+                UndoableAction last = undoList[undoList.Count - 1] as UndoableAction;
+                if (last != null && last != step && last.RedoCanMerge && last.UndoCanMerge)
+                {
+                    Action redo1 = last.ExecuteDelegate, redo2 = step.ExecuteDelegate;
+                    Action undo1 = last.UnexecuteDelegate, undo2 = step.UnexecuteDelegate;
+                    last.ExecuteDelegate = () => { if (redo1 != null) redo1(); if (redo2 != null) redo2(); };
+                    last.UnexecuteDelegate = () => { if (undo2 != null) undo2(); if (undo1 != null) undo1(); };
+                    ClearRedo();
+                    return;
+                }
+            }
             if (undoList.Count == 0 || undoList[undoList.Count - 1] != action)
                 undoList.Add(action);
-            isMerge = property != null;
+            isMerge = property != null || mergeable;
             ClearRedo();
             while (undoList.Count > MaxUndoCount)
             {

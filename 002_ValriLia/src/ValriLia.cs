@@ -480,6 +480,12 @@ namespace ValriLia {
         TransParent,
     }
     
+    /// <summary>ResourceData.SharedStatus of the resources the site itself publishes; past the SharedStatusEnum values.</summary>
+    public enum ResourceState {
+        
+        OfficialResource = 17,
+    }
+    
     public enum ZoomEnum {
         
         None,

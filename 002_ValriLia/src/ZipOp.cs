@@ -16,7 +16,6 @@ using System.Windows.Browser;
 using ValriLia.Web;
 using ValriLia.Web.Models;
 using System.ServiceModel.DomainServices.Client;
-using System.ServiceModel.DomainServices.Client.Web;
 using System.Windows.Controls;
 using ValriLia;
 

@@ -97,6 +97,14 @@ namespace Quarafen.ImageEditor
             InitPaper();
         }
         /// <summary>
+        /// A shape of several figures: the editor draws a single path, so it takes the first
+        /// figure (the outline).
+        /// </summary>
+        public PenPainter(List<List<Point>> pss, double imagewidth, double imageheight, BitmapSource image)
+            : this(pss.First(), imagewidth, imageheight, image)
+        {
+        }
+        /// <summary>
         /// The points are handed to the editor only once the control has loaded.
         /// </summary>
         private void PenPainter_Loaded(object sender, RoutedEventArgs e)

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -47,22 +48,32 @@ namespace ValriLia.Host
             return app;
         }
 
-        /// <summary>The plug-in's loop: queued work, timers that are due, and the frames' Rendering, until nothing runs.</summary>
-        public static void RunUntilIdle(int rounds = 200)
+        /// <summary>The plug-in's loop: queued work, timers that are due, and the frames' Rendering, until nothing runs.
+        /// While work on other threads (a download) is pending, or a timer may still come due (nothing ran for less than
+        /// quiet), it keeps polling, for at most limit in all.</summary>
+        public static void RunUntilIdle(int rounds = 200, double quiet = 3.5, double limit = 30)
         {
-            for (int i = 0; i < rounds; i++)
+            DateTime start = DateTime.UtcNow, lastRun = start;
+            while (rounds > 0 && (DateTime.UtcNow - start).TotalSeconds < limit)
             {
                 int ran;
                 try
                 {
-                    ran = Dispatcher.Main.RunUntilIdle();
+                    ran = Dispatcher.Main.RunUntilIdle() + Dispatcher.Main.TickTimers();
                 }
                 catch (Exception e)
                 {
                     if (!Application.Current.RaiseUnhandledException(e)) throw;
                     ran = 1;
                 }
-                if (ran == 0) break;
+                if (ran > 0)
+                {
+                    rounds--;
+                    lastRun = DateTime.UtcNow;
+                    continue;
+                }
+                if (Dispatcher.Pending == 0 && (DateTime.UtcNow - lastRun).TotalSeconds >= quiet) break;
+                Thread.Sleep(20);
             }
         }
 

@@ -18,8 +18,9 @@ namespace ValriLia.Server
 
         public DomainServices(EntityStore store, Users users) { this.store = store; this.users = users; }
 
-        /// <summary>Answers one call; user is the signed-in user's name (null when nobody is), token the session cookie's value.</summary>
-        public XElement Call(string operation, XElement request, string user, ref string token)
+        /// <summary>Answers one call of a service (the .svc's name, e.g. ValriLia-Web-Services-ProductDomainService); user is the
+        /// signed-in user's name (null when nobody is), token the session cookie's value.</summary>
+        public XElement Call(string service, string operation, XElement request, string user, ref string token)
         {
             var p = request.Element("Parameters");
             switch (operation)
@@ -36,10 +37,26 @@ namespace ValriLia.Server
                     return Entities(new[] { users.UserEntity(user) });
                 case "CreateUser":
                     var data = p == null ? null : p.Element("user");
-                    string status = users.Create(Json.Get(data, "UserName"), Json.Get(p, "password"), Json.Get(data, "Email"), Json.Get(data, "FriendlyName"));
+                    string status = users.Create(Json.Get(data, "UserName"), Json.Get(p, "password"), Json.Get(data, "Email"), Json.Get(data, "FriendlyName"),
+                        Json.Get(data, "Question"), Json.Get(data, "Answer"));
                     return Json.Object("root", Json.Number("Value", Convert.ToInt64(Enum.Parse(typeof(CreateUserStatus), status))));
                 case "SubmitChanges":
                     return Submit(request.Element("ChangeSet"), user);
+                case "GetFavarites":
+                    // The user's favourites, with the Products they name (the client's Favarite.Product finds them loaded).
+                    var favarites = store.All("Favarite").Where(f => user != null && Is(f, "UserName", user)).ToList();
+                    var ids = favarites.Select(f => Json.Get(f, "ID")).ToList();
+                    var answer = Entities(Newest(favarites, "CreateTime"));
+                    answer.Add(Json.Array("IncludedEntities", store.All("Product").Where(x => ids.Contains(Json.Get(x, "ID")))
+                        .Select(x => Json.Object("item", Json.Str("EntityType", "Product"), new XElement(x) { Name = "Entity" }))));
+                    return answer;
+                case "GetUsersResourceShares":
+                    if (!service.EndsWith("ProductDomainService")) goto default;
+                    // View_UsersResourceShare: those who share with the user, for the friends' list.
+                    return Entities(store.All("UsersResourceShare").Where(s => user != null && Is(s, "ToUserName", user) && Json.Get(s, "IsRefused") != "true")
+                        .Select(s => Json.Object("item", Json.Number("ID", Json.GetInt(s, "ID") ?? 0), Json.Bool("IsShareMold", Json.Get(s, "IsShareMold") == "true"),
+                            Json.Bool("IsShareResource", Json.Get(s, "IsShareResource") == "true"), Json.Str("ToUserName", Json.Get(s, "ToUserName")),
+                            Json.Str("UserName", Json.Get(s, "UserName")))));
                 default:
                     return Entities(Query(operation, p, user));
             }
@@ -122,9 +139,6 @@ namespace ValriLia.Server
                 case "GetFriendProducts":
                     var owners = user == null ? new string[0] : FriendsOf(user, Param(p, "friend")).ToArray();
                     return Products(p, store.All("Product").Where(x => owners.Contains(Json.Get(x, "UserName"), StringComparer.OrdinalIgnoreCase) && Json.Get(x, "ShareStatus") != "5"));
-                case "GetFavarites":
-                    var favarites = store.All("Favarite").Where(f => Is(f, "UserName", user)).Select(f => Json.Get(f, "ID")).ToList();
-                    return store.All("Product").Where(x => favarites.Contains(Json.Get(x, "ID")));
                 case "GetFavariteByID":
                     return store.All("Favarite").Where(f => Is(f, "UserName", user) && Json.Get(f, "ID") == Param(p, "id"));
                 case "GetProductOnyByID":

@@ -36,6 +36,7 @@ namespace ValriLia.Server
                 case "ResourceGroup": return new[] { "GroupID" };
                 case "Tag": return new[] { "TagID" };
                 case "WikeMission": return new[] { "MissionID" };
+                case "TagProduct": return new[] { "ID", "TagID" };
                 default: return new[] { "ID" };
             }
         }

@@ -15,8 +15,12 @@ namespace ValriLia.Server
         public static XElement Parse(string text)
         {
             if (string.IsNullOrWhiteSpace(text)) text = "{}";
+            XElement root;
             using (var reader = JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(text), XmlDictionaryReaderQuotas.Max))
-                return XElement.Load(reader);
+                root = XElement.Load(reader);
+            // A null is read with an empty text, which the writer refuses: it is written back as it came.
+            foreach (var e in root.DescendantsAndSelf().Where(e => (string)e.Attribute("type") == "null")) e.RemoveNodes();
+            return root;
         }
 
         public static string Write(XElement root)

@@ -17,6 +17,7 @@ namespace ValriLia.Server
 
         public SoapCall(HttpListenerRequest request, byte[] body)
         {
+            RemoteAddress = request.RemoteEndPoint.Address.ToString();
             message = encoder.ReadMessage(new MemoryStream(body), int.MaxValue, request.ContentType);
             string action = message.Headers.Action ?? "";
             Operation = action.Substring(action.LastIndexOf('/') + 1);
@@ -27,13 +28,14 @@ namespace ValriLia.Server
         }
 
         public string Operation { get; private set; }
+        public string RemoteAddress { get; private set; }
         public XElement Body { get; private set; }
 
         public XElement Parameter(string name) { return Body.Elements().FirstOrDefault(e => e.Name.LocalName == name); }
         public string Text(string name) { var e = Parameter(name); return e == null ? null : e.Value; }
         public byte[] Bytes(string name) { var t = Text(name); return string.IsNullOrEmpty(t) ? new byte[0] : Convert.FromBase64String(t); }
 
-        /// <summary>Sends the answer; result null for an operation that returns nothing.</summary>
+        /// <summary>Sends the answer; result null for an operation that returns nothing, elements for a data contract's members.</summary>
         public void Reply(HttpListenerResponse response, object result)
         {
             XNamespace ns = Body.Name.Namespace;

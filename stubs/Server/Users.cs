@@ -38,7 +38,7 @@ namespace ValriLia.Server
         }
 
         /// <summary>Registers an account; answers a CreateUserStatus value's name.</summary>
-        public string Create(string userName, string password, string email, string friendlyName)
+        public string Create(string userName, string password, string email, string friendlyName, string question, string answer)
         {
             if (string.IsNullOrWhiteSpace(userName)) return "InvalidUserName";
             if (string.IsNullOrEmpty(password) || password.Length < 6) return "InvalidPassword";
@@ -48,6 +48,7 @@ namespace ValriLia.Server
             string salt = Guid.NewGuid().ToString("N");
             users.Add(new XElement("item", new XAttribute("type", "object"),
                 Json.Str("UserName", userName), Json.Str("Email", email), Json.Str("FriendlyName", friendlyName),
+                Json.Str("Question", question), Json.Str("Answer", answer),
                 Json.Str("UserID", Guid.NewGuid().ToString()), Json.Str("Salt", salt), Json.Str("Hash", Hash(salt, password)),
                 Json.Bool("Paid", false)));
             Save(users);
@@ -59,6 +60,16 @@ namespace ValriLia.Server
         {
             var user = Find(userName);
             if (user == null || Hash(Json.Get(user, "Salt"), password ?? "") != Json.Get(user, "Hash")) return null;
+            string token = Guid.NewGuid().ToString("N");
+            lock (sessions) sessions[token] = Json.Get(user, "UserName");
+            return token;
+        }
+
+        /// <summary>Opens a session for a registered user whose sign-in another page checked (a bound ticket); null for no such user.</summary>
+        public string Session(string userName)
+        {
+            var user = Find(userName);
+            if (user == null) return null;
             string token = Guid.NewGuid().ToString("N");
             lock (sessions) sessions[token] = Json.Get(user, "UserName");
             return token;

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using System.Windows.Threading;
 using Quarafen.ImageEditor;
 using Xunit;
 
@@ -34,11 +35,16 @@ namespace ValriLia.Tests
             return picture;
         }
 
+        /// <summary>The editor, alone in the shown tree and loaded, with the tool's control in its presenter.</summary>
         internal static ImageEditor Open(BitmapSource picture, int actionindex)
         {
             if (Application.Current == null) new Application();
             if (Application.Current.RootVisual == null) Application.Current.RootVisual = new Grid();
-            return new ImageEditor(picture, Path.GetTempPath() + "ValriLia.Tests" + Path.DirectorySeparatorChar, actionindex);
+            var editor = new ImageEditor(picture, Path.GetTempPath() + "ValriLia.Tests" + Path.DirectorySeparatorChar, actionindex);
+            ((Grid)Application.Current.RootVisual).Children.Clear();
+            ((Grid)Application.Current.RootVisual).Children.Add(editor);
+            Dispatcher.Main.RunUntilIdle();
+            return editor;
         }
 
         internal static PropertyBase Tool(ImageEditor editor)
@@ -46,12 +52,18 @@ namespace ValriLia.Tests
             return ((EditorViewModel)editor.DataContext).EditingProperty;
         }
 
-        /// <summary>Puts a tool's control in the shown tree with the tool as its data, as the editor's presenter shows it.</summary>
-        internal static T Show<T>(T control, object tool) where T : FrameworkElement
+        /// <summary>What the editor shows for its tool: the control in its presenter (or the panel in "dddd").</summary>
+        internal static T Shown<T>(ImageEditor editor, string presenter = "currenteditor")
         {
-            control.DataContext = tool;
+            return Assert.IsType<T>(VisualTreeHelper.GetChild((DependencyObject)editor.FindName(presenter), 0));
+        }
+
+        /// <summary>A brush's control in the shown tree with the brush as its data (the editor's view holds no presenter for brushes).</summary>
+        static T Brush<T>(T control, NormalBrush brush) where T : FrameworkElement
+        {
+            control.DataContext = brush;
             ((Grid)Application.Current.RootVisual).Children.Add(control);
-            System.Windows.Threading.Dispatcher.Main.RunUntilIdle();
+            Dispatcher.Main.RunUntilIdle();
             return control;
         }
 
@@ -78,13 +90,27 @@ namespace ValriLia.Tests
             return found.ToArray();
         }
 
+        [Theory]
+        [InlineData(3, typeof(ColorControl), null)]
+        [InlineData(6, typeof(StyleControl), typeof(StylePropertyPanel))]
+        [InlineData(8, typeof(MatControl), typeof(MatPropertyPanel))]
+        [InlineData(11, typeof(DewaterControl), typeof(EraserPropertyPanel))]
+        public void EachToolIsShownByTheTemplateOfItsType(int actionindex, System.Type control, System.Type panel)
+        {
+            ImageEditor editor = Open(MakePicture(40, 30), actionindex);
+
+            Assert.IsType(control, VisualTreeHelper.GetChild((DependencyObject)editor.FindName("currenteditor"), 0));
+            var panels = (DependencyObject)editor.FindName("dddd");
+            Assert.Equal(panel, VisualTreeHelper.GetChildrenCount(panels) == 0 ? null : VisualTreeHelper.GetChild(panels, 0).GetType());
+        }
+
         [Fact]
         public void CropKeepsTheFrameOfTheCutTool()
         {
             ImageEditor editor = Open(MakePicture(40, 30), 0);
             var cut = Assert.IsType<CutProperty>(Tool(editor));
-            var control = Show(new CutControl(), cut);
-            var frame = (CutAdorner)control.FindName("ad");
+            Shown<CutPropertyPanel>(editor, "dddd");
+            var frame = (CutAdorner)Shown<CutControl>(editor).FindName("ad");
             frame.Width = 20; frame.Height = 10; frame._x = 5; frame._y = 4;
             cut.Width = 20; cut.Height = 10;
 
@@ -138,7 +164,7 @@ namespace ValriLia.Tests
         {
             ImageEditor editor = Open(MakePicture(40, 30), 1);
             var rotate = Assert.IsType<RotateProperty>(Tool(editor));
-            Show(new RotateControl(), rotate);
+            Shown<RotateControl>(editor);
 
             rotate.LeftRotatecommand.Execute(null);
             Assert.Equal(270.0, rotate.RotateAngle);
@@ -164,12 +190,12 @@ namespace ValriLia.Tests
         {
             ImageEditor editor = Open(MakePicture(40, 30), 4);
             var eraser = Assert.IsType<EraserProperty>(Tool(editor));
-            Show(new EraserControl(), eraser);
+            Shown<EraserControl>(editor);
             Assert.Equal(false, eraser.IsAutoCatch(null));
 
-            var rub = Show(new PaintingControl(), eraser.tools[0]);
+            var rub = Brush(new PaintingControl(), eraser.tools[0]);
             Press((UIElement)rub.FindName("hitpresenter"), 5, 5);
-            var restore = Show(new PaintRevert(), eraser.tools[2]);
+            var restore = Brush(new PaintRevert(), eraser.tools[2]);
             Press((UIElement)restore.FindName("inkPresenter"), 25, 5);
             Assert.Equal(new bool?[] { true, null, true }, eraser.tools.Select(brush => brush.IsPainted));
             Assert.Null(eraser.IsAutoCatch(null));
@@ -186,7 +212,7 @@ namespace ValriLia.Tests
         {
             ImageEditor editor = Open(MakePicture(40, 30), 4);
             var eraser = (EraserProperty)Tool(editor);
-            var wand = Show(new magicBrush(), eraser.tools[1]);
+            var wand = Brush(new magicBrush(), eraser.tools[1]);
             var image = (Image)wand.FindName("inkPresenter");
             var key = (ColorKeyAlpha1Effect)image.Effect;
             ImageSource before = image.Source;
@@ -206,8 +232,8 @@ namespace ValriLia.Tests
         {
             ImageEditor editor = Open(MakePicture(40, 30), 5);
             var paint = Assert.IsType<PaintProperty>(Tool(editor));
-            Show(new PaintControl(), paint);
-            var brush = Show(new PaintingControl(), paint.tools[0]);
+            Shown<PaintControl>(editor);
+            var brush = Brush(new PaintingControl(), paint.tools[0]);
             Press((UIElement)brush.FindName("hitpresenter"), 5, 5);
             Assert.Null(paint.IsAutoCatch(null));
 
@@ -223,7 +249,7 @@ namespace ValriLia.Tests
         {
             ImageEditor editor = Open(MakePicture(40, 30), 2);
             var colour = Assert.IsType<ColorProperty>(Tool(editor));
-            Show(new ColorControl(), colour);
+            Shown<ColorControl>(editor);
             var effect = (ScphEffect)colour.ScphEffect;
             effect.BrightnessValue = 0.3;
             Assert.Null(colour.IsAutoCatch(null));

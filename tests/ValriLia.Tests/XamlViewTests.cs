@@ -21,7 +21,6 @@ namespace ValriLia.Tests
             ImageEditor editor = ImageEditorTests.Open(ImageEditorTests.MakePicture(40, 30), 1);
             var model = (EditorViewModel)editor.DataContext;
             var rotate = (RotateProperty)model.EditingProperty;
-            ImageEditorTests.Show(new RotateControl(), rotate);
             rotate.RightRotatecommand.Execute(null);
 
             model.SelectedMenu = model.Menus[0];
@@ -36,6 +35,19 @@ namespace ValriLia.Tests
             Assert.IsType<CutProperty>(model.EditingProperty);
             Assert.Equal(new[] { 30, 40 }, new[] { editor.GetResultImage().PixelWidth, editor.GetResultImage().PixelHeight });
             Assert.Empty(ChildWindow.OpenWindows.OfType<CatchConfirm>());
+        }
+
+        [Fact]
+        public void StoryboardReadFromXamlAnimatesTheElementItNames()
+        {
+            var root = (Grid)XamlReader.Load(@"<Grid xmlns=""http://schemas.microsoft.com/winfx/2006/xaml/presentation"" xmlns:x=""http://schemas.microsoft.com/winfx/2006/xaml"">
+                <Grid.Resources><Storyboard x:Key=""fade""><DoubleAnimation Storyboard.TargetName=""box"" Storyboard.TargetProperty=""Opacity"" To=""0.25"" /></Storyboard></Grid.Resources>
+                <Rectangle x:Name=""box"" /></Grid>");
+
+            ((System.Windows.Media.Animation.Storyboard)root.Resources["fade"]).Begin();
+            System.Windows.Threading.Dispatcher.Main.RunUntilIdle();
+
+            Assert.Equal(0.25, ((Rectangle)root.FindName("box")).Opacity);
         }
 
         /// <summary>

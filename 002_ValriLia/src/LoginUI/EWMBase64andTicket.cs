@@ -4,7 +4,6 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using System.ServiceModel.DomainServices.Client.ApplicationServices;
 using System.ServiceModel.DomainServices.Client;
-using quarafen.Helps;
 using System.Windows.Browser;
 using System.Windows.Interop;
 using System.Windows.Threading;

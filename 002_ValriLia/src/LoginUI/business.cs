@@ -36,10 +36,10 @@ namespace ValriLia.LoginUI
             {
                 ThreadPool.QueueUserWorkItem(_ =>
                 {
-                    bool bb = quarafen.Helps.Helps.IsConnectToCALTEVO();
+                    bool bb = Helps.IsConnectToCALTEVO();
                     if (!bb)
                     {
-                        Dispatcher.BeginInvoke(() => { quarafen.Helps.Helps.openInternatset(); });
+                        Dispatcher.BeginInvoke(() => { Helps.openInternatset(); });
                         Thread.Sleep(4 * 1000);
                     }
                     Dispatcher.BeginInvoke(() =>
@@ -165,7 +165,7 @@ namespace ValriLia.LoginUI
         private void HyperlinkButton_Click(object sender, RoutedEventArgs e)
         {
             LoginStatus.ischangelogin = false;
-            quarafen.Helps.Helps.FixNet();
+            Helps.FixNet();
             closed = true;
             this.DialogResult = false;
         }
@@ -389,7 +389,7 @@ namespace ValriLia.LoginUI
             try
             {
                 EWMBase64andTicket ss = null;
-                ss = quarafen.Helps.Helps.GetOjectFromJson<EWMBase64andTicket>(ss, e.Result);
+                ss = Helps.GetOjectFromJson<EWMBase64andTicket>(ss, e.Result);
                 (sender as ApiDownloader).downloadCompleted -= new UploadStringCompletedEventHandler(productclassdownload_downloadCompleted);
                 BitmapImage bitmap = new BitmapImage();
                 byte[] bys = System.Convert.FromBase64String(ss.EWMBase64);
@@ -419,7 +419,7 @@ namespace ValriLia.LoginUI
         private void HyperlinkButton_Click(object sender, RoutedEventArgs e)
         {
             LoginStatus.ischangelogin = false;
-            quarafen.Helps.Helps.FixNet();
+            Helps.FixNet();
             closed = true;
             this.DialogResult = false;
         }

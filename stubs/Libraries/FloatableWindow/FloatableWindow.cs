@@ -32,5 +32,17 @@ namespace System.Windows.Controls
             HasCloseButton = false;
             IsResizable = false;
         }
+
+        /// <summary>
+        /// Opens the window with its left top corner at (left, top). pointerLeft is where the window's pointer
+        /// toward the button that opened it stands, from the window's left edge; nothing draws that pointer, so
+        /// it is not kept.
+        /// </summary>
+        public void Show(double left, double top, double pointerLeft)
+        {
+            HorizontalOffset = left;
+            VerticalOffset = top;
+            Show();
+        }
     }
 }

@@ -1,5 +1,6 @@
 // Stands in for Silverlight 5's System.Windows.Controls.Control, ControlTemplate, ContentControl, ContentPresenter,
-// UserControl and Border. A template is applied only if it was read with content (no registry serves Silverlight).
+// UserControl and Border. A template is applied only if it was read with content; content that is not an element is shown
+// through ContentTemplate or the implicit DataTemplate for its type (no registry serves Silverlight).
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
@@ -159,19 +160,22 @@ namespace System.Windows.Controls
             if (e.Property == ContentProperty) c.OnContentChanged(e.OldValue, e.NewValue);
         }
 
-        /// <summary>A UIElement content is the child; other content is shown through ContentTemplate, with the content as its DataContext.</summary>
+        /// <summary>A UIElement content is the child; other content is shown through ContentTemplate (else the implicit
+        /// template for its type), with the content as its DataContext.</summary>
         void Show()
         {
             var old = shown;
             shown = null;
             DetachChild(old);
-            shown = Content as UIElement;
-            if (shown == null && Content != null && ContentTemplate != null)
-            {
-                var fe = ContentTemplate.LoadContent() as FrameworkElement;
-                if (fe != null) { fe.DataContext = Content; shown = fe; }
-            }
+            shown = ContentPresenter.Build(this, Content, ContentTemplate);
             AttachChild(shown);
+        }
+
+        /// <summary>Content that found no template before the element joined the tree looks again when it is loaded.</summary>
+        internal override void OnLoading()
+        {
+            base.OnLoading();
+            if (shown == null && Content != null) Show();
         }
 
         protected virtual void OnContentChanged(object oldContent, object newContent) { }
@@ -228,20 +232,31 @@ namespace System.Windows.Controls
         public object Content { get { return GetValue(ContentProperty); } set { SetValue(ContentProperty, value); } }
         public DataTemplate ContentTemplate { get { return (DataTemplate)GetValue(ContentTemplateProperty); } set { SetValue(ContentTemplateProperty, value); } }
 
-        /// <summary>As ContentControl: an element content is the child, other content is shown through ContentTemplate.</summary>
+        /// <summary>As ContentControl: an element content is the child, other content is shown through ContentTemplate,
+        /// else the implicit template for its type.</summary>
         static void OnContentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var p = (ContentPresenter)d;
             var old = p.shown;
             p.shown = null;
             p.DetachChild(old);
-            p.shown = p.Content as UIElement;
-            if (p.shown == null && p.Content != null && p.ContentTemplate != null)
-            {
-                var fe = p.ContentTemplate.LoadContent() as FrameworkElement;
-                if (fe != null) { fe.DataContext = p.Content; p.shown = fe; }
-            }
+            p.shown = Build(p, p.Content, p.ContentTemplate);
             p.AttachChild(p.shown);
+        }
+
+        internal override void OnLoading()
+        {
+            if (shown == null && Content != null) OnContentChanged(this, null);
+        }
+
+        /// <summary>The element that shows content: the content itself, or the root of its template with the content as DataContext.</summary>
+        internal static UIElement Build(FrameworkElement host, object content, DataTemplate template)
+        {
+            var element = content as UIElement;
+            if (element != null || content == null) return element;
+            var fe = (template ?? DataTemplate.ImplicitFor(host, content))?.LoadContent() as FrameworkElement;
+            if (fe != null) fe.DataContext = content;
+            return fe;
         }
 
         internal override IEnumerable<UIElement> VisualChildren

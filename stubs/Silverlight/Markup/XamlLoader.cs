@@ -145,6 +145,8 @@ namespace System.Windows.Markup
             catch (TargetInvocationException ex) { throw Error(e, "Creating " + type.Name + " failed: " + ex.InnerException.Message, ex.InnerException); }
             catch (Exception ex) { throw Error(e, "Cannot create " + type.Name + ": " + ex.Message, ex); }
             if (scope == null) scope = obj;
+            var storyboard = obj as Media.Animation.Storyboard;
+            if (storyboard != null) storyboard.NameScope = scope as FrameworkElement;
             parents.Add(obj);
             try
             {
@@ -240,6 +242,8 @@ namespace System.Windows.Markup
                 value = ExtensionValue(e, ext, args);
                 if (value == Ignored) return;
             }
+            // a DataTemplate's DataType="prefix:Type" names a type
+            if (name == "DataType" && value is string && IsTemplate(obj.GetType())) value = XamlLoader.ResolveType(e, (string)value);
             Assign(e, obj, owner, name, value, text);
         }
 
@@ -416,6 +420,8 @@ namespace System.Windows.Markup
         {
             object key = e == null ? null : (string)e.Attribute(XName.Get("Key", XamlLoader.XNs)) ?? (string)e.Attribute(XName.Get("Name", XamlLoader.XNs)) ?? (string)e.Attribute("Name");
             if (key == null && value != null && Property(value.GetType(), "TargetType") != null) key = Property(value.GetType(), "TargetType").GetValue(value, null);
+            // an implicit DataTemplate is kept under its DataType
+            if (key == null && value != null && IsTemplate(value.GetType()) && Property(value.GetType(), "DataType") != null) key = Property(value.GetType(), "DataType").GetValue(value, null);
             if (key == null) { Skip("resource without x:Key"); return; }
             if (dictionary is IDictionary) { ((IDictionary)dictionary)[key] = value; return; }
             MethodInfo add = dictionary.GetType().GetMethods().First(m => m.Name == "Add" && m.GetParameters().Length == 2);

@@ -1,5 +1,6 @@
 // Stands in for Silverlight 5's System.Windows.Threading.Dispatcher and DispatcherTimer: work queued here
-// is run by the host's loop (RunUntilIdle), as the plug-in's UI thread ran it.
+// is run by the host's loop (RunUntilIdle), as the plug-in's UI thread ran it; Pending counts the work on other threads
+// that will queue more.
 using System.Collections.Generic;
 
 namespace System.Windows.Threading
@@ -12,7 +13,16 @@ namespace System.Windows.Threading
         readonly Queue<Action> queue = new Queue<Action>();
         internal readonly List<DispatcherTimer> Timers = new List<DispatcherTimer>();
 
+        static int pending;
+
         public bool CheckAccess() { return true; }
+
+        /// <summary>Work running off the queue (a download on a worker) that queues its result here when it ends: while it
+        /// is above 0 the host's loop waits for more.</summary>
+        public static int Pending { get { return global::System.Threading.Volatile.Read(ref pending); } }
+
+        internal static void WorkStarted() { global::System.Threading.Interlocked.Increment(ref pending); }
+        internal static void WorkEnded() { global::System.Threading.Interlocked.Decrement(ref pending); }
 
         public DispatcherOperation BeginInvoke(Action a)
         {

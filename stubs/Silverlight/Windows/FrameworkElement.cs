@@ -65,6 +65,8 @@ namespace System.Windows
 
         public DependencyObject Parent { get { return VisualParent; } }
 
+        internal bool HasResources { get { return resources != null; } }
+
         public ResourceDictionary Resources
         {
             get { return resources ?? (resources = new ResourceDictionary()); }

@@ -1,5 +1,6 @@
 // Stands in for Silverlight 5's System.Windows ResourceDictionary, Style, Setter, FrameworkTemplate and DataTemplate.
-// Styles and templates are kept as objects, not applied (no registry serves Silverlight).
+// Styles are kept as objects, not applied; a DataTemplate is applied by ContentControl and ContentPresenter: the one they
+// are given, else the implicit one for the content's type (no registry serves Silverlight).
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -89,7 +90,29 @@ namespace System.Windows
     {
         public DataTemplate() { }
 
+        /// <summary>The type of data the template shows; one without x:Key is stored in the resources under this type.</summary>
+        public object DataType { get; set; }
+
         /// <summary>A new copy of the template's content; null for a template with none.</summary>
         public DependencyObject LoadContent() { return Factory == null ? null : Factory(); }
+
+        /// <summary>The implicit template for the content's type (or a base type): in the resources of the element and
+        /// its parents, then in Application.Resources; null if none.</summary>
+        internal static DataTemplate ImplicitFor(FrameworkElement element, object content)
+        {
+            if (content == null) return null;
+            for (Type t = content.GetType(); t != null; t = t.BaseType)
+            {
+                for (var e = element; e != null; e = e.Parent as FrameworkElement)
+                {
+                    var found = e.HasResources ? e.Resources[t] as DataTemplate : null;
+                    if (found != null) return found;
+                }
+                var app = Application.Current;
+                var fromApp = app == null || app.Resources == null ? null : app.Resources[t] as DataTemplate;
+                if (fromApp != null) return fromApp;
+            }
+            return null;
+        }
     }
 }

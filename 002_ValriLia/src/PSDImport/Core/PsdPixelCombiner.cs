@@ -62,12 +62,14 @@ namespace ValriLia.PSDImport.Core
                 {
                     int a = ad != null ? ad[i] : 255;
                     int o = a;
-                    int k = kd[i];
+                    // PSD stores CMYK planes inverted (255 = no ink), so the ink is 255 minus the
+                    // stored byte.
+                    int k = 255 - kd[i];
                     // Naive CMYK to RGB conversion: R = 255 - min(255, C+K). Example: C=100 and
                     // K=200 clamp to 255, so R is 0.
-                    int rr = 255 - Math.Min(255, cd[i] + k);
-                    int gg = 255 - Math.Min(255, md[i] + k);
-                    int bb = 255 - Math.Min(255, yd[i] + k);
+                    int rr = 255 - Math.Min(255, (255 - cd[i]) + k);
+                    int gg = 255 - Math.Min(255, (255 - md[i]) + k);
+                    int bb = 255 - Math.Min(255, (255 - yd[i]) + k);
                     int pr = pt[(rr << 8) | o];
                     int pg = pt[(gg << 8) | o];
                     int pb = pt[(bb << 8) | o];

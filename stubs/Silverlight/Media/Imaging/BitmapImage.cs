@@ -41,13 +41,19 @@ namespace System.Windows.Media.Imaging
             if (uri.IsAbsoluteUri && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
             {
                 var wc = new WebClient();
-                wc.DownloadDataCompleted += (s, e) => Dispatcher.Main.BeginInvoke(() =>
+                wc.DownloadDataCompleted += (s, e) =>
                 {
-                    if (load != loads) return;
-                    if (e.Error != null) Failed(e.Error);
-                    else Opened(new MemoryStream(e.Result));
-                });
-                wc.DownloadDataAsync(uri);
+                    Dispatcher.Main.BeginInvoke(() =>
+                    {
+                        if (load != loads) return;
+                        if (e.Error != null) Failed(e.Error);
+                        else Opened(new MemoryStream(e.Result));
+                    });
+                    Dispatcher.WorkEnded();
+                };
+                Dispatcher.WorkStarted();
+                try { wc.DownloadDataAsync(uri); }
+                catch { Dispatcher.WorkEnded(); throw; }
                 return;
             }
             Stream stream = null;

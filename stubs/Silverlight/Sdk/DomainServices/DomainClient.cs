@@ -32,13 +32,16 @@ namespace System.ServiceModel.DomainServices.Client
     /// <summary>Carries a domain context's calls to its service: one JSON request, one JSON answer.</summary>
     public abstract class DomainClient
     {
+        /// <summary>The cookie jar of every service's calls, as the browser's: the sign-in cookie is here for other clients
+        /// (the WCF proxies) to send too.</summary>
+        public static readonly CookieContainer Cookies = new CookieContainer();
+
         /// <summary>Sends the request body for the operation and returns the answer's body.</summary>
         public abstract string Invoke(string operation, string requestJson);
     }
 
     public class WebDomainClient<TContract> : DomainClient where TContract : class
     {
-        static readonly CookieContainer cookies = new CookieContainer();
         ChannelFactory<TContract> channelFactory;
 
         public WebDomainClient(Uri serviceUri) { ServiceUri = serviceUri; }
@@ -68,7 +71,7 @@ namespace System.ServiceModel.DomainServices.Client
             var request = (HttpWebRequest)WebRequest.Create(AbsoluteUri().AbsoluteUri.TrimEnd('/') + "/" + operation);
             request.Method = "POST";
             request.ContentType = "application/json; charset=utf-8";
-            request.CookieContainer = cookies;
+            request.CookieContainer = Cookies;
             request.Timeout = (int)(channelFactory != null ? channelFactory.Endpoint.Binding.SendTimeout : TimeSpan.FromMinutes(1)).TotalMilliseconds;
             byte[] body = Encoding.UTF8.GetBytes(requestJson);
             using (var s = request.GetRequestStream()) s.Write(body, 0, body.Length);

@@ -101,7 +101,7 @@ namespace System.Windows.Media.Imaging
         }
 
         /// <summary>The whole bitmap as one strip of plain RGBA.</summary>
-        public static byte[] WriteableBitmapsToPNGBytes(WriteableBitmap bitmap)
+        public static byte[] WriteableBitmapsToPNGBytes(this WriteableBitmap bitmap)
         {
             return ToRgba(bitmap.Pixels, bitmap.PixelWidth, 0, bitmap.PixelHeight);
         }
