@@ -213,8 +213,8 @@ namespace ValriLia
             }
 
 
-            // The URI is relative, so WebClient resolves it against its base address.
-            uri = new Uri(requesturl, UriKind.Relative);
+            // An absolute address is used as given; a relative one is resolved against WebClient's base address.
+            uri = new Uri(requesturl, UriKind.RelativeOrAbsolute);
 
         }
 

@@ -2811,5 +2811,25 @@ namespace ValriLia
             }
         }
         #endregion
+
+        /// <summary>How the layer is placed for lace filling; None unless the design says otherwise.</summary>
+        [DataMember(EmitDefaultValue = false)]
+        public ContainerCellLaceExtent CellLaceExtent { get; set; }
+        /// <summary>How the layer is turned when drawn first on top of its page; 0 leaves it as it stands.</summary>
+        [DataMember(EmitDefaultValue = false)]
+        public int TopFirstTransType { get; set; }
+        /// <summary>Whether the layer is filled with lace at export.</summary>
+        [DataMember(EmitDefaultValue = false)]
+        public bool EnExecuteFillLace { get; set; }
+        /// <summary>The layer's drawing kind and corner kind; a PDF export keeps canvas-placed layers turned for kind 4 or corners 2 and 5.</summary>
+        [DataMember(EmitDefaultValue = false)]
+        public int kanDraw { get; set; }
+        [DataMember(EmitDefaultValue = false)]
+        public int roundType { get; set; }
+        /// <summary>The layer's description text and background text; a PDF export clears them for a page's only canvas-placed text.</summary>
+        [DataMember(EmitDefaultValue = false)]
+        public string Description { get; set; }
+        [DataMember(EmitDefaultValue = false)]
+        public string Background { get; set; }
     }
 }

@@ -297,5 +297,12 @@ namespace ValriLia
         static OPPanel dialogAction = null;
         static System.Windows.Controls.BusyIndicator rootPage;
         public static Guid GuidMark;
+
+        /// <summary>Gives the keyboard focus back to a control after the overlay is gone.</summary>
+        public static void SetFocus(Control control)
+        {
+            if (control != null)
+                control.Focus();
+        }
     };
 }

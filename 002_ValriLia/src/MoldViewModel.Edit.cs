@@ -1094,12 +1094,32 @@ namespace ValriLia
 
         /// <summary>
         /// An ink (scanned lettering) picture layer becomes a text layer with the given text in
-        /// its suggested font, in the same place.
+        /// its suggested font, in the same place. With no text, an ink imported from a PSD becomes
+        /// the text boxes of its lines (columns when vertical): the first in its place, the rest after it.
         /// </summary>
         public void ConvertInkToText(ImageContainer image, string text)
         {
             if (image == null)
                 return;
+            if (text == "" && image.InkSplit != null)
+            {
+                List<TextContainer> splits = image.InkSplit.IsVertical
+                    ? ValriLia.PSDImport.Builders.TextLayerBuilder.TrySplitVertAtConversion(image.InkSplit, image.AttachedText)
+                    : ValriLia.PSDImport.Builders.TextLayerBuilder.TrySplitAtConversion(image.InkSplit);
+                if (splits != null && splits.Count > 0)
+                {
+                    foreach (TextContainer split in splits)
+                        split.MakeBrush();
+                    replaceContainer(splits[0], image);
+                    ObservableCollection<ContainerBase> list = containers;
+                    int index = list.IndexOf(splits[0]);
+                    List<TextContainer> rest = splits.Skip(1).ToList();
+                    UndoManager.Add(new UndoableAction(
+                        () => { for (int i = 0; i < rest.Count; i++) list.Insert(index + 1 + i, rest[i]); },
+                        () => { foreach (TextContainer tc in rest) list.Remove(tc); }));
+                    return;
+                }
+            }
             TextContainer tc = image.AttachedText != null ? Helps.DeepClone(image.AttachedText) : new TextContainer(text, false);
             UndoManager.IsUndoEnable = false;
             if (!string.IsNullOrEmpty(text))

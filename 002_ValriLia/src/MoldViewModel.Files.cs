@@ -416,25 +416,51 @@ namespace ValriLia
         }
 
         /// <summary>
-        /// Imports a layered file. PSD/PSB are read here (layers, texts, paths); isaddpaper adds the
-        /// result as a new page of this design, otherwise it becomes the design. AI and CDR are
-        /// converted on the server, which needs a signed-in user.
+        /// Imports a layered file. PSD/PSB are read here (layers, texts, paths) or converted on the
+        /// server, as the user chooses; isaddpaper adds the result as a new page of this design,
+        /// otherwise it becomes the design. AI and CDR are converted on the server.
         /// </summary>
         public void OpenpsdMold(FileInfo file, bool isaddpaper = true)
         {
             string ext = file.Extension.ToLower();
-            if (ext == ".ai" || ext == ".cdr")
+            if (ext == ".psd" || ext == ".psb")
             {
-                if (!WebContext.Current.User.IsAuthenticated)
+                // The user chooses between reading the file here and the server's conversion.
+                PsdImportModeWindow mode = new PsdImportModeWindow();
+                mode.Closed += (s, e) =>
                 {
-                    MessageBox.Show("请先登陆！");
-                    return;
-                }
-                ProductDialog dialog = ResourceWindows.MoldWindow;
-                dialog.isopenpsdfiles = true;
-                dialog.Show();
+                    if (mode.DialogResult == true && mode.UseNewMode)
+                        ImportpsdMold(file, isaddpaper);
+                    else
+                        OpenpsdOnServer();
+                };
+                mode.Show();
                 return;
             }
+            if (ext == ".ai" || ext == ".cdr")
+            {
+                OpenpsdOnServer();
+                return;
+            }
+            ImportpsdMold(file, isaddpaper);
+        }
+
+        /// <summary>Converts a layered file on the server, which needs a signed-in user.</summary>
+        void OpenpsdOnServer()
+        {
+            if (!WebContext.Current.User.IsAuthenticated)
+            {
+                MessageBox.Show("请先登陆！");
+                return;
+            }
+            ProductDialog dialog = ResourceWindows.MoldWindow;
+            dialog.isopenpsdfiles = true;
+            dialog.Show();
+        }
+
+        /// <summary>Reads a PSD/PSB here (layers, texts, paths) into a new page or the design.</summary>
+        void ImportpsdMold(FileInfo file, bool isaddpaper)
+        {
             Loader.ShowLoading("导入中，请稍候");
             try
             {

@@ -1652,5 +1652,26 @@ namespace ValriLia
         {
             Dispose(true);
         }
+
+        /// <summary>What the page is printed on; library 999 marks a page a PDF export takes alone.</summary>
+        public PaperMaterial material { get { return Material ?? (Material = new PaperMaterial()); } }
+        [DataMember(EmitDefaultValue = false)]
+        PaperMaterial Material { get; set; }
+
+        /// <summary>The page's frame: its own rectangle from the origin.</summary>
+        public Rect FrameBounds { get { return new Rect(0, 0, Width, Height); } }
+
+        /// <summary>Whether the page holds two or more layers turned to stand first on top.</summary>
+        public bool Exist2TopFirst(Paper paper)
+        {
+            return paper.Containers.Count(c => c.TopFirstTransType != 0) >= 2;
+        }
+
+        /// <summary>A value the application keeps for its pages under a key, or the default when none is kept.</summary>
+        public static string GetPaperData(string key, string defaultValue)
+        {
+            object value;
+            return System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings.TryGetValue(key, out value) && value != null ? value.ToString() : defaultValue;
+        }
     }
 }

@@ -60,7 +60,10 @@ namespace ValriLia
                 // URI. The client then follows whichever host and port served the application.
                 var endpointAddress = new EndpointAddress(new Uri(Application.Current.Host.Source, servicePath), new AddressHeader[] { });
                 var constructor = typeof(TServiceClient).GetConstructor(new[] { typeof(Binding), typeof(EndpointAddress) });
-               return (TServiceClient)constructor.Invoke(new object[] { WcfFactory<TServiceClient, TService>.custmoerBinding(), endpointAddress });
+               TServiceClient client = (TServiceClient)constructor.Invoke(new object[] { WcfFactory<TServiceClient, TService>.custmoerBinding(), endpointAddress });
+                // The site's sign-in cookie goes with every call, so the services know the signed-in user.
+                client.Endpoint.Behaviors.Add(new SiteCookieBehavior());
+                return client;
             }
             }
         }
@@ -181,5 +184,28 @@ namespace ValriLia
 
 
         }
+    }
+
+    /// <summary>Sends the cookies the site set for the service's address (the sign-in among them) with each call.</summary>
+    class SiteCookieBehavior : System.ServiceModel.Description.IEndpointBehavior, System.ServiceModel.Dispatcher.IClientMessageInspector
+    {
+        public void AddBindingParameters(System.ServiceModel.Description.ServiceEndpoint endpoint, BindingParameterCollection bindingParameters) { }
+        public void ApplyClientBehavior(System.ServiceModel.Description.ServiceEndpoint endpoint, System.ServiceModel.Dispatcher.ClientRuntime clientRuntime) { clientRuntime.MessageInspectors.Add(this); }
+        public void ApplyDispatchBehavior(System.ServiceModel.Description.ServiceEndpoint endpoint, System.ServiceModel.Dispatcher.EndpointDispatcher endpointDispatcher) { }
+        public void Validate(System.ServiceModel.Description.ServiceEndpoint endpoint) { }
+
+        public object BeforeSendRequest(ref Message request, IClientChannel channel)
+        {
+            string cookies = System.ServiceModel.DomainServices.Client.DomainClient.Cookies.GetCookieHeader(channel.RemoteAddress.Uri);
+            if (cookies == "")
+                return null;
+            object value;
+            HttpRequestMessageProperty http = request.Properties.TryGetValue(HttpRequestMessageProperty.Name, out value) ? (HttpRequestMessageProperty)value : new HttpRequestMessageProperty();
+            http.Headers[System.Net.HttpRequestHeader.Cookie] = cookies;
+            request.Properties[HttpRequestMessageProperty.Name] = http;
+            return null;
+        }
+
+        public void AfterReceiveReply(ref Message reply, object correlationState) { }
     }
 }

@@ -21,6 +21,8 @@ namespace ValriLia.Host
         public static int Main(string[] args)
         {
             var server = ValriLia.Server.LocalServer.Start(args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "ValriLiaSite"));
+            // The code's fixed hosts reach the local server as through an http_proxy that names it.
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(server.BaseUri);
             try
             {
                 var app = Start(new Uri(server.BaseUri, "ClientBin/ValriLia.xap"));

@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using System.Windows.Controls;
+using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Quarafen.ImageEditor;
 using Quarafen.ImageEditor.Config;
@@ -18,6 +20,8 @@ namespace ValriLia.Tests
     {
         readonly LocalServer server = LocalServer.Start(Path.Combine(Path.GetTempPath(), "ValriLia.Tests.Server", Guid.NewGuid().ToString("N")));
         readonly string serverUrl = ImageEditorConfig.Server_Url;
+        const int Red = unchecked((int)0xFFFF0000);
+        const int Blue = unchecked((int)0xFF0000FF);
 
         public ServerTests() { ImageEditorConfig.Server_Url = server.BaseUri.AbsoluteUri.TrimEnd('/'); }
 
@@ -53,6 +57,10 @@ namespace ValriLia.Tests
             Assert.Equal(new[] { 256, 192 }, new[] { cut.ImageWidth, cut.ImageHeight });
             Assert.Equal(new[] { 256.0, 192.0, 0.0, 0.0 }, new[] { frame.Width, frame.Height, frame._x, frame._y });
             Assert.True(cut.MustPay);
+            // The control shows the server's answer: the picture enlarged 4 times, red on the left, blue on the right.
+            var shown = new WriteableBitmap((BitmapSource)((Image)control.FindName("imagedesplay")).Source);
+            Assert.Equal(new[] { 256, 192 }, new[] { shown.PixelWidth, shown.PixelHeight });
+            Assert.Equal(new[] { Red, Blue }, new[] { shown.Pixels[90 * 256 + 40], shown.Pixels[90 * 256 + 216] });
         }
     }
 }

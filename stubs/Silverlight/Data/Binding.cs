@@ -62,7 +62,8 @@ namespace System.Windows.Data
         readonly DependencyObject target;
         readonly List<INotifyPropertyChanged> watched = new List<INotifyPropertyChanged>();
         readonly List<DependencyObject> watchedObjects = new List<DependencyObject>();
-        bool updatingTarget;
+        readonly List<KeyValuePair<object, string>> steps = new List<KeyValuePair<object, string>>();
+        bool updatingTarget, detached;
         object leafObject;
         PropertyInfo leafProperty;
 
@@ -74,6 +75,8 @@ namespace System.Windows.Data
         public Binding ParentBinding { get; private set; }
         public object DataItem { get; private set; }
         internal DependencyProperty TargetProperty { get; private set; }
+        /// <summary>True while the binding itself sets the target (not a local value).</summary>
+        internal bool UpdatingTarget { get { return updatingTarget; } }
 
         object ResolveSource()
         {
@@ -101,6 +104,7 @@ namespace System.Windows.Data
         /// <summary>Reads the source again and sets the target.</summary>
         internal void Refresh()
         {
+            if (detached) return;
             Unwatch();
             leafObject = null; leafProperty = null;
 
@@ -140,6 +144,7 @@ namespace System.Windows.Data
                 int index = -1;
                 int br = part.IndexOf('[');
                 if (br >= 0) { name = part.Substring(0, br); index = int.Parse(part.Substring(br + 1, part.IndexOf(']') - br - 1), CultureInfo.InvariantCulture); }
+                steps.Add(new KeyValuePair<object, string>(current, name));
                 if (name != "")
                 {
                     var pi = current.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
@@ -159,8 +164,21 @@ namespace System.Windows.Data
             return current;
         }
 
-        void SourcePropertyChanged(object sender, PropertyChangedEventArgs e) { Refresh(); }
-        void SourceValueChanged(object sender, DependencyPropertyChangedEventArgs e) { if (!updatingTarget) Refresh(); }
+        /// <summary>Whether the property of that name of the object is a step of the path.</summary>
+        bool OnPath(object sender, string name)
+        {
+            return steps.Exists(s => ReferenceEquals(s.Key, sender) && s.Value == name);
+        }
+
+        void SourcePropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (string.IsNullOrEmpty(e.PropertyName) || OnPath(sender, e.PropertyName)) Refresh();
+        }
+
+        void SourceValueChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (!updatingTarget && OnPath(sender, e.Property.Name)) Refresh();
+        }
 
         void Unwatch()
         {
@@ -168,6 +186,7 @@ namespace System.Windows.Data
             watched.Clear();
             foreach (var o in watchedObjects) o.ValueChanged -= SourceValueChanged;
             watchedObjects.Clear();
+            steps.Clear();
         }
 
         /// <summary>The target's value changed: a TwoWay binding writes it to the source (unless updates are Explicit).</summary>
@@ -201,7 +220,7 @@ namespace System.Windows.Data
             return value;
         }
 
-        internal void Detach() { Unwatch(); }
+        internal void Detach() { detached = true; Unwatch(); }
     }
 
     public static class BindingOperations
@@ -215,6 +234,17 @@ namespace System.Windows.Data
             target.Bindings.Add(e);
             e.Refresh();
             return e;
+        }
+
+        /// <summary>A value set locally on the target's property replaces a OneWay or OneTime binding there; a TwoWay binding stays
+        /// (and writes the value to its source). The binding's own updates of the target are not local values.</summary>
+        internal static void ValueSetLocally(DependencyObject target, DependencyProperty dp)
+        {
+            foreach (var old in target.Bindings.FindAll(x => x.TargetProperty == dp && !x.UpdatingTarget && x.ParentBinding.Mode != BindingMode.TwoWay))
+            {
+                old.Detach();
+                target.Bindings.Remove(old);
+            }
         }
     }
 }

@@ -116,6 +116,7 @@ namespace System.Windows
         public void SetValue(DependencyProperty dp, object value)
         {
             if (value == DependencyProperty.UnsetValue) { ClearValue(dp); return; }
+            if (Bindings != null) System.Windows.Data.BindingOperations.ValueSetLocally(this, dp);
             object old = GetValue(dp);
             values[dp] = value;
             Changed(dp, old, value);

@@ -12,7 +12,9 @@
 //  - Query (operation = the query's name, e.g. "GetUser", "Login", "GetMyResourceDatas"):
 //      request {"Parameters":{"userName":"a","password":"b","isPersistent":false,"customData":null}}
 //              (names as in the generated query method; {} when it has none)
-//      answer  {"Entities":[{...},{...}],"TotalCount":2}
+//      answer  {"Entities":[{...},{...}],"TotalCount":2,"IncludedEntities":[{"EntityType":"<class name, e.g. Product>","Entity":{...}}, ...]}
+//              "IncludedEntities" (may be absent) holds the associated entities sent along, e.g. the Products of GetFavarites'
+//              Favarites: each goes into the entity set of its type, so the associations (Favarite.Product) find it.
 //  - Invoke (operation = the invoke's name, e.g. "CreateUser"): request as a query; answer {"Value":<value>}
 //  - Submit (operation "SubmitChanges"):
 //      request {"ChangeSet":[{"Id":0,"Operation":"Insert"|"Update"|"Delete","EntityType":"<class name, e.g. Product>",

@@ -93,7 +93,9 @@ namespace System.ServiceModel.DomainServices.Client
         public EntityQuery EntityQuery { get; private set; }
         public LoadBehavior LoadBehavior { get; private set; }
         public IEnumerable<Entity> Entities { get; internal set; }
-        public IEnumerable<Entity> AllEntities { get { return Entities; } }
+        /// <summary>The entities of the query and those the answer included with them.</summary>
+        public IEnumerable<Entity> AllEntities { get { return Entities.Concat(IncludedEntities); } }
+        internal IEnumerable<Entity> IncludedEntities = new Entity[0];
         public int TotalEntityCount { get; internal set; }
     }
 
@@ -222,15 +224,20 @@ namespace System.ServiceModel.DomainServices.Client
                         var loaded = new List<Entity>();
                         var items = answer.Element("Entities");
                         if (items != null)
-                            foreach (var item in items.Elements())
+                            foreach (var item in items.Elements()) loaded.Add(LoadInto(set, typeof(TEntity), item, loadBehavior));
+                        // The associated entities sent along (e.g. the Products of Favarites), each into the set of its type.
+                        var included = new List<Entity>();
+                        var includedItems = answer.Element("IncludedEntities");
+                        if (includedItems != null)
+                            foreach (var item in includedItems.Elements())
                             {
-                                var entity = (Entity)Json.Read(typeof(TEntity), item);
-                                var held = set.Load(entity);
-                                if (held != entity && loadBehavior != LoadBehavior.KeepCurrent && (loadBehavior == LoadBehavior.RefreshCurrent || !held.HasChanges))
-                                    held.CopyFrom(entity.Snapshot());
-                                loaded.Add(held);
+                                string typeName = (string)item.Element("EntityType");
+                                var includedSet = EntityContainer.EntitySets.FirstOrDefault(s => s.EntityType.Name == typeName || s.EntityType.FullName == typeName);
+                                if (includedSet == null) throw new InvalidOperationException("This EntityContainer holds no EntitySet for " + typeName + ".");
+                                included.Add(LoadInto(includedSet, includedSet.EntityType, item.Element("Entity"), loadBehavior));
                             }
                         ((LoadOperation)op).Entities = loaded;
+                        op.IncludedEntities = included;
                         var count = answer.Element("TotalCount");
                         op.TotalEntityCount = count != null ? (int)count : loaded.Count;
                     }
@@ -240,6 +247,16 @@ namespace System.ServiceModel.DomainServices.Client
                 if (!op.IsComplete) op.Finish(error);
             });
             return op;
+        }
+
+        /// <summary>Puts the entity read from the answer into the set, or merges it into the one held there as the load behavior says.</summary>
+        static Entity LoadInto(EntitySet set, Type entityType, XElement item, LoadBehavior loadBehavior)
+        {
+            var entity = (Entity)Json.Read(entityType, item);
+            var held = set.Load(entity);
+            if (held != entity && loadBehavior != LoadBehavior.KeepCurrent && (loadBehavior == LoadBehavior.RefreshCurrent || !held.HasChanges))
+                held.CopyFrom(entity.Snapshot());
+            return held;
         }
 
         /// <summary>The non-generic load that DomainDataSource uses.</summary>
