@@ -127,6 +127,17 @@ namespace System.Windows.Data
             finally { updatingTarget = false; }
         }
 
+        /// <summary>The public instance property of that name, the most derived one where a type hides its base's with new.</summary>
+        static PropertyInfo PropertyOf(Type type, string name)
+        {
+            for (Type t = type; t != null; t = t.BaseType)
+            {
+                var pi = t.GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+                if (pi != null && pi.GetIndexParameters().Length == 0) return pi;
+            }
+            return null;
+        }
+
         object ReadPath(object source, out bool resolved)
         {
             resolved = false;
@@ -147,7 +158,7 @@ namespace System.Windows.Data
                 steps.Add(new KeyValuePair<object, string>(current, name));
                 if (name != "")
                 {
-                    var pi = current.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
+                    var pi = PropertyOf(current.GetType(), name);
                     if (pi == null) return null;
                     leafObject = current; leafProperty = pi;
                     current = pi.GetValue(current, null);
