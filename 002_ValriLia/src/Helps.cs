@@ -48,7 +48,17 @@ namespace ValriLia
         private const uint SWP_NOACTIVATE = 16u;
 
         [DllImport("shell32.dll", EntryPoint = "ShellExecute")]
-        public static extern IntPtr ShellExecute(IntPtr hwnd, string lpOperation, string lpFile, string lpParameters, string lpDirectory, int nShowCmd);
+        public static extern IntPtr NativeShellExecute(IntPtr hwnd, string lpOperation, string lpFile, string lpParameters, string lpDirectory, int nShowCmd);
+
+        /// <summary>
+        /// ShellExecute through the shell's own object (Shell.Application, elevated trust), as the shared
+        /// part's Helps.ExcuteCommand runs its command lines; returns a value above 32, as ShellExecute does on success.
+        /// </summary>
+        public static IntPtr ShellExecute(IntPtr hwnd, string lpOperation, string lpFile, string lpParameters, string lpDirectory, int nShowCmd)
+        {
+            AutomationFactory.CreateObject("Shell.Application").ShellExecute(lpFile, lpParameters, lpDirectory, lpOperation, nShowCmd);
+            return new IntPtr(42);
+        }
 
         [DllImport("TTFNameLibrary.dll", EntryPoint = "GetFamilyNameAndPost", CharSet = CharSet.Ansi)]
         public static extern IntPtr GetFamilyNameAndPost(string fromFilePath);
@@ -1073,7 +1083,7 @@ namespace ValriLia
         /// <param name="para"></param>
         public static void ExcuteCommand(string para)
         {
-            ShellExecute(System.IntPtr.Zero, "open", "cmd", para, null, 1);
+            Quarafen.ImageEditor.Helps.ExcuteCommand(para);
         }
 
         /// <summary>

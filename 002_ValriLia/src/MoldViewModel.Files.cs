@@ -115,6 +115,9 @@ namespace ValriLia
                 ZipEntry entry;
                 while ((entry = zip.GetNextEntry()) != null)
                 {
+                    // A saved page (.tbi) is a zip of entries under the key: not a design.
+                    if (entry.IsCrypted)
+                        return null;
                     byte[] bytes = readEntry(zip);
                     if (entry.Name == "0.txt")
                     {
@@ -640,6 +643,7 @@ namespace ValriLia
             autoHistories.Clear();
             try
             {
+                LoadUtils.CreateDir("temp"); LoadUtils.CreateDir("autotemp");
                 string temp = LoadUtils.MakeFolderPath("temp");
                 foreach (string f in Directory.EnumerateFiles(temp, "*.tbf", SearchOption.TopDirectoryOnly).OrderByDescending(p => File.GetLastWriteTime(p)))
                 {

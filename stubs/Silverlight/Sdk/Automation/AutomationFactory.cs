@@ -30,12 +30,13 @@ namespace System.Runtime.InteropServices.Automation
     }
 
     /// <summary>Runs Windows command lines (cmd's syntax as the project writes it) through /bin/sh, with the Windows tools mapped
-    /// to the programs that do their work here: twwconvert86 to ImageMagick's convert, ffmpeg/ffprobe to ffmpeg's, gswin32c/gswin64c to gs.</summary>
+    /// to the programs that do their work here: twwconvert86 to ImageMagick's convert (by its path where it is there, as
+    /// another program of that name may come first on the PATH), ffmpeg/ffprobe to ffmpeg's, gswin32c/gswin64c to gs.</summary>
     public static class WindowsCommand
     {
         static readonly string[][] tools =
         {
-            new[] { "twwconvert86", "convert" }, new[] { "ffmpeg", "ffmpeg" }, new[] { "ffprobe", "ffprobe" },
+            new[] { "twwconvert86", File.Exists("/usr/bin/convert") ? "/usr/bin/convert" : "convert" }, new[] { "ffmpeg", "ffmpeg" }, new[] { "ffprobe", "ffprobe" },
             new[] { "gswin32c", "gs" }, new[] { "gswin64c", "gs" },
         };
 
