@@ -56,9 +56,18 @@ namespace ValriLia
         public App()
         {
             this.Startup += this.Application_Startup;
+            this.Exit += this.Application_Exit;
             this.UnhandledException += this.Application_UnhandledException;
 
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// A normal exit drops the autosave kept for a crash, so the next start offers no recovery.
+        /// </summary>
+        private void Application_Exit(object sender, EventArgs e)
+        {
+            MoldViewModel.ClearBrokenFile();
         }
 
         private void Application_Startup(object sender, StartupEventArgs e)

@@ -40,6 +40,8 @@ namespace ValriLia
             }
             PaperWidth.Maximum = GlobalConfig.MaxPaperWidth;
             PaperHeight.Maximum = GlobalConfig.MaxPaperWidth;
+            // First throws if the mold's DPI is not in DPIList, unlike the default constructor.
+            DPIControl.SelectedItem = GlobalConfig.DPIList.First(p => p.DPI == mt.DPI);
             if (mt.DW == "毫米")
             {
                 mmradio.IsChecked = true;
@@ -50,8 +52,6 @@ namespace ValriLia
             }
             PaperWidth.Value = mt.PaperWidth1;
             PaperHeight.Value = mt.PaperHeight1;
-            // First throws if the mold's DPI is not in DPIList, unlike the default constructor.
-            DPIControl.SelectedItem = GlobalConfig.DPIList.First(p => p.DPI == mt.DPI);
         }
 
         private void OKButton_Click(object sender, RoutedEventArgs e)

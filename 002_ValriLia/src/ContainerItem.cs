@@ -13,8 +13,8 @@ namespace ValriLia
     {
         public ContainerItem()
         {
-            var layer = new ContentPresenter();
-            layer.SetBinding(ContentPresenter.ContentProperty, new Binding());
+            var layer = new DataTypeSelector { FolderTemplate = Application.Current.Resources["FolderTemplate"] as DataTemplate };
+            layer.SetBinding(ContentControl.ContentProperty, new Binding());
             var canvas = new Canvas();
             canvas.SetBinding(FrameworkElement.WidthProperty, new Binding("Width"));
             canvas.SetBinding(FrameworkElement.HeightProperty, new Binding("Height"));

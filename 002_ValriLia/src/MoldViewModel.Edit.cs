@@ -187,7 +187,7 @@ namespace ValriLia
             p.Width = width;
             p.Height = height;
             if (finalwidth > 0 && finalheight > 0 && (finalwidth != width || finalheight != height))
-                p.ReSize(0, 0, width / finalwidth, height / finalheight);
+                p.ReSize(0, 0, p.Width / finalwidth, p.Height / finalheight);
             p.MakeBrush();
             undo.PropertysChanged();
             UndoManager.ClearAll();

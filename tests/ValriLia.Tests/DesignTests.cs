@@ -13,25 +13,16 @@ using Xunit;
 namespace ValriLia.Tests
 {
     /// <summary>
-    /// The application as the host starts it, with the design's files and snapshots in a folder of its own; after the
-    /// tests a plain Application is current again where another file's tests had one (their root is a Grid).
+    /// The running program (TestProgram), with the design's files and snapshots in a folder of its own.
     /// </summary>
     public class DesignFixture : IDisposable
     {
-        ValriLia.Server.LocalServer server;
-        readonly Application before = Application.Current;
         readonly string keptResourcePath;
-        readonly System.Net.IWebProxy keptProxy = System.Net.WebRequest.DefaultWebProxy;
-        public readonly string Folder = Path.Combine(Path.GetTempPath(), "ValriLia.Tests.Design", Guid.NewGuid().ToString("N"));
+        public readonly string Folder = Path.Combine(TestProgram.Folder, "design", Guid.NewGuid().ToString("N"));
 
         public DesignFixture()
         {
-            if (!(Application.Current is App) || MainPage.Current == null || MainPage.viewModel == null)
-            {
-                server = ValriLia.Server.LocalServer.Start(Path.Combine(Folder, "site"));
-                System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(server.BaseUri);
-                ValriLia.Host.Program.Start(new Uri(server.BaseUri, "ClientBin/ValriLia.xap"));
-            }
+            TestProgram.Ready();
             keptResourcePath = Config.resourcePath;
             Config.resourcePath = Path.Combine(Folder, "store");
             Directory.CreateDirectory(Config.resourcePath);
@@ -39,14 +30,9 @@ namespace ValriLia.Tests
 
         public void Dispose()
         {
+            TestProgram.Ready();
             Config.resourcePath = keptResourcePath;
-            if (server != null)
-            {
-                server.Stop();
-                System.Net.WebRequest.DefaultWebProxy = keptProxy;
-            }
             try { Directory.Delete(Folder, true); } catch (IOException) { }
-            if (!(before is App) && Application.Current is App) new Application();
         }
     }
 
@@ -62,8 +48,8 @@ namespace ValriLia.Tests
         public DesignTests(DesignFixture fixture)
         {
             this.fixture = fixture;
+            TestProgram.Ready();
             model = MainPage.viewModel;
-            ChildWindow.OpenWindows.Clear();
         }
 
         static void Click(Button button)
@@ -78,11 +64,10 @@ namespace ValriLia.Tests
             model.NewCommand.Execute(null);
             var types = ChildWindow.OpenWindows.OfType<BlankTypesDialog>().Last();
             // A template whose size may be changed opens the size dialog.
-            types.moldclass.SelectedItem = ((IEnumerable)types.moldclass.ItemsSource).Cast<MoldClass>().First(c => c.MoldTypes.Any(t => t.IsResetable));
+            types.moldclass.SelectedItem = ((IEnumerable)types.moldclass.ItemsSource).Cast<MoldClass>().First(c => c.MoldTypes.Any(t => t.IsResetable && t.DW == "像素"));
             types.moldlist.SelectedItem = ((IEnumerable)types.moldlist.ItemsSource).Cast<MoldType>().First(t => t.IsResetable);
             var size = ChildWindow.OpenWindows.OfType<BlankMoldDialog>().Last();
             size.MoldTitle.Text = title;
-            size.pxradio.IsChecked = true;
             size.PaperWidth.Value = width;
             size.PaperHeight.Value = height;
             Click(size.OKButton);

@@ -26,29 +26,11 @@ namespace ValriLia.Tests
         const int Blue = unchecked((int)0xFF0000FF);
 
         /// <summary>
-        /// The editor's page as App's startup leaves it: the sign-in context, the cache folder, the client flag, and MainPage with its
-        /// design (MainPage.viewModel). The client fonts, which MainPage loads through a hidden web page, count as loaded.
+        /// The editor's page as App's startup leaves it: the running program of the test process (TestProgram).
         /// </summary>
         internal static MainPage Editor()
         {
-            if (Application.Current == null) new Application();
-            Application app = Application.Current;
-            if (app.RootVisual == null) app.RootVisual = new Grid();
-            if (app.Host.Source == null) app.Host.Source = new Uri("http://localhost/ClientBin/ValriLia.xap");
-            if (!app.ApplicationLifetimeObjects.OfType<WebContext>().Any())
-                app.ApplicationLifetimeObjects.Add(new WebContext { Authentication = new FormsAuthentication() });
-            if (string.IsNullOrEmpty(Config.resourcePath))
-            {
-                Config.resourcePath = Path.Combine(Path.GetTempPath(), "ValriLia.Tests.Cache");
-                Directory.CreateDirectory(Config.resourcePath);
-            }
-            if (string.IsNullOrEmpty(GlobalConfig.InstallPath)) GlobalConfig.InstallPath = Config.resourcePath;
-            App.IsCALTEVO = true;
-            if (MainPage.Current == null || MainPage.viewModel == null)
-            {
-                MoldViewModel.isinitclientfonts = true;
-                new MainPage();
-            }
+            TestProgram.Ready();
             return MainPage.Current;
         }
 
@@ -327,24 +309,12 @@ namespace ValriLia.Tests
   </Grid>
 </UserControl>");
             // The window loads its table of font names from the site first.
-            var server = ValriLia.Server.LocalServer.Start(Path.Combine(Path.GetTempPath(), "ValriLia.Tests.Server", Guid.NewGuid().ToString("N")));
-            Uri source = Application.Current.Host.Source;
-            Application.Current.Host.Source = new Uri(server.BaseUri, "ClientBin/ValriLia.xap");
-            AddPaperByXAMLWindow window;
-            try
-            {
-                window = new AddPaperByXAMLWindow();
-                window.ShowDialog();
-                var watch = System.Diagnostics.Stopwatch.StartNew();
-                do { Dispatcher.Main.RunUntilIdle(); System.Threading.Thread.Sleep(20); }
-                while (window.loader.IsBusy && watch.Elapsed < TimeSpan.FromSeconds(30));
-                Assert.False(window.loader.IsBusy);
-            }
-            finally
-            {
-                Application.Current.Host.Source = source;
-                server.Stop();
-            }
+            var window = new AddPaperByXAMLWindow();
+            window.ShowDialog();
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            do { Dispatcher.Main.RunUntilIdle(); System.Threading.Thread.Sleep(20); }
+            while (window.loader.IsBusy && watch.Elapsed < TimeSpan.FromSeconds(30));
+            Assert.False(window.loader.IsBusy);
 
             window.LayoutRoot.RaiseEvent(UIElement.DropEvent, new DragEventArgs(new DroppedFiles(new FileInfo(file)), new Point()));
             ImageEditorTests.Click(window.OKButton);

@@ -38,11 +38,9 @@ namespace ValriLia.Tests
         /// <summary>The editor, alone in the shown tree and loaded, with the tool's control in its presenter.</summary>
         internal static ImageEditor Open(BitmapSource picture, int actionindex)
         {
-            if (Application.Current == null) new Application();
-            if (Application.Current.RootVisual == null) Application.Current.RootVisual = new Grid();
+            TestProgram.Ready();
             var editor = new ImageEditor(picture, Path.GetTempPath() + "ValriLia.Tests" + Path.DirectorySeparatorChar, actionindex);
-            ((Grid)Application.Current.RootVisual).Children.Clear();
-            ((Grid)Application.Current.RootVisual).Children.Add(editor);
+            TestProgram.Stage.Children.Add(editor);
             Dispatcher.Main.RunUntilIdle();
             return editor;
         }
@@ -62,7 +60,7 @@ namespace ValriLia.Tests
         static T Brush<T>(T control, NormalBrush brush) where T : FrameworkElement
         {
             control.DataContext = brush;
-            ((Grid)Application.Current.RootVisual).Children.Add(control);
+            TestProgram.Stage.Children.Add(control);
             Dispatcher.Main.RunUntilIdle();
             return control;
         }

@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.Automation;
 using System.ServiceModel.DomainServices.Client;
 using System.ServiceModel.DomainServices.Client.ApplicationServices;
 using System.Threading;
@@ -39,7 +41,7 @@ namespace ValriLia.Tests
 
         public ServiceTests()
         {
-            if (Application.Current == null) new Application();
+            TestProgram.Ready();
             source = Application.Current.Host.Source;
             Application.Current.Host.Source = new Uri(server.BaseUri, "ClientBin/ValriLia.xap");
             WebRequest.DefaultWebProxy = new WebProxy(server.BaseUri);
@@ -50,6 +52,8 @@ namespace ValriLia.Tests
 
         public void Dispose()
         {
+            // The answers still on their way come back from this server before it stops.
+            ValriLia.Host.Program.RunUntilIdle(quiet: 0.2, limit: 15);
             Application.Current.Host.Source = source;
             WebRequest.DefaultWebProxy = proxy;
             if (webContext != null) ((IApplicationService)webContext).StartService(null);
@@ -217,6 +221,32 @@ namespace ValriLia.Tests
             // A cmd line as the editors write them: md, then copy, joined by &&.
             Quarafen.ImageEditor.Helps.ExcuteCommand(string.Format("/c {0}", string.Format(@"md {0}\a&&copy {0}\a.png {0}\a\b.png", folder)));
             WaitFor(() => File.Exists(copied) && new FileInfo(copied).Length == 3);
+        }
+
+        /// <summary>
+        /// The start (MainPage_Loaded) registers the opening of .tbf files through WScript.Shell; where that registration
+        /// is found, a later start leaves it as it is.
+        /// </summary>
+        [Fact]
+        public void TbfOpeningRegisteredThroughTheShellIsKeptByALaterRegistration()
+        {
+            const string file = "HKEY_CURRENT_USER\\SOFTWARE\\Classes\\图旺旺.file\\", command = file + "shell\\open\\command\\";
+            using (dynamic shell = AutomationFactory.CreateObject("WScript.Shell"))
+            {
+                foreach (string key in new[] { "HKCU\\SOFTWARE\\Classes\\.tbf\\", file, file + "DefaultIcon\\", file + "shell\\open\\", command })
+                    try { shell.RegDelete(key); } catch (COMException) { }
+
+                Helps.regopentbf();
+                Assert.Equal("图旺旺.file", (string)shell.RegRead("HKEY_CLASSES_ROOT\\.tbf\\"));
+                Assert.Equal("图旺旺源文件 (.tbf)", (string)shell.RegRead("HKCR\\图旺旺.file\\"));
+                string registered = shell.RegRead(command);
+                Assert.EndsWith("\\运行图旺旺.exe\" \"%1\"", registered);
+
+                shell.RegWrite(command, "\"own.exe\" \"%1\"", "REG_SZ");
+                Helps.regopentbf();
+                Assert.Equal("\"own.exe\" \"%1\"", (string)shell.RegRead(command));
+                shell.RegWrite(command, registered, "REG_SZ");
+            }
         }
     }
 }

@@ -72,7 +72,9 @@ namespace System.Windows.Threading
         public int TickTimers()
         {
             int n = 0;
-            foreach (var t in Timers.ToArray())
+            DispatcherTimer[] timers;
+            lock (Timers) timers = Timers.ToArray();
+            foreach (var t in timers)
                 if (t.IsEnabled && DateTime.UtcNow - t.LastTick >= t.Interval) { Run(t.RaiseTick); n++; }
             return n;
         }
@@ -89,13 +91,13 @@ namespace System.Windows.Threading
         {
             IsEnabled = true;
             LastTick = DateTime.UtcNow;
-            if (!Dispatcher.Main.Timers.Contains(this)) Dispatcher.Main.Timers.Add(this);
+            lock (Dispatcher.Main.Timers) if (!Dispatcher.Main.Timers.Contains(this)) Dispatcher.Main.Timers.Add(this);
         }
 
         public void Stop()
         {
             IsEnabled = false;
-            Dispatcher.Main.Timers.Remove(this);
+            lock (Dispatcher.Main.Timers) Dispatcher.Main.Timers.Remove(this);
         }
 
         internal void RaiseTick()

@@ -136,8 +136,13 @@ namespace System.Runtime.InteropServices.Automation
         public object RegRead(string name)
         {
             object v;
-            if (!Registry().TryGetValue(Key(name), out v)) throw new COMException("Unable to open registry key \"" + name + "\" for reading.");
-            return v;
+            var reg = Registry();
+            string k = Key(name);
+            // HKEY_CLASSES_ROOT reads the user's SOFTWARE\Classes, then the machine's.
+            if (reg.TryGetValue(k, out v) || k.StartsWith("HKEY_CLASSES_ROOT\\") && (reg.TryGetValue("HKEY_CURRENT_USER\\SOFTWARE\\CLASSES\\" + k.Substring(18), out v)
+                || reg.TryGetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\CLASSES\\" + k.Substring(18), out v))) return v;
+            // A missing key is the system's "file not found" (0x80070002), which reaches .NET as FileNotFoundException.
+            throw new FileNotFoundException("Unable to open registry key \"" + name + "\" for reading.");
         }
 
         public void RegWrite(string name, object value) { RegWrite(name, value, "REG_SZ"); }

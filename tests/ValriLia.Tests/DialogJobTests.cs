@@ -1,0 +1,139 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Automation.Peers;
+using System.Windows.Automation.Provider;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using ValriLia.GB2312;
+using Xunit;
+
+namespace ValriLia.Tests
+{
+    /// <summary>
+    /// The editor's dialog jobs, each opened where the program opens it, filled, confirmed, and read in what it hands on.
+    /// </summary>
+    public class DialogJobTests : IClassFixture<RunningProgram>, IDisposable
+    {
+        public DialogJobTests() { TestProgram.Ready(); }
+
+        public void Dispose()
+        {
+            foreach (var window in ChildWindow.OpenWindows.ToList()) window.Close();
+        }
+
+        static void Click(Button button) { ((IInvokeProvider)new ButtonAutomationPeer(button)).Invoke(); }
+
+        static T Opened<T>() where T : ChildWindow { return Assert.IsType<T>(ChildWindow.OpenWindows.Last()); }
+
+        static void Release(UIElement element, double x, double y)
+        {
+            element.RaiseEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs(new Point(x, y)));
+            element.RaiseEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs(new Point(x, y)));
+        }
+
+        [Fact]
+        public void AClickOnTheRulerAddsAReferenceLineWhereTheDialogSaysAndCancelTakesItBack()
+        {
+            var page = MainPage.Current;
+            var paper = MainPage.viewModel.SelectedPaper;
+            int lines = paper.YRefers.Count;
+
+            Release(page.SizeXRuler, 50, 5);
+            var dialog = Opened<RefSetWindow>();
+            dialog.gridwidthnum.Text = "120";
+            Click(dialog.OKButton);
+            ViewTests.RunUntilIdle(2);
+
+            Assert.Empty(ChildWindow.OpenWindows.OfType<RefSetWindow>());
+            Assert.Equal(lines + 1, paper.YRefers.Count);
+            Assert.Equal(120.0, paper.YRefers.Last().Position);
+
+            int crosslines = paper.HRefers.Count;
+            Release(page.SizeYRuler, 5, 60);
+            Assert.Equal(crosslines + 1, paper.HRefers.Count);
+            Click(Opened<RefSetWindow>().CancelButton);
+            ViewTests.RunUntilIdle(2);
+            Assert.Equal(crosslines, paper.HRefers.Count);
+            Assert.Equal(lines + 1, paper.YRefers.Count);
+            paper.YRefers.Remove(paper.YRefers.Last());
+        }
+
+        /// <summary>The element under root that matches.</summary>
+        static T Find<T>(DependencyObject root, Func<T, bool> match) where T : DependencyObject
+        {
+            if (root is T && match((T)root)) return (T)root;
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(root); i++)
+            {
+                var found = Find(VisualTreeHelper.GetChild(root, i), match);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        [Fact]
+        public void SettingsConfirmedAreWrittenToConfigTxtForTheNextStart()
+        {
+            string file = GlobalConfig.InstallPath + "\\config.txt";
+            string saved = File.Exists(file) ? File.ReadAllText(file, new GB2312Encoding()) : null;
+            bool editWithDialog = Config.editWithDialog;
+            int timeMargin = Config.StaticTimeMargin;
+            try
+            {
+                Click(Find<Button>(MainPage.Current, b => "设置".Equals(b.Content)));
+                var dialog = Opened<SetWindow>();
+                Assert.Equal(Config.resourcePath, dialog.savepath.Text);
+                dialog.edittextmode.IsChecked = !editWithDialog;
+                dialog.timemargin.Value = timeMargin + 3.7;
+                Click(dialog.OKButton);
+                ViewTests.RunUntilIdle(2);
+
+                Assert.Empty(ChildWindow.OpenWindows.OfType<SetWindow>());
+                // the next start reads config.txt into the settings as App does
+                Config.editWithDialog = editWithDialog;
+                Config.StaticTimeMargin = timeMargin;
+                Helps.GetOjectFromJson<Config>(new Config(), File.ReadAllText(file, new GB2312Encoding()));
+                Assert.Equal(!editWithDialog, Config.editWithDialog);
+                Assert.Equal(timeMargin + 3, Config.StaticTimeMargin);
+            }
+            finally
+            {
+                if (saved == null) File.Delete(file); else File.WriteAllText(file, saved, new GB2312Encoding());
+                Config.editWithDialog = editWithDialog;
+                Config.StaticTimeMargin = timeMargin;
+            }
+        }
+    
+        [Fact]
+        public void CropToAFixedSizeGivesThePageTheSizeEntered()
+        {
+            var paper = MainPage.viewModel.SelectedPaper;
+            double width = paper.Width, height = paper.Height;
+            Click(Find<Button>(MainPage.Current, b => "裁切".Equals(b.Content)));
+            var mode = Opened<SetCutModeWindow>();
+            mode.FixMode.IsChecked = true;
+            Click(mode.OKButton);
+            ViewTests.RunUntilIdle(2);
+
+            var size = Opened<FixSizeSetWindow>();
+            size.pxradio.IsChecked = true;
+            size.PaperWidth.Value = 300;
+            size.PaperHeight.Value = 150;
+            Click(size.OKButton);
+            ViewTests.RunUntilIdle(2);
+
+            var frame = Opened<CutFixModeWindow>();
+            Assert.IsType<ClipRectangle>(frame.DataContext);
+            Click(frame.OKButton);
+            ViewTests.RunUntilIdle(2);
+
+            Assert.Same(paper, MainPage.viewModel.SelectedPaper);
+            Assert.Equal(new[] { 300.0, 150.0 }, new[] { paper.Width, paper.Height });
+            Assert.DoesNotContain(MainPage.Current.aa.Children, c => c is ClipRectangle);
+            paper.Width = width;
+            paper.Height = height;
+        }
+    }
+}

@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Windows;
+using System.Windows.Controls;
+using ValriLia.Host;
+using ValriLia.Server;
+
+namespace ValriLia.Tests
+{
+    /// <summary>
+    /// The program as the plug-in starts it, once for the whole test process: one local server for the site (never
+    /// stopped before the process ends, so no answer queued by the start goes to a server that is gone), the site's
+    /// calls sent to it through the proxy setting, App started through the host's Program.Start with a new data folder
+    /// and no recovery snapshot, so nothing an earlier run left is recovered. Between tests the queued work is run and
+    /// the dialogs' queues are emptied.
+    /// </summary>
+    public static class TestProgram
+    {
+        public static LocalServer Server { get; private set; }
+        public static App App { get; private set; }
+        /// <summary>What the start showed in message boxes.</summary>
+        public static string StartMessages { get; private set; }
+        /// <summary>The test process's own folder: the site's data and the design store.</summary>
+        public static readonly string Folder = Path.Combine(Path.GetTempPath(), "ValriLia.Tests", Guid.NewGuid().ToString("N"));
+
+        /// <summary>The running program, started on the first call; the work earlier tests left queued is run and what
+        /// they left open or queued for the dialogs is cleared.</summary>
+        public static App Ready()
+        {
+            if (App == null) Start();
+            Program.RunUntilIdle(quiet: 0.2, limit: 15);
+            // A window closed may open another or start a timer (the sign-in windows do): run those too, until none is open.
+            for (int round = 0; round < 4 && ChildWindow.OpenWindows.Count > 0; round++)
+            {
+                foreach (var window in ChildWindow.OpenWindows.ToList()) window.Close();
+                Program.RunUntilIdle(quiet: 1.2, limit: 15);
+            }
+            ChildWindow.OpenWindows.Clear();
+            OpenFileDialog.NextFiles.Clear();
+            SaveFileDialog.NextFiles.Clear();
+            MessageBox.NextResult = null;
+            if (Stage.Parent == null) MainPage.Current.LayoutRoot.Children.Add(Stage);
+            Stage.Children.Clear();
+            if (!(((BusyIndicator)App.RootVisual).Content is MainPage)) App.ChangeMainPage(false, null, null);
+            return App;
+        }
+
+        /// <summary>A panel in the shown tree for a control tested alone (the image editor, a brush's control).</summary>
+        public static readonly Grid Stage = new Grid();
+
+        static void Start()
+        {
+            Server = LocalServer.Start(Path.Combine(Folder, "site"));
+            WebRequest.DefaultWebProxy = new WebProxy(Server.BaseUri);
+            Config.resourcePath = Path.Combine(Folder, "store");
+            Directory.CreateDirectory(Config.resourcePath);
+            MoldViewModel.ClearBrokenFile();
+            var errors = Console.Error;
+            var shown = new StringWriter();
+            Console.SetError(shown);
+            try
+            {
+                App = (App)Program.Start(new Uri(Server.BaseUri, "ClientBin/ValriLia.xap"));
+            }
+            finally { Console.SetError(errors); }
+            StartMessages = shown.ToString();
+        }
+    }
+}
