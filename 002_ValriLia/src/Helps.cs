@@ -2909,17 +2909,7 @@ namespace ValriLia
         /// <returns></returns>
         public static System.Windows.Size FitTosize(System.Windows.Size childSize, System.Windows.Size parentSize)
         {
-            if ((parentSize.Height / childSize.Height) > (parentSize.Width / childSize.Width))
-            {
-                childSize.Height = childSize.Height * parentSize.Width / childSize.Width;
-                childSize.Width = parentSize.Width;
-            }
-            else
-            {
-                childSize.Width = childSize.Width * parentSize.Height / childSize.Height;
-                childSize.Height = parentSize.Height;
-            }
-            return childSize;
+            return global::GeneralInterFace.Helps.FitTosize(childSize, parentSize);
         }
         /// <summary>
         /// 让子元素正好适应父元素大小（子元素可能超，也可能不到父元素的边）
