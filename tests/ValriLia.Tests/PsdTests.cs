@@ -297,15 +297,25 @@ namespace ValriLia.Tests
         }
 
         /// <summary>Signs a new account in through the program's own services; the server marks it paid (the test's call).</summary>
+        static void WaitFor(Func<bool> done)
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!done() && watch.Elapsed < TimeSpan.FromSeconds(30)) { Dispatcher.Main.RunUntilIdle(); System.Threading.Thread.Sleep(20); }
+            Dispatcher.Main.RunUntilIdle();
+            Assert.True(done());
+        }
+
         static void SignInPaid()
         {
             if (WebContext.Current.User.IsAuthenticated) { TestProgram.Server.SetPaid(WebContext.Current.User.Name, true); return; }
             string name = "psd" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            new ValriLia.Web.UserRegistrationContext().CreateUser(new ValriLia.Web.RegistrationData { UserName = name, Email = name + "@example.com", FriendlyName = name, Question = "q", Answer = "a" }, "secret123", null, null);
-            RunUntilIdle();
-            WebContext.Current.Authentication.Login(new System.ServiceModel.DomainServices.Client.ApplicationServices.LoginParameters(name, "secret123"));
-            RunUntilIdle();
-            Assert.True(WebContext.Current.User.IsAuthenticated);
+            // The answers come on pool threads: wait for each operation, not for a quiet loop.
+            var created = new ValriLia.Web.UserRegistrationContext().CreateUser(new ValriLia.Web.RegistrationData { UserName = name, Email = name + "@example.com", FriendlyName = name, Question = "q", Answer = "a" }, "secret123", null, null);
+            WaitFor(() => created.IsComplete);
+            Assert.Null(created.Error);
+            var login = WebContext.Current.Authentication.Login(new System.ServiceModel.DomainServices.Client.ApplicationServices.LoginParameters(name, "secret123"));
+            WaitFor(() => login.IsComplete);
+            Assert.True(login.LoginSuccess);
             TestProgram.Server.SetPaid(name, true);
         }
 
@@ -314,7 +324,7 @@ namespace ValriLia.Tests
         /// stand-in draws nothing, so what reaches the file is what needs no rendering: the page's fill as the bottom
         /// layer, a text box as a text layer with its type data, and a folder as a group of its layers.
         /// </summary>
-        [Fact(Skip = "In some full runs the sign-in before the paid export is not authenticated (WebContext.Current.User.IsAuthenticated false after the program's own CreateUser and Login); the cause is not found yet")]
+        [Fact]
         public void ADesignExportedToPsdReadsBackWithItsBackgroundTextAndFolderLayers()
         {
             var text = new TestLayer { Name = "Hello", Top = 20, Left = 30, Bottom = 24, Right = 40 };
@@ -338,10 +348,14 @@ namespace ValriLia.Tests
             SaveFileDialog.NextFiles.Enqueue(file);
             MessageBox.NextResult = MessageBoxResult.OK;                                                 // pays the points
 
-            Click(Descendants(MainPage.Current).OfType<Button>().First(b => (b.Tag as string) == "psd"));
-            RunUntilIdle();
-            Assert.IsType<SavePSDDialog>(ChildWindow.OpenWindows.Last()).DialogResult = true;
-            RunUntilIdle();
+            try
+            {
+                Click(Descendants(MainPage.Current).OfType<Button>().First(b => (b.Tag as string) == "psd"));
+                WaitFor(() => ChildWindow.OpenWindows.LastOrDefault() is SavePSDDialog);
+                ((SavePSDDialog)ChildWindow.OpenWindows.Last()).DialogResult = true;
+                RunUntilIdle();
+            }
+            finally { TestProgram.Server.SetPaid(WebContext.Current.User.Name, false); }
 
             using (var stream = File.OpenRead(file))
             {

@@ -176,11 +176,16 @@ namespace ValriLia.Tests
             string guid = Guid.NewGuid().ToString();
             App.UploadFaultMessage(new FaultMessage { ExceptionType = "System.Exception", Message = "导出失败", GuidName = guid, IsBroken = "0", Version = "8.9" });
 
+            // The report is written while it is read, and other reports may come beside it: wait for the whole one.
             string folder = Path.Combine(server.DataFolder, "exceptions");
-            WaitFor(() => Directory.Exists(folder) && Directory.GetFiles(folder).Length > 0);
-            string stored = File.ReadAllText(Directory.GetFiles(folder).Single());
-            Assert.Contains(guid, stored);
+            string stored = null;
+            WaitFor(() => Directory.Exists(folder) && (stored = Directory.GetFiles(folder).Select(Stored).FirstOrDefault(text => text.Contains(guid) && text.TrimEnd().EndsWith(">"))) != null);
             Assert.Contains("导出失败", stored);
+        }
+
+        static string Stored(string file)
+        {
+            try { return File.ReadAllText(file); } catch (IOException) { return ""; }
         }
 
         [Fact]

@@ -153,6 +153,10 @@ namespace ValriLia.Tests
             var faults = new List<string>();
             var context = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(new DispatcherContext());
+            // Views hook the sign-in's events for good (the designer page signs out every user but its own): they get a
+            // sign-in of their own, and the program's comes back after.
+            var signIn = System.ServiceModel.DomainServices.Client.ApplicationServices.WebContextBase.Current;
+            new WebContext { Authentication = new System.ServiceModel.DomainServices.Client.ApplicationServices.FormsAuthentication() };
             try
             {
                 foreach (var assembly in new[] { typeof(App).Assembly, typeof(ImageEditor).Assembly })
@@ -190,7 +194,11 @@ namespace ValriLia.Tests
                 // the views that ask the server for their lists in their constructors get their answers
                 RunUntilIdle(5);
             }
-            finally { SynchronizationContext.SetSynchronizationContext(context); }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+                ((IApplicationService)signIn).StartService(null);
+            }
             Assert.True(faults.Count == 0, string.Join("\n", faults));
         }
     }
