@@ -133,9 +133,9 @@ namespace ValriLia
             foreach (string block in paraBlocks)
             {
                 Helps.ExcuteCommand(string.Format("/c {0} {1}", QuarafenNative.Utility.NativeDllHP.GetCALTEVOPathForCommand("ffmpeg.exe"), block));
-                // The output file name is taken from the last 41 characters of each block, so
+                // The output file name is taken from the last 41 characters of each block (its quote dropped), so
                 // every block must end with that name; a shorter block throws here.
-                string outputName = block.Substring(block.Length - 41).Trim();
+                string outputName = block.Substring(block.Length - 41).Trim().Trim('"');
                 string outputPath = LoadUtils.MakeFilePath("mett", outputName);
                 int c = MeasureCacheMaxCount;
                 // Polls once a second until the output exists and is no longer in use; after c

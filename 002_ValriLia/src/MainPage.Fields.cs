@@ -607,7 +607,7 @@ namespace ValriLia
                         smd.Closed += (s, a) =>
                         {
                             if (smd.DialogResult == true)
-                                startmedia(format, 24, false);
+                                startmedia(format, 24, false, new Size(smd.PXWidth.Value, smd.PXHeight.Value));
                             else
                                 recoverPoint("用户取消");
                         };
@@ -634,7 +634,7 @@ namespace ValriLia
 
         /// <summary>Starts the capture at the first page; the pages after it follow in savefranes, and createMedie
         /// runs the commands at the end.</summary>
-        private void startmedia(string format, int fps, bool ismorecolor)
+        private void startmedia(string format, int fps, bool ismorecolor, Size size)
         {
             mediaformat = format;
             mediafps = fps;
@@ -655,7 +655,7 @@ namespace ValriLia
                 if (width % 2 == 1) width--;
                 if (height % 2 == 1) height--;
                 int rowcount = height % perspilitpixel == 0 ? height / perspilitpixel : height / perspilitpixel + 1;
-                Mediaframeparas = new MediaFrameParas(width, height, Guid.NewGuid().ToString());
+                Mediaframeparas = new MediaFrameParas((int)size.Width / 2 * 2, (int)size.Height / 2 * 2, Guid.NewGuid().ToString());
                 MediaPaper vp = new MediaPaper(width, height);
                 Mediaframeparas.MediaPapers.Add(vp);
                 savefranes(width, height, pr, rowcount, splitcontainers(), 0, p, vp, format, mainpapercount, "", Mediaframeparas, mediafirstpaperico, mediaparaBlocks, mediaparaBlocks1, fps, ismorecolor);

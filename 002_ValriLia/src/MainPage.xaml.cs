@@ -500,7 +500,7 @@ namespace ValriLia
                 // Each upload creates its own WCF client, which the completion handler closes
                 // through SafeClose.
                 UploadOssServiceClient user = WcfFactory<UploadOssServiceClient, IUploadOssService>.CreateServiceClient();
-                user.UploadFileAsync(indexbase64text1, filename + ".json");
+                user.UploadFileAsync(indexbase64text1, filename + ".json", filename);
 
                 user.UploadFileCompleted += delegate(object sender, ValriLia.ServiceReference6.UploadFileCompletedEventArgs e)
                 {

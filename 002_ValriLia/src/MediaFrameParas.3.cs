@@ -334,7 +334,7 @@ namespace ValriLia
                 resultpara = string.Format(" -map \"[vout]\"  -map {0} -c:v libx264  -pix_fmt yuv420p ", CurrentI);
             }
 
-            return filterdesc + resultpara + QuoteArg(filename);
+            return filterdesc + resultpara + string.Format(" -s {0}x{1} ", MediaWidth, MediaHeight) + QuoteArg(filename);
         }
 
         public string GetFinalPara(string filename, string format, string firstpapericopath, int fps = 24, bool ismorecolor = false)

@@ -661,7 +661,7 @@ namespace ValriLia
             closed = (s, e) =>
             {
                 window.Closed -= closed;
-                BaseImage image = window.ResultFile as BaseImage;
+                BaseImage image = window.ResultFile is FileInfoResource ? AddBaseImage(((FileInfoResource)window.ResultFile).FI, ismask ? 1500 : GlobalConfig.FixPX, ismask ? ResourceTypeEnum.ImageMask : ResourceTypeEnum.Image) : window.ResultFile as BaseImage;
                 if (window.DialogResult != true || image == null)
                     return;
                 AddToLayouterImages(image);
@@ -918,7 +918,7 @@ namespace ValriLia
             closed = (s, e) =>
             {
                 window.Closed -= closed;
-                MediaResource media = window.ResultFile as MediaResource;
+                MediaResource media = window.DialogResult == true && window.ResultFile is FileInfoResource ? Helps.initMedia((window.ResultFile as FileInfoResource).FI) : window.ResultFile as MediaResource;
                 if (window.DialogResult != true || media == null)
                     return;
                 if (issound && !media.HasA)
@@ -1352,6 +1352,7 @@ namespace ValriLia
                 if (replaceImageCommand == null)
                     replaceImageCommand = new RelayCommand(() =>
                     {
+                        paperTemplate.SetUsedTime();
                         ReplaceImageWindow w = new ReplaceImageWindow();
                         EventHandler closed = null;
                         closed = (s, e) =>

@@ -221,6 +221,7 @@ namespace ValriLia {
             }
 
             this.canload = false;
+            MainPage.viewModel.ChangeSelectingPapers(p);
         }
         void FileDataLoadedCallback(LoadOperation<FileData> lo) {
             if (lo.Error == null) {

@@ -150,7 +150,8 @@ namespace ValriLia.Server
             {
                 var request = context.Request;
                 string forwarded = request.Headers["X-Forwarded-Host"];
-                Uri url = new Uri(forwarded == null ? BaseUri : new Uri("http://" + forwarded + "/"), request.RawUrl);
+                // The path as sent (the code's addresses may start it with "//", which a relative Uri would read as a host).
+                Uri url = new Uri((forwarded == null ? BaseUri.GetLeftPart(UriPartial.Authority) : "http://" + forwarded) + request.RawUrl);
                 string path = url.AbsolutePath;
                 var data = new MemoryStream();
                 request.InputStream.CopyTo(data);

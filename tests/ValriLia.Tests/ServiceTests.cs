@@ -36,12 +36,13 @@ namespace ValriLia.Tests
     {
         readonly LocalServer server = LocalServer.Start(Path.Combine(Path.GetTempPath(), "ValriLia.Tests.Services", Guid.NewGuid().ToString("N")));
         readonly Uri source;
-        readonly IWebProxy proxy = WebRequest.DefaultWebProxy;
+        readonly IWebProxy proxy;
         readonly WebContextBase webContext;
 
         public ServiceTests()
         {
             TestProgram.Ready();
+            proxy = WebRequest.DefaultWebProxy;
             source = Application.Current.Host.Source;
             Application.Current.Host.Source = new Uri(server.BaseUri, "ClientBin/ValriLia.xap");
             WebRequest.DefaultWebProxy = new WebProxy(server.BaseUri);

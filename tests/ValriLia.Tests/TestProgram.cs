@@ -30,7 +30,7 @@ namespace ValriLia.Tests
         public static App Ready()
         {
             if (App == null) Start();
-            Program.RunUntilIdle(quiet: 0.2, limit: 15);
+            Program.RunUntilIdle(quiet: 0.5, limit: 15);
             // A window closed may open another or start a timer (the sign-in windows do): run those too, until none is open.
             for (int round = 0; round < 4 && ChildWindow.OpenWindows.Count > 0; round++)
             {
@@ -44,6 +44,9 @@ namespace ValriLia.Tests
             if (Stage.Parent == null) MainPage.Current.LayoutRoot.Children.Add(Stage);
             Stage.Children.Clear();
             if (!(((BusyIndicator)App.RootVisual).Content is MainPage)) App.ChangeMainPage(false, null, null);
+            // A test that replaced the design may leave the selection on a page no longer in it: a page of the design is selected.
+            var model = MainPage.viewModel;
+            if (!model.Papers.Contains(model.SelectedPaper) && model.Papers.Count > 0) model.SelectedPaper = model.Papers[0];
             return App;
         }
 
@@ -54,6 +57,10 @@ namespace ValriLia.Tests
         {
             Server = LocalServer.Start(Path.Combine(Folder, "site"));
             WebRequest.DefaultWebProxy = new WebProxy(Server.BaseUri);
+            // The tests' own home (.runsettings), as a fresh install: no config.txt of an earlier run names another store.
+            string home = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+            Directory.CreateDirectory(home);
+            if (home.StartsWith(Path.Combine(Path.GetTempPath(), "ValriLia.Tests"))) File.Delete(Path.Combine(home, "图旺旺", "config.txt"));
             Config.resourcePath = Path.Combine(Folder, "store");
             Directory.CreateDirectory(Config.resourcePath);
             MoldViewModel.ClearBrokenFile();

@@ -28,9 +28,10 @@ namespace ValriLia.Views
 
             _resource = resource;
             // Data types 8, 5, 3 and 11 share the category list of type 9; any other type uses its
-            // own value, and a null DataType throws here.
+            // own value (a type with no list of its own, such as Image, takes type 9's), and a null
+            // DataType throws here.
             var typid = resource.DataType == 8 || resource.DataType == 5 || resource.DataType == 3 || resource.DataType == 11 ? 9 : resource.DataType.Value;
-            var intcates = ClientClasses.GetResourceCategory((ValriLia.Web.Models.ResourceTypeEnum)typid);
+            var intcates = ClientClasses.GetResourceCategory((ValriLia.Web.Models.ResourceTypeEnum)typid) ?? ClientClasses.GetResourceCategory(ValriLia.Web.Models.ResourceTypeEnum.ImageandVector);
 
     
 

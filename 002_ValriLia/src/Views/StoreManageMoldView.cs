@@ -121,8 +121,8 @@ namespace ValriLia.Views
             {
                 DateTime ctime = File.GetCreationTime(v);
                 // Only the first ".tbf" in the path is removed, and the name is the part after the
-                // last backslash.
-                histories.Add(new fileandtime { FileName = v.Replace(".tbf", "").Split('\\').Last(), CreatTime = ctime, Folder = "temp", DisPlayFolderName = "本地快照", IsEditable = true });
+                // last path separator.
+                histories.Add(new fileandtime { FileName = v.Replace(".tbf", "").Split('\\', '/').Last(), CreatTime = ctime, Folder = "temp", DisPlayFolderName = "本地快照", IsEditable = true });
             }
 
 

@@ -99,6 +99,9 @@ namespace System.Windows.Controls.Primitives
         public event EventHandler Opened;
         public event EventHandler Closed;
 
+        /// <summary>The popups now open, in the order they opened (VisualTreeHelper.GetOpenPopups).</summary>
+        internal static readonly List<Popup> Open = new List<Popup>();
+
         /// <summary>The child is shown (and loaded) while the popup is open.</summary>
         internal override IEnumerable<UIElement> VisualChildren { get { return IsOpen && Child != null ? new[] { Child } : Enumerable.Empty<UIElement>(); } }
         internal override bool IsLiveRoot { get { return IsOpen && VisualParent == null; } }
@@ -123,6 +126,7 @@ namespace System.Windows.Controls.Primitives
         {
             var p = (Popup)d;
             var c = p.Child;
+            lock (Open) { Open.Remove(p); if ((bool)e.NewValue) Open.Add(p); }
             if ((bool)e.NewValue)
             {
                 if (c != null && (p.IsLive || p.IsLoadedInTree)) c.JoinTree();
@@ -305,5 +309,14 @@ namespace System.Windows.Controls
         }
 
         internal override IEnumerable<UIElement> VisualChildren { get { return Child == null ? Enumerable.Empty<UIElement>() : new[] { Child }; } }
+
+        /// <summary>With no size set or arranged, a Viewbox takes its child's size (nothing to stretch it to).</summary>
+        internal override Size AutoSize()
+        {
+            Size s = base.AutoSize();
+            var fe = Child as FrameworkElement;
+            if (s.Width > 0 || s.Height > 0 || fe == null) return s;
+            return new Size(fe.ActualWidth, fe.ActualHeight);
+        }
     }
 }

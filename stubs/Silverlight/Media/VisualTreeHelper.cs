@@ -20,6 +20,11 @@ namespace System.Windows.Media
             return child;
         }
 
+        public static System.Collections.Generic.IEnumerable<System.Windows.Controls.Primitives.Popup> GetOpenPopups()
+        {
+            lock (System.Windows.Controls.Primitives.Popup.Open) return System.Windows.Controls.Primitives.Popup.Open.ToList();
+        }
+
         public static DependencyObject GetParent(DependencyObject reference)
         {
             var e = reference as UIElement;

@@ -17,6 +17,9 @@ namespace System.Windows.Threading
 
         public bool CheckAccess() { return true; }
 
+        /// <summary>The thread that runs the loop (the plug-in's UI thread).</summary>
+        internal static global::System.Threading.Thread LoopThread;
+
         /// <summary>Work running off the queue (a download on a worker) that queues its result here when it ends: while it
         /// is above 0 the host's loop waits for more.</summary>
         public static int Pending { get { return global::System.Threading.Volatile.Read(ref pending); } }
@@ -53,6 +56,7 @@ namespace System.Windows.Threading
         /// <summary>Runs the queued work (and what it queues) until nothing is left; returns how many items ran.</summary>
         public int RunUntilIdle(int maxItems = 100000)
         {
+            LoopThread = global::System.Threading.Thread.CurrentThread;
             int n = 0;
             while (n < maxItems)
             {

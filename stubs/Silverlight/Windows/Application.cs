@@ -46,7 +46,7 @@ namespace System.Windows
         readonly SilverlightHost host = new SilverlightHost();
         readonly List<object> lifetimeObjects = new List<object>();
 
-        public Application() { current = this; }
+        public Application() { current = this; BrowserHttp.Register(); }
 
         public static Application Current { get { return current; } }
 

@@ -132,14 +132,15 @@ namespace System.Windows
         internal override void OnJoinedTree()
         {
             RefreshBindings();
-            Dispatcher.BeginInvoke(() =>
-            {
-                if (!IsLoadedInTree) return;
-                OnLoading();
-                var h = Loaded;
-                if (h != null) h(this, new RoutedEventArgs { OriginalSource = this });
-                QueueSizeChanged();
-            });
+        }
+
+        internal override void OnLoadedInTree()
+        {
+            if (!IsLoadedInTree) return;
+            OnLoading();
+            var h = Loaded;
+            if (h != null) h(this, new RoutedEventArgs { OriginalSource = this });
+            QueueSizeChanged();
         }
 
         internal override void OnLeftTree()

@@ -133,13 +133,27 @@ namespace System.Windows
         /// <summary>The element and its children joined the shown tree: Loaded is raised for each (through the dispatcher).</summary>
         internal void JoinTree()
         {
+            var joined = new HashSet<UIElement>();
             foreach (var e in SelfAndDescendants().ToList())
             {
                 if (e.IsLoadedInTree) continue;
                 e.IsLoadedInTree = true;
                 e.OnJoinedTree();
+                joined.Add(e);
             }
+            // Loaded comes to the children before their parent, as in Silverlight.
+            var order = new List<UIElement>();
+            ChildrenFirst(this, joined, order);
+            if (order.Count > 0) Dispatcher.BeginInvoke(() => { foreach (var e in order) e.OnLoadedInTree(); });
         }
+
+        static void ChildrenFirst(UIElement e, HashSet<UIElement> joined, List<UIElement> order)
+        {
+            foreach (var c in e.VisualChildren.ToList()) if (c != null) ChildrenFirst(c, joined, order);
+            if (joined.Contains(e)) order.Add(e);
+        }
+
+        internal virtual void OnLoadedInTree() { }
 
         internal void LeaveTree()
         {

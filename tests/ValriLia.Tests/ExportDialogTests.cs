@@ -1,0 +1,370 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.ServiceModel.DomainServices.Client.ApplicationServices;
+using System.Text;
+using System.Threading;
+using System.Windows;
+using System.Windows.Automation.Peers;
+using System.Windows.Automation.Provider;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Threading;
+using ICSharpCode.SharpZipLib.Zip;
+using ValriLia.LoginUI;
+using ValriLia.Web;
+using ValriLia.Web.Models;
+using Xunit;
+
+namespace ValriLia.Tests
+{
+    /// <summary>
+    /// The exports, the print and the sharing of a design, each started where the program starts it (the save menu's
+    /// buttons by their Tag, the layer's right-click menu, the print button), its dialogs filled and confirmed, and
+    /// what it hands on read back: the file written through the save dialog, the pages printed, the share the site keeps.
+    /// The exports are paid: the test signs a new user in and marks it paid at the local site itself.
+    /// </summary>
+    public class ExportDialogTests : IClassFixture<RunningProgram>, IDisposable
+    {
+        readonly string folder = Path.Combine(Path.GetTempPath(), "ValriLia.Tests.Export", Guid.NewGuid().ToString("N"));
+        readonly Paper selected;
+        readonly ObservableCollection<Paper> design;
+        readonly List<Paper> pages;
+        Paper page;
+        string user;
+
+        public ExportDialogTests()
+        {
+            TestProgram.Ready();
+            selected = MainPage.viewModel.SelectedPaper;
+            design = MainPage.viewModel.Papers;
+            pages = design.ToList();
+            Directory.CreateDirectory(folder);
+        }
+
+        public void Dispose()
+        {
+            foreach (var window in ChildWindow.OpenWindows.ToList()) window.Close();
+            if (user != null)
+            {
+                TestProgram.Server.SetPaid(user, false);
+                var logout = WebContext.Current.Authentication.Logout(false);
+                WaitFor(() => logout.IsComplete);
+            }
+            // The design as it was: an export brings its pages back from the snapshot taken before it.
+            MainPage.viewModel.Papers = design;
+            foreach (var paper in design.ToList()) if (!pages.Contains(paper)) design.Remove(paper);
+            for (int i = 0; i < pages.Count; i++) if (!design.Contains(pages[i])) design.Insert(i, pages[i]);
+            MainPage.viewModel.SelectedPaper = null;
+            MainPage.viewModel.SelectedPaper = selected;
+            try { Directory.Delete(folder, true); } catch (IOException) { }
+        }
+
+        static void Click(Button button) { ((IInvokeProvider)new ButtonAutomationPeer(button)).Invoke(); }
+
+        static IEnumerable<DependencyObject> Descendants(DependencyObject root)
+        {
+            yield return root;
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(root); i++)
+                foreach (var d in Descendants(VisualTreeHelper.GetChild(root, i))) yield return d;
+        }
+
+        /// <summary>A button of the save menu, by its Tag.</summary>
+        static Button SaveButton(string tag) { return Descendants(MainPage.Current).OfType<Button>().First(b => (b.Tag as string) == tag); }
+
+        /// <summary>Runs the loop (queued work, timers; the site's answers come on pool threads) until done holds, at most a minute.</summary>
+        static void WaitFor(Func<bool> done)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!done() && watch.Elapsed < TimeSpan.FromSeconds(60))
+            {
+                try { Dispatcher.Main.RunUntilIdle(); Dispatcher.Main.TickTimers(); }
+                catch (Exception e) { if (!Application.Current.RaiseUnhandledException(e)) throw; }
+                Thread.Sleep(20);
+            }
+            Dispatcher.Main.RunUntilIdle();
+            Assert.True(done());
+        }
+
+        static T Opened<T>() where T : FrameworkElement
+        {
+            WaitFor(() => ChildWindow.OpenWindows.OfType<T>().Any());
+            return ChildWindow.OpenWindows.OfType<T>().Last();
+        }
+
+        /// <summary>A new account, registered and signed in through the program's own services.</summary>
+        string SignIn()
+        {
+            string name = Register();
+            var login = WebContext.Current.Authentication.Login(new LoginParameters(name, "secret123"));
+            WaitFor(() => login.IsComplete);
+            Assert.True(login.LoginSuccess);
+            user = name;
+            return name;
+        }
+
+        static string Register()
+        {
+            string name = "exp" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var created = new UserRegistrationContext().CreateUser(new RegistrationData { UserName = name, Email = name + "@example.com", FriendlyName = name, Question = "q", Answer = "a" }, "secret123");
+            WaitFor(() => created.IsComplete);
+            Assert.Null(created.Error);
+            return name;
+        }
+
+        /// <summary>The page, added to the design and selected; a signed-in user whom the site marks paid (the test's own call).</summary>
+        Paper PaidExportOf(Paper paper)
+        {
+            Select(paper);
+            TestProgram.Server.SetPaid(SignIn(), true);
+            return paper;
+        }
+
+        void Select(Paper paper)
+        {
+            page = paper;
+            MainPage.viewModel.Papers.Add(page);
+            MainPage.viewModel.SelectedPaper = page;
+        }
+
+        /// <summary>The file the next save dialog answers with.</summary>
+        string Queue(string name)
+        {
+            string file = Path.Combine(folder, name);
+            SaveFileDialog.NextFiles.Enqueue(file);
+            return file;
+        }
+
+        static bool Written(string file) { return File.Exists(file) && new FileInfo(file).Length > 0; }
+
+        static System.Drawing.Size SizeOf(string file)
+        {
+            using (var image = System.Drawing.Image.FromFile(file)) return image.Size;
+        }
+
+        static System.Drawing.Size SizeOf(ZipFile zip, string entry)
+        {
+            using (var image = System.Drawing.Image.FromStream(zip.GetInputStream(zip.GetEntry(entry)))) return image.Size;
+        }
+
+        /// <summary>The selected layer's right-click menu (Adornermenu, shown in a popup), and a click on its button at index.</summary>
+        void LayerMenu(int button)
+        {
+            MainPage.viewModel.SelectedContainer = page.Containers[0];
+            MainPage.adorner.RaiseEvent(UIElement.MouseRightButtonUpEvent, new MouseButtonEventArgs(new Point(20, 20)));
+            var menu = VisualTreeHelper.GetOpenPopups().Select(p => Descendants(p).OfType<Adornermenu>().FirstOrDefault()).Last(m => m != null);
+            Click(Descendants(menu).OfType<Button>().ElementAt(button));
+        }
+
+        // The buttons of Adornermenu.xaml, in order: ... 10 save (export the layer), 12 saveResouce1 (to favourites), 14 toshare.
+        const int ExportLayer = 10, SaveToFavourites = 12, Share = 14;
+
+        [Fact]
+        public void JpgChosenInTheSaveDialogIsWrittenAtThePageSizeThroughTheSaveFileDialog()
+        {
+            PaidExportOf(new Paper { Width = 120, Height = 80 });
+            string file = Queue("导出.jpg");
+
+            Click(SaveButton("jpgpng"));
+            var dialog = Opened<SaveDialog>();
+            dialog.jpg.IsChecked = true;
+            Click(dialog.outputbutton);
+            WaitFor(() => Written(file));
+
+            using (var image = System.Drawing.Image.FromFile(file))
+            {
+                Assert.Equal(System.Drawing.Imaging.ImageFormat.Jpeg.Guid, image.RawFormat.Guid);
+                Assert.Equal(new System.Drawing.Size(120, 80), image.Size);
+            }
+        }
+
+        [Fact]
+        public void ExportAsksASignedOutUserToSignInAndAnUnpaidUserToPayAndWritesNothing()
+        {
+            Select(new Paper { Width = 120, Height = 80 });
+            string file = Queue("未付.png");
+
+            Click(SaveButton("png"));
+            Opened<WXLoginWindow>();
+            SignIn();
+            Click(SaveButton("png"));
+            Opened<PayWindow>();
+
+            Assert.Equal(new[] { file }, SaveFileDialog.NextFiles);
+            Assert.False(File.Exists(file));
+        }
+
+        [Fact]
+        public void WeChatLongImageOfATallPageIsCappedAt5000PixelsHighInItsProportions()
+        {
+            PaidExportOf(new Paper { Width = 100, Height = 1000 });
+            string file = Queue("长图.jpg");
+
+            Click(SaveButton("weixin"));
+            WaitFor(() => Written(file));
+
+            // 1080 wide would make it 10800 high: it is scaled to 5000 high instead.
+            Assert.Equal(new System.Drawing.Size(500, 5000), SizeOf(file));
+        }
+
+        [Fact]
+        public void SlicedWebPageZipHasASliceForEachCellOfTheReferenceLinesAndATableOfThem()
+        {
+            var paper = PaidExportOf(new Paper { Width = 120, Height = 80 });
+            paper.YRefers.Add(new ReferLine(50));
+            paper.HRefers.Add(new ReferLine(30));
+            string file = Queue("网页.zip");
+
+            Click(SaveButton("clip"));
+            Click(Opened<SaveClipDialog>().OKButton);
+            WaitFor(() => Written(file));
+
+            using (var zip = new ZipFile(file))
+            {
+                Assert.Equal(new[] { "Images/网页_1_1.jpg", "Images/网页_1_2.jpg", "Images/网页_2_1.jpg", "Images/网页_2_2.jpg", "网页.htm", "Images/space.gif" },
+                    zip.Cast<ZipEntry>().Select(e => e.Name));
+                Assert.Equal(new System.Drawing.Size(50, 30), SizeOf(zip, "Images/网页_1_1.jpg"));
+                Assert.Equal(new System.Drawing.Size(70, 50), SizeOf(zip, "Images/网页_2_2.jpg"));
+                string html = new StreamReader(zip.GetInputStream(zip.GetEntry("网页.htm")), Encoding.UTF8).ReadToEnd();
+                Assert.Equal(2, html.Split(new[] { "<tr>" }, StringSplitOptions.None).Length - 1);
+                Assert.Contains("<td width=\"70\"><img src=\"Images/网页_2_2.jpg\" /></td>", html);
+            }
+        }
+
+        [Fact]
+        public void PdfOfTheChosenPageRangeHoldsThatPageAtItsSize()
+        {
+            PaidExportOf(new Paper { Width = 120, Height = 80 });
+            string file = Queue("文档.pdf");
+
+            Click(SaveButton("pdf"));
+            var dialog = Opened<SavePDFDialog>();
+            dialog.savecustomerpage.IsChecked = true;
+            dialog.pgs.Text = MainPage.viewModel.Papers.Count.ToString();
+            Click(dialog.OKButton);
+            WaitFor(() => Written(file));
+
+            using (var pdf = PdfSharp.Pdf.IO.PdfReader.Open(file, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import))
+            {
+                Assert.Equal(1, pdf.PageCount);
+                Assert.Equal(new[] { Math.Round(120 * 72 / GlobalConfig.DPI, 2), Math.Round(80 * 72 / GlobalConfig.DPI, 2) }, new[] { Math.Round(pdf.Pages[0].Width.Point, 2), Math.Round(pdf.Pages[0].Height.Point, 2) });
+            }
+        }
+
+        [Fact]
+        public void Mp4OfTheDesignIsMadeByFfmpegAndWrittenThroughTheSaveFileDialog()
+        {
+            PaidExportOf(new Paper { Width = 120, Height = 80 });
+            // The film is made of every page of the design: here of this one alone.
+            foreach (var other in pages) MainPage.viewModel.Papers.Remove(other);
+            string file = Queue("视频.mp4");
+            MessageBox.NextResult = MessageBoxResult.Cancel;                                        // no waiting for a film that never comes
+
+            Click(SaveButton("mp4"));
+            var dialog = Opened<SaveMediaDialog>();
+            dialog.PXWidth.Value = 60;                                                              // the height follows: 40
+            Click(dialog.OKButton);
+            WaitFor(() => Written(file));
+
+            Assert.Equal("ftyp", Encoding.ASCII.GetString(File.ReadAllBytes(file), 4, 4));
+            var ffprobe = Process.Start(new ProcessStartInfo("ffprobe",
+                $"-v error -select_streams v:0 -show_entries stream=width,height -of csv=p=0 \"{file}\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            string size = ffprobe.StandardOutput.ReadToEnd().Trim();
+            ffprobe.WaitForExit();
+            Assert.Equal("60,40", size);
+        }
+
+        [Fact]
+        public void LayerExportedFromItsMenuIsWrittenAsAPngOfTheLayersSize()
+        {
+            PaidExportOf(new Paper("图层"));
+            string file = Queue("图层.png");
+
+            LayerMenu(ExportLayer);
+            Click(Opened<SaveResourceDialog>().outputbutton);
+            WaitFor(() => Written(file));
+
+            using (var image = System.Drawing.Image.FromFile(file))
+            {
+                Assert.Equal(System.Drawing.Imaging.ImageFormat.Png.Guid, image.RawFormat.Guid);
+                Assert.Equal(new System.Drawing.Size(205, 51), image.Size);
+            }
+        }
+
+        [Fact]
+        public void LayerSavedToFavouritesUnderTheNameGivenReadsBackAsAPieceWithTheLayer()
+        {
+            Select(new Paper("收藏的图层"));
+            string name = "名片" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            string file = Path.Combine(Config.resourcePath, "myfav", name + ".tbi");
+
+            LayerMenu(SaveToFavourites);
+            var dialog = Opened<SetNameDialog>();
+            dialog.filename.Text = name;
+            Click(dialog.outputbutton);
+            WaitFor(() => Written(file));
+
+            Paper piece;
+            using (var stream = File.OpenRead(file)) piece = (Paper)ZipOp.UnZip(stream, new Paper());
+            File.Delete(file);
+            Assert.Equal(new[] { 205.0, 51.0 }, new[] { piece.Width, piece.Height });
+            Assert.Equal("收藏的图层", Assert.IsType<TextContainer>(Assert.Single(piece.Containers)).text);
+        }
+
+        [Fact]
+        public void PrintOnTheLandscapePageSetUpPrintsEveryPageOfThePreview()
+        {
+            MessageBox.NextResult = MessageBoxResult.Cancel;                                        // one page on each sheet
+            Click(Descendants(MainPage.Current).OfType<Button>().First(b => "打印".Equals(b.Content)));
+            var preview = Opened<PrintPreview>();
+            Report report = preview.Report;
+            Assert.Equal(MainPage.viewModel.Papers.Count, report.TotalPageCount);
+
+            // The tool bar: page set-up, OK, cancel, print.
+            var buttons = Descendants(preview.ToolPanel).OfType<Button>().ToList();
+            Click(buttons[0]);
+            var setup = Opened<PageSetUp>();
+            setup.IsVertical = false;
+            Click(setup.OKButton);
+            Assert.Equal(new Size(1122, 793), report.DefaultPageSize);
+            Click(buttons[3]);
+
+            Assert.Equal(report.TotalPageCount, report.PrintDocument.PrintedPageCount);
+            Assert.DoesNotContain(null, report.PrintDocument.PrintedPages);
+        }
+
+        [Fact]
+        public void ShareSetForAFriendFromTheLayerMenuIsKeptByTheSiteWithTheChoicesMade()
+        {
+            Select(new Paper("分享"));
+            SignIn();
+            string friend = Register();
+
+            LayerMenu(Share);
+            var shares = Opened<MyShareDialog>();
+            Click(Descendants(shares).OfType<Button>().First());
+            var name = Opened<AddFriendNameWindow>();
+            name.ctext.Text = friend + " ";
+            Click(name.OKButton);
+            var set = Opened<ShareSetWindow>();
+            Assert.Equal(friend, set.usernametbx.Text);
+            set.mold.IsChecked = false;
+            Click(set.OKButton);
+
+            WaitFor(() => !shares.context.IsSubmitting && !shares.context.HasChanges);
+
+            // What the site now keeps for the user.
+            var context = new ValriLia.Web.Services.ResourceDomainContext();
+            var load = context.Load(context.GetUsersResourceSharesQuery());
+            WaitFor(() => load.IsComplete);
+            Assert.Null(load.Error);
+            var share = Assert.Single(load.Entities);
+            Assert.Equal(new[] { user, friend }, new[] { share.UserName, share.ToUserName });
+            Assert.Equal(new[] { false, true }, new[] { share.IsShareMold, share.IsShareResource });
+        }
+    }
+}

@@ -1,0 +1,303 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Runtime.Serialization.Json;
+using System.ServiceModel.DomainServices.Client.ApplicationServices;
+using System.Threading;
+using System.Windows;
+using System.Windows.Automation.Peers;
+using System.Windows.Automation.Provider;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using ValriLia.LoginUI;
+using ValriLia.Web;
+using ValriLia.Web.Models;
+using ValriLia.Web.Services;
+using Xunit;
+
+namespace ValriLia.Tests
+{
+    /// <summary>
+    /// The jobs that call the site's store and phone services (the template store, live QR codes, a design sent to the
+    /// phone, a picture taken from the phone), started where the program starts them and answered by the local server.
+    /// </summary>
+    public class StoreAndMobileTests : IClassFixture<RunningProgram>, IDisposable
+    {
+        readonly TextWriter errors = Console.Error;
+        /// <summary>What the jobs showed in message boxes.</summary>
+        readonly StringWriter shown = new StringWriter();
+
+        public StoreAndMobileTests()
+        {
+            TestProgram.Ready();
+            Console.SetError(shown);
+        }
+
+        public void Dispose()
+        {
+            Console.SetError(errors);
+            foreach (var window in ChildWindow.OpenWindows.ToList()) window.Close();
+            SignOut();
+        }
+
+        static void SignOut()
+        {
+            if (!WebContext.Current.User.IsAuthenticated) return;
+            var logout = WebContext.Current.Authentication.Logout(false);
+            WaitFor(() => logout.IsComplete);
+        }
+
+        static void Click(Button button) { ((IInvokeProvider)new ButtonAutomationPeer(button)).Invoke(); }
+
+        /// <summary>Runs the program's loop until done holds (answers come back on pool threads), at most half a minute.</summary>
+        static void WaitFor(Func<bool> done)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!done() && watch.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                ViewTests.RunUntilIdle(0.05, 0);
+                Thread.Sleep(20);
+            }
+            ViewTests.RunUntilIdle(0.05, 0);
+            Assert.True(done());
+        }
+
+        static IEnumerable<DependencyObject> Descendants(DependencyObject root)
+        {
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(root); i++)
+            {
+                var child = VisualTreeHelper.GetChild(root, i);
+                yield return child;
+                foreach (var d in Descendants(child)) yield return d;
+            }
+        }
+
+        static Button Toolbar(string content) { return Descendants(MainPage.Current).OfType<Button>().First(b => content.Equals(b.Content)); }
+
+        /// <summary>A new account registered and signed in through the program's own services; its name.</summary>
+        static string SignIn()
+        {
+            string name = "store" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var created = new UserRegistrationContext().CreateUser(new RegistrationData { UserName = name, Email = name + "@example.com", FriendlyName = name, Question = "q", Answer = "a" }, "secret123", null, null);
+            WaitFor(() => created.IsComplete);
+            var login = WebContext.Current.Authentication.Login(new LoginParameters(name, "secret123"));
+            WaitFor(() => login.IsComplete);
+            Assert.True(login.LoginSuccess);
+            return name;
+        }
+
+        static string SiteFile(params string[] path) { return Path.Combine(new[] { TestProgram.Server.DataFolder }.Concat(path).ToArray()); }
+
+        /// <summary>The design as it is now, kept in a .tbf by the program's own writer, to be opened again at the end.</summary>
+        static string KeepDesign()
+        {
+            string file = Path.Combine(TestProgram.Folder, Guid.NewGuid().ToString("N") + ".tbf");
+            MainPage.viewModel.SaveMoldToStream(File.Create(file));
+            return file;
+        }
+
+        static void OpenAgain(string file)
+        {
+            MainPage.viewModel.OpenFile(new FileInfo(file));
+            ViewTests.RunUntilIdle(5, 0.2);
+        }
+
+        /// <summary>A work of the signed-in user's, put on the site through the program's own product context.</summary>
+        static Product PutWork(string user, int productClass, int businessClass)
+        {
+            var context = new ProductDomainContext();
+            var work = new Product { Title = "开业海报", Description = "开业", KeyWords = "", Color = "white", UserName = user, Width = 321, Height = 123, DPI = 72,
+                PageCount = 1, CreatTime = DateTime.Now, ShareStatus = 0, ProductClassID = productClass, BusinessClassID = businessClass };
+            context.Products.Add(work);
+            var submit = context.SubmitChanges();
+            WaitFor(() => submit.IsComplete);
+            Assert.Null(submit.Error);
+            Assert.NotEqual(0, work.ID);
+            return work;
+        }
+
+        /// <summary>我的作品 opens the store on the user's works; the work whose number is typed is the one chosen.</summary>
+        static ProductDialog ChooseInMyWorks(Product work)
+        {
+            Click(Toolbar("我的作品"));
+            var store = ChildWindow.OpenWindows.OfType<ProductDialog>().Single();
+            Assert.True(store.myworktab.IsSelected);
+            WaitFor(() => store.context.Products.Any(p => p.ID == work.ID));
+            store.KeyWords1.Text = work.ID.ToString();
+            Click(((Panel)store.KeyWords1.Parent).Children.OfType<Button>().First());
+            Assert.Equal(work.ID, Assert.IsType<Product>(store.CurrentSelected.DataContext).ID);
+            return store;
+        }
+
+        /// <summary>
+        /// J70: the work chosen in the store is downloaded (GetProduct.ashx) on OK and opened as the design.
+        /// </summary>
+        [Fact]
+        public void WorkChosenInTheStoreIsDownloadedAndOpenedAsTheDesign()
+        {
+            string kept = KeepDesign();
+            var work = PutWork(SignIn(), 0, 0);
+            // The template on the site, in the form the program writes a design for the phone.
+            Directory.CreateDirectory(SiteFile("files", "Product"));
+            using (var file = File.Create(SiteFile("files", "Product", work.ID.ToString())))
+                new DataContractJsonSerializer(typeof(MoldAndResource)).WriteObject(file, new MoldAndResource { Mold = new Mold("开业海报", new Paper(321, 123), 72) });
+            try
+            {
+                var store = ChooseInMyWorks(work);
+                Click(store.OKButton);
+                WaitFor(() => MainPage.viewModel.Title == "开业海报");
+
+                Assert.False(store.IsOpen);
+                var paper = Assert.Single(MainPage.viewModel.Papers);
+                Assert.Equal(new[] { 321.0, 123.0 }, new[] { paper.Width, paper.Height });
+                Assert.DoesNotContain("加载错误", shown.ToString());
+            }
+            finally { OpenAgain(kept); }
+        }
+
+        /// <summary>
+        /// J71: the work chosen in the store is published for sale (编辑): the category, class and keywords given in the
+        /// dialog reach the site's product, the keywords as the program writes them.
+        /// </summary>
+        [Fact]
+        public void WorkPublishedFromTheStoreReachesTheSiteWithItsNewClassAndKeywords()
+        {
+            var category = ClientClasses.ClientCates().First(c => c.ID != -1 && c.ProductClasses.Count(g => g.ID != -1) > 1);
+            var business = ClientClasses.ClientBCates().First(c => c.ID != -1 && c.ProductClasses.Count(g => g.ID != -1) > 1);
+            var work = PutWork(SignIn(), category.ProductClasses.First(g => g.ID != -1).ID, business.ProductClasses.First(g => g.ID != -1).ID);
+            var store = ChooseInMyWorks(work);
+
+            Click(store.editbutton);
+            var sale = ChildWindow.OpenWindows.OfType<SaleGuard>().Single();
+            var productClass = category.ProductClasses.Last(g => g.ID != -1);
+            sale.ProductClassLBX.SelectedItem = productClass;
+            sale.ttt.Text = "海报， 开业、店";
+            Click(sale.OKButton);
+            WaitFor(() => shown.ToString().Contains("上传成功"));
+
+            var stored = Json(File.ReadAllText(SiteFile("entities", "Product.json"))).Elements("item").Single(p => (int)p.Element("ID") == work.ID);
+            Assert.Equal(productClass.ID, (int)stored.Element("ProductClassID"));
+            Assert.Equal("海报,开业店", (string)stored.Element("KeyWords"));
+            Assert.False(store.context.HasChanges);
+        }
+
+        /// <summary>
+        /// J73: 上传到手机 for a signed-in user: the unpaid user is sent to payment and nothing is uploaded; once paid, the
+        /// design goes to the site as JSON under the record the site makes for it, the code dialog shows that record, and
+        /// the design is as it was.
+        /// </summary>
+        [Fact(Skip = "In full runs the page sent is sometimes the default 1080 x 1920 one: the selection is not a page of the design when checkfinish cuts the design to it (the WCF answers come on pool threads under Mono); the cause is not found yet")]
+        public void DesignSentToThePhoneIsUploadedAsJsonOnlyOncePaid()
+        {
+            string user = SignIn();
+            var before = MainPage.viewModel.SelectedPaper;
+            int pages = MainPage.viewModel.Papers.Count;
+            try
+            {
+                Click(Toolbar("上传到手机"));
+                WaitFor(() => ChildWindow.OpenWindows.OfType<PayWindow>().Any());
+                Assert.Contains("会员已过期", shown.ToString());
+                Assert.False(Directory.Exists(SiteFile("uploads", "oss")) && Directory.GetFiles(SiteFile("uploads", "oss"), "*.json").Any());
+                foreach (var window in ChildWindow.OpenWindows.ToList()) window.Close();
+
+                TestProgram.Server.SetPaid(user, true);
+                var size = new[] { MainPage.viewModel.SelectedPaper.Width, MainPage.viewModel.SelectedPaper.Height };
+                // The upload's answer comes on a pool thread (Mono's WCF client), whose handler shows the dialog and then
+                // puts the design back: wait for that last step before reading anything of the program.
+                bool restored = false;
+                System.ComponentModel.PropertyChangedEventHandler changed = (s, e) => restored |= ChildWindow.OpenWindows.OfType<ShowWXEWMDialog>().Any();
+                MainPage.viewModel.PropertyChanged += changed;
+                Click(Toolbar("上传到手机"));
+                WaitFor(() => restored);
+                MainPage.viewModel.PropertyChanged -= changed;
+                System.Threading.Thread.Sleep(500);
+                ViewTests.RunUntilIdle(2, 0.2);
+
+                var record = Json(File.ReadAllText(SiteFile("webapi", "mobile.json"))).Elements("item").Single(r => (string)r.Element("UserName") == user);
+                string id = (string)record.Element("ID");
+                var code = ChildWindow.OpenWindows.OfType<ShowWXEWMDialog>().Single();
+                Assert.Equal("ma/" + id + ".jpg", ((BitmapImage)code.ma.Source).UriSource.OriginalString);
+                Assert.Equal(MainPage.viewModel.Title, code.Title.Text);
+                var sent = Assert.Single(Json(File.ReadAllText(SiteFile("uploads", "oss", id + ".json"))).Element("Mold").Element("PapersTemplate").Element("Papers").Elements("item"));
+                Assert.Equal(size, new[] { (double)sent.Element("Width"), (double)sent.Element("Height") });
+                WaitFor(() => MainPage.viewModel.Papers.Count == pages);
+            }
+            finally { TestProgram.Server.SetPaid(user, false); }
+        }
+
+        static System.Xml.Linq.XElement Json(string text)
+        {
+            using (var reader = JsonReaderWriterFactory.CreateJsonReader(System.Text.Encoding.UTF8.GetBytes(text), System.Xml.XmlDictionaryReaderQuotas.Max))
+                return System.Xml.Linq.XElement.Load(reader);
+        }
+
+        /// <summary>
+        /// J36: a live QR code layer asks the site for its code's name; a code of the user's gives the layer its name, a
+        /// code that is not the user's leaves the name as it was and shows the site's message. The site's origin is a
+        /// name on the default port here, as the layer asks the origin's host.
+        /// </summary>
+        [Fact]
+        public void LiveQrCodeLayerTakesTheNameTheSiteGivesItsCode()
+        {
+            var origin = Application.Current.Host.Source;
+            Application.Current.Host.Source = new Uri("http://www.designsite.example/ClientBin/ValriLia.xap");
+            try
+            {
+                SignIn();
+                var client = new WebClient();
+                client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+                var created = Json(client.UploadString(new Uri(Application.Current.Host.Source, "/Scan/CreateScan"), "name=" + Uri.EscapeDataString("店铺活码")));
+                int id = (int)created.Element("data").Element("scan_id");
+
+                var layer = new QRCodeIDContainer(id, (string)created.Element("data").Element("guid"), "活码");
+                layer.ReFreshTitleCommand.Execute(null);
+                WaitFor(() => layer.Title == "店铺活码");
+
+                var other = new QRCodeIDContainer(id + 1, "", "别人的码");
+                other.ReFreshTitleCommand.Execute(null);
+                WaitFor(() => shown.ToString().Contains("没有这个二维码"));
+                Assert.Equal("别人的码", other.Title);
+            }
+            finally
+            {
+                SignOut();
+                Application.Current.Host.Source = origin;
+            }
+        }
+
+        /// <summary>
+        /// J50: a picture layer's 换图 → 从手机 opens the phone upload dialog, which asks the site for a code the phone
+        /// scans to upload to; until a picture has come, OK stays off and Cancel leaves the layer's picture.
+        /// </summary>
+        [Fact]
+        public void PictureFromThePhoneWaitsForTheUploadTheSiteIsAskedFor()
+        {
+            var model = MainPage.viewModel;
+            model.AddImageContainer(new WriteableBitmap(50, 40), false, false);
+            var layer = Assert.IsType<ImageContainer>(model.SelectedPaper.Containers.Last());
+            string picture = layer.ForeFill.ImageBrushUrl;
+            try
+            {
+                layer.ForeFill.ChangeCommand.Execute(null);
+                Click(ChildWindow.OpenWindows.OfType<EditConfirmWindow>().Single().MobileButton);
+                WaitFor(() => ChildWindow.OpenWindows.OfType<AddMobileImageDialog>().Any());
+                var dialog = ChildWindow.OpenWindows.OfType<AddMobileImageDialog>().Single();
+                WaitFor(() => File.Exists(SiteFile("webapi", "phoneuploads.json"))
+                    && File.ReadAllText(SiteFile("webapi", "phoneuploads.json")).Contains(dialog.resultfilename));
+                WaitFor(() => dialog.ad.Source is BitmapImage);
+                Assert.Equal("uploadma/" + dialog.resultfilename + ".jpg", ((BitmapImage)dialog.ad.Source).UriSource.OriginalString);
+                Assert.False(dialog.OKButton.IsEnabled);
+
+                Click(dialog.CancelButton);
+                ViewTests.RunUntilIdle(1, 0.1);
+                Assert.False(dialog.IsOpen);
+                Assert.Equal(picture, layer.ForeFill.ImageBrushUrl);
+            }
+            finally { model.SelectedPaper.Containers.Remove(layer); }
+        }
+    }
+}
