@@ -38,8 +38,6 @@ namespace ValriLia.Tests
             }
         }
 
-        static void Click(Button button) { ((IInvokeProvider)new ButtonAutomationPeer(button)).Invoke(); }
-
         /// <summary>The window of that type opened last, once the loop has opened one (other windows, such as the page's
         /// navigator, may open beside it).</summary>
         static T Opened<T>() where T : ChildWindow
@@ -140,7 +138,7 @@ namespace ValriLia.Tests
         public void MembershipPaymentWaitsForAnOrderThatIsNeverPaidAndHandsOnToTheSitesUserCenter()
         {
             SignIn("zhifu");
-            Click(MainPage.Login.cz);
+            TestProgram.Click(MainPage.Login.cz);
             var pay = Opened<PayWindow>();
             Assert.Equal("http://www.imageshop.example/account/PaymentInSoft?username=zhifu", pay.ad.Source.OriginalString);
             Assert.Equal(Visibility.Visible, pay.toweb.Visibility);
@@ -151,13 +149,13 @@ namespace ValriLia.Tests
             Assert.Null(pay.DialogResult);
 
             int opened = WindowsCommand.OpenedDocuments.Count;
-            Click(pay.PayInWebButton);
+            TestProgram.Click(pay.PayInWebButton);
             Assert.False(pay.IsOpen);
             var web = Opened<WebPayWindow>();
             Assert.Equal("当前用户zhifu，请在官网支付", web.payinfo.Text);
             WaitFor(() => WindowsCommand.OpenedDocuments.Count > opened);
             Assert.Matches("^http://www.payportal.example/Account/UserCenter1\\?username=zhifu&ticket=.+$", WindowsCommand.OpenedDocuments.Last());
-            Click(web.CancelButton);
+            TestProgram.Click(web.CancelButton);
 
             // Points are bought on the same page, asked with t=1, and never on the web.
             MainPage.Login.OpenJFPayment();
@@ -182,7 +180,7 @@ namespace ValriLia.Tests
             // The payment window's "paid" button opens the history.
             MainPage.Login.OpenPayment();
             var pay = Opened<PayWindow>();
-            Click(Find<Button>(pay, b => b != pay.PayInWebButton));
+            TestProgram.Click(Find<Button>(pay, b => b != pay.PayInWebButton));
             var history = Opened<PayHistoryDialog>();
             WaitFor(() => !history.loader.IsBusy && history.ept.Text != "");
 
@@ -193,7 +191,7 @@ namespace ValriLia.Tests
             Assert.Equal(new[] { "会员3", "会员1" }, orders.Select(o => o.Title));
 
             // Its button goes back to paying.
-            Click(Find<Button>(history, b => "充值".Equals(b.Content)));
+            TestProgram.Click(Find<Button>(history, b => "充值".Equals(b.Content)));
             Assert.False(history.IsOpen);
             Assert.Equal("http://www.imageshop.example/account/PaymentInSoft?username=jilu", Opened<PayWindow>().ad.Source.OriginalString);
         }
@@ -207,22 +205,22 @@ namespace ValriLia.Tests
             paper.YRefers.Add(line);
             try
             {
-                Click(Find<Button>(MainPage.Current, b => "clip".Equals(b.Tag)));
+                TestProgram.Click(Find<Button>(MainPage.Current, b => "clip".Equals(b.Tag)));
                 var order = Opened<OrderJFDialog>();
                 Assert.Equal("会员已过期", order.t.Text);
                 Assert.Equal(Visibility.Visible, order.rw.Visibility);
                 Assert.Equal(Visibility.Collapsed, order.cc.Visibility);
                 Assert.Equal("暂不付费", order.canc.Content);
 
-                Click(order.xf);
+                TestProgram.Click(order.xf);
                 var check = Assert.Single(ChildWindow.OpenWindows.OfType<OrderReturnDialog>());
                 Assert.Equal("http://www.imageshop.example/account/PaymentInSoft?username=qiege", Assert.Single(ChildWindow.OpenWindows.OfType<PayWindow>()).ad.Source.OriginalString);
 
                 // "Paid" on the check: the order is checked again, and is still unpaid.
-                Click(Find<Button>(check, b => "确定".Equals(b.Content)));
+                TestProgram.Click(Find<Button>(check, b => "确定".Equals(b.Content)));
                 var again = Opened<OrderJFDialog>();
                 Assert.NotSame(order, again);
-                Click(again.canc);
+                TestProgram.Click(again.canc);
                 Assert.Empty(ChildWindow.OpenWindows.OfType<OrderJFDialog>());
                 Assert.Empty(ChildWindow.OpenWindows.OfType<SaveClipDialog>());
             }
@@ -275,7 +273,7 @@ namespace ValriLia.Tests
                 confirm.dpinum.Value = 144;
                 confirm.widthnum.Value = 80;
                 confirm.heightnum.Value = 60;
-                Click(confirm.OKButton);
+                TestProgram.Click(confirm.OKButton);
                 Run();
 
                 Assert.False(confirm.IsOpen);
@@ -292,7 +290,7 @@ namespace ValriLia.Tests
                 MainPage.Current.pageRoot.RaiseEvent(UIElement.DropEvent, new DragEventArgs(new DroppedFiles(dropped), new Point(10, 10)));
                 var insert = Opened<DropConfirm>();
                 insert.insert.IsChecked = true;
-                Click(insert.OKButton);
+                TestProgram.Click(insert.OKButton);
                 Run();
                 Assert.Equal(pages + 1, model.Papers.Count);
                 Assert.Equal(layers + 1, selected.Containers.Count);
@@ -300,7 +298,7 @@ namespace ValriLia.Tests
                 selected.Containers.RemoveAt(layers);
 
                 OpenFileDialog.NextFiles.Enqueue(new[] { Picture("opened.png").FullName });
-                Click(Find<Button>(MainPage.Current, b => "本地文件".Equals(b.Content)));
+                TestProgram.Click(Find<Button>(MainPage.Current, b => "本地文件".Equals(b.Content)));
                 Run();
                 Assert.Equal(pages + 2, model.Papers.Count);
                 Assert.Equal(new[] { 40.0, 30.0 }, new[] { model.Papers.Last().Width, model.Papers.Last().Height });
@@ -318,19 +316,19 @@ namespace ValriLia.Tests
             var model = MainPage.viewModel;
             model.InsertCommand.Execute(null);
             var text = model.Containers.Last();
-            Click(MainPage.Current.creatsnap);
+            TestProgram.Click(MainPage.Current.creatsnap);
             Run();
             var snapshot = model.Histories.First();
             model.Containers.Remove(text);
 
-            Click(Find<Button>(MainPage.Current, b => "改名".Equals(b.Content) && b.Tag == snapshot));
+            TestProgram.Click(Find<Button>(MainPage.Current, b => "改名".Equals(b.Content) && b.Tag == snapshot));
             var rename = Opened<SetHistroyNameWindow>();
             Assert.Equal(snapshot.FileName, rename.newname.Text);
             rename.newname.Text = "海报?";
-            Assert.Contains("文件名不能包含", Messages(() => Click(rename.OKButton)));
+            Assert.Contains("文件名不能包含", Messages(() => TestProgram.Click(rename.OKButton)));
             Assert.True(rename.IsOpen);
             rename.newname.Text = " 海报定稿 ";
-            Click(rename.OKButton);
+            TestProgram.Click(rename.OKButton);
             Run();
 
             Assert.False(rename.IsOpen);
@@ -338,9 +336,9 @@ namespace ValriLia.Tests
             Assert.True(File.Exists(Path.Combine(folder, "海报定稿.tbf")));
             Assert.Contains(model.Histories, h => h.FileName == "海报定稿");
 
-            Click(Find<Button>(MainPage.Current, b => "快照管理".Equals(b.Content)));
+            TestProgram.Click(Find<Button>(MainPage.Current, b => "快照管理".Equals(b.Content)));
             var manager = Opened<QuickTempFolderDialog>();
-            Click(Find<Button>(manager, b => b.Tag is fileandtime && ((fileandtime)b.Tag).FileName == "海报定稿"));
+            TestProgram.Click(Find<Button>(manager, b => b.Tag is fileandtime && ((fileandtime)b.Tag).FileName == "海报定稿"));
             Run();
             Assert.False(manager.IsOpen);
             var restored = model.Containers.Last();
@@ -368,7 +366,7 @@ namespace ValriLia.Tests
                 Assert.Equal(new[] { selected.Width, selected.Height }, new[] { choices[0].Width, choices[0].Height });
                 pick.plist.SelectedItem = selected;
                 var layers = selected.Containers.Select(c => c.GetType().Name).ToList();
-                Click(pick.OKButton);
+                TestProgram.Click(pick.OKButton);
                 Run();
 
                 Assert.Equal(pages + 1, model.Papers.Count);
@@ -384,7 +382,7 @@ namespace ValriLia.Tests
                 var menu = VisualTreeHelper.GetOpenPopups().Select(p => Find<PaperContextMenu>(p, m => true)).Single(m => m != null);
                 Assert.True(menu.menuDeleteLeft.IsEnabled);
                 Assert.Equal(copy != model.Papers.Last(), menu.menuDeleteRight.IsEnabled);
-                Click(menu.menuDeleteThis);
+                TestProgram.Click(menu.menuDeleteThis);
                 Run();
                 Assert.Empty(VisualTreeHelper.GetOpenPopups().Where(p => Find<PaperContextMenu>(p, m => true) != null));
                 Assert.Equal(pages, model.Papers.Count);
@@ -406,10 +404,10 @@ namespace ValriLia.Tests
             MainPage.viewModel.DPI = GlobalConfig.DPI = 72;
             try
             {
-                Click(Find<Button>(MainPage.Current, b => "裁切".Equals(b.Content)));
+                TestProgram.Click(Find<Button>(MainPage.Current, b => "裁切".Equals(b.Content)));
                 var mode = Opened<SetCutModeWindow>();
                 mode.FixMode.IsChecked = true;
-                Click(mode.OKButton);
+                TestProgram.Click(mode.OKButton);
                 Run();
 
                 var size = Opened<FixSizeSetWindow>();
@@ -422,15 +420,15 @@ namespace ValriLia.Tests
                 // Too big a page at that resolution: the dialog advises a lower one and stays open.
                 size.PaperWidth.Value = 3000;
                 size.PaperHeight.Value = 100;
-                Assert.Contains("建议降低分辨率到200以下", Messages(() => Click(size.OKButton)));
+                Assert.Contains("建议降低分辨率到200以下", Messages(() => TestProgram.Click(size.OKButton)));
                 Assert.True(size.IsOpen);
 
                 size.PaperWidth.Value = 50;
                 size.PaperHeight.Value = 25;
-                Click(size.OKButton);
+                TestProgram.Click(size.OKButton);
                 var frame = Opened<CutFixModeWindow>();
                 Assert.Equal("已锁定尺寸宽50毫米 × 高25毫米\r分辨率300", frame.info.Text);
-                Click(frame.OKButton);
+                TestProgram.Click(frame.OKButton);
                 Run();
 
                 Assert.Equal(new[] { Math.Round(50 / 25.4 * 300), Math.Round(25 / 25.4 * 300) }, new[] { paper.Width, paper.Height });

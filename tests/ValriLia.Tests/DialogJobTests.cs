@@ -24,8 +24,6 @@ namespace ValriLia.Tests
             foreach (var window in ChildWindow.OpenWindows.ToList()) window.Close();
         }
 
-        static void Click(Button button) { ((IInvokeProvider)new ButtonAutomationPeer(button)).Invoke(); }
-
         static T Opened<T>() where T : ChildWindow { return Assert.IsType<T>(ChildWindow.OpenWindows.Last()); }
 
         static void Release(UIElement element, double x, double y)
@@ -44,7 +42,7 @@ namespace ValriLia.Tests
             Release(page.SizeXRuler, 50, 5);
             var dialog = Opened<RefSetWindow>();
             dialog.gridwidthnum.Text = "120";
-            Click(dialog.OKButton);
+            TestProgram.Click(dialog.OKButton);
             ViewTests.RunUntilIdle(2);
 
             Assert.Empty(ChildWindow.OpenWindows.OfType<RefSetWindow>());
@@ -54,7 +52,7 @@ namespace ValriLia.Tests
             int crosslines = paper.HRefers.Count;
             Release(page.SizeYRuler, 5, 60);
             Assert.Equal(crosslines + 1, paper.HRefers.Count);
-            Click(Opened<RefSetWindow>().CancelButton);
+            TestProgram.Click(Opened<RefSetWindow>().CancelButton);
             ViewTests.RunUntilIdle(2);
             Assert.Equal(crosslines, paper.HRefers.Count);
             Assert.Equal(lines + 1, paper.YRefers.Count);
@@ -82,12 +80,12 @@ namespace ValriLia.Tests
             int timeMargin = Config.StaticTimeMargin;
             try
             {
-                Click(Find<Button>(MainPage.Current, b => "设置".Equals(b.Content)));
+                TestProgram.Click(Find<Button>(MainPage.Current, b => "设置".Equals(b.Content)));
                 var dialog = Opened<SetWindow>();
                 Assert.Equal(Config.resourcePath, dialog.savepath.Text);
                 dialog.edittextmode.IsChecked = !editWithDialog;
                 dialog.timemargin.Value = timeMargin + 3.7;
-                Click(dialog.OKButton);
+                TestProgram.Click(dialog.OKButton);
                 ViewTests.RunUntilIdle(2);
 
                 Assert.Empty(ChildWindow.OpenWindows.OfType<SetWindow>());
@@ -111,22 +109,22 @@ namespace ValriLia.Tests
         {
             var paper = MainPage.viewModel.SelectedPaper;
             double width = paper.Width, height = paper.Height;
-            Click(Find<Button>(MainPage.Current, b => "裁切".Equals(b.Content)));
+            TestProgram.Click(Find<Button>(MainPage.Current, b => "裁切".Equals(b.Content)));
             var mode = Opened<SetCutModeWindow>();
             mode.FixMode.IsChecked = true;
-            Click(mode.OKButton);
+            TestProgram.Click(mode.OKButton);
             ViewTests.RunUntilIdle(2);
 
             var size = Opened<FixSizeSetWindow>();
             size.pxradio.IsChecked = true;
             size.PaperWidth.Value = 300;
             size.PaperHeight.Value = 150;
-            Click(size.OKButton);
+            TestProgram.Click(size.OKButton);
             ViewTests.RunUntilIdle(2);
 
             var frame = Opened<CutFixModeWindow>();
             Assert.IsType<ClipRectangle>(frame.DataContext);
-            Click(frame.OKButton);
+            TestProgram.Click(frame.OKButton);
             ViewTests.RunUntilIdle(2);
 
             Assert.Same(paper, MainPage.viewModel.SelectedPaper);

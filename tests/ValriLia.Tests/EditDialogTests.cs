@@ -45,8 +45,6 @@ namespace ValriLia.Tests
             foreach (var added in page.Containers.Except(layers).ToList()) page.Containers.Remove(added);
         }
 
-        static void Click(Button button) { ((IInvokeProvider)new ButtonAutomationPeer(button)).Invoke(); }
-
         static T Opened<T>() where T : ChildWindow { return Assert.IsType<T>(ChildWindow.OpenWindows.Last()); }
 
         static IEnumerable<DependencyObject> Descendants(DependencyObject root)
@@ -164,11 +162,11 @@ namespace ValriLia.Tests
             picture.CanvasLeft = 40;
             int count = page.Containers.Count;
 
-            Click(Toolbar("复制到"));
+            TestProgram.Click(Toolbar("复制到"));
             var copy = Opened<CopyToChildWindow>();
             var choices = copy.pagelist.Items.Cast<ComboBoxItem>().Select(i => (string)i.Content).ToList();
             copy.pagelist.SelectedIndex = choices.IndexOf("下一页");
-            Click(copy.OKButton);
+            TestProgram.Click(copy.OKButton);
             ViewTests.RunUntilIdle(2);
 
             Assert.Same(second, model.SelectedPaper);
@@ -178,11 +176,11 @@ namespace ValriLia.Tests
             Assert.Equal(count, page.Containers.Count);
 
             model.SelectedContainer = copied;                  // the copy picked on its page
-            Click(Toolbar("移动到"));
+            TestProgram.Click(Toolbar("移动到"));
             var move = Opened<CopyToChildWindow>();
             Assert.Equal(model.Papers.Count, move.pagelist.Items.Count);
             move.pagelist.SelectedIndex = model.Papers.IndexOf(page);
-            Click(move.OKButton);
+            TestProgram.Click(move.OKButton);
             ViewTests.RunUntilIdle(2);
 
             Assert.Same(page, model.SelectedPaper);
@@ -198,12 +196,12 @@ namespace ValriLia.Tests
             text.FontClass = new FontClass { ID = "EditTestSans.ttf", FontFamily = "EditTestSans", FontName = "EditTestSans", FileInfo = new FileInfo(TtfFile()) };
             int index = page.Containers.IndexOf(text);
 
-            Click(Toolbar("空心字"));
+            TestProgram.Click(Toolbar("空心字"));
             var style = Opened<HollowStyleWindow>();
             Assert.False(style.OKButton.IsEnabled);
             style.strokeCheck.IsChecked = true;
             Assert.True(style.OKButton.IsEnabled);
-            Click(style.OKButton);
+            TestProgram.Click(style.OKButton);
             ViewTests.RunUntilIdle(2);
 
             var hollow = Assert.IsType<PathContainer>(page.Containers[index]);
@@ -225,21 +223,21 @@ namespace ValriLia.Tests
 
             // edit: in the image editor that a double-click on the layer (its Edit) offers
             picture.Edit();
-            Click(Opened<EditConfirmWindow>().EditButton);
+            TestProgram.Click(Opened<EditConfirmWindow>().EditButton);
             var edit = Opened<ImageEditWindow>();
             var editor = Assert.IsType<Quarafen.ImageEditor.ImageEditor>(edit.LayoutRoot.Children[0]);
             ((Quarafen.ImageEditor.CutProperty)((Quarafen.ImageEditor.EditorViewModel)editor.DataContext).EditingProperty).CutToBest(new Size(8, 6));
-            Click(edit.OKButton);
+            TestProgram.Click(edit.OKButton);
             ViewTests.RunUntilIdle(2);
             Assert.Equal(new[] { 8, 6 }, new[] { brush.ImageFrom.Image.PixelWidth, brush.ImageFrom.Image.PixelHeight });
             Assert.True(File.Exists(LoadUtils.MakeFilePath("image", brush.ImageFrom.ID)));
 
             // replace: through the brush's change command and a local file in the picker
             brush.ChangeCommand.Execute(null);
-            Click(Opened<EditConfirmWindow>().OKButton);
+            TestProgram.Click(Opened<EditConfirmWindow>().OKButton);
             var pick = Opened<LoadResourceWindow>();
             OpenFileDialog.NextFiles.Enqueue(new[] { PngFile(20, 10) });
-            Click(Descendants(pick).OfType<Button>().First(b => "本地文件".Equals(b.Content)));
+            TestProgram.Click(Descendants(pick).OfType<Button>().First(b => "本地文件".Equals(b.Content)));
             ViewTests.RunUntilIdle(2);
             Assert.False(pick.IsOpen);
             Assert.Equal(new[] { 20.0, 10.0 }, new[] { brush.Width, brush.Height });
@@ -247,14 +245,14 @@ namespace ValriLia.Tests
 
             // the other layer's picture replaced by this one wherever the design uses it
             BaseImage source = other.ForeFill.ImageFrom;
-            Click(Toolbar("替换图片"));
+            TestProgram.Click(Toolbar("替换图片"));
             var replace = Opened<ReplaceImageWindow>();
             Assert.Contains(source, replace.DataMenu.ItemsSource.Cast<BaseImage>());
             replace.rebutton.DataContext = source;
-            Click(replace.rebutton);
+            TestProgram.Click(replace.rebutton);
             var target = Opened<LoadResourceWindow>();
             target.DataMenu.SelectedItem = brush.ImageFrom;
-            Click(target.OKButton);
+            TestProgram.Click(target.OKButton);
             ViewTests.RunUntilIdle(2);
             Assert.False(replace.IsOpen);
             Assert.Same(brush.ImageFrom, other.ForeFill.ImageFrom);
@@ -278,12 +276,12 @@ namespace ValriLia.Tests
             {
                 AddPicture(40, 30).ForeFill.AICommand.Execute(null);
                 var ai = Opened<ModifyImageTextWindow2>();
-                Click(ai.OKButton);                                               // no new text: nothing is asked
+                TestProgram.Click(ai.OKButton);                                               // no new text: nothing is asked
                 Assert.Same(ai, ChildWindow.OpenWindows.Last());
 
                 ai.NewTextInput.Text = "新文字";
                 MessageBox.NextResult = MessageBoxResult.OK;                      // spends the points
-                Click(ai.OKButton);
+                TestProgram.Click(ai.OKButton);
                 WaitFor(() => ChildWindow.OpenWindows.Last() is ValriLia.LoginUI.PayWindow);
 
                 Assert.Equal(Visibility.Collapsed, ((ValriLia.LoginUI.PayWindow)ChildWindow.OpenWindows.Last()).toweb.Visibility);   // the points purchase
@@ -307,10 +305,10 @@ namespace ValriLia.Tests
             text.Text = "姓名占位";
             int pages = model.Papers.Count;
 
-            Click(Toolbar("批量替换"));
+            TestProgram.Click(Toolbar("批量替换"));
             var batch = Opened<ReplaceDialog>();
             OpenFileDialog.NextFiles.Enqueue(new[] { XlsxFile(new[] { "姓名", "电话" }, new[] { "王甲", "13800000001" }, new[] { "王乙", "13800000002" }) });
-            Click(batch.ImportButton);
+            TestProgram.Click(batch.ImportButton);
             WaitFor(() => batch.Step2Panel.Visibility == Visibility.Visible);
             var fields = batch.MappingGrid.ItemsSource.Cast<FieldMapping>().ToList();
             Assert.Equal(new[] { "姓名", "电话" }, fields.Select(f => f.FieldName));
@@ -325,7 +323,7 @@ namespace ValriLia.Tests
             menu.layerListBox.SelectedItem = items.Single(i => "姓名占位".Equals(i.CheckObject));
             ViewTests.RunUntilIdle(1);
             Assert.Equal("姓名占位", fields[0].TargetReplaceItem.CheckObject);
-            Click(batch.GenerateButton);
+            TestProgram.Click(batch.GenerateButton);
             ViewTests.RunUntilIdle(2);
 
             Assert.False(batch.IsOpen);
@@ -341,15 +339,15 @@ namespace ValriLia.Tests
             var brush = AddPicture(40, 30).ForeFill;
             string before = brush.ImageFrom.ID;
 
-            Click(Toolbar("抠图"));
+            TestProgram.Click(Toolbar("抠图"));
             var modes = Opened<MatModeSelectDialog>();
             modes.modeListbox.SelectedIndex = 2;                                  // 人物抠图
-            Click(modes.OKButton);
+            TestProgram.Click(modes.OKButton);
             var mat = Opened<MatCALTEVODialog>();
             Assert.True(mat.loader.IsBusy);
             WaitFor(() => mat.OKButton.IsEnabled);
             Assert.False(mat.loader.IsBusy);
-            Click(mat.OKButton);
+            TestProgram.Click(mat.OKButton);
             ViewTests.RunUntilIdle(2);
 
             Assert.False(mat.IsOpen);
@@ -368,10 +366,10 @@ namespace ValriLia.Tests
             var fonts = Opened<FontsDialog>();
             var buttons = Descendants(fonts).OfType<Button>().ToList();
             OpenFileDialog.NextFiles.Enqueue(new[] { TtfFile() });
-            Click(buttons[buttons.IndexOf(fonts.OKButton) - 1]);              // 添加本地字体
+            TestProgram.Click(buttons[buttons.IndexOf(fonts.OKButton) - 1]);              // 添加本地字体
             var name = Opened<ValriLia.Views.FontEditor>();
             name.FontNameBox.Text = "我的字体";
-            Click(name.OKButton);
+            TestProgram.Click(name.OKButton);
             ViewTests.RunUntilIdle(2);
 
             Assert.False(fonts.IsOpen || name.IsOpen);
@@ -384,8 +382,8 @@ namespace ValriLia.Tests
             text.ChangeCommand.Execute(null);
             fonts = Opened<FontsDialog>();
             fonts.closeButton.DataContext = font;                                 // the remove button of its row
-            Click(fonts.closeButton);
-            Click(fonts.CancelButton);
+            TestProgram.Click(fonts.closeButton);
+            TestProgram.Click(fonts.CancelButton);
             ViewTests.RunUntilIdle(2);
 
             Assert.DoesNotContain(font, MoldViewModel.Fonts);
@@ -398,24 +396,24 @@ namespace ValriLia.Tests
         {
             string postscript = "EditTest-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
-            Click(Toolbar("字体映射"));
+            TestProgram.Click(Toolbar("字体映射"));
             var manager = Opened<FontManageWindow>();
             WaitFor(() => manager.mappingGrid.ItemsSource != null);
-            Click(manager.addTopBtn);
+            TestProgram.Click(manager.addTopBtn);
             var add = Opened<FontMappingAddDialog>();
             add.txtPs.Text = postscript;
-            Click(add.addBtn);
+            TestProgram.Click(add.addBtn);
             Assert.Same(add, ChildWindow.OpenWindows.Last());                  // no target yet: the dialog stays
             Assert.NotEqual("", add.statusText.Text);
 
-            Click(add.pickFontBtn);
+            TestProgram.Click(add.pickFontBtn);
             var fonts = Opened<FontsDialog>();
             var font = fonts.DataMenu.ItemsSource.Cast<FontClass>().First();
             fonts.DataMenu.SelectedItem = font;
-            Click(fonts.OKButton);
+            TestProgram.Click(fonts.OKButton);
             Assert.Equal(font.ID.EndsWith(".ttf", StringComparison.OrdinalIgnoreCase) ? font.ID.Substring(0, font.ID.Length - 4) : font.ID, add.txtMap.Text);
             add.chkSub.IsChecked = true;
-            Click(add.addBtn);
+            TestProgram.Click(add.addBtn);
 
             // the list loaded again from the service holds the new mapping
             Func<IEnumerable<MappingRowVM>> rows = () => ((PagedCollectionView)manager.mappingGrid.ItemsSource).SourceCollection.Cast<MappingRowVM>();

@@ -64,8 +64,6 @@ namespace ValriLia.Tests
             try { Directory.Delete(folder, true); } catch (IOException) { }
         }
 
-        static void Click(Button button) { ((IInvokeProvider)new ButtonAutomationPeer(button)).Invoke(); }
-
         static IEnumerable<DependencyObject> Descendants(DependencyObject root)
         {
             yield return root;
@@ -157,7 +155,7 @@ namespace ValriLia.Tests
             MainPage.viewModel.SelectedContainer = page.Containers[0];
             MainPage.adorner.RaiseEvent(UIElement.MouseRightButtonUpEvent, new MouseButtonEventArgs(new Point(20, 20)));
             var menu = VisualTreeHelper.GetOpenPopups().Select(p => Descendants(p).OfType<Adornermenu>().FirstOrDefault()).Last(m => m != null);
-            Click(Descendants(menu).OfType<Button>().ElementAt(button));
+            TestProgram.Click(Descendants(menu).OfType<Button>().ElementAt(button));
         }
 
         // The buttons of Adornermenu.xaml, in order: ... 10 save (export the layer), 12 saveResouce1 (to favourites), 14 toshare.
@@ -169,10 +167,10 @@ namespace ValriLia.Tests
             PaidExportOf(new Paper { Width = 120, Height = 80 });
             string file = Queue("导出.jpg");
 
-            Click(SaveButton("jpgpng"));
+            TestProgram.Click(SaveButton("jpgpng"));
             var dialog = Opened<SaveDialog>();
             dialog.jpg.IsChecked = true;
-            Click(dialog.outputbutton);
+            TestProgram.Click(dialog.outputbutton);
             WaitFor(() => Written(file));
 
             using (var image = System.Drawing.Image.FromFile(file))
@@ -188,10 +186,10 @@ namespace ValriLia.Tests
             Select(new Paper { Width = 120, Height = 80 });
             string file = Queue("未付.png");
 
-            Click(SaveButton("png"));
+            TestProgram.Click(SaveButton("png"));
             Opened<WXLoginWindow>();
             SignIn();
-            Click(SaveButton("png"));
+            TestProgram.Click(SaveButton("png"));
             Opened<PayWindow>();
 
             Assert.Equal(new[] { file }, SaveFileDialog.NextFiles);
@@ -204,7 +202,7 @@ namespace ValriLia.Tests
             PaidExportOf(new Paper { Width = 100, Height = 1000 });
             string file = Queue("长图.jpg");
 
-            Click(SaveButton("weixin"));
+            TestProgram.Click(SaveButton("weixin"));
             WaitFor(() => Written(file));
 
             // 1080 wide would make it 10800 high: it is scaled to 5000 high instead.
@@ -219,8 +217,8 @@ namespace ValriLia.Tests
             paper.HRefers.Add(new ReferLine(30));
             string file = Queue("网页.zip");
 
-            Click(SaveButton("clip"));
-            Click(Opened<SaveClipDialog>().OKButton);
+            TestProgram.Click(SaveButton("clip"));
+            TestProgram.Click(Opened<SaveClipDialog>().OKButton);
             WaitFor(() => Written(file));
 
             using (var zip = new ZipFile(file))
@@ -241,11 +239,11 @@ namespace ValriLia.Tests
             PaidExportOf(new Paper { Width = 120, Height = 80 });
             string file = Queue("文档.pdf");
 
-            Click(SaveButton("pdf"));
+            TestProgram.Click(SaveButton("pdf"));
             var dialog = Opened<SavePDFDialog>();
             dialog.savecustomerpage.IsChecked = true;
             dialog.pgs.Text = MainPage.viewModel.Papers.Count.ToString();
-            Click(dialog.OKButton);
+            TestProgram.Click(dialog.OKButton);
             WaitFor(() => Written(file));
 
             using (var pdf = PdfSharp.Pdf.IO.PdfReader.Open(file, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import))
@@ -264,10 +262,10 @@ namespace ValriLia.Tests
             string file = Queue("视频.mp4");
             MessageBox.NextResult = MessageBoxResult.Cancel;                                        // no waiting for a film that never comes
 
-            Click(SaveButton("mp4"));
+            TestProgram.Click(SaveButton("mp4"));
             var dialog = Opened<SaveMediaDialog>();
             dialog.PXWidth.Value = 60;                                                              // the height follows: 40
-            Click(dialog.OKButton);
+            TestProgram.Click(dialog.OKButton);
             WaitFor(() => Written(file));
 
             Assert.Equal("ftyp", Encoding.ASCII.GetString(File.ReadAllBytes(file), 4, 4));
@@ -285,7 +283,7 @@ namespace ValriLia.Tests
             string file = Queue("图层.png");
 
             LayerMenu(ExportLayer);
-            Click(Opened<SaveResourceDialog>().outputbutton);
+            TestProgram.Click(Opened<SaveResourceDialog>().outputbutton);
             WaitFor(() => Written(file));
 
             using (var image = System.Drawing.Image.FromFile(file))
@@ -305,7 +303,7 @@ namespace ValriLia.Tests
             LayerMenu(SaveToFavourites);
             var dialog = Opened<SetNameDialog>();
             dialog.filename.Text = name;
-            Click(dialog.outputbutton);
+            TestProgram.Click(dialog.outputbutton);
             WaitFor(() => Written(file));
 
             Paper piece;
@@ -319,19 +317,19 @@ namespace ValriLia.Tests
         public void PrintOnTheLandscapePageSetUpPrintsEveryPageOfThePreview()
         {
             MessageBox.NextResult = MessageBoxResult.Cancel;                                        // one page on each sheet
-            Click(Descendants(MainPage.Current).OfType<Button>().First(b => "打印".Equals(b.Content)));
+            TestProgram.Click(Descendants(MainPage.Current).OfType<Button>().First(b => "打印".Equals(b.Content)));
             var preview = Opened<PrintPreview>();
             Report report = preview.Report;
             Assert.Equal(MainPage.viewModel.Papers.Count, report.TotalPageCount);
 
             // The tool bar: page set-up, OK, cancel, print.
             var buttons = Descendants(preview.ToolPanel).OfType<Button>().ToList();
-            Click(buttons[0]);
+            TestProgram.Click(buttons[0]);
             var setup = Opened<PageSetUp>();
             setup.IsVertical = false;
-            Click(setup.OKButton);
+            TestProgram.Click(setup.OKButton);
             Assert.Equal(new Size(1122, 793), report.DefaultPageSize);
-            Click(buttons[3]);
+            TestProgram.Click(buttons[3]);
 
             Assert.Equal(report.TotalPageCount, report.PrintDocument.PrintedPageCount);
             Assert.DoesNotContain(null, report.PrintDocument.PrintedPages);
@@ -346,14 +344,14 @@ namespace ValriLia.Tests
 
             LayerMenu(Share);
             var shares = Opened<MyShareDialog>();
-            Click(Descendants(shares).OfType<Button>().First());
+            TestProgram.Click(Descendants(shares).OfType<Button>().First());
             var name = Opened<AddFriendNameWindow>();
             name.ctext.Text = friend + " ";
-            Click(name.OKButton);
+            TestProgram.Click(name.OKButton);
             var set = Opened<ShareSetWindow>();
             Assert.Equal(friend, set.usernametbx.Text);
             set.mold.IsChecked = false;
-            Click(set.OKButton);
+            TestProgram.Click(set.OKButton);
 
             WaitFor(() => !shares.context.IsSubmitting && !shares.context.HasChanges);
 

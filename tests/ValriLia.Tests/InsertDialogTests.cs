@@ -35,8 +35,6 @@ namespace ValriLia.Tests
             while (model.Containers.Count > layers) model.Containers.RemoveAt(model.Containers.Count - 1);
         }
 
-        static void Click(Button button) { ((IInvokeProvider)new ButtonAutomationPeer(button)).Invoke(); }
-
         static T Opened<T>() where T : ChildWindow { return Assert.IsType<T>(ChildWindow.OpenWindows.Last()); }
 
         static void Press(UIElement element, double x, double y)
@@ -112,7 +110,7 @@ namespace ValriLia.Tests
                 WaitFor(() => dialog.DataMenu.Items.Count > 0);
                 var shared = Assert.Single(dialog.DataMenu.Items.Cast<ValriLia.Web.Models.ResourceData>(), r => r.ID == id);
                 dialog.DataMenu.SelectedItem = shared;
-                Click(dialog.OKButton);
+                TestProgram.Click(dialog.OKButton);
                 WaitFor(() => model.Containers.Count > layers);
 
                 Assert.False(dialog.IsOpen);
@@ -137,12 +135,12 @@ namespace ValriLia.Tests
             var dialog = Opened<MakeNumQRCodeDailog>();
             Assert.Equal("123456", dialog.QRCodeText.Text);
             dialog.QRCodeText.Text = "编号690123";
-            Click(dialog.okButton);
+            TestProgram.Click(dialog.okButton);
             // a barcode holds no Chinese: the dialog stays
             Assert.True(dialog.IsOpen);
             Assert.Equal("123456", barcode.Text);
             dialog.QRCodeText.Text = " 690123456789 ";
-            Click(dialog.okButton);
+            TestProgram.Click(dialog.okButton);
             ViewTests.RunUntilIdle(1, 0.1);
 
             Assert.Empty(ChildWindow.OpenWindows.OfType<MakeNumQRCodeDailog>());
@@ -164,7 +162,7 @@ namespace ValriLia.Tests
         [Fact]
         public void PathDrawnWithThePenOverThePageBecomesAFilledPathLayerWhereItWasDrawn()
         {
-            Click(Find<Button>(MainPage.Current, b => "路径".Equals(b.Content)));
+            TestProgram.Click(Find<Button>(MainPage.Current, b => "路径".Equals(b.Content)));
             var dialog = Opened<PenPainterWindow>();
             var pen = (Quarafen.ImageEditor.PenPainter)dialog.LayoutRoot.Children.First();
             var thumb = (System.Windows.Media.Imaging.BitmapSource)((ImageBrush)pen.baseimage.Background).ImageSource;
@@ -173,11 +171,11 @@ namespace ValriLia.Tests
             ViewTests.RunUntilIdle(1, 0.1);
             foreach (var p in new[] { new Point(20, 30), new Point(80, 30), new Point(60, 70) })
                 Press(pen.currenteditor.la, p.X, p.Y);
-            Click(dialog.OKButton);
+            TestProgram.Click(dialog.OKButton);
             // neither outline nor fill chosen: the dialog stays
             Assert.Contains(dialog, ChildWindow.OpenWindows);
             dialog.fillmode.IsChecked = true;
-            Click(dialog.OKButton);
+            TestProgram.Click(dialog.OKButton);
             ViewTests.RunUntilIdle(1, 0.1);
 
             Assert.Empty(ChildWindow.OpenWindows.OfType<PenPainterWindow>());
@@ -208,7 +206,7 @@ namespace ValriLia.Tests
             pen.currenteditor.la.RaiseEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs(corner));
             pen.currenteditor.la.RaiseEvent(UIElement.MouseMoveEvent, new MouseEventArgs(new Point(corner.X, corner.Y + 20 * scale)));
             pen.currenteditor.la.RaiseEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs(new Point(corner.X, corner.Y + 20 * scale)));
-            Click(editor.OKButton);
+            TestProgram.Click(editor.OKButton);
             ViewTests.RunUntilIdle(1, 0.1);
 
             Assert.Same(MainPage.Current, Shown);
@@ -238,7 +236,7 @@ namespace ValriLia.Tests
             copy.CanvasLeft += 25;
             double left = copy.CanvasLeft, top = copy.CanvasTop;
             int index = model.Containers.IndexOf(layer);
-            Click(editor.OKButton);
+            TestProgram.Click(editor.OKButton);
             WaitFor(() => Shown is MainPage);
 
             Assert.Same(MainPage.Current, Shown);
@@ -271,7 +269,7 @@ namespace ValriLia.Tests
             var dialog = Opened<LoadMediaWindow>();
             string chosen = Clip("blue", 48, 36);
             OpenFileDialog.NextFiles.Enqueue(new[] { chosen });
-            Click(Find<Button>(dialog, b => "本地文件".Equals(b.Content)));
+            TestProgram.Click(Find<Button>(dialog, b => "本地文件".Equals(b.Content)));
             ViewTests.RunUntilIdle(1, 0.1);
 
             Assert.Empty(ChildWindow.OpenWindows.OfType<LoadMediaWindow>());
@@ -298,12 +296,12 @@ namespace ValriLia.Tests
             source.Text = "标题";
             source.Height = 70;
             var target = table.Containers[3];
-            Click(Find<Button>(MainPage.Current, b => "复制表格样式".Equals(b.Content)));
+            TestProgram.Click(Find<Button>(MainPage.Current, b => "复制表格样式".Equals(b.Content)));
             var dialog = Opened<TableCopyStyleDialog>();
             target.IsFocused = true;
             dialog.copystyle.IsChecked = true;
             dialog.copyheight.IsChecked = true;
-            Click(dialog.OKButton);
+            TestProgram.Click(dialog.OKButton);
             ViewTests.RunUntilIdle(1, 0.1);
 
             Assert.Empty(ChildWindow.OpenWindows.OfType<TableCopyStyleDialog>());

@@ -207,8 +207,6 @@ namespace ValriLia.Tests
             }
         }
 
-        static void Click(Button button) { ((IInvokeProvider)new ButtonAutomationPeer(button)).Invoke(); }
-
         static byte[] Fill(int n, byte v) { var b = new byte[n]; for (int i = 0; i < n; i++) b[i] = v; return b; }
 
         static int[] Pixels(ContainerBase container) { return new WriteableBitmap(((ImageContainer)container).ForeFill.ImageFrom.Image).Pixels; }
@@ -263,7 +261,7 @@ namespace ValriLia.Tests
             OpenFileDialog.NextFiles.Enqueue(new[] { file });
             MainPage.viewModel.OpenCommand.Execute(null);
             var mode = Assert.IsType<PsdImportModeWindow>(ChildWindow.OpenWindows.Last());
-            Click(mode.NewModeButton);
+            TestProgram.Click(mode.NewModeButton);
             RunUntilIdle();
             Assert.Equal("设计", MainPage.viewModel.Title);
             return Assert.Single(MainPage.viewModel.Papers);
@@ -350,7 +348,7 @@ namespace ValriLia.Tests
 
             try
             {
-                Click(Descendants(MainPage.Current).OfType<Button>().First(b => (b.Tag as string) == "psd"));
+                TestProgram.Click(Descendants(MainPage.Current).OfType<Button>().First(b => (b.Tag as string) == "psd"));
                 WaitFor(() => ChildWindow.OpenWindows.LastOrDefault() is SavePSDDialog);
                 ((SavePSDDialog)ChildWindow.OpenWindows.Last()).DialogResult = true;
                 RunUntilIdle();

@@ -15,7 +15,6 @@ using ValriLia.Web;
 using ValriLia.Web.Models;
 using Xunit;
 
-
 namespace ValriLia.Tests
 {
     /// <summary>
@@ -56,8 +55,6 @@ namespace ValriLia.Tests
         {
             public override void Post(SendOrPostCallback callback, object state) { Dispatcher.Main.BeginInvoke(() => callback(state)); }
         }
-
-        static void Click(Button button) { ((IInvokeProvider)new ButtonAutomationPeer(button)).Invoke(); }
 
         /// <summary>Runs the loop (queued work, timers; the site's answers come on pool threads) until done holds, at most half a minute.</summary>
         static void WaitFor(Func<bool> done)
@@ -110,7 +107,7 @@ namespace ValriLia.Tests
             // The picture loaded from this computer through the library joins the design.
             var library = OpenLibrary();
             OpenFileDialog.NextFiles.Enqueue(new[] { file });
-            Click(library.LoadImage);
+            TestProgram.Click(library.LoadImage);
             WaitFor(() => model.Containers.Count > layers);
             Assert.IsType<ImageContainer>(model.Containers.Last());
             var picture = MoldViewModel.LayouterImages.Single(i => i.LocalFileName == file);
@@ -121,13 +118,13 @@ namespace ValriLia.Tests
             WaitFor(() => library.UsedDataMenu.Items.Cast<object>().Contains(picture));
             library.UsedDataMenu.SelectedItem = picture;
             Assert.Same(picture, library.ResultFile);
-            Click(library.uploadbutton);
+            TestProgram.Click(library.uploadbutton);
             var edit = Opened<ResourceEditWindow>();
             var fields = edit.LayoutRoot.Children.OfType<StackPanel>().Single().Children.OfType<TextBox>().ToList();
             fields[0].Text = "红色的图";
             fields[1].Text = "红色， 图";
             edit.SetToUnShared.IsChecked = true;
-            Click(edit.OKButton);
+            TestProgram.Click(edit.OKButton);
             WaitFor(() => !library.context.IsSubmitting && !library.context.HasChanges);
 
             // Loaded back from the site among the user's own resources.

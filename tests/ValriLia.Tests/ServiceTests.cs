@@ -75,8 +75,6 @@ namespace ValriLia.Tests
             Assert.True(done());
         }
 
-        static void Click(Button button) { ((IInvokeProvider)new ButtonAutomationPeer(button)).Invoke(); }
-
         static void Register(string userName, string password)
         {
             var registration = new UserRegistrationContext();
@@ -107,14 +105,14 @@ namespace ValriLia.Tests
             var password = (PasswordBox)form.loginForm.Fields["Password"].Content;
 
             password.Password = "wrong1";
-            Click(form.loginButton);
+            TestProgram.Click(form.loginButton);
             WaitFor(() => info.CurrentLoginOperation.IsComplete);
             Assert.Equal(new[] { "UserName", "Password" }, Assert.Single(info.ValidationErrors).MemberNames);
             Assert.True(window.IsOpen);
             Assert.False(WebContext.Current.User.IsAuthenticated);
 
             password.Password = "secret1";
-            Click(form.loginButton);
+            TestProgram.Click(form.loginButton);
             WaitFor(() => !window.IsOpen);
             Assert.Equal("export", answered);
             Assert.True(WebContext.Current.User.IsAuthenticated);

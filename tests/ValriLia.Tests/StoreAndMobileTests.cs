@@ -51,8 +51,6 @@ namespace ValriLia.Tests
             WaitFor(() => logout.IsComplete);
         }
 
-        static void Click(Button button) { ((IInvokeProvider)new ButtonAutomationPeer(button)).Invoke(); }
-
         /// <summary>Runs the program's loop until done holds (answers come back on pool threads), at most half a minute.</summary>
         static void WaitFor(Func<bool> done)
         {
@@ -123,12 +121,12 @@ namespace ValriLia.Tests
         /// <summary>我的作品 opens the store on the user's works; the work whose number is typed is the one chosen.</summary>
         static ProductDialog ChooseInMyWorks(Product work)
         {
-            Click(Toolbar("我的作品"));
+            TestProgram.Click(Toolbar("我的作品"));
             var store = ChildWindow.OpenWindows.OfType<ProductDialog>().Single();
             Assert.True(store.myworktab.IsSelected);
             WaitFor(() => store.context.Products.Any(p => p.ID == work.ID));
             store.KeyWords1.Text = work.ID.ToString();
-            Click(((Panel)store.KeyWords1.Parent).Children.OfType<Button>().First());
+            TestProgram.Click(((Panel)store.KeyWords1.Parent).Children.OfType<Button>().First());
             Assert.Equal(work.ID, Assert.IsType<Product>(store.CurrentSelected.DataContext).ID);
             return store;
         }
@@ -148,7 +146,7 @@ namespace ValriLia.Tests
             try
             {
                 var store = ChooseInMyWorks(work);
-                Click(store.OKButton);
+                TestProgram.Click(store.OKButton);
                 WaitFor(() => MainPage.viewModel.Title == "开业海报");
 
                 Assert.False(store.IsOpen);
@@ -171,12 +169,12 @@ namespace ValriLia.Tests
             var work = PutWork(SignIn(), category.ProductClasses.First(g => g.ID != -1).ID, business.ProductClasses.First(g => g.ID != -1).ID);
             var store = ChooseInMyWorks(work);
 
-            Click(store.editbutton);
+            TestProgram.Click(store.editbutton);
             var sale = ChildWindow.OpenWindows.OfType<SaleGuard>().Single();
             var productClass = category.ProductClasses.Last(g => g.ID != -1);
             sale.ProductClassLBX.SelectedItem = productClass;
             sale.ttt.Text = "海报， 开业、店";
-            Click(sale.OKButton);
+            TestProgram.Click(sale.OKButton);
             WaitFor(() => shown.ToString().Contains("上传成功"));
 
             var stored = Json(File.ReadAllText(SiteFile("entities", "Product.json"))).Elements("item").Single(p => (int)p.Element("ID") == work.ID);
@@ -198,7 +196,7 @@ namespace ValriLia.Tests
             int pages = MainPage.viewModel.Papers.Count;
             try
             {
-                Click(Toolbar("上传到手机"));
+                TestProgram.Click(Toolbar("上传到手机"));
                 WaitFor(() => ChildWindow.OpenWindows.OfType<PayWindow>().Any());
                 Assert.Contains("会员已过期", shown.ToString());
                 Assert.False(Directory.Exists(SiteFile("uploads", "oss")) && Directory.GetFiles(SiteFile("uploads", "oss"), "*.json").Any());
@@ -211,7 +209,7 @@ namespace ValriLia.Tests
                 bool restored = false;
                 System.ComponentModel.PropertyChangedEventHandler changed = (s, e) => restored |= ChildWindow.OpenWindows.OfType<ShowWXEWMDialog>().Any();
                 MainPage.viewModel.PropertyChanged += changed;
-                Click(Toolbar("上传到手机"));
+                TestProgram.Click(Toolbar("上传到手机"));
                 WaitFor(() => restored);
                 MainPage.viewModel.PropertyChanged -= changed;
                 System.Threading.Thread.Sleep(500);
@@ -283,7 +281,7 @@ namespace ValriLia.Tests
             try
             {
                 layer.ForeFill.ChangeCommand.Execute(null);
-                Click(ChildWindow.OpenWindows.OfType<EditConfirmWindow>().Single().MobileButton);
+                TestProgram.Click(ChildWindow.OpenWindows.OfType<EditConfirmWindow>().Single().MobileButton);
                 WaitFor(() => ChildWindow.OpenWindows.OfType<AddMobileImageDialog>().Any());
                 var dialog = ChildWindow.OpenWindows.OfType<AddMobileImageDialog>().Single();
                 WaitFor(() => File.Exists(SiteFile("webapi", "phoneuploads.json"))
@@ -292,7 +290,7 @@ namespace ValriLia.Tests
                 Assert.Equal("uploadma/" + dialog.resultfilename + ".jpg", ((BitmapImage)dialog.ad.Source).UriSource.OriginalString);
                 Assert.False(dialog.OKButton.IsEnabled);
 
-                Click(dialog.CancelButton);
+                TestProgram.Click(dialog.CancelButton);
                 ViewTests.RunUntilIdle(1, 0.1);
                 Assert.False(dialog.IsOpen);
                 Assert.Equal(picture, layer.ForeFill.ImageBrushUrl);

@@ -50,6 +50,9 @@ namespace ValriLia.Tests
             return App;
         }
 
+        /// <summary>A click on a button, as its automation peer gives it (the way Silverlight raises Click).</summary>
+        public static void Click(Button button) { ((System.Windows.Automation.Provider.IInvokeProvider)new System.Windows.Automation.Peers.ButtonAutomationPeer(button)).Invoke(); }
+
         /// <summary>A panel in the shown tree for a control tested alone (the image editor, a brush's control).</summary>
         public static readonly Grid Stage = new Grid();
 
