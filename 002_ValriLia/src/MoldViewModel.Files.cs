@@ -1005,15 +1005,13 @@ namespace ValriLia
         }
 
         /// <summary>
-        /// Empties the design (after its pages were handed on, for the upload to the phone).
+        /// Lets go of what the undo history and the unused resources hold; the design stays (the upload to the phone
+        /// converts and sends it after this).
         /// </summary>
         public void clear()
         {
             UndoManager.ClearAll();
-            UndoManager.IsIniting = true;
-            setMold(new Mold(info == null ? "未命名图集" : info.Title, 1080, 1920, DPI), null);
             clearUnUsedResource();
-            UndoManager.IsIniting = false;
         }
 
         /// <summary>

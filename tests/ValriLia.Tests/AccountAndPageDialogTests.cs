@@ -134,7 +134,7 @@ namespace ValriLia.Tests
             public bool GetDataPresent(string format) { return format == DataFormats.FileDrop; }
         }
 
-        [Fact(Skip = "In some full runs the ticket call of WebPayWindow answers with an error or nothing, and the plain user centre opens; the cause is not found yet")]
+        [Fact]
         public void MembershipPaymentWaitsForAnOrderThatIsNeverPaidAndHandsOnToTheSitesUserCenter()
         {
             SignIn("zhifu");
@@ -153,8 +153,8 @@ namespace ValriLia.Tests
             Assert.False(pay.IsOpen);
             var web = Opened<WebPayWindow>();
             Assert.Equal("当前用户zhifu，请在官网支付", web.payinfo.Text);
-            WaitFor(() => WindowsCommand.OpenedDocuments.Count > opened);
-            Assert.Matches("^http://www.payportal.example/Account/UserCenter1\\?username=zhifu&ticket=.+$", WindowsCommand.OpenedDocuments.Last());
+            // The user centre opens signed in with the ticket (another window's answer may open a page meanwhile).
+            WaitFor(() => WindowsCommand.OpenedDocuments.Skip(opened).Any(d => System.Text.RegularExpressions.Regex.IsMatch(d, "^http://www.payportal.example/Account/UserCenter1\\?username=zhifu&ticket=.+$")));
             TestProgram.Click(web.CancelButton);
 
             // Points are bought on the same page, asked with t=1, and never on the web.

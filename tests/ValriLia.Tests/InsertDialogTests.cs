@@ -66,12 +66,6 @@ namespace ValriLia.Tests
             ViewTests.RunUntilIdle(1, 0.1);
         }
 
-        /// <summary>The plug-in's UI thread: completions of web calls are queued on the dispatcher.</summary>
-        sealed class DispatcherContext : System.Threading.SynchronizationContext
-        {
-            public override void Post(System.Threading.SendOrPostCallback callback, object state) { System.Windows.Threading.Dispatcher.Main.BeginInvoke(() => callback(state)); }
-        }
-
         /// <summary>The layer added and selected, then opened for editing as a double click on its frame does.</summary>
         void DoubleClickOn(ContainerBase layer)
         {
@@ -99,8 +93,6 @@ namespace ValriLia.Tests
             string packed = Path.Combine(TestProgram.Server.DataFolder, "files", "Image", id);
             Directory.CreateDirectory(Path.GetDirectoryName(packed));
             File.WriteAllBytes(packed, ZipOp.ObjectToBytes(new BaseImage(id, new System.Windows.Media.Imaging.WriteableBitmap(40, 30), 40, 30)));
-            var context = System.Threading.SynchronizationContext.Current;
-            System.Threading.SynchronizationContext.SetSynchronizationContext(new DispatcherContext());
             try
             {
                 // Ctrl+R opens the library
@@ -122,7 +114,6 @@ namespace ValriLia.Tests
             }
             finally
             {
-                System.Threading.SynchronizationContext.SetSynchronizationContext(context);
                 library.Apply("ResourceData", "Delete", entity, null);
             }
         }

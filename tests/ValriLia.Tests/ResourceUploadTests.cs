@@ -25,7 +25,6 @@ namespace ValriLia.Tests
     {
         readonly MoldViewModel model;
         readonly int layers;
-        readonly SynchronizationContext context = SynchronizationContext.Current;
         string user;
 
         public ResourceUploadTests()
@@ -33,8 +32,6 @@ namespace ValriLia.Tests
             TestProgram.Ready();
             model = MainPage.viewModel;
             layers = model.Containers.Count;
-            // The plug-in's UI thread: completions of the site's calls are queued on the dispatcher.
-            SynchronizationContext.SetSynchronizationContext(new DispatcherContext());
         }
 
         public void Dispose()
@@ -48,12 +45,6 @@ namespace ValriLia.Tests
                 var logout = WebContext.Current.Authentication.Logout(false);
                 WaitFor(() => logout.IsComplete);
             }
-            SynchronizationContext.SetSynchronizationContext(context);
-        }
-
-        sealed class DispatcherContext : SynchronizationContext
-        {
-            public override void Post(SendOrPostCallback callback, object state) { Dispatcher.Main.BeginInvoke(() => callback(state)); }
         }
 
         /// <summary>Runs the loop (queued work, timers; the site's answers come on pool threads) until done holds, at most half a minute.</summary>

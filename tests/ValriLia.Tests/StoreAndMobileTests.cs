@@ -188,7 +188,7 @@ namespace ValriLia.Tests
         /// design goes to the site as JSON under the record the site makes for it, the code dialog shows that record, and
         /// the design is as it was.
         /// </summary>
-        [Fact(Skip = "In full runs the page sent is sometimes the default 1080 x 1920 one: the selection is not a page of the design when checkfinish cuts the design to it (the WCF answers come on pool threads under Mono); the cause is not found yet")]
+        [Fact]
         public void DesignSentToThePhoneIsUploadedAsJsonOnlyOncePaid()
         {
             string user = SignIn();
@@ -203,6 +203,8 @@ namespace ValriLia.Tests
                 foreach (var window in ChildWindow.OpenWindows.ToList()) window.Close();
 
                 TestProgram.Server.SetPaid(user, true);
+                // A width of its own, so that a page other than the one chosen (an emptied design's) is told from it.
+                MainPage.viewModel.SelectedPaper.Width = 321;
                 var size = new[] { MainPage.viewModel.SelectedPaper.Width, MainPage.viewModel.SelectedPaper.Height };
                 // The upload's answer comes on a pool thread (Mono's WCF client), whose handler shows the dialog and then
                 // puts the design back: wait for that last step before reading anything of the program.

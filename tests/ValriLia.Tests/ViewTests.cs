@@ -140,19 +140,12 @@ namespace ValriLia.Tests
             foreach (var c in e.Elements()) foreach (var n in Names(c)) yield return n;
         }
 
-        /// <summary>The plug-in's UI thread: completions of web calls are queued on the dispatcher, whose loop hands
-        /// what they throw to App.UnhandledException.</summary>
-        sealed class DispatcherContext : SynchronizationContext
-        {
-            public override void Post(SendOrPostCallback callback, object state) { Dispatcher.Main.BeginInvoke(() => callback(state)); }
-        }
-
         [Fact]
         public void EveryViewSetsItsNamedElementsWhenCreatedAsItsCallersCreateIt()
         {
             var faults = new List<string>();
-            var context = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new DispatcherContext());
+            // Completions of web calls go to the program's loop, which hands what they throw to App.UnhandledException.
+            SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(Dispatcher.Main));
             // Views hook the sign-in's events for good (the designer page signs out every user but its own): they get a
             // sign-in of their own, and the program's comes back after.
             var signIn = System.ServiceModel.DomainServices.Client.ApplicationServices.WebContextBase.Current;
@@ -196,7 +189,6 @@ namespace ValriLia.Tests
             }
             finally
             {
-                SynchronizationContext.SetSynchronizationContext(context);
                 ((IApplicationService)signIn).StartService(null);
             }
             Assert.True(faults.Count == 0, string.Join("\n", faults));

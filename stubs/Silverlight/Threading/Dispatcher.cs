@@ -1,6 +1,6 @@
-// Stands in for Silverlight 5's System.Windows.Threading.Dispatcher and DispatcherTimer: work queued here
-// is run by the host's loop (RunUntilIdle), as the plug-in's UI thread ran it; Pending counts the work on other threads
-// that will queue more.
+// Stands in for Silverlight 5's System.Windows.Threading.Dispatcher, DispatcherTimer and DispatcherSynchronizationContext:
+// work queued here is run by the host's loop (RunUntilIdle), as the plug-in's UI thread ran it, and the loop's thread posts
+// the completions of async calls (WebClient's) here; Pending counts the work on other threads that will queue more.
 using System.Collections.Generic;
 
 namespace System.Windows.Threading
@@ -57,6 +57,8 @@ namespace System.Windows.Threading
         public int RunUntilIdle(int maxItems = 100000)
         {
             LoopThread = global::System.Threading.Thread.CurrentThread;
+            if (!(global::System.Threading.SynchronizationContext.Current is DispatcherSynchronizationContext))
+                global::System.Threading.SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(this));
             int n = 0;
             while (n < maxItems)
             {
@@ -82,6 +84,14 @@ namespace System.Windows.Threading
                 if (t.IsEnabled && DateTime.UtcNow - t.LastTick >= t.Interval) { Run(t.RaiseTick); n++; }
             return n;
         }
+    }
+
+    /// <summary>The UI thread's context: what is posted to it runs on the dispatcher's loop.</summary>
+    public class DispatcherSynchronizationContext : global::System.Threading.SynchronizationContext
+    {
+        readonly Dispatcher dispatcher;
+        public DispatcherSynchronizationContext(Dispatcher dispatcher) { this.dispatcher = dispatcher; }
+        public override void Post(global::System.Threading.SendOrPostCallback d, object state) { dispatcher.BeginInvoke(() => d(state)); }
     }
 
     public class DispatcherTimer
