@@ -77,18 +77,6 @@ namespace ValriLia.Tests
             }
         }
 
-        /// <summary>The element under root that matches.</summary>
-        static T Find<T>(DependencyObject root, Func<T, bool> match) where T : DependencyObject
-        {
-            if (root is T && match((T)root)) return (T)root;
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(root); i++)
-            {
-                var found = Find(VisualTreeHelper.GetChild(root, i), match);
-                if (found != null) return found;
-            }
-            return null;
-        }
-
         /// <summary>A user registered at the site and signed in, as the sign-in form does it.</summary>
         static void SignIn(string userName)
         {
@@ -180,7 +168,7 @@ namespace ValriLia.Tests
             // The payment window's "paid" button opens the history.
             MainPage.Login.OpenPayment();
             var pay = Opened<PayWindow>();
-            TestProgram.Click(Find<Button>(pay, b => b != pay.PayInWebButton));
+            TestProgram.Click(TestProgram.Find<Button>(pay, b => b != pay.PayInWebButton));
             var history = Opened<PayHistoryDialog>();
             WaitFor(() => !history.loader.IsBusy && history.ept.Text != "");
 
@@ -191,7 +179,7 @@ namespace ValriLia.Tests
             Assert.Equal(new[] { "会员3", "会员1" }, orders.Select(o => o.Title));
 
             // Its button goes back to paying.
-            TestProgram.Click(Find<Button>(history, b => "充值".Equals(b.Content)));
+            TestProgram.Click(TestProgram.Find<Button>(history, b => "充值".Equals(b.Content)));
             Assert.False(history.IsOpen);
             Assert.Equal("http://www.imageshop.example/account/PaymentInSoft?username=jilu", Opened<PayWindow>().ad.Source.OriginalString);
         }
@@ -205,7 +193,7 @@ namespace ValriLia.Tests
             paper.YRefers.Add(line);
             try
             {
-                TestProgram.Click(Find<Button>(MainPage.Current, b => "clip".Equals(b.Tag)));
+                TestProgram.Click(TestProgram.Find<Button>(MainPage.Current, b => "clip".Equals(b.Tag)));
                 var order = Opened<OrderJFDialog>();
                 Assert.Equal("会员已过期", order.t.Text);
                 Assert.Equal(Visibility.Visible, order.rw.Visibility);
@@ -217,7 +205,7 @@ namespace ValriLia.Tests
                 Assert.Equal("http://www.imageshop.example/account/PaymentInSoft?username=qiege", Assert.Single(ChildWindow.OpenWindows.OfType<PayWindow>()).ad.Source.OriginalString);
 
                 // "Paid" on the check: the order is checked again, and is still unpaid.
-                TestProgram.Click(Find<Button>(check, b => "确定".Equals(b.Content)));
+                TestProgram.Click(TestProgram.Find<Button>(check, b => "确定".Equals(b.Content)));
                 var again = Opened<OrderJFDialog>();
                 Assert.NotSame(order, again);
                 TestProgram.Click(again.canc);
@@ -298,7 +286,7 @@ namespace ValriLia.Tests
                 selected.Containers.RemoveAt(layers);
 
                 OpenFileDialog.NextFiles.Enqueue(new[] { Picture("opened.png").FullName });
-                TestProgram.Click(Find<Button>(MainPage.Current, b => "本地文件".Equals(b.Content)));
+                TestProgram.Click(TestProgram.Find<Button>(MainPage.Current, b => "本地文件".Equals(b.Content)));
                 Run();
                 Assert.Equal(pages + 2, model.Papers.Count);
                 Assert.Equal(new[] { 40.0, 30.0 }, new[] { model.Papers.Last().Width, model.Papers.Last().Height });
@@ -321,7 +309,7 @@ namespace ValriLia.Tests
             var snapshot = model.Histories.First();
             model.Containers.Remove(text);
 
-            TestProgram.Click(Find<Button>(MainPage.Current, b => "改名".Equals(b.Content) && b.Tag == snapshot));
+            TestProgram.Click(TestProgram.Find<Button>(MainPage.Current, b => "改名".Equals(b.Content) && b.Tag == snapshot));
             var rename = Opened<SetHistroyNameWindow>();
             Assert.Equal(snapshot.FileName, rename.newname.Text);
             rename.newname.Text = "海报?";
@@ -336,9 +324,9 @@ namespace ValriLia.Tests
             Assert.True(File.Exists(Path.Combine(folder, "海报定稿.tbf")));
             Assert.Contains(model.Histories, h => h.FileName == "海报定稿");
 
-            TestProgram.Click(Find<Button>(MainPage.Current, b => "快照管理".Equals(b.Content)));
+            TestProgram.Click(TestProgram.Find<Button>(MainPage.Current, b => "快照管理".Equals(b.Content)));
             var manager = Opened<QuickTempFolderDialog>();
-            TestProgram.Click(Find<Button>(manager, b => b.Tag is fileandtime && ((fileandtime)b.Tag).FileName == "海报定稿"));
+            TestProgram.Click(TestProgram.Find<Button>(manager, b => b.Tag is fileandtime && ((fileandtime)b.Tag).FileName == "海报定稿"));
             Run();
             Assert.False(manager.IsOpen);
             var restored = model.Containers.Last();
@@ -377,14 +365,14 @@ namespace ValriLia.Tests
                 Assert.IsType<TextContainer>(copy.Containers.Last());
 
                 // Right click on the copy in the page strip, "delete this page", confirmed.
-                var strip = Find<Viewbox>(MainPage.Current.PaperLBX, v => v.DataContext == copy);
+                var strip = TestProgram.Find<Viewbox>(MainPage.Current.PaperLBX, v => v.DataContext == copy);
                 strip.RaiseEvent(UIElement.MouseRightButtonUpEvent, new MouseButtonEventArgs(new Point(5, 5)));
-                var menu = VisualTreeHelper.GetOpenPopups().Select(p => Find<PaperContextMenu>(p, m => true)).Single(m => m != null);
+                var menu = VisualTreeHelper.GetOpenPopups().Select(p => TestProgram.Find<PaperContextMenu>(p, m => true)).Single(m => m != null);
                 Assert.True(menu.menuDeleteLeft.IsEnabled);
                 Assert.Equal(copy != model.Papers.Last(), menu.menuDeleteRight.IsEnabled);
                 TestProgram.Click(menu.menuDeleteThis);
                 Run();
-                Assert.Empty(VisualTreeHelper.GetOpenPopups().Where(p => Find<PaperContextMenu>(p, m => true) != null));
+                Assert.Empty(VisualTreeHelper.GetOpenPopups().Where(p => TestProgram.Find<PaperContextMenu>(p, m => true) != null));
                 Assert.Equal(pages, model.Papers.Count);
                 Assert.DoesNotContain(copy, model.Papers);
             }
@@ -404,7 +392,7 @@ namespace ValriLia.Tests
             MainPage.viewModel.DPI = GlobalConfig.DPI = 72;
             try
             {
-                TestProgram.Click(Find<Button>(MainPage.Current, b => "裁切".Equals(b.Content)));
+                TestProgram.Click(TestProgram.Find<Button>(MainPage.Current, b => "裁切".Equals(b.Content)));
                 var mode = Opened<SetCutModeWindow>();
                 mode.FixMode.IsChecked = true;
                 TestProgram.Click(mode.OKButton);

@@ -59,18 +59,6 @@ namespace ValriLia.Tests
             paper.YRefers.Remove(paper.YRefers.Last());
         }
 
-        /// <summary>The element under root that matches.</summary>
-        static T Find<T>(DependencyObject root, Func<T, bool> match) where T : DependencyObject
-        {
-            if (root is T && match((T)root)) return (T)root;
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(root); i++)
-            {
-                var found = Find(VisualTreeHelper.GetChild(root, i), match);
-                if (found != null) return found;
-            }
-            return null;
-        }
-
         [Fact]
         public void SettingsConfirmedAreWrittenToConfigTxtForTheNextStart()
         {
@@ -80,7 +68,7 @@ namespace ValriLia.Tests
             int timeMargin = Config.StaticTimeMargin;
             try
             {
-                TestProgram.Click(Find<Button>(MainPage.Current, b => "设置".Equals(b.Content)));
+                TestProgram.Click(TestProgram.Find<Button>(MainPage.Current, b => "设置".Equals(b.Content)));
                 var dialog = Opened<SetWindow>();
                 Assert.Equal(Config.resourcePath, dialog.savepath.Text);
                 dialog.edittextmode.IsChecked = !editWithDialog;
@@ -109,7 +97,7 @@ namespace ValriLia.Tests
         {
             var paper = MainPage.viewModel.SelectedPaper;
             double width = paper.Width, height = paper.Height;
-            TestProgram.Click(Find<Button>(MainPage.Current, b => "裁切".Equals(b.Content)));
+            TestProgram.Click(TestProgram.Find<Button>(MainPage.Current, b => "裁切".Equals(b.Content)));
             var mode = Opened<SetCutModeWindow>();
             mode.FixMode.IsChecked = true;
             TestProgram.Click(mode.OKButton);

@@ -47,20 +47,10 @@ namespace ValriLia.Tests
 
         static T Opened<T>() where T : ChildWindow { return Assert.IsType<T>(ChildWindow.OpenWindows.Last()); }
 
-        static IEnumerable<DependencyObject> Descendants(DependencyObject root)
-        {
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(root); i++)
-            {
-                DependencyObject child = VisualTreeHelper.GetChild(root, i);
-                yield return child;
-                foreach (var below in Descendants(child)) yield return below;
-            }
-        }
-
         /// <summary>The button of MainPage's toolbars with this text.</summary>
         static Button Toolbar(string content)
         {
-            return Descendants(MainPage.Current).OfType<Button>().First(b => content.Equals(b.Content));
+            return TestProgram.Descendants(MainPage.Current).OfType<Button>().First(b => content.Equals(b.Content));
         }
 
         /// <summary>A picture layer of width by height, added to the selected page and selected.</summary>
@@ -237,7 +227,7 @@ namespace ValriLia.Tests
             TestProgram.Click(Opened<EditConfirmWindow>().OKButton);
             var pick = Opened<LoadResourceWindow>();
             OpenFileDialog.NextFiles.Enqueue(new[] { PngFile(20, 10) });
-            TestProgram.Click(Descendants(pick).OfType<Button>().First(b => "本地文件".Equals(b.Content)));
+            TestProgram.Click(TestProgram.Descendants(pick).OfType<Button>().First(b => "本地文件".Equals(b.Content)));
             ViewTests.RunUntilIdle(2);
             Assert.False(pick.IsOpen);
             Assert.Equal(new[] { 20.0, 10.0 }, new[] { brush.Width, brush.Height });
@@ -317,7 +307,7 @@ namespace ValriLia.Tests
             var pick = batch.Step2Panel.Children.OfType<Grid>().Single();
             pick.Tag = fields[0];
             pick.RaiseEvent(UIElement.MouseLeftButtonDownEvent, new System.Windows.Input.MouseButtonEventArgs(new Point(5, 5)));
-            var menu = Descendants(VisualTreeHelper.GetOpenPopups().Last()).OfType<SelectLayermenu1>().Single();
+            var menu = TestProgram.Descendants(VisualTreeHelper.GetOpenPopups().Last()).OfType<SelectLayermenu1>().Single();
             var items = menu.layerListBox.ItemsSource.Cast<ReplaceItem>().ToList();
             Assert.DoesNotContain(items, i => i.CheckObject is BaseImage);
             menu.layerListBox.SelectedItem = items.Single(i => "姓名占位".Equals(i.CheckObject));
@@ -364,7 +354,7 @@ namespace ValriLia.Tests
 
             text.ChangeCommand.Execute(null);
             var fonts = Opened<FontsDialog>();
-            var buttons = Descendants(fonts).OfType<Button>().ToList();
+            var buttons = TestProgram.Descendants(fonts).OfType<Button>().ToList();
             OpenFileDialog.NextFiles.Enqueue(new[] { TtfFile() });
             TestProgram.Click(buttons[buttons.IndexOf(fonts.OKButton) - 1]);              // 添加本地字体
             var name = Opened<ValriLia.Views.FontEditor>();

@@ -64,15 +64,8 @@ namespace ValriLia.Tests
             try { Directory.Delete(folder, true); } catch (IOException) { }
         }
 
-        static IEnumerable<DependencyObject> Descendants(DependencyObject root)
-        {
-            yield return root;
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(root); i++)
-                foreach (var d in Descendants(VisualTreeHelper.GetChild(root, i))) yield return d;
-        }
-
         /// <summary>A button of the save menu, by its Tag.</summary>
-        static Button SaveButton(string tag) { return Descendants(MainPage.Current).OfType<Button>().First(b => (b.Tag as string) == tag); }
+        static Button SaveButton(string tag) { return TestProgram.Descendants(MainPage.Current).OfType<Button>().First(b => (b.Tag as string) == tag); }
 
         /// <summary>Runs the loop (queued work, timers; the site's answers come on pool threads) until done holds, at most a minute.</summary>
         static void WaitFor(Func<bool> done)
@@ -154,8 +147,8 @@ namespace ValriLia.Tests
         {
             MainPage.viewModel.SelectedContainer = page.Containers[0];
             MainPage.adorner.RaiseEvent(UIElement.MouseRightButtonUpEvent, new MouseButtonEventArgs(new Point(20, 20)));
-            var menu = VisualTreeHelper.GetOpenPopups().Select(p => Descendants(p).OfType<Adornermenu>().FirstOrDefault()).Last(m => m != null);
-            TestProgram.Click(Descendants(menu).OfType<Button>().ElementAt(button));
+            var menu = VisualTreeHelper.GetOpenPopups().Select(p => TestProgram.Descendants(p).OfType<Adornermenu>().FirstOrDefault()).Last(m => m != null);
+            TestProgram.Click(TestProgram.Descendants(menu).OfType<Button>().ElementAt(button));
         }
 
         // The buttons of Adornermenu.xaml, in order: ... 10 save (export the layer), 12 saveResouce1 (to favourites), 14 toshare.
@@ -317,13 +310,13 @@ namespace ValriLia.Tests
         public void PrintOnTheLandscapePageSetUpPrintsEveryPageOfThePreview()
         {
             MessageBox.NextResult = MessageBoxResult.Cancel;                                        // one page on each sheet
-            TestProgram.Click(Descendants(MainPage.Current).OfType<Button>().First(b => "打印".Equals(b.Content)));
+            TestProgram.Click(TestProgram.Descendants(MainPage.Current).OfType<Button>().First(b => "打印".Equals(b.Content)));
             var preview = Opened<PrintPreview>();
             Report report = preview.Report;
             Assert.Equal(MainPage.viewModel.Papers.Count, report.TotalPageCount);
 
             // The tool bar: page set-up, OK, cancel, print.
-            var buttons = Descendants(preview.ToolPanel).OfType<Button>().ToList();
+            var buttons = TestProgram.Descendants(preview.ToolPanel).OfType<Button>().ToList();
             TestProgram.Click(buttons[0]);
             var setup = Opened<PageSetUp>();
             setup.IsVertical = false;
@@ -344,7 +337,7 @@ namespace ValriLia.Tests
 
             LayerMenu(Share);
             var shares = Opened<MyShareDialog>();
-            TestProgram.Click(Descendants(shares).OfType<Button>().First());
+            TestProgram.Click(TestProgram.Descendants(shares).OfType<Button>().First());
             var name = Opened<AddFriendNameWindow>();
             name.ctext.Text = friend + " ";
             TestProgram.Click(name.OKButton);

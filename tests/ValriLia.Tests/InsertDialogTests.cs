@@ -18,13 +18,15 @@ namespace ValriLia.Tests
     public class InsertDialogTests : IClassFixture<RunningProgram>, IDisposable
     {
         readonly MoldViewModel model;
-        readonly int layers;
+        /// <summary>A page of the test's own, of the program's first page's size, whatever design earlier tests left.</summary>
+        readonly Paper page = new Paper(1080, 1920);
 
         public InsertDialogTests()
         {
             TestProgram.Ready();
             model = MainPage.viewModel;
-            layers = model.Containers.Count;
+            model.Papers.Add(page);
+            model.SelectedPaper = page;
         }
 
         public void Dispose()
@@ -32,7 +34,7 @@ namespace ValriLia.Tests
             foreach (var window in ChildWindow.OpenWindows.ToList()) window.Close();
             ViewTests.RunUntilIdle(1, 0.1);
             model.SelectedContainer = null;
-            while (model.Containers.Count > layers) model.Containers.RemoveAt(model.Containers.Count - 1);
+            model.Papers.Remove(page);
         }
 
         static T Opened<T>() where T : ChildWindow { return Assert.IsType<T>(ChildWindow.OpenWindows.Last()); }
@@ -41,18 +43,6 @@ namespace ValriLia.Tests
         {
             element.RaiseEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs(new Point(x, y)));
             element.RaiseEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs(new Point(x, y)));
-        }
-
-        /// <summary>The element under root that matches.</summary>
-        static T Find<T>(DependencyObject root, Func<T, bool> match) where T : DependencyObject
-        {
-            if (root is T && match((T)root)) return (T)root;
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(root); i++)
-            {
-                var found = Find(VisualTreeHelper.GetChild(root, i), match);
-                if (found != null) return found;
-            }
-            return null;
         }
 
         static object Shown { get { return ((BusyIndicator)Application.Current.RootVisual).Content; } }
@@ -103,7 +93,7 @@ namespace ValriLia.Tests
                 var shared = Assert.Single(dialog.DataMenu.Items.Cast<ValriLia.Web.Models.ResourceData>(), r => r.ID == id);
                 dialog.DataMenu.SelectedItem = shared;
                 TestProgram.Click(dialog.OKButton);
-                WaitFor(() => model.Containers.Count > layers);
+                WaitFor(() => model.Containers.Count > 0);
 
                 Assert.False(dialog.IsOpen);
                 var layer = Assert.IsType<ImageContainer>(model.Containers.Last());
@@ -153,7 +143,7 @@ namespace ValriLia.Tests
         [Fact]
         public void PathDrawnWithThePenOverThePageBecomesAFilledPathLayerWhereItWasDrawn()
         {
-            TestProgram.Click(Find<Button>(MainPage.Current, b => "路径".Equals(b.Content)));
+            TestProgram.Click(TestProgram.Find<Button>(MainPage.Current, b => "路径".Equals(b.Content)));
             var dialog = Opened<PenPainterWindow>();
             var pen = (Quarafen.ImageEditor.PenPainter)dialog.LayoutRoot.Children.First();
             var thumb = (System.Windows.Media.Imaging.BitmapSource)((ImageBrush)pen.baseimage.Background).ImageSource;
@@ -260,7 +250,7 @@ namespace ValriLia.Tests
             var dialog = Opened<LoadMediaWindow>();
             string chosen = Clip("blue", 48, 36);
             OpenFileDialog.NextFiles.Enqueue(new[] { chosen });
-            TestProgram.Click(Find<Button>(dialog, b => "本地文件".Equals(b.Content)));
+            TestProgram.Click(TestProgram.Find<Button>(dialog, b => "本地文件".Equals(b.Content)));
             ViewTests.RunUntilIdle(1, 0.1);
 
             Assert.Empty(ChildWindow.OpenWindows.OfType<LoadMediaWindow>());
@@ -287,7 +277,7 @@ namespace ValriLia.Tests
             source.Text = "标题";
             source.Height = 70;
             var target = table.Containers[3];
-            TestProgram.Click(Find<Button>(MainPage.Current, b => "复制表格样式".Equals(b.Content)));
+            TestProgram.Click(TestProgram.Find<Button>(MainPage.Current, b => "复制表格样式".Equals(b.Content)));
             var dialog = Opened<TableCopyStyleDialog>();
             target.IsFocused = true;
             dialog.copystyle.IsChecked = true;

@@ -348,7 +348,7 @@ namespace ValriLia.Tests
 
             try
             {
-                TestProgram.Click(Descendants(MainPage.Current).OfType<Button>().First(b => (b.Tag as string) == "psd"));
+                TestProgram.Click(TestProgram.Descendants(MainPage.Current).OfType<Button>().First(b => (b.Tag as string) == "psd"));
                 WaitFor(() => ChildWindow.OpenWindows.LastOrDefault() is SavePSDDialog);
                 ((SavePSDDialog)ChildWindow.OpenWindows.Last()).DialogResult = true;
                 RunUntilIdle();
@@ -444,14 +444,5 @@ namespace ValriLia.Tests
             }
         }
 
-        static IEnumerable<DependencyObject> Descendants(DependencyObject root)
-        {
-            for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(root); i++)
-            {
-                var child = System.Windows.Media.VisualTreeHelper.GetChild(root, i);
-                yield return child;
-                foreach (var d in Descendants(child)) yield return d;
-            }
-        }
     }
 }

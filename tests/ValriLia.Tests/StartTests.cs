@@ -89,7 +89,7 @@ namespace ValriLia.Tests
             Directory.CreateDirectory(folder);
             string picture = Path.Combine(folder, "picture.png");
             File.WriteAllBytes(picture, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
-            var buttons = Descendants(page.Header).Concat(Descendants(page.ToolPanel)).OfType<ButtonBase>().ToList();
+            var buttons = TestProgram.Descendants(page.Header).Concat(TestProgram.Descendants(page.ToolPanel)).OfType<ButtonBase>().ToList();
 
             var faults = new List<string>();
             var thrown = new List<Exception>();
@@ -141,6 +141,9 @@ namespace ValriLia.Tests
                     }
                     if (!(Root.Content is MainPage)) App.ChangeMainPage(false, null, null);
                 }
+                // What the clicks left running ends here, not in a later test (a split export puts the pages back three
+                // seconds after it ends).
+                Program.RunUntilIdle();
             }
             finally
             {
@@ -168,7 +171,7 @@ namespace ValriLia.Tests
             Click(page.CreatNewButton);
             var types = Assert.IsType<BlankTypesDialog>(ChildWindow.OpenWindows.Last());
             Assert.Null(UnsetNamedParts(types));
-            Click(Descendants(types).OfType<Button>().Single(b => (string)b.Content == "自定义尺寸"));
+            Click(TestProgram.Descendants(types).OfType<Button>().Single(b => (string)b.Content == "自定义尺寸"));
             var size = Assert.IsType<BlankMoldDialog>(ChildWindow.OpenWindows.Last());
             Assert.Null(UnsetNamedParts(size));
             size.MoldTitle.Text = "海报";
@@ -189,16 +192,6 @@ namespace ValriLia.Tests
         {
             string text = button.Content as string ?? ToolTipService.GetToolTip(button) as string;
             return (string.IsNullOrEmpty(button.Name) ? "" : button.Name + " ") + "\"" + text + "\"";
-        }
-
-        static IEnumerable<DependencyObject> Descendants(DependencyObject element)
-        {
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
-            {
-                var child = VisualTreeHelper.GetChild(element, i);
-                yield return child;
-                foreach (var d in Descendants(child)) yield return d;
-            }
         }
 
         /// <summary>The named parts that the view's .xaml should have set (the generated x:Name fields) and did not, or null.</summary>

@@ -64,17 +64,7 @@ namespace ValriLia.Tests
             Assert.True(done());
         }
 
-        static IEnumerable<DependencyObject> Descendants(DependencyObject root)
-        {
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(root); i++)
-            {
-                var child = VisualTreeHelper.GetChild(root, i);
-                yield return child;
-                foreach (var d in Descendants(child)) yield return d;
-            }
-        }
-
-        static Button Toolbar(string content) { return Descendants(MainPage.Current).OfType<Button>().First(b => content.Equals(b.Content)); }
+        static Button Toolbar(string content) { return TestProgram.Descendants(MainPage.Current).OfType<Button>().First(b => content.Equals(b.Content)); }
 
         /// <summary>A new account registered and signed in through the program's own services; its name.</summary>
         static string SignIn()
@@ -192,8 +182,13 @@ namespace ValriLia.Tests
         public void DesignSentToThePhoneIsUploadedAsJsonOnlyOncePaid()
         {
             string user = SignIn();
-            var before = MainPage.viewModel.SelectedPaper;
-            int pages = MainPage.viewModel.Papers.Count;
+            var model = MainPage.viewModel;
+            int pages = model.Papers.Count;
+            // A page of its own, without the layers that other tests leave (a folder stops the upload with a question), of
+            // a size that tells it from the default page of an emptied design.
+            var page = new Paper(321, 123);
+            model.Papers.Add(page);
+            model.SelectedPaper = page;
             try
             {
                 TestProgram.Click(Toolbar("上传到手机"));
@@ -203,17 +198,14 @@ namespace ValriLia.Tests
                 foreach (var window in ChildWindow.OpenWindows.ToList()) window.Close();
 
                 TestProgram.Server.SetPaid(user, true);
-                // A width of its own, so that a page other than the one chosen (an emptied design's) is told from it.
-                MainPage.viewModel.SelectedPaper.Width = 321;
-                var size = new[] { MainPage.viewModel.SelectedPaper.Width, MainPage.viewModel.SelectedPaper.Height };
                 // The upload's answer comes on a pool thread (Mono's WCF client), whose handler shows the dialog and then
                 // puts the design back: wait for that last step before reading anything of the program.
                 bool restored = false;
                 System.ComponentModel.PropertyChangedEventHandler changed = (s, e) => restored |= ChildWindow.OpenWindows.OfType<ShowWXEWMDialog>().Any();
-                MainPage.viewModel.PropertyChanged += changed;
+                model.PropertyChanged += changed;
                 TestProgram.Click(Toolbar("上传到手机"));
                 WaitFor(() => restored);
-                MainPage.viewModel.PropertyChanged -= changed;
+                model.PropertyChanged -= changed;
                 System.Threading.Thread.Sleep(500);
                 ViewTests.RunUntilIdle(2, 0.2);
 
@@ -221,12 +213,16 @@ namespace ValriLia.Tests
                 string id = (string)record.Element("ID");
                 var code = ChildWindow.OpenWindows.OfType<ShowWXEWMDialog>().Single();
                 Assert.Equal("ma/" + id + ".jpg", ((BitmapImage)code.ma.Source).UriSource.OriginalString);
-                Assert.Equal(MainPage.viewModel.Title, code.Title.Text);
+                Assert.Equal(model.Title, code.Title.Text);
                 var sent = Assert.Single(Json(File.ReadAllText(SiteFile("uploads", "oss", id + ".json"))).Element("Mold").Element("PapersTemplate").Element("Papers").Elements("item"));
-                Assert.Equal(size, new[] { (double)sent.Element("Width"), (double)sent.Element("Height") });
-                WaitFor(() => MainPage.viewModel.Papers.Count == pages);
+                Assert.Equal(new[] { 321.0, 123.0 }, new[] { (double)sent.Element("Width"), (double)sent.Element("Height") });
+                WaitFor(() => model.Papers.Count == pages + 1);
             }
-            finally { TestProgram.Server.SetPaid(user, false); }
+            finally
+            {
+                TestProgram.Server.SetPaid(user, false);
+                while (model.Papers.Count > pages) model.Papers.RemoveAt(model.Papers.Count - 1);
+            }
         }
 
         static System.Xml.Linq.XElement Json(string text)

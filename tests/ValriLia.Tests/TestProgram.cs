@@ -53,6 +53,23 @@ namespace ValriLia.Tests
         /// <summary>A click on a button, as its automation peer gives it (the way Silverlight raises Click).</summary>
         public static void Click(Button button) { ((System.Windows.Automation.Provider.IInvokeProvider)new System.Windows.Automation.Peers.ButtonAutomationPeer(button)).Invoke(); }
 
+        /// <summary>The elements under root in the shown tree, depth first.</summary>
+        public static System.Collections.Generic.IEnumerable<DependencyObject> Descendants(DependencyObject root)
+        {
+            for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(root); i++)
+            {
+                var child = System.Windows.Media.VisualTreeHelper.GetChild(root, i);
+                yield return child;
+                foreach (var d in Descendants(child)) yield return d;
+            }
+        }
+
+        /// <summary>The element under root (root included) that matches.</summary>
+        public static T Find<T>(DependencyObject root, Func<T, bool> match) where T : DependencyObject
+        {
+            return Enumerable.Repeat(root, 1).Concat(Descendants(root)).OfType<T>().FirstOrDefault(match);
+        }
+
         /// <summary>A panel in the shown tree for a control tested alone (the image editor, a brush's control).</summary>
         public static readonly Grid Stage = new Grid();
 

@@ -147,8 +147,10 @@ namespace ValriLia.Tests
             // Completions of web calls go to the program's loop, which hands what they throw to App.UnhandledException.
             SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(Dispatcher.Main));
             // Views hook the sign-in's events for good (the designer page signs out every user but its own): they get a
-            // sign-in of their own, and the program's comes back after.
+            // sign-in of their own, and the program's comes back after. What they start to poll (the QQ sign-in asks for
+            // the user every three seconds, which signs the next test's user out through that hook) stops with the test.
             var signIn = System.ServiceModel.DomainServices.Client.ApplicationServices.WebContextBase.Current;
+            var timers = Dispatcher.Main.Timers.ToList();
             new WebContext { Authentication = new System.ServiceModel.DomainServices.Client.ApplicationServices.FormsAuthentication() };
             try
             {
@@ -189,6 +191,7 @@ namespace ValriLia.Tests
             }
             finally
             {
+                foreach (var timer in Dispatcher.Main.Timers.Except(timers).ToList()) timer.Stop();
                 ((IApplicationService)signIn).StartService(null);
             }
             Assert.True(faults.Count == 0, string.Join("\n", faults));

@@ -86,12 +86,15 @@ namespace System.Windows.Threading
         }
     }
 
-    /// <summary>The UI thread's context: what is posted to it runs on the dispatcher's loop.</summary>
+    /// <summary>The UI thread's context: what is posted to it runs on the dispatcher's loop, and an async call made there
+    /// (WebClient's) counts as Pending until its completion is posted.</summary>
     public class DispatcherSynchronizationContext : global::System.Threading.SynchronizationContext
     {
         readonly Dispatcher dispatcher;
         public DispatcherSynchronizationContext(Dispatcher dispatcher) { this.dispatcher = dispatcher; }
         public override void Post(global::System.Threading.SendOrPostCallback d, object state) { dispatcher.BeginInvoke(() => d(state)); }
+        public override void OperationStarted() { Dispatcher.WorkStarted(); }
+        public override void OperationCompleted() { Dispatcher.WorkEnded(); }
     }
 
     public class DispatcherTimer
