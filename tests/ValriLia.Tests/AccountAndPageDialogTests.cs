@@ -113,15 +113,6 @@ namespace ValriLia.Tests
             return new FileInfo(file);
         }
 
-        /// <summary>Files dragged from the desktop, as the page's Drop handler reads them.</summary>
-        sealed class DroppedFiles : IDataObject
-        {
-            readonly FileInfo[] files;
-            public DroppedFiles(params FileInfo[] files) { this.files = files; }
-            public object GetData(string format) { return format == DataFormats.FileDrop ? files : null; }
-            public bool GetDataPresent(string format) { return format == DataFormats.FileDrop; }
-        }
-
         [Fact]
         public void MembershipPaymentWaitsForAnOrderThatIsNeverPaidAndHandsOnToTheSitesUserCenter()
         {
@@ -252,7 +243,7 @@ namespace ValriLia.Tests
             var dropped = Picture("dropped.png");
             try
             {
-                MainPage.Current.pageRoot.RaiseEvent(UIElement.DropEvent, new DragEventArgs(new DroppedFiles(dropped), new Point(10, 10)));
+                MainPage.Current.pageRoot.RaiseEvent(UIElement.DropEvent, new DragEventArgs(new TestProgram.DroppedFiles(dropped), new Point(10, 10)));
                 var confirm = Opened<DropConfirm>();
                 Assert.Equal(new[] { selected.Width, selected.Height }, new[] { confirm.widthnum.Value, confirm.heightnum.Value });
                 confirm.open.IsChecked = true;
@@ -275,7 +266,7 @@ namespace ValriLia.Tests
                 // The same picture inserted into the selected page is a layer there.
                 model.SelectedPaper = selected;
                 int layers = selected.Containers.Count;
-                MainPage.Current.pageRoot.RaiseEvent(UIElement.DropEvent, new DragEventArgs(new DroppedFiles(dropped), new Point(10, 10)));
+                MainPage.Current.pageRoot.RaiseEvent(UIElement.DropEvent, new DragEventArgs(new TestProgram.DroppedFiles(dropped), new Point(10, 10)));
                 var insert = Opened<DropConfirm>();
                 insert.insert.IsChecked = true;
                 TestProgram.Click(insert.OKButton);

@@ -283,15 +283,6 @@ namespace ValriLia.Tests
             }
         }
 
-        /// <summary>A drop of files, as the window's Drop handler reads it.</summary>
-        sealed class DroppedFiles : IDataObject
-        {
-            readonly FileInfo[] files;
-            public DroppedFiles(params FileInfo[] files) { this.files = files; }
-            public object GetData(string format) { return format == DataFormats.FileDrop ? files : null; }
-            public bool GetDataPresent(string format) { return format == DataFormats.FileDrop; }
-        }
-
         [Fact]
         public void DesignSavedAsXamlDroppedOnTheWindowBecomesAPaperWithItsLayers()
         {
@@ -316,7 +307,7 @@ namespace ValriLia.Tests
             while (window.loader.IsBusy && watch.Elapsed < TimeSpan.FromSeconds(30));
             Assert.False(window.loader.IsBusy);
 
-            window.LayoutRoot.RaiseEvent(UIElement.DropEvent, new DragEventArgs(new DroppedFiles(new FileInfo(file)), new Point()));
+            window.LayoutRoot.RaiseEvent(UIElement.DropEvent, new DragEventArgs(new TestProgram.DroppedFiles(new FileInfo(file)), new Point()));
             ImageEditorTests.Click(window.OKButton);
             // The texts are fitted, and undo recording comes back on, once the window's timers have run (after 8 s).
             var timers = System.Diagnostics.Stopwatch.StartNew();

@@ -70,6 +70,15 @@ namespace ValriLia.Tests
             return Enumerable.Repeat(root, 1).Concat(Descendants(root)).OfType<T>().FirstOrDefault(match);
         }
 
+        /// <summary>Files dragged from the desktop, as a Drop handler reads them.</summary>
+        public sealed class DroppedFiles : IDataObject
+        {
+            readonly FileInfo[] files;
+            public DroppedFiles(params FileInfo[] files) { this.files = files; }
+            public object GetData(string format) { return format == DataFormats.FileDrop ? files : null; }
+            public bool GetDataPresent(string format) { return format == DataFormats.FileDrop; }
+        }
+
         /// <summary>A panel in the shown tree for a control tested alone (the image editor, a brush's control).</summary>
         public static readonly Grid Stage = new Grid();
 
