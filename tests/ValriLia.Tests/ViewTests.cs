@@ -150,7 +150,8 @@ namespace ValriLia.Tests
             // sign-in of their own, and the program's comes back after. What they start to poll (the QQ sign-in asks for
             // the user every three seconds, which signs the next test's user out through that hook) stops with the test.
             var signIn = System.ServiceModel.DomainServices.Client.ApplicationServices.WebContextBase.Current;
-            var timers = Dispatcher.Main.Timers.ToList();
+            List<DispatcherTimer> timers;
+            lock (Dispatcher.Main.Timers) timers = Dispatcher.Main.Timers.ToList();
             new WebContext { Authentication = new System.ServiceModel.DomainServices.Client.ApplicationServices.FormsAuthentication() };
             try
             {
@@ -191,7 +192,9 @@ namespace ValriLia.Tests
             }
             finally
             {
-                foreach (var timer in Dispatcher.Main.Timers.Except(timers).ToList()) timer.Stop();
+                List<DispatcherTimer> started;
+                lock (Dispatcher.Main.Timers) started = Dispatcher.Main.Timers.Except(timers).ToList();
+                foreach (var timer in started) timer.Stop();
                 ((IApplicationService)signIn).StartService(null);
             }
             Assert.True(faults.Count == 0, string.Join("\n", faults));
