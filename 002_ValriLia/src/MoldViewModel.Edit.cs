@@ -1352,7 +1352,9 @@ namespace ValriLia
                 if (replaceImageCommand == null)
                     replaceImageCommand = new RelayCommand(() =>
                     {
-                        paperTemplate.SetUsedTime();
+                        // The pictures listed are those of the pages shown, the pages the replacement goes through.
+                        foreach (Paper p in papers)
+                            p.SetUsedTime();
                         ReplaceImageWindow w = new ReplaceImageWindow();
                         EventHandler closed = null;
                         closed = (s, e) =>
