@@ -293,6 +293,8 @@ namespace ValriLia.Tests
         public void SnapshotRenamedInTheDialogKeepsItsFileUnderTheNewNameAndOpensFromTheSnapshotManager()
         {
             var model = MainPage.viewModel;
+            // The snapshot opens on its first page: the text is looked for on the page it went to.
+            int page = model.Papers.IndexOf(model.SelectedPaper);
             model.InsertCommand.Execute(null);
             var text = model.Containers.Last();
             TestProgram.Click(MainPage.Current.creatsnap);
@@ -320,9 +322,9 @@ namespace ValriLia.Tests
             TestProgram.Click(TestProgram.Find<Button>(manager, b => b.Tag is fileandtime && ((fileandtime)b.Tag).FileName == "海报定稿"));
             Run();
             Assert.False(manager.IsOpen);
-            var restored = model.Containers.Last();
+            var restored = model.Papers[page].Containers.Last();
             Assert.IsType<TextContainer>(restored);
-            model.Containers.Remove(restored);
+            model.Papers[page].Containers.Remove(restored);
             File.Delete(Path.Combine(folder, "海报定稿.tbf"));
             model.UpdateHistories();
         }
