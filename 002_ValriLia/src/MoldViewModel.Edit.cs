@@ -560,7 +560,126 @@ namespace ValriLia
                     TextContainer text = new TextContainer("双击编辑文字", false);
                     AddContainer(text, new Point(), 0, true);
                     break;
+                case "rectangle":
+                    AddContainer(new RectangleContainer(), new Point(), 0, true);
+                    break;
+                case "line":
+                    AddContainer(new LineContainer(), new Point(), 0, true);
+                    break;
+                case "star":
+                    StarSetWindow star = new StarSetWindow();
+                    star.Closed += (s, e) =>
+                    {
+                        if (star.DialogResult == true)
+                            AddPath(new PathGeometry { Figures = { new PathFigure { StartPoint = star.pf.StartPoint, IsClosed = true, Segments = { new PolyBezierSegment { Points = star.pb.Points } } } } }, 1, false, true);
+                    };
+                    star.ShowDialog();
+                    break;
+                case "vector":
+                    VectorEditor vectoreditor = new VectorEditor();
+                    vectoreditor.Closed += (s, e) =>
+                    {
+                        if (vectoreditor.DialogResult == true)
+                            AddContainer(CreateContainer(GetVector(new VectorResource { Data = vectoreditor.edi.Text, IsLocal = true })), new Point(), 0, true);
+                    };
+                    vectoreditor.ShowDialog();
+                    break;
+                case "table":
+                case "imagetable":
+                    InsertTableDialog table = new InsertTableDialog(Config.gridDW);
+                    table.Closed += (s, e) =>
+                    {
+                        if (table.DialogResult != true)
+                            return;
+                        bool mm = InsertTableDialog.tabledw == "mm";
+                        double w = mm ? GlobalConfig.MMTOPX(InsertTableDialog.tablewidth) : InsertTableDialog.tablewidth;
+                        double h = mm ? GlobalConfig.MMTOPX(InsertTableDialog.tableheight) : InsertTableDialog.tableheight;
+                        AddContainer(kind == "table" ? new TableContainer(InsertTableDialog.tablerows, InsertTableDialog.tablecolumns, w, h)
+                            : new ImageTableContainer(InsertTableDialog.tablerows, InsertTableDialog.tablecolumns, w, h), new Point(), 0, true);
+                    };
+                    table.ShowDialog();
+                    break;
+                case "qrtext":
+                    MakeTextQRCodeDailog qrtext = new MakeTextQRCodeDailog("");
+                    qrtext.Closed += (s, e) =>
+                    {
+                        if (qrtext.DialogResult == true)
+                            AddContainer(new QRCodeTextContainer(qrtext.QRCodeText.Text.Trim()), new Point(), 0, true);
+                    };
+                    qrtext.ShowDialog();
+                    break;
+                case "barcode":
+                    MakeNumQRCodeDailog barcode = new MakeNumQRCodeDailog("");
+                    barcode.Closed += (s, e) =>
+                    {
+                        if (barcode.DialogResult == true)
+                            AddContainer(new QRCodeNumContainer(barcode.QRCodeText.Text.Trim()), new Point(), 0, true);
+                    };
+                    barcode.ShowDialog();
+                    break;
+                case "liveqr":
+                    showQRCodeDialog(new MyQRCodeDialog());
+                    break;
+                case "char":
+                    CharDialog chars = new CharDialog();
+                    chars.Closed += (s, e) =>
+                    {
+                        if (chars.DialogResult == true && chars.ResultFile != null)
+                            AddContainer(new SpecialCharContainer { Text = chars.ResultFile.CharString }, new Point(), 0, true);
+                    };
+                    chars.ShowDialog();
+                    break;
+                case "fav":
+                    string favfolder = Path.Combine(Config.resourcePath, "myfav");
+                    List<string> favs = Directory.Exists(favfolder) ? Directory.GetFiles(favfolder, "*.tbi").ToList() : new List<string>();
+                    new Popup { Child = new Grid { Children = { new AddFromFavmenu(favfolder, new Point(), favs, "我的收藏") } }, IsOpen = true };
+                    break;
+                case "paint":
+                    double scale;
+                    WriteableBitmap thumb = MainPage.Current.GetThumb(out scale);
+                    if (thumb == null)
+                        break;
+                    if (!Config.editWithDialog)
+                    {
+                        (Application.Current.RootVisual as BusyIndicator).Content = new PainterControl(thumb, scale);
+                        Loader.ResetLoader();
+                        break;
+                    }
+                    PainterWindow painter = new PainterWindow(thumb, thumb.PixelWidth, thumb.PixelHeight);
+                    painter.Closed += (s, e) =>
+                    {
+                        if (painter.DialogResult != true)
+                            return;
+                        string name = Guid.NewGuid() + ".png";
+                        LoadUtils.SaveICOToStore(((Painter)painter.LayoutRoot.Children[0]).Catch(), name, "image");
+                        FinishPaint(name, 0, 0, scale);
+                    };
+                    painter.ShowDialog();
+                    break;
             }
+        }
+
+        /// <summary>
+        /// The live QR code dialogs hand on to each other (my codes, the recycle bin, the emptied
+        /// ones) until one inserts a code as a layer or is closed.
+        /// </summary>
+        private void showQRCodeDialog(FloatableWindow dialog)
+        {
+            dialog.Closed += (s, e) =>
+            {
+                IQROP op = dialog as IQROP;
+                if (dialog.DialogResult != true)
+                    return;
+                if (op.OP == QRcodeDialogOp.Insert)
+                    AddContainer(new QRCodeIDContainer(op.InsertQRCodeID, op.InsertQRCodeGUID, op.InsertQRCodeTitle), new Point(), 0, true);
+                else if (op.OP == QRcodeDialogOp.OpenMyQrCodeDialog)
+                    showQRCodeDialog(new MyQRCodeDialog());
+                else if (op.OP == QRcodeDialogOp.OpenRecycleQrCodeDialog)
+                    showQRCodeDialog(new MyRecycleQRCodeDialog());
+                else if (op.OP == QRcodeDialogOp.OpenRubbishDialog)
+                    showQRCodeDialog(new MyRubbishQRCodeDialog());
+            };
+            dialog.ShowDialog();
         }
 
         /// <summary>
@@ -1321,7 +1440,50 @@ namespace ValriLia
 
         public ICommand InsertCommand
         {
-            get { if (insertCommand == null) insertCommand = new RelayCommand(() => addobject("text")); return insertCommand; }
+            get { if (insertCommand == null) insertCommand = new ExcuteParaCommand(p => addobject(p as string ?? "text")); return insertCommand; }
+        }
+
+        /// <summary>
+        /// A text layer holding the customer's field that the parameter names (公司全称, 电话...).
+        /// </summary>
+        public ICommand SetCustomerTextCommand
+        {
+            get
+            {
+                if (setCustomerTextCommand == null)
+                    setCustomerTextCommand = new ExcuteParaCommand(p => AddContainer(new TextContainer(Helps.GetCustomerString(p as string), false), new Point(), 0, true));
+                return setCustomerTextCommand;
+            }
+        }
+
+        /// <summary>
+        /// The customer's fields edited in SetCustomerWindow; on OK the texts of the pages that
+        /// held a field's old value take its new one.
+        /// </summary>
+        public ICommand ReplaceCustomerTextCommand
+        {
+            get
+            {
+                if (replaceCustomerTextCommand == null)
+                    replaceCustomerTextCommand = new RelayCommand(() =>
+                    {
+                        Customer old = CustomerInfo ?? new Customer();
+                        SetCustomerWindow window = new SetCustomerWindow { DataContext = Helps.DeepClone(old) };
+                        window.Closed += (s, e) =>
+                        {
+                            if (window.DialogResult != true)
+                                return;
+                            Customer edited = window.DataContext as Customer;
+                            foreach (var field in typeof(Customer).GetProperties().Where(f => f.PropertyType == typeof(string)))
+                                if (old.GetValue(field.Name) as string != edited.GetValue(field.Name) as string)
+                                    foreach (Paper paper in papers)
+                                        paper.ReplaceAllText(old.GetValue(field.Name) as string, edited.GetValue(field.Name) as string, typeof(string));
+                            CustomerInfo = edited;
+                        };
+                        window.ShowDialog();
+                    });
+                return replaceCustomerTextCommand;
+            }
         }
 
         /// <summary>
