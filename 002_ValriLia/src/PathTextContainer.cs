@@ -831,7 +831,22 @@ namespace ValriLia
             target.MakeBrush();
             var oldv = IsVisibleInPaper;
             IsVisibleInPaper = Visibility.Collapsed;
-            App.ChangeToEditTextPath(target, 100, 100);
+            // As a text's edit, the dialog form is used while the settings choose editing in a
+            // dialog; otherwise the full-page editor.
+            if (Config.editWithDialog)
+            {
+                double scale;
+                var thumb = MainPage.Current.GetThumb(out scale);
+                EditObjectWindow window = new EditObjectWindow(target, thumb, 100, 100, "");
+                window.Closed += (s, e) =>
+                {
+                    if (window.DialogResult == true)
+                        MainPage.viewModel.FinishEditPathText(target, scale);
+                };
+                window.ShowDialog();
+            }
+            else
+                App.ChangeToEditTextPath(target, 100, 100);
             UIHelper.SetTimeout(4000, () =>
             {
                 IsVisibleInPaper = oldv;

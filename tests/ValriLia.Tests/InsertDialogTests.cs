@@ -209,7 +209,10 @@ namespace ValriLia.Tests
         public void TextOnAPathEditedOnThePageTakesThePlaceOfTheLayer()
         {
             var layer = new PathTextContainer { Text = "沿着路径的文字" };
-            DoubleClickOn(layer);
+            // the settings' choice of editing on the page, not in a dialog
+            Config.editWithDialog = false;
+            try { DoubleClickOn(layer); }
+            finally { Config.editWithDialog = true; }
             var editor = Assert.IsType<EditObjectControl>(Shown);
             var copy = Assert.IsType<PathTextContainer>(((DialogViewModel)editor.DataContext).EditingProperty);
             Assert.NotSame(layer, copy);

@@ -188,6 +188,19 @@ namespace ValriLia.Tests
         }
 
         [Fact]
+        public void VectorTypedInTheVectorEditorBecomesAVectorLayer()
+        {
+            Menu("矢量");
+            var dialog = Opened<VectorEditor>();
+            dialog.edi.Text = "M0,0 L40,0 L20,30 z";
+            TestProgram.Click(dialog.OKButton);
+            ViewTests.RunUntilIdle(0.5, 0.1);
+
+            var vector = Added<VectorContainer>();
+            Assert.Equal("M0,0 L40,0 L20,30 z", model.GetVector(vector.FileName, true).Data);
+        }
+
+        [Fact]
         public void LineIsAddedInTheMiddleOfThePage()
         {
             Menu("直线");
@@ -242,6 +255,24 @@ namespace ValriLia.Tests
             Assert.InRange(painted.Width, page.Width - 2, page.Width + 2);
             Assert.InRange(painted.Height, page.Height - 2, page.Height + 2);
             Assert.True(File.Exists(LoadUtils.MakeFilePath("image", painted.ForeFill.ImageBrushUrl)));
+        }
+
+        [Fact]
+        public void TextOnAPathEditedInItsDialogTakesThePlaceOfTheLayer()
+        {
+            var layer = new PathTextContainer { Text = "沿着路径的文字" };
+            model.AddContainer(layer, new Point(40, 30), 0, false);
+            layer.Edit();
+            var dialog = Opened<EditObjectWindow>();
+            var copy = Assert.IsType<PathTextContainer>(((DialogViewModel)dialog.DataContext).EditingProperty);
+            copy.Text = "改过的文字";
+            int index = page.Containers.IndexOf(layer);
+            TestProgram.Click(dialog.OKButton);
+            ViewTests.RunUntilIdle(0.5, 0.1);
+
+            Assert.Same(copy, page.Containers[index]);
+            Assert.DoesNotContain(layer, page.Containers);
+            Assert.Equal("改过的文字", copy.Text);
         }
 
         [Fact]
