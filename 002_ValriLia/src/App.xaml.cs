@@ -138,7 +138,8 @@ namespace ValriLia
                 Config.resourcePath = GlobalConfig.InstallPath;
 
             // Page sizes, border colours and the user's fonts are JSON lists, keywords.txt one
-            // keyword a line; each starts empty.
+            // keyword a line; each starts empty but the border colours, which the page border
+            // dialog offers.
             try
             {
                 string folder = Config.resourcePath + "\\Config";
@@ -148,7 +149,8 @@ namespace ValriLia
                 {
                     string path = folder + "\\" + name;
                     if (!File.Exists(path))
-                        File.WriteAllText(path, name == "keywords.txt" ? "" : "[]", new GB2312Encoding());
+                        File.WriteAllText(path, name == "keywords.txt" ? "" : name == "bordercolor.txt"
+                            ? Helps.GetJsonOBject(new List<Color> { Colors.Black, Colors.Gray, Colors.Red, Colors.Blue }) : "[]", new GB2312Encoding());
                 }
             }
             catch (Exception)

@@ -346,6 +346,11 @@ namespace ValriLia
             {
                 return;
             }
+            // Nothing to open and nothing to recover: the start asks what to begin with.
+            if (this.openingfile == null && !MoldViewModel.HasBrokenFile())
+            {
+                viewModel.ShowStartDialog();
+            }
             if (MoldViewModel.isinitclientfonts)
             {
                 if (MoldViewModel.HasBrokenFile())

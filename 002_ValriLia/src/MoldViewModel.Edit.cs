@@ -1159,11 +1159,21 @@ namespace ValriLia
         }
 
         /// <summary>
-        /// Starts the screenshot that picks the text to replace (the page draws the rectangle).
+        /// Shows how the screenshot is taken, then starts it on the guide's start button (the page
+        /// draws the rectangle that picks the text to replace).
         /// </summary>
         public void ScreenshotChangeText()
         {
-            MainPage.BeginScreenshotForText();
+            ScreenshotGuideWindow2 guide = new ScreenshotGuideWindow2();
+            EventHandler closed = null;
+            closed = (s, e) =>
+            {
+                guide.Closed -= closed;
+                if (guide.DialogResult == true)
+                    MainPage.BeginScreenshotForText();
+            };
+            guide.Closed += closed;
+            guide.ShowDialog();
         }
 
         /// <summary>

@@ -412,9 +412,15 @@ namespace ValriLia
         }
 
 
+        /// <summary>
+        /// A folder resource made of layers of the selected page, chosen in SelectFolderLayerWindow
+        /// (s_Closed takes them).
+        /// </summary>
         private void newfolderbutton_Click(object sender, RoutedEventArgs e)
         {
-
+            SelectFolderLayerWindow s = new SelectFolderLayerWindow();
+            s.Closed += new EventHandler(s_Closed);
+            s.ShowDialog();
         }
         /// <summary>
         /// Takes the edited gradient from the gradient editor. A close without confirmation leaves

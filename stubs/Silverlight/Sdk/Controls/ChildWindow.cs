@@ -1,5 +1,6 @@
 // Stands in for the Silverlight SDK's ChildWindow (System.Windows.Controls.dll): a modal window shown in a popup over the
-// application. Nothing is drawn: Show opens it (it joins the tree and loads), DialogResult or Close closes it.
+// application. Nothing is drawn: Show opens it (it joins the tree and loads), DialogResult or Close closes it (Close, as the
+// window's close button does, answers false).
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Controls.Primitives;
@@ -57,6 +58,8 @@ namespace System.Windows.Controls
             var args = new CancelEventArgs();
             OnClosing(args);
             if (args.Cancel) { dialogResult = null; return; }
+            // Closed without an answer, as by the window's own close button: the answer is false.
+            if (dialogResult == null) dialogResult = false;
             popup.IsOpen = false;
             popup.Child = null;
             popup = null;
