@@ -31,13 +31,15 @@ namespace System.Runtime.InteropServices.Automation
 
     /// <summary>Runs Windows command lines (cmd's syntax as the project writes it) through /bin/sh, with the Windows tools mapped
     /// to the programs that do their work here: twwconvert86 to ImageMagick's convert (by its path where it is there, as
-    /// another program of that name may come first on the PATH), ffmpeg/ffprobe to ffmpeg's, gswin32c/gswin64c to gs.</summary>
+    /// another program of that name may come first on the PATH), ffmpeg/ffprobe to ffmpeg's, gswin32c/gswin64c to gs, and
+    /// the maker's w2p to its replacement w2p.sh (LibreOffice and Ghostscript), which the build puts beside this assembly.</summary>
     public static class WindowsCommand
     {
         static readonly string[][] tools =
         {
             new[] { "twwconvert86", File.Exists("/usr/bin/convert") ? "/usr/bin/convert" : "convert" }, new[] { "ffmpeg", "ffmpeg" }, new[] { "ffprobe", "ffprobe" },
             new[] { "gswin32c", "gs" }, new[] { "gswin64c", "gs" },
+            new[] { "w2p", "sh \"" + Path.Combine(Path.GetDirectoryName(new Uri(typeof(WindowsCommand).Assembly.CodeBase).LocalPath), "Sdk", "Automation", "w2p.sh") + "\"" },
         };
 
         /// <summary>The sh form of a command line: "cmd /c" dropped, set/call/md/rd/del/copy/move turned into sh, %VAR% into ${VAR},
