@@ -212,9 +212,8 @@ namespace ValriLia
                 if (w.DialogResult != true || w.ReturnSize.Width <= 0 || w.ReturnSize.Height <= 0)
                     return;
                 paper.DPI = w.DPI;
-                // ReSize divides by the scale it is given: the old size over the new one.
                 foreach (Paper p in w.usetoall ? papers.ToList() : new[] { paper }.ToList())
-                    ResizePaper(p, 0, 0, p.Width / w.ReturnSize.Width, p.Height / w.ReturnSize.Height);
+                    ResizePaper(p, 0, 0, w.ReturnSize.Width / p.Width, w.ReturnSize.Height / p.Height);
                 UndoManager.ClearAll();
                 RaisePropertyChanged("SelectedPaper");
             };

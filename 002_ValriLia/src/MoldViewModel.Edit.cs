@@ -208,7 +208,8 @@ namespace ValriLia
         }
 
         /// <summary>
-        /// Scales a page and its layers.
+        /// Scales a page and its layers by the new size over the old one (0.5 halves them); ReSize
+        /// divides by the scale it is given.
         /// </summary>
         public void ResizePaper(Paper paper, double startleft, double starttop, double widthscale, double heightscale)
         {
@@ -216,7 +217,7 @@ namespace ValriLia
                 return;
             bool enable = UndoManager.IsUndoEnable;
             UndoManager.IsUndoEnable = false;
-            paper.ReSize(startleft, starttop, widthscale, heightscale);
+            paper.ReSize(startleft, starttop, 1 / widthscale, 1 / heightscale);
             paper.MakeBrush();
             UndoManager.IsUndoEnable = enable;
         }
