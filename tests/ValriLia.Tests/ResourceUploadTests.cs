@@ -74,10 +74,11 @@ namespace ValriLia.Tests
             return Opened<ResourceDialog>();
         }
 
-        /// <summary>A new account, registered and signed in through the program's own services.</summary>
+        /// <summary>One of the site's uploaders, to whom the library shows its upload button, registered and signed in
+        /// through the program's own services.</summary>
         void SignIn()
         {
-            string name = "upl" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string name = "demo_user_one";
             var created = new UserRegistrationContext().CreateUser(new RegistrationData { UserName = name, Email = name + "@example.com", FriendlyName = name, Question = "q", Answer = "a" }, "secret123", null, null);
             WaitFor(() => created.IsComplete);
             Assert.Null(created.Error);
@@ -109,6 +110,7 @@ namespace ValriLia.Tests
             WaitFor(() => library.UsedDataMenu.Items.Cast<object>().Contains(picture));
             library.UsedDataMenu.SelectedItem = picture;
             Assert.Same(picture, library.ResultFile);
+            Assert.Equal(Visibility.Visible, library.uploadbutton.Visibility);
             TestProgram.Click(library.uploadbutton);
             var edit = Opened<ResourceEditWindow>();
             var fields = edit.LayoutRoot.Children.OfType<StackPanel>().Single().Children.OfType<TextBox>().ToList();
