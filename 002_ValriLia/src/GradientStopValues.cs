@@ -521,8 +521,12 @@ namespace ValriLia {
         }
 
 
+        /// <summary>
+        /// A gradient that has no stops yet (a new brush) gets the default ones (Init).
+        /// </summary>
         internal void MakeBrush() {
-
+            if (GradientStops == null)
+                Init();
         }
 
         #region 实现IDisposable接口

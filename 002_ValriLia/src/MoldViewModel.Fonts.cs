@@ -31,6 +31,20 @@ namespace ValriLia
             }
         }
 
+        /// <summary>
+        /// The fonts the text panels offer (ClientFonts) and those of the special characters (PIcFonts); MainPage
+        /// raises their change when the installed fonts are known.
+        /// </summary>
+        public List<FontClass> ClientFonts
+        {
+            get { return Fonts.Where(p => p != null && !p.IsPic).ToList(); }
+        }
+
+        public List<FontClass> PIcFonts
+        {
+            get { return Fonts.Where(p => p != null && p.IsPic).ToList(); }
+        }
+
         public FontClass SelectedCharFont
         {
             get { return selectedCharFont; }

@@ -1,5 +1,5 @@
 // Stands in for Silverlight 5's System.Windows.FrameworkElement: sizes without a layout engine (ActualWidth/ActualHeight
-// follow Width/Height or the size the code arranged), Loaded/Unloaded/SizeChanged, name scopes and FindName,
+// follow Width/Height or the size the code arranged), Loaded/Unloaded/LayoutUpdated/SizeChanged, name scopes and FindName,
 // Resources, DataContext inherited from the parents, and bindings (no registry serves Silverlight).
 using System.Collections.Generic;
 using System.Linq;
@@ -104,7 +104,8 @@ namespace System.Windows
 
         static void SizePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) { ((FrameworkElement)d).QueueSizeChanged(); }
 
-        /// <summary>SizeChanged is raised through the dispatcher, as after Silverlight's layout pass, when the actual size differs from the last one reported.</summary>
+        /// <summary>After the element joins the tree or its size changes, Silverlight's layout pass runs: here through the dispatcher,
+        /// raising LayoutUpdated, then SizeChanged when the actual size differs from the last one reported.</summary>
         internal void QueueSizeChanged()
         {
             if (!IsLoadedInTree || sizeQueued) return;
@@ -113,6 +114,8 @@ namespace System.Windows
             {
                 sizeQueued = false;
                 if (!IsLoadedInTree) return;
+                var layout = LayoutUpdated;
+                if (layout != null) layout(this, EventArgs.Empty);
                 var size = new Size(Math.Max(0, ActualWidth), Math.Max(0, ActualHeight));
                 if (size == reportedSize) return;
                 var old = reportedSize;

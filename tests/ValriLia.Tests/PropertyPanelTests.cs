@@ -1,0 +1,160 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using Quarafen.CommonControls;
+using Xunit;
+
+namespace ValriLia.Tests
+{
+    /// <summary>
+    /// MainPage's property area (PropertyPanel): the layer selected on the page gets the panels of its kind, the page
+    /// gets PagePropertyPanel, and what is edited there is in the layer or page that the design saves.
+    /// </summary>
+    public class PropertyPanelTests : IClassFixture<DesignFixture>
+    {
+        readonly DesignFixture fixture;
+        readonly MoldViewModel model;
+
+        public PropertyPanelTests(DesignFixture fixture)
+        {
+            this.fixture = fixture;
+            TestProgram.Ready();
+            model = MainPage.viewModel;
+            // a design of one blank page, opened as the program opens a saved page
+            string file = Path.Combine(fixture.Folder, Guid.NewGuid().ToString("N") + ".tbi");
+            Directory.CreateDirectory(fixture.Folder);
+            using (var stream = File.Create(file))
+                ZipOp.SaveResourceToLocal(stream, new Paper(800, 600));
+            model.OpenFile(new FileInfo(file));
+        }
+
+        /// <summary>The panel of that type in MainPage's property area, once the selection's work has run.</summary>
+        static T Shown<T>() where T : FrameworkElement
+        {
+            ViewTests.RunUntilIdle(2, 0.1);
+            return TestProgram.Find<T>(MainPage.Current.PropertyPanel, p => true);
+        }
+
+        /// <summary>The design saved as .tbf and opened again: its first page as read back.</summary>
+        Paper SavedAndOpened()
+        {
+            string file = Path.Combine(fixture.Folder, Guid.NewGuid().ToString("N") + ".tbf");
+            SaveFileDialog.NextFiles.Enqueue(file);
+            model.Save();
+            OpenFileDialog.NextFiles.Enqueue(new[] { file });
+            model.OpenCommand.Execute(null);
+            return model.Papers[0];
+        }
+
+        [Fact]
+        public void TextLayerGetsTheTextPanelWhereItsFontIsChosenAndItsTextTypedAndSaved()
+        {
+            model.InsertCommand.Execute(null);
+            var text = Assert.IsType<TextContainer>(model.SelectedContainer);
+
+            var panel = Shown<TextPropertyPanel>();
+            Assert.Same(text, panel.DataContext);
+            Assert.Null(Shown<CharPropertyPanel>());
+            var font = panel.fontCombo.Items.OfType<FontClass>().First(f => f != text.FontClass);
+            panel.fontCombo.SelectedItem = font;
+            panel.TextWords.Focus();
+            panel.TextWords.Text = "春季促销";
+
+            Assert.Same(font, text.FontClass);
+            var saved = Assert.IsType<TextContainer>(Assert.Single(SavedAndOpened().Containers));
+            Assert.Equal("春季促销", saved.Text);
+        }
+
+        [Fact]
+        public void PictureLayerWidthEditedInTheObjectPanelIsSaved()
+        {
+            model.AddImageContainer(new WriteableBitmap(50, 40), false, false);
+            var image = Assert.IsType<ImageContainer>(model.SelectedContainer);
+
+            var panel = Shown<ObjectPropertyPanel>();
+            Assert.Same(image, panel.DataContext);
+            Assert.Equal(image.Width, panel.cwidth.Value);
+            Assert.Equal(Visibility.Collapsed, panel.StrokePanel.Visibility);
+            Assert.Null(Shown<TextPropertyPanel>());
+            panel.cwidth.Value = 321;
+
+            Assert.Equal(321, image.Width);
+            Assert.Equal(321, Assert.IsType<ImageContainer>(Assert.Single(SavedAndOpened().Containers)).Width);
+        }
+
+        [Fact]
+        public void ShapeLayerStrokeColourPickedFromTheStrokeButtonIsSaved()
+        {
+            model.AddPath(new RectangleGeometry { Rect = new Rect(10, 10, 80, 60) }, 1, true, false);
+            var shape = Assert.IsType<PathContainer>(model.SelectedContainer);
+            var panel = Shown<ObjectPropertyPanel>();
+            Assert.Equal(Visibility.Visible, panel.StrokePanel.Visibility);
+
+            panel.strokeb.ccc.RaiseEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs(new Point(2, 2)));
+            var popup = BrushButton.BrushDialog;
+            Assert.True(popup.IsOpen);
+            popup.Brushcontrol.colorPicker.SelectedColor = Color.FromArgb(255, 0x12, 0x80, 0x40);
+            popup.Close();
+
+            Assert.Equal(Color.FromArgb(255, 0x12, 0x80, 0x40), shape.BorderBrush.SolidColor);
+            var saved = Assert.IsType<PathContainer>(Assert.Single(SavedAndOpened().Containers));
+            Assert.Equal(Color.FromArgb(255, 0x12, 0x80, 0x40), saved.BorderBrush.SolidColor);
+        }
+
+        [Fact]
+        public void QRCodeLayerTextTypedInItsPanelIsSaved()
+        {
+            model.AddContainer(new QRCodeTextContainer("http://example.org/a"));
+            var qr = Assert.IsType<QRCodeTextContainer>(model.SelectedContainer);
+
+            var panel = Shown<QRCodeTextPropertyPanel>();
+            Assert.Same(qr, panel.DataContext);
+            Assert.Equal("http://example.org/a", panel.TextWords.Text);
+            panel.TextWords.Text = "http://example.org/spring";
+
+            Assert.Equal("25/150", panel.textlen.Text);
+            var saved = Assert.IsType<QRCodeTextContainer>(Assert.Single(SavedAndOpened().Containers));
+            Assert.Equal("http://example.org/spring", saved.Text);
+        }
+
+        [Fact]
+        public void TableCellPickedInTheTablePanelGetsItsTextFromTheCellPanel()
+        {
+            model.AddContainer(new TableContainer(2, 2, 200, 100));
+            var table = Assert.IsType<TableContainer>(model.SelectedContainer);
+
+            var cells = Shown<TableControlForEdit>();
+            var last = TestProgram.Descendants(cells).OfType<ContentPresenter>().Single(c => c.Content == table.Containers[3]);
+            last.RaiseEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs(new Point(2, 2)));
+            Assert.Same(table.Containers[3], table.SelectedCell);
+            var cell = Shown<CellTextPropertyPanel>();
+            Assert.Same(table.Containers[3], cell.DataContext);
+            cell.TextWords.Text = "合计";
+
+            Assert.Equal("合计", table.Containers[3].Text);
+            var saved = Assert.IsType<TableContainer>(Assert.Single(SavedAndOpened().Containers));
+            Assert.Equal("合计", saved.Containers[3].Text);
+        }
+
+        [Fact]
+        public void PageWidthInMillimetresSetsThePagesPixelsAtItsDpi()
+        {
+            model.SelectedContainer = null;
+            var panel = Shown<PagePropertyPanel>();
+            Assert.Same(model.SelectedPaper, panel.DataContext);
+            Assert.Equal(800, panel.PXWidth.Value);
+            Assert.Equal(GlobalConfig.PXTOMM(model.SelectedPaper.DPI, 600), panel.PrintHeight.Value, 6);
+
+            panel.PrintWidth.Value = 254;
+
+            double pixels = Math.Round(254 / 25.4 * model.SelectedPaper.DPI);
+            Assert.Equal(pixels, model.SelectedPaper.Width);
+            Assert.Equal(pixels, SavedAndOpened().Width);
+        }
+    }
+}
