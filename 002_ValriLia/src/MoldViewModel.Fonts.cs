@@ -306,6 +306,8 @@ namespace ValriLia
                 }
                 if (!Fonts.Contains(f))
                     Fonts.Add(f);
+                RaisePropertyChanged("ClientFonts");
+                RaisePropertyChanged("PIcFonts");
                 LoadFont(f);
             });
         }
@@ -334,6 +336,9 @@ namespace ValriLia
                     return;
                 if (!Fonts.Contains(font) && GetFontByID(font.ID) == null)
                     Fonts.Add(font);
+                // the font lists offer it before the layer takes it
+                RaisePropertyChanged("ClientFonts");
+                RaisePropertyChanged("PIcFonts");
                 if (container is TextContainer)
                     (container as TextContainer).FontClass = font;
                 else if (container is PathTextContainer)

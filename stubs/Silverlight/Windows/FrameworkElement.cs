@@ -104,8 +104,8 @@ namespace System.Windows
 
         static void SizePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) { ((FrameworkElement)d).QueueSizeChanged(); }
 
-        /// <summary>After the element joins the tree or its size changes, Silverlight's layout pass runs: here through the dispatcher,
-        /// raising LayoutUpdated, then SizeChanged when the actual size differs from the last one reported.</summary>
+        /// <summary>After the element joins the tree or its size changes, Silverlight's layout pass runs again: here through the
+        /// dispatcher, raising LayoutUpdated, then SizeChanged when the actual size differs from the last one reported.</summary>
         internal void QueueSizeChanged()
         {
             if (!IsLoadedInTree || sizeQueued) return;
@@ -137,10 +137,13 @@ namespace System.Windows
             RefreshBindings();
         }
 
+        /// <summary>As in Silverlight, Loaded follows the layout pass of the element joining the tree (LayoutUpdated).</summary>
         internal override void OnLoadedInTree()
         {
             if (!IsLoadedInTree) return;
             OnLoading();
+            var layout = LayoutUpdated;
+            if (layout != null) layout(this, EventArgs.Empty);
             var h = Loaded;
             if (h != null) h(this, new RoutedEventArgs { OriginalSource = this });
             QueueSizeChanged();
