@@ -31,6 +31,20 @@ namespace ValriLia
             }
         }
 
+        /// <summary>
+        /// The fonts the text panels offer (ClientFonts) and those of the special characters (PIcFonts); MainPage
+        /// raises their change when the installed fonts are known.
+        /// </summary>
+        public List<FontClass> ClientFonts
+        {
+            get { return Fonts.Where(p => p != null && !p.IsPic).ToList(); }
+        }
+
+        public List<FontClass> PIcFonts
+        {
+            get { return Fonts.Where(p => p != null && p.IsPic).ToList(); }
+        }
+
         public FontClass SelectedCharFont
         {
             get { return selectedCharFont; }
@@ -292,6 +306,8 @@ namespace ValriLia
                 }
                 if (!Fonts.Contains(f))
                     Fonts.Add(f);
+                RaisePropertyChanged("ClientFonts");
+                RaisePropertyChanged("PIcFonts");
                 LoadFont(f);
             });
         }
@@ -320,6 +336,9 @@ namespace ValriLia
                     return;
                 if (!Fonts.Contains(font) && GetFontByID(font.ID) == null)
                     Fonts.Add(font);
+                // the font lists offer it before the layer takes it
+                RaisePropertyChanged("ClientFonts");
+                RaisePropertyChanged("PIcFonts");
                 if (container is TextContainer)
                     (container as TextContainer).FontClass = font;
                 else if (container is PathTextContainer)
