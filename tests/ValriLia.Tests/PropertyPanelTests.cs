@@ -52,7 +52,7 @@ namespace ValriLia.Tests
         }
 
         [Fact]
-        public void TextLayerGetsTheTextPanelWhereItsFontIsChosenAndItsTextTypedAndSaved()
+        public void TextLayerGetsTheTextPanelWhereItsFontIsChosenAndItsTextAndSizeTypedAndSaved()
         {
             model.InsertCommand.Execute(null);
             var text = Assert.IsType<TextContainer>(model.SelectedContainer);
@@ -64,10 +64,11 @@ namespace ValriLia.Tests
             panel.fontCombo.SelectedItem = font;
             panel.TextWords.Focus();
             panel.TextWords.Text = "春季促销";
+            TestProgram.Find<NumericUpDown>(panel, n => true).Value = 36;
 
             Assert.Same(font, text.FontClass);
             var saved = Assert.IsType<TextContainer>(Assert.Single(SavedAndOpened().Containers));
-            Assert.Equal("春季促销", saved.Text);
+            Assert.Equal(new object[] { "春季促销", 36.0 }, new object[] { saved.Text, Math.Round(saved.FontSizePT, 3) });
         }
 
         [Fact]
