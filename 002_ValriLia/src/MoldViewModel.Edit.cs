@@ -692,7 +692,8 @@ namespace ValriLia
                 dialog.Closed -= closed;
                 if (dialog.DialogResult != true || string.IsNullOrEmpty(dialog.resultfilename))
                     return;
-                ChangeImageByImageName(brush, dialog.resultfilename, ResourceTypeEnum.Image);
+                LoadUtils.SaveImage1((BitmapSource)dialog.prev.Source, dialog.resultfilename + dialog.ext, "image");
+                ChangeImageByImageName(brush, dialog.resultfilename + dialog.ext, ResourceTypeEnum.Image);
             };
             dialog.Closed += closed;
             dialog.ShowDialog();

@@ -1,5 +1,6 @@
 // Stands in for the Silverlight plug-in's part (no registry serves Silverlight): it starts the local server that
-// replaces the site, points Host.Source at it, creates the application's entry point as the package's manifest names it, raises Startup, runs the
+// replaces the site, points Host.Source at the site's package (a host name that the proxy setting sends to the local
+// server, as it does the code's fixed hosts), creates the application's entry point as the package's manifest names it, raises Startup, runs the
 // dispatcher's loop until nothing is left to do, prints the tree under RootVisual and ends.
 using System;
 using System.Collections.Generic;
@@ -18,14 +19,17 @@ namespace ValriLia.Host
         /// <summary>The entry point that the package's AppManifest.xaml names (EntryPointAssembly, EntryPointType).</summary>
         public const string EntryPointAssembly = "ValriLia", EntryPointType = "ValriLia.App";
 
+        /// <summary>Where the site serves the package: its origin is the site's own host, reached through the proxy setting.</summary>
+        public static readonly Uri Package = new Uri("http://www.designsite.example/ClientBin/ValriLia.xap");
+
         public static int Main(string[] args)
         {
             var server = ValriLia.Server.LocalServer.Start(args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "ValriLiaSite"));
-            // The code's fixed hosts reach the local server as through an http_proxy that names it.
+            // The site's host and the code's fixed hosts reach the local server as through an http_proxy that names it.
             System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(server.BaseUri);
             try
             {
-                var app = Start(new Uri(server.BaseUri, "ClientBin/ValriLia.xap"));
+                var app = Start(Package);
                 if (app == null) return 1;
                 Print(Application.Current.RootVisual, 0, Console.Out);
                 app.RaiseExit();

@@ -29,7 +29,7 @@ namespace ValriLia.Server
         }
 
         /// <summary>A name as the client's ServerFontPool.NormalizeName keys it: letters and digits, lower case.</summary>
-        static string Normalize(string s) { return new string((s ?? "").Where(char.IsLetterOrDigit).Select(char.ToLowerInvariant).ToArray()); }
+        internal static string Normalize(string s) { return new string((s ?? "").Where(char.IsLetterOrDigit).Select(char.ToLowerInvariant).ToArray()); }
 
         List<XElement> Load(string name)
         {

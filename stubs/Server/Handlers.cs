@@ -37,7 +37,7 @@ namespace ValriLia.Server
                 File(response, id == null ? null : Path.Combine(dataFolder, "files", type, Path.GetFileName(id)));
             }
             else
-                File(response, Path.Combine(dataFolder, "hosts", url.Host, url.AbsolutePath.TrimStart('/').Replace('/', Path.DirectorySeparatorChar)));
+                File(response, Path.Combine(dataFolder, "hosts", url.Host, Uri.UnescapeDataString(url.AbsolutePath).TrimStart('/').Replace('/', Path.DirectorySeparatorChar)));
         }
 
         static System.Collections.Specialized.NameValueCollection ParseQuery(string query)

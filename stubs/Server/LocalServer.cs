@@ -25,6 +25,7 @@ namespace ValriLia.Server
         readonly Fonts fonts;
         readonly AiImages aiImages;
         readonly WebApis webApis;
+        readonly HostApis hostApis;
         readonly object gate = new object();
         TcpListener relay;
         int listenerPort;
@@ -42,6 +43,7 @@ namespace ValriLia.Server
             fonts = new Fonts(DataFolder);
             aiImages = new AiImages(DataFolder);
             webApis = new WebApis(DataFolder, users);
+            hostApis = new HostApis(DataFolder, users);
         }
 
         /// <summary>The folder the server keeps its accounts, entities and files in.</summary>
@@ -170,7 +172,9 @@ namespace ValriLia.Server
                 else if (segments.Length >= 2 && segments[segments.Length - 2].EndsWith(".svc", StringComparison.OrdinalIgnoreCase)
                     && (request.ContentType ?? "").StartsWith("application/json", StringComparison.OrdinalIgnoreCase))
                     AnswerDomainService(request, response, segments[segments.Length - 2], segments[segments.Length - 1], body);
-                else if (!webApis.Answer(url, request, body, response, users.NameOf(cookie == null ? null : cookie.Value)))
+                else if (!webApis.Answer(url, request, body, response, users.NameOf(cookie == null ? null : cookie.Value))
+                    && !hostApis.Answer(url, WebApis.Form(url, body), data.ToArray(), request.Headers["Token"] ?? (request.Headers["Authorization"] ?? "").Replace("Bearer ", ""),
+                        response, users.NameOf(cookie == null ? null : cookie.Value)))
                     handlers.Answer(url, request, body, response);
             }
             catch (Exception ex)
@@ -186,7 +190,7 @@ namespace ValriLia.Server
             XElement answer;
             try { answer = domainServices.Call(service.Substring(0, service.Length - 4), operation, Json.Parse(body), users.NameOf(token), ref token); }
             catch (Exception ex) { answer = Json.Object("root", Json.Str("Error", ex.Message)); }
-            if (token != before) response.Headers.Add("Set-Cookie", Users.Cookie + "=" + token + "; path=/");
+            if (token != before) Users.GiveSession(response, token);
             Send(response, 200, "application/json; charset=utf-8", Encoding.UTF8.GetBytes(Json.Write(answer)));
         }
 

@@ -1,5 +1,6 @@
 // Part of the stand-in for the site's servers: the accounts behind sign-in, kept in <data folder>/users.json
-// (passwords only as salted SHA-256 hashes), and the signed-in sessions (a cookie names one).
+// (passwords only as salted SHA-256 hashes), and the signed-in sessions (a cookie names one; the site's "token" cookie,
+// which its web APIs take in a Token header, names the same).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,6 +18,13 @@ namespace ValriLia.Server
         readonly Dictionary<string, string> sessions = new Dictionary<string, string>();
 
         public Users(string dataFolder) { file = Path.Combine(dataFolder, "users.json"); }
+
+        /// <summary>The cookies that name a session (empty: none), for the site's pages and for its web APIs.</summary>
+        public static void GiveSession(System.Net.HttpListenerResponse response, string token)
+        {
+            response.Headers.Add("Set-Cookie", Cookie + "=" + token + "; path=/");
+            response.Headers.Add("Set-Cookie", "token=" + token + "; path=/");
+        }
 
         List<XElement> All()
         {

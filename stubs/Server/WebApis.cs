@@ -44,7 +44,7 @@ namespace ValriLia.Server
             File.WriteAllText(Path.Combine(folder, kind + ".json"), Json.Write(Json.Array("root", items.Select(i => new XElement(i) { Name = "item" }))));
         }
 
-        static NameValueCollection Form(Uri url, string body)
+        internal static NameValueCollection Form(Uri url, string body)
         {
             var values = new NameValueCollection(StringComparer.OrdinalIgnoreCase);
             foreach (var text in new[] { url.Query.TrimStart('?'), body ?? "" })
@@ -91,7 +91,7 @@ namespace ValriLia.Server
                 case "/oauth/gzhcallback":
                     var bound = Load("tickets").FirstOrDefault(t => Json.Get(t, "Ticket") == form["ticket"] && Json.Get(t, "UserName") != null);
                     string token = bound == null ? null : users.Session(Json.Get(bound, "UserName"));
-                    if (token != null) response.Headers.Add("Set-Cookie", Users.Cookie + "=" + token + "; path=/");
+                    if (token != null) Users.GiveSession(response, token);
                     Text(response, token != null ? "true" : "false");
                     return true;
                 case "/account/getticket":

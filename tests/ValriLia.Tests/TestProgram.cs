@@ -12,7 +12,7 @@ namespace ValriLia.Tests
     /// <summary>
     /// The program as the plug-in starts it, once for the whole test process: one local server for the site (never
     /// stopped before the process ends, so no answer queued by the start goes to a server that is gone), the site's
-    /// calls sent to it through the proxy setting, App started through the host's Program.Start with a new data folder
+    /// calls (its own host's and the fixed hosts') sent to it through the proxy setting, App started through the host's Program.Start with a new data folder
     /// and no recovery snapshot, so nothing an earlier run left is recovered. Between tests the queued work is run and
     /// the dialogs' queues are emptied.
     /// </summary>
@@ -98,7 +98,7 @@ namespace ValriLia.Tests
             Console.SetError(shown);
             try
             {
-                App = (App)Program.Start(new Uri(Server.BaseUri, "ClientBin/ValriLia.xap"));
+                App = (App)Program.Start(Program.Package);
             }
             finally { Console.SetError(errors); }
             StartMessages = shown.ToString();

@@ -1,11 +1,15 @@
 // Stands in for the browser's HTTP stack under Silverlight 5's WebClient and HttpWebRequest: the calls go out with the
 // cookies the browser holds for the site, the sign-in among them, and WebClient.OpenReadAsync hands on the whole answer
 // read first (AllowReadStreamBuffering), so its stream knows its Length; a call goes out once the UI code that made it
-// has gone back to the loop (no registry serves Silverlight).
+// has gone back to the loop; an https call, when the proxy setting names a server for it, goes to that server as an http
+// call does, so the proxy answers it by host and path; the browser's cookie store that wininet.dll's cookie calls read and
+// write (wininet.c) is the same jar (no registry serves Silverlight).
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Globalization;
 using System.Net;
+using System.Runtime.InteropServices;
 using System.ServiceModel.DomainServices.Client;
 
 namespace System.Windows
@@ -15,7 +19,64 @@ namespace System.Windows
     /// WebClient.OpenReadAsync makes reads its answer whole.</summary>
     sealed class BrowserHttp : IWebRequestCreate
     {
-        internal static void Register() { WebRequest.RegisterPrefix("http://", new BrowserHttp()); }
+        internal static void Register()
+        {
+            var creator = new BrowserHttp();
+            WebRequest.RegisterPrefix("http://", creator);
+            WebRequest.RegisterPrefix("https://", creator);
+            try { wininet_cookies(getCookie, setCookie); }
+            catch (DllNotFoundException) { }
+            catch (EntryPointNotFoundException) { }
+        }
+
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)] delegate bool GetCookie(string url, string name, IntPtr data, ref int size);
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)] delegate bool SetCookie(string url, string name, string data);
+        [DllImport("wininet.dll")] static extern void wininet_cookies(GetCookie get, SetCookie set);
+        static readonly GetCookie getCookie = ReadCookies;
+        static readonly SetCookie setCookie = WriteCookie;
+
+        /// <summary>InternetGetCookie: "name=value; ..." of the cookies the browser holds for url (only name's, when given).</summary>
+        static bool ReadCookies(string url, string name, IntPtr data, ref int size)
+        {
+            Uri uri;
+            if (!Uri.TryCreate(url, UriKind.Absolute, out uri)) return false;
+            string text = string.Join("; ", DomainClient.Cookies.GetCookies(uri).Cast<Cookie>().Where(c => name == null || c.Name == name).Select(c => c.Name + "=" + c.Value));
+            var bytes = System.Text.Encoding.UTF8.GetBytes(text + "\0");
+            if (text.Length == 0) return false;
+            if (data == IntPtr.Zero || size < bytes.Length) { size = bytes.Length; return false; }
+            Marshal.Copy(bytes, 0, data, bytes.Length);
+            size = bytes.Length;
+            return true;
+        }
+
+        /// <summary>InternetSetCookie: "value; expires=...; domain=..." kept for url; a date gone by takes the cookie away.</summary>
+        static bool WriteCookie(string url, string name, string data)
+        {
+            Uri uri;
+            if (!Uri.TryCreate(url, UriKind.Absolute, out uri) || data == null) return false;
+            var parts = data.Split(';').Select(p => p.Trim()).ToList();
+            int eq = parts[0].IndexOf('=');
+            var cookie = new Cookie(name ?? (eq < 0 ? parts[0] : parts[0].Substring(0, eq)), eq < 0 ? parts[0] : parts[0].Substring(eq + 1), "/");
+            foreach (var part in parts.Skip(1))
+            {
+                DateTime until;
+                if (part.StartsWith("domain=", StringComparison.OrdinalIgnoreCase)) cookie.Domain = part.Substring(7);
+                else if (part.StartsWith("expires=", StringComparison.OrdinalIgnoreCase)
+                    && DateTime.TryParse(part.Substring(8).Replace('-', ' '), CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out until))
+                    cookie.Expires = until;
+            }
+            DomainClient.Cookies.Add(uri, cookie);
+            return true;
+        }
+
+        /// <summary>The address a call goes to: an https one that the proxy setting sends to a server is sent there in
+        /// the absolute form of an http call (no tunnel is opened), naming the same host, port and path.</summary>
+        static Uri ThroughProxy(Uri uri)
+        {
+            var proxy = WebRequest.DefaultWebProxy;
+            if (uri.Scheme != Uri.UriSchemeHttps || proxy == null || proxy.IsBypassed(uri)) return uri;
+            return new Uri(Uri.UriSchemeHttp + "://" + (uri.IsDefaultPort ? uri.Host : uri.Authority) + uri.PathAndQuery);
+        }
 
         public WebRequest Create(Uri uri)
         {
@@ -29,7 +90,7 @@ namespace System.Windows
                 System.Windows.Threading.Dispatcher.Main.BeginInvoke(() => round.Set());
                 round.Wait(TimeSpan.FromSeconds(10));
             }
-            var request = WebRequest.CreateDefault(uri);
+            var request = WebRequest.CreateDefault(ThroughProxy(uri));
             var app = Application.Current;
             var http = request as HttpWebRequest;
             if (http == null || app == null || app.Host.Source == null) return request;

@@ -1,0 +1,289 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Runtime.InteropServices.Automation;
+using System.Runtime.Serialization.Json;
+using System.ServiceModel.DomainServices.Client.ApplicationServices;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Imaging;
+using ValriLia.Web;
+using Xunit;
+
+namespace ValriLia.Tests
+{
+    /// <summary>
+    /// The jobs whose calls go to the site's https addresses and to the live QR codes' Scan/* paths on the site's own host,
+    /// started where the program starts them and answered by the local server through the proxy setting.
+    /// </summary>
+    public class HttpsAndScanTests : IClassFixture<RunningProgram>, IDisposable
+    {
+        readonly TextWriter errors = Console.Error;
+        /// <summary>What the jobs showed in message boxes.</summary>
+        readonly StringWriter shown = new StringWriter();
+        readonly MoldViewModel model = MainPage.viewModel;
+
+        public HttpsAndScanTests()
+        {
+            TestProgram.Ready();
+            Console.SetError(shown);
+        }
+
+        public void Dispose()
+        {
+            Console.SetError(errors);
+            foreach (var window in ChildWindow.OpenWindows.ToList()) window.Close();
+            if (!WebContext.Current.User.IsAuthenticated) return;
+            var logout = WebContext.Current.Authentication.Logout(false);
+            WaitFor(() => logout.IsComplete);
+        }
+
+        /// <summary>Runs the program's loop until done holds (answers come back on pool threads), at most 40 seconds.</summary>
+        static void WaitFor(Func<bool> done)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!done() && watch.Elapsed < TimeSpan.FromSeconds(40))
+            {
+                ViewTests.RunUntilIdle(0.05, 0);
+                Thread.Sleep(20);
+            }
+            ViewTests.RunUntilIdle(0.05, 0);
+            Assert.True(done());
+        }
+
+        static T Opened<T>() where T : ChildWindow
+        {
+            WaitFor(() => ChildWindow.OpenWindows.OfType<T>().Any());
+            return ChildWindow.OpenWindows.OfType<T>().Last();
+        }
+
+        static Button Toolbar(string content) { return TestProgram.Descendants(MainPage.Current).OfType<Button>().First(b => content.Equals(b.Content)); }
+
+        /// <summary>A new account (or the one named) registered and signed in through the program's own services.</summary>
+        static string SignIn(string name = null)
+        {
+            name = name ?? "https" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var created = new UserRegistrationContext().CreateUser(new RegistrationData { UserName = name, Email = name + "@example.com", FriendlyName = name, Question = "q", Answer = "a" }, "secret123", null, null);
+            WaitFor(() => created.IsComplete);
+            var login = WebContext.Current.Authentication.Login(new LoginParameters(name, "secret123"));
+            WaitFor(() => login.IsComplete);
+            Assert.True(login.LoginSuccess);
+            return name;
+        }
+
+        static string SiteFile(params string[] path)
+        {
+            string file = Path.Combine(new[] { TestProgram.Server.DataFolder }.Concat(path).ToArray());
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            return file;
+        }
+
+        static byte[] Png(int width, int height)
+        {
+            using (var bitmap = new System.Drawing.Bitmap(width, height))
+            using (var data = new MemoryStream())
+            {
+                using (var g = System.Drawing.Graphics.FromImage(bitmap)) g.Clear(System.Drawing.Color.Red);
+                bitmap.Save(data, System.Drawing.Imaging.ImageFormat.Png);
+                return data.ToArray();
+            }
+        }
+
+        static System.Xml.Linq.XElement Json(string text)
+        {
+            using (var reader = JsonReaderWriterFactory.CreateJsonReader(System.Text.Encoding.UTF8.GetBytes(text), System.Xml.XmlDictionaryReaderQuotas.Max))
+                return System.Xml.Linq.XElement.Load(reader);
+        }
+
+        /// <summary>
+        /// J50: the phone scans the dialog's code and uploads a picture (its own calls to the site); the dialog's https polls
+        /// see both, OK takes the picture, with its extension, into the layer.
+        /// </summary>
+        [Fact]
+        public void PictureTakenOnThePhoneReplacesTheLayersPicture()
+        {
+            model.AddImageContainer(new WriteableBitmap(50, 40), false, false);
+            var layer = Assert.IsType<ImageContainer>(model.SelectedPaper.Containers.Last());
+            try
+            {
+                layer.ForeFill.ChangeCommand.Execute(null);
+                TestProgram.Click(Opened<EditConfirmWindow>().MobileButton);
+                var dialog = Opened<AddMobileImageDialog>();
+                WaitFor(() => File.Exists(SiteFile("webapi", "phoneuploads.json")) && File.ReadAllText(SiteFile("webapi", "phoneuploads.json")).Contains(dialog.resultfilename));
+
+                var phone = new WebClient();
+                phone.UploadString("https://api.imagestore.example/h5/scanToUpload?ImageGuid=" + dialog.resultfilename, "");
+                phone.UploadData("https://api.imagestore.example/h5/uploadImage?ImageGuid=" + dialog.resultfilename + "&ext=png", Png(30, 20));
+                WaitFor(() => dialog.OKButton.IsEnabled);
+                Assert.Equal(".png", dialog.ext);
+                TestProgram.Click(dialog.OKButton);
+                ViewTests.RunUntilIdle(2, 0.3);
+
+                Assert.Equal(dialog.resultfilename + ".png", layer.ForeFill.ImageBrushUrl);
+                Assert.Equal(30, layer.ForeFill.ImageFrom.Image.PixelWidth);
+            }
+            finally { model.SelectedPaper.Containers.Remove(layer); }
+        }
+
+        /// <summary>J70: the template store shows the site's hot keywords (https://&lt;origin&gt;//Services/GetKeywords.ashx).</summary>
+        [Fact]
+        public void TemplateStoreShowsTheSitesKeywords()
+        {
+            File.WriteAllText(SiteFile("keywords.txt"), "开业,春节,海报");
+            SignIn();
+            TestProgram.Click(Toolbar("我的作品"));
+            var store = Opened<ProductDialog>();
+            WaitFor(() => store.hotkey.ItemsSource != null);
+            Assert.Equal(new[] { "开业", "春节", "海报" }, store.hotkey.ItemsSource.Cast<string>());
+        }
+        /// <summary>J31: the library's online search (h5/fanyi) lists the site's pictures named by the words; the one chosen is downloaded and added as a layer.</summary>
+        [Fact]
+        public void PictureFoundByTheOnlineSearchIsDownloadedAndAdded()
+        {
+            File.WriteAllBytes(SiteFile("hosts", "api.imagesearch.example", "images", "春节灯笼.png"), Png(24, 16));
+            File.WriteAllBytes(SiteFile("hosts", "api.imagesearch.example", "images", "海边日落.png"), Png(8, 8));
+            MainPage.Current.RaiseEvent(UIElement.KeyDownEvent, new System.Windows.Input.KeyEventArgs(System.Windows.Input.Key.Ctrl, 17));
+            MainPage.Current.RaiseEvent(UIElement.KeyDownEvent, new System.Windows.Input.KeyEventArgs(System.Windows.Input.Key.R, 82));
+            var library = Opened<ResourceDialog>();
+            library.WaiKeyWords.Text = "灯笼";
+            TestProgram.Click(((Panel)library.WaiKeyWords.Parent).Children.OfType<Button>().Single());
+            WaitFor(() => library.waidatamenu.ItemsSource is List<waiImage> && ((List<waiImage>)library.waidatamenu.ItemsSource).Count == 1);
+            var found = ((List<waiImage>)library.waidatamenu.ItemsSource).Single();
+            Assert.Equal("春节灯笼.png", found.ID);
+
+            library.waidatamenu.SelectedItem = found;
+            TestProgram.Click(library.OKButton);
+            WaitFor(() => !library.IsOpen);
+            WaitFor(() => model.SelectedContainer is ImageContainer && ((ImageContainer)model.SelectedContainer).ForeFill.ImageFrom.Image.PixelWidth == 24);
+            model.SelectedPaper.Containers.Remove(model.SelectedContainer);
+        }
+
+        /// <summary>
+        /// J72: 小程序文件 lists the user's files of the mini-program (wechat/getUserFiles, with the site's token that the
+        /// sign-in left in the browser's cookies); the one loaded is downloaded with its pictures and opened as the design.
+        /// </summary>
+        [Fact]
+        public void MiniProgramFileIsDownloadedWithItsPicturesAndOpened()
+        {
+            string user = SignIn(), picture = "f" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".png";
+            File.WriteAllText(SiteFile("webapi", "userfiles.json"), "[{\"ID\":3,\"UserName\":\"" + user + "\",\"FileName\":\"wx" + user + "\",\"Title\":\"小程序海报\"}]");
+            File.WriteAllBytes(SiteFile("hosts", "resource.designhub.example", "ProductImage", picture), Png(12, 10));
+            var resources = new MoldResources();
+            resources.ImageFileList.Add(new BaseImage { ID = picture });
+            using (var file = File.Create(SiteFile("hosts", "resource.designhub.example", "UserFileJson", "wx" + user + ".json")))
+                new DataContractJsonSerializer(typeof(MoldAndResource)).WriteObject(file, new MoldAndResource { Mold = new Mold("小程序海报", new Paper(321, 123), 72), MoldResources = resources });
+            string kept = Path.Combine(TestProgram.Folder, Guid.NewGuid().ToString("N") + ".tbf");
+            model.SaveMoldToStream(File.Create(kept));
+            try
+            {
+                TestProgram.Click(Toolbar("小程序文件"));
+                var store = Opened<ProductDialog>();
+                WaitFor(() => store.miniFilesMenu.ItemsSource != null);
+                var listed = Assert.Single(store.miniFilesMenu.ItemsSource.Cast<WxUserFile>());
+                Assert.Equal("小程序海报", listed.Title);
+                store.miniLoad.DataContext = listed;
+                TestProgram.Click(store.miniLoad);
+                WaitFor(() => model.Title == "小程序海报");
+
+                var paper = Assert.Single(model.Papers);
+                Assert.Equal(new[] { 321.0, 123.0 }, new[] { paper.Width, paper.Height });
+                Assert.True(File.Exists(LoadUtils.MakeFilePath("image", picture)));
+            }
+            finally
+            {
+                model.OpenFile(new FileInfo(kept));
+                ViewTests.RunUntilIdle(5, 0.2);
+            }
+        }
+
+        /// <summary>The button of a list's row, as the grid's template column makes it for the row.</summary>
+        static Button RowButton(DataGrid grid, object row, string content)
+        {
+            var cell = (FrameworkElement)grid.Columns.OfType<DataGridTemplateColumn>().Single().CellTemplate.LoadContent();
+            cell.DataContext = row;
+            return TestProgram.Find<Button>(cell, b => content.Equals(b.Content));
+        }
+
+        static List<scanClass> Rows(DataGrid grid)
+        {
+            WaitFor(() => grid.ItemsSource != null);
+            return grid.ItemsSource.Cast<scanClass>().ToList();
+        }
+
+        /// <summary>A live QR code of the signed-in user's, made on the site (Scan/CreateScan on the site's host).</summary>
+        static void CreateCode(string name)
+        {
+            var client = new WebClient();
+            client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+            Assert.Contains("scan_id", client.UploadString(new Uri(Application.Current.Host.Source, "/Scan/CreateScan"), "name=" + Uri.EscapeDataString(name)));
+        }
+
+        /// <summary>J36: the list of live QR codes (Scan/GetAllScanEnableList on the site's host) holds the user's codes, not another's.</summary>
+        [Fact]
+        public void LiveQrCodeListHoldsTheUsersCodes()
+        {
+            SignIn();
+            CreateCode("别人的码");
+            Dispose();
+            SignIn();
+            CreateCode("店铺活码");
+            CreateCode("活动活码");
+            var list = new MyQRCodeDialog();
+            list.ShowDialog();
+            Assert.Equal(new[] { "店铺活码", "活动活码" }, Rows(list.qrCodeCustom).Select(r => r.name));
+            Assert.Equal("第1页/共1页", list.itemsinfo.Text);
+        }
+
+        /// <summary>J36: a code deleted from the list is in the recycle bin (Scan/DelScan, GetAllScanDelList); cleared there, it is in the cleared list (GetAllScanEmptyList).</summary>
+        [Fact]
+        public void LiveQrCodeDeletedGoesToTheRecycleBinAndClearedToTheClearedList()
+        {
+            SignIn();
+            CreateCode("旧活码");
+            var list = new MyQRCodeDialog();
+            list.ShowDialog();
+            var code = Rows(list.qrCodeCustom).Single();
+            TestProgram.Click(RowButton(list.qrCodeCustom, code, "删除"));
+            WaitFor(() => list.qrCodeCustom.ItemsSource != null && !list.qrCodeCustom.ItemsSource.Cast<scanClass>().Any());
+
+            var recycled = new MyRecycleQRCodeDialog();
+            recycled.ShowDialog();
+            Assert.Equal(code.id, Rows(recycled.qrCodeCustom).Single().id);
+            TestProgram.Click(RowButton(recycled.qrCodeCustom, Rows(recycled.qrCodeCustom).Single(), "清理"));
+            WaitFor(() => recycled.qrCodeCustom.ItemsSource != null && !recycled.qrCodeCustom.ItemsSource.Cast<scanClass>().Any());
+
+            var cleared = new MyRubbishQRCodeDialog();
+            cleared.ShowDialog();
+            Assert.Equal("旧活码", Rows(cleared.qrCodeCustom).Single().name);
+        }
+
+        /// <summary>J36: 新建二维码 makes a code on the site (Scan/CreateScan), opens its editor with the ticket the site gave and hands the code to the list's caller.</summary>
+        [Fact]
+        public void LiveQrCodeCreatedOpensItsEditorAndIsHandedOn()
+        {
+            SignIn();
+            var list = new MyQRCodeDialog();
+            list.ShowDialog();
+            Rows(list.qrCodeCustom);
+            TestProgram.Click(TestProgram.Find<Button>(list, b => "新建二维码".Equals(b.Content)));
+            var create = Opened<CreateQRCode>();
+            create.qrcodetitle.Text = " 新店活码 ";
+            TestProgram.Click(create.OKButton);
+            WaitFor(() => !list.IsOpen);
+
+            Assert.True(list.DialogResult);
+            Assert.Equal(QRcodeDialogOp.Insert, list.OP);
+            Assert.Equal("新店活码", list.InsertQRCodeTitle);
+            var again = new MyQRCodeDialog();
+            again.ShowDialog();
+            var made = Rows(again.qrCodeCustom).Single();
+            Assert.Equal(new object[] { made.id, made.guid }, new object[] { list.InsertQRCodeID, list.InsertQRCodeGUID });
+            lock (WindowsCommand.OpenedDocuments)
+                Assert.Contains(WindowsCommand.OpenedDocuments, d => d.StartsWith("https://editor.qrservice.example/ScanEditor/HighEditor?id=" + made.id + "&ticket="));
+        }
+    }
+}
