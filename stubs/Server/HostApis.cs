@@ -148,7 +148,7 @@ namespace ValriLia.Server
             if (id != 0 && old == null) { Reply(response, 0, "没有这个模板", null); return; }
             if (id == 0) id = products.Select(p => Json.GetInt(p, "ID") ?? 0).DefaultIfEmpty(0).Max() + 1;
             var product = Json.Object("item", Json.Number("ID", id), form.AllKeys.Where(k => k != null && k != "ID").Select(k => Json.Str(k, form[k])));
-            if (old != null) old.ReplaceWith(product); else products.Add(product);
+            if (old != null) products[products.IndexOf(old)] = product; else products.Add(product);
             Save("mobileproducts", products);
             Reply(response, 1, "上传成功", Json.Object("data", Json.Number("ID", id)));
         }

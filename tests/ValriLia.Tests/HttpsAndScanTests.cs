@@ -176,9 +176,7 @@ namespace ValriLia.Tests
             resources.ImageFileList.Add(new BaseImage { ID = picture });
             using (var file = File.Create(SiteFile("hosts", "resource.designhub.example", "UserFileJson", "wx" + user + ".json")))
                 new DataContractJsonSerializer(typeof(MoldAndResource)).WriteObject(file, new MoldAndResource { Mold = new Mold("小程序海报", new Paper(321, 123), 72), MoldResources = resources });
-            string kept = Path.Combine(TestProgram.Folder, Guid.NewGuid().ToString("N") + ".tbf");
-            model.SaveMoldToStream(File.Create(kept));
-            try
+            KeepingTheDesign(() =>
             {
                 TestProgram.Click(Toolbar("小程序文件"));
                 var store = Opened<ProductDialog>();
@@ -192,12 +190,7 @@ namespace ValriLia.Tests
                 var paper = Assert.Single(model.Papers);
                 Assert.Equal(new[] { 321.0, 123.0 }, new[] { paper.Width, paper.Height });
                 Assert.True(File.Exists(LoadUtils.MakeFilePath("image", picture)));
-            }
-            finally
-            {
-                model.OpenFile(new FileInfo(kept));
-                ViewTests.RunUntilIdle(5, 0.2);
-            }
+            });
         }
 
         /// <summary>The button of a list's row, as the grid's template column makes it for the row.</summary>
@@ -284,6 +277,97 @@ namespace ValriLia.Tests
             Assert.Equal(new object[] { made.id, made.guid }, new object[] { list.InsertQRCodeID, list.InsertQRCodeGUID });
             lock (WindowsCommand.OpenedDocuments)
                 Assert.Contains(WindowsCommand.OpenedDocuments, d => d.StartsWith("https://editor.qrservice.example/ScanEditor/HighEditor?id=" + made.id + "&ticket="));
+        }
+        /// <summary>Runs the loop until the design that a phone upload took apart is put back (one page more than before the test's own).</summary>
+        void WaitForDesignBack(int pages)
+        {
+            Thread.Sleep(500);
+            ViewTests.RunUntilIdle(2, 0.2);
+            WaitFor(() => model.Papers.Count == pages + 1);
+        }
+
+        /// <summary>Runs a job that replaces the design, then opens the design as it was (kept in a .tbf by the program's own writer).</summary>
+        void KeepingTheDesign(Action job)
+        {
+            string kept = Path.Combine(TestProgram.Folder, Guid.NewGuid().ToString("N") + ".tbf");
+            model.SaveMoldToStream(File.Create(kept));
+            try { job(); }
+            finally
+            {
+                model.OpenFile(new FileInfo(kept));
+                ViewTests.RunUntilIdle(5, 0.2);
+            }
+        }
+
+        /// <summary>
+        /// J74: 发布到手机端 (an admin): the mobile store's classes (wechat/getClass, getBusinessClass) and the templates made
+        /// earlier from this design (oss/getProductByPCID) are asked for; the one chosen is replaced (oss/product) with the
+        /// classes picked, and the design is uploaded under its number.
+        /// </summary>
+        [Fact]
+        public void DesignPublishedToTheMobileStoreReplacesTheTemplateChosen()
+        {
+            SignIn("adminuser1");
+            File.WriteAllText(SiteFile("hosts", "api.templates.example", "wechat", "getClass"), "{\"code\":1,\"msg\":\"\",\"data\":[{\"ID\":1,\"Name\":\"节日\",\"twoClass\":[{\"ID\":11,\"Name\":\"春节\"}]}]}");
+            File.WriteAllText(SiteFile("hosts", "api.templates.example", "wechat", "getBusinessClass"), "{\"code\":1,\"msg\":\"\",\"data\":[{\"ID\":2,\"Name\":\"餐饮\",\"twoClass\":[{\"ID\":21,\"Name\":\"火锅\"}]}]}");
+            File.WriteAllText(SiteFile("webapi", "mobileproducts.json"), "[{\"ID\":7,\"PCID\":\"0\",\"Title\":\"旧的手机模板\"}]");
+            KeepingTheDesign(() =>
+            {
+                // a page of its own, without the layers that other tests leave
+                var page = new Paper(321, 123);
+                model.Papers.Add(page);
+                model.SelectedPaper = page;
+                TestProgram.Click(Toolbar("发布到手机端"));
+                var replace = Opened<replaceMobileMold>();
+                var earlier = replace.numberlist.ItemsSource.Cast<MobileProduct>().Single();
+                Assert.Equal("旧的手机模板", earlier.Title);
+                replace.numberlist.SelectedItem = earlier;
+                TestProgram.Click(replace.OKButton);
+                var sale = Opened<SaleGuardToMobile>();
+                sale.ProductClassLBX.SelectedItem = sale.ProductClassLBX.ItemsSource.Cast<MobileClass>().Single(c => c.ID == 11);
+                sale.BusinessClassLBX.SelectedItem = sale.BusinessClassLBX.ItemsSource.Cast<MobileClass>().Single(c => c.ID == 21);
+                TestProgram.Click(sale.OKButton);
+                WaitFor(() => ChildWindow.OpenWindows.OfType<ShowWXEWMDialog>().Any());
+                // the upload's answer comes on a pool thread, whose handler shows the dialog, then puts a snapshot back
+                Thread.Sleep(1000);
+                ViewTests.RunUntilIdle(2, 0.2);
+
+                var stored = Json(File.ReadAllText(SiteFile("webapi", "mobileproducts.json"))).Elements("item").Single();
+                Assert.Equal(new[] { "7", "11", "21" }, new[] { "ID", "ProductClassID", "BusinessClassID" }.Select(m => (string)stored.Element(m)));
+                Assert.True(File.Exists(SiteFile("uploads", "oss", "7.json")));
+            });
+        }
+
+        /// <summary>J73: 上传到手机 sends each text with its font as the site gives it (https://fonts.example/common/ttfToBase64).</summary>
+        [Fact]
+        public void DesignSentToThePhoneCarriesItsTextsFont()
+        {
+            string user = SignIn();
+            int pages = model.Papers.Count;
+            var page = new Paper(321, 123);
+            model.Papers.Add(page);
+            model.SelectedPaper = page;
+            model.InsertCommand.Execute(null);
+            var text = Assert.IsType<TextContainer>(model.SelectedContainer);
+            text.Text = "开业大吉";
+            byte[] font = File.ReadAllBytes("/usr/share/fonts/truetype/liberation/LiberationSans-Regular.ttf");
+            File.WriteAllBytes(SiteFile("fonts", "ttf", ValriLia.Server.Fonts.Normalize(text.FontClass.FontName) + ".ttf"), font);
+            TestProgram.Server.SetPaid(user, true);
+            try
+            {
+                TestProgram.Click(Toolbar("上传到手机"));
+                WaitFor(() => ChildWindow.OpenWindows.OfType<ShowWXEWMDialog>().Any());
+                WaitForDesignBack(pages);
+
+                string id = (string)Json(File.ReadAllText(SiteFile("webapi", "mobile.json"))).Elements("item").Single(r => (string)r.Element("UserName") == user).Element("ID");
+                var sent = Json(File.ReadAllText(SiteFile("uploads", "oss", id + ".json")));
+                Assert.Equal(Convert.ToBase64String(font), (string)sent.Descendants("Base64").Single(b => !string.IsNullOrEmpty(b.Value)));
+            }
+            finally
+            {
+                TestProgram.Server.SetPaid(user, false);
+                while (model.Papers.Count > pages) model.Papers.RemoveAt(model.Papers.Count - 1);
+            }
         }
     }
 }
