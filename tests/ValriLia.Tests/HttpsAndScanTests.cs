@@ -37,6 +37,11 @@ namespace ValriLia.Tests
         {
             Console.SetError(errors);
             foreach (var window in ChildWindow.OpenWindows.ToList()) window.Close();
+            SignOut();
+        }
+
+        static void SignOut()
+        {
             if (!WebContext.Current.User.IsAuthenticated) return;
             var logout = WebContext.Current.Authentication.Logout(false);
             WaitFor(() => logout.IsComplete);
@@ -140,6 +145,7 @@ namespace ValriLia.Tests
             WaitFor(() => store.hotkey.ItemsSource != null);
             Assert.Equal(new[] { "开业", "春节", "海报" }, store.hotkey.ItemsSource.Cast<string>());
         }
+
         /// <summary>J31: the library's online search (h5/fanyi) lists the site's pictures named by the words; the one chosen is downloaded and added as a layer.</summary>
         [Fact]
         public void PictureFoundByTheOnlineSearchIsDownloadedAndAdded()
@@ -221,7 +227,7 @@ namespace ValriLia.Tests
         {
             SignIn();
             CreateCode("别人的码");
-            Dispose();
+            SignOut();
             SignIn();
             CreateCode("店铺活码");
             CreateCode("活动活码");
@@ -335,6 +341,8 @@ namespace ValriLia.Tests
                 var stored = Json(File.ReadAllText(SiteFile("webapi", "mobileproducts.json"))).Elements("item").Single();
                 Assert.Equal(new[] { "7", "11", "21" }, new[] { "ID", "ProductClassID", "BusinessClassID" }.Select(m => (string)stored.Element(m)));
                 Assert.True(File.Exists(SiteFile("uploads", "oss", "7.json")));
+                // the next tests find no upload of this one's
+                File.Delete(SiteFile("uploads", "oss", "7.json"));
             });
         }
 
@@ -361,6 +369,7 @@ namespace ValriLia.Tests
 
                 string id = (string)Json(File.ReadAllText(SiteFile("webapi", "mobile.json"))).Elements("item").Single(r => (string)r.Element("UserName") == user).Element("ID");
                 var sent = Json(File.ReadAllText(SiteFile("uploads", "oss", id + ".json")));
+                File.Delete(SiteFile("uploads", "oss", id + ".json"));
                 Assert.Equal(Convert.ToBase64String(font), (string)sent.Descendants("Base64").Single(b => !string.IsNullOrEmpty(b.Value)));
             }
             finally

@@ -14,7 +14,7 @@ using System.ServiceModel.DomainServices.Client;
 
 namespace System.Windows
 {
-    /// <summary>Makes each http request (WebClient's among them) carry the site's cookies: those set for the origin
+    /// <summary>Makes each http(s) request (WebClient's among them) carry the site's cookies: those set for the origin
     /// (Host.Source), as the browser sends a cookie of the site's domain to each of the site's hosts. A request that
     /// WebClient.OpenReadAsync makes reads its answer whole.</summary>
     sealed class BrowserHttp : IWebRequestCreate
@@ -39,7 +39,8 @@ namespace System.Windows
         static bool ReadCookies(string url, string name, IntPtr data, ref int size)
         {
             Uri uri;
-            if (!Uri.TryCreate(url, UriKind.Absolute, out uri)) return false;
+            // nothing may be thrown back into the native caller
+            if (!Uri.TryCreate(url ?? "", UriKind.Absolute, out uri)) return false;
             string text = string.Join("; ", DomainClient.Cookies.GetCookies(uri).Cast<Cookie>().Where(c => name == null || c.Name == name).Select(c => c.Name + "=" + c.Value));
             var bytes = System.Text.Encoding.UTF8.GetBytes(text + "\0");
             if (text.Length == 0) return false;
@@ -53,19 +54,23 @@ namespace System.Windows
         static bool WriteCookie(string url, string name, string data)
         {
             Uri uri;
-            if (!Uri.TryCreate(url, UriKind.Absolute, out uri) || data == null) return false;
+            if (!Uri.TryCreate(url ?? "", UriKind.Absolute, out uri) || string.IsNullOrEmpty(data)) return false;
             var parts = data.Split(';').Select(p => p.Trim()).ToList();
             int eq = parts[0].IndexOf('=');
-            var cookie = new Cookie(name ?? (eq < 0 ? parts[0] : parts[0].Substring(0, eq)), eq < 0 ? parts[0] : parts[0].Substring(eq + 1), "/");
-            foreach (var part in parts.Skip(1))
+            try
             {
-                DateTime until;
-                if (part.StartsWith("domain=", StringComparison.OrdinalIgnoreCase)) cookie.Domain = part.Substring(7);
-                else if (part.StartsWith("expires=", StringComparison.OrdinalIgnoreCase)
-                    && DateTime.TryParse(part.Substring(8).Replace('-', ' '), CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out until))
-                    cookie.Expires = until;
+                var cookie = new Cookie(name ?? (eq < 0 ? parts[0] : parts[0].Substring(0, eq)), eq < 0 ? parts[0] : parts[0].Substring(eq + 1), "/");
+                foreach (var part in parts.Skip(1))
+                {
+                    DateTime until;
+                    if (part.StartsWith("domain=", StringComparison.OrdinalIgnoreCase)) cookie.Domain = part.Substring(7);
+                    else if (part.StartsWith("expires=", StringComparison.OrdinalIgnoreCase)
+                        && DateTime.TryParse(part.Substring(8).Replace('-', ' '), CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out until))
+                        cookie.Expires = until;
+                }
+                DomainClient.Cookies.Add(uri, cookie);
             }
-            DomainClient.Cookies.Add(uri, cookie);
+            catch (CookieException) { return false; }
             return true;
         }
 
