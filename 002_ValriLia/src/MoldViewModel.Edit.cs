@@ -1322,18 +1322,12 @@ namespace ValriLia
         }
 
         /// <summary>
-        /// The product record a design uploaded to the phone gets.
+        /// The store's product that this design was opened from, while the design is still its file;
+        /// null otherwise, and the phone upload looks the product up by the file's ID.
         /// </summary>
         public Product GetProductForJson()
         {
-            Product product = new Product();
-            product.Title = Title;
-            product.FileID = GetFileID();
-            product.Width = papers.Count == 0 ? 0 : (int)papers[0].Width;
-            product.Height = papers.Count == 0 ? 0 : (int)papers[0].Height;
-            product.PageCount = papers.Count;
-            product.UserName = WebContext.Current.User.Name;
-            return product;
+            return selectingproduct != null && selectingproduct.FileID == GetFileID() ? selectingproduct : null;
         }
 
         #endregion

@@ -535,6 +535,8 @@ namespace ValriLia
             }
         }
 
+        private Product selectingproduct;
+
         /// <summary>
         /// Opens a template of the store (a product) in place of this design: its file is
         /// downloaded, then read as a design file, a design as JSON, or a single page.
@@ -543,6 +545,7 @@ namespace ValriLia
         {
             if (product == null)
                 return;
+            selectingproduct = product;
             downloadProduct(new ResourceDownloader(product.ID.ToString(), product.FileID, "Product", product.Title), product.Title);
         }
 

@@ -12,6 +12,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using ValriLia.Web;
+using ValriLia.Web.Models;
+using ValriLia.Web.Services;
 using Xunit;
 
 namespace ValriLia.Tests
@@ -316,13 +318,20 @@ namespace ValriLia.Tests
             SignIn("adminuser1");
             File.WriteAllText(SiteFile("hosts", "api.templates.example", "wechat", "getClass"), "{\"code\":1,\"msg\":\"\",\"data\":[{\"ID\":1,\"Name\":\"节日\",\"twoClass\":[{\"ID\":11,\"Name\":\"春节\"}]}]}");
             File.WriteAllText(SiteFile("hosts", "api.templates.example", "wechat", "getBusinessClass"), "{\"code\":1,\"msg\":\"\",\"data\":[{\"ID\":2,\"Name\":\"餐饮\",\"twoClass\":[{\"ID\":21,\"Name\":\"火锅\"}]}]}");
-            File.WriteAllText(SiteFile("webapi", "mobileproducts.json"), "[{\"ID\":7,\"PCID\":\"0\",\"Title\":\"旧的手机模板\"}]");
             KeepingTheDesign(() =>
             {
                 // a page of its own, without the layers that other tests leave
                 var page = new Paper(321, 123);
                 model.Papers.Add(page);
                 model.SelectedPaper = page;
+                // the design is a template of the site's PC store, found by its file's ID
+                var context = new ProductDomainContext();
+                var work = new Product { Title = "开业海报", Description = "开业", KeyWords = "", Color = "white", ReleaserMessage = "", UserName = "adminuser1",
+                    Width = 321, Height = 123, DPI = 72, PageCount = 1, CreatTime = DateTime.Now, FileID = model.GetFileID() };
+                context.Products.Add(work);
+                var submit = context.SubmitChanges();
+                WaitFor(() => submit.IsComplete);
+                File.WriteAllText(SiteFile("webapi", "mobileproducts.json"), "[{\"ID\":7,\"PCID\":\"" + work.ID + "\",\"Title\":\"旧的手机模板\"}]");
                 TestProgram.Click(Toolbar("发布到手机端"));
                 var replace = Opened<replaceMobileMold>();
                 var earlier = replace.numberlist.ItemsSource.Cast<MobileProduct>().Single();
