@@ -24,8 +24,6 @@ namespace ValriLia.Tests
             foreach (var window in ChildWindow.OpenWindows.ToList()) window.Close();
         }
 
-        static T Opened<T>() where T : ChildWindow { return Assert.IsType<T>(ChildWindow.OpenWindows.Last()); }
-
         static void Release(UIElement element, double x, double y)
         {
             element.RaiseEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs(new Point(x, y)));
@@ -40,7 +38,7 @@ namespace ValriLia.Tests
             int lines = paper.YRefers.Count;
 
             Release(page.SizeXRuler, 50, 5);
-            var dialog = Opened<RefSetWindow>();
+            var dialog = TestProgram.Opened<RefSetWindow>();
             dialog.gridwidthnum.Text = "120";
             TestProgram.Click(dialog.OKButton);
             ViewTests.RunUntilIdle(2);
@@ -52,7 +50,7 @@ namespace ValriLia.Tests
             int crosslines = paper.HRefers.Count;
             Release(page.SizeYRuler, 5, 60);
             Assert.Equal(crosslines + 1, paper.HRefers.Count);
-            TestProgram.Click(Opened<RefSetWindow>().CancelButton);
+            TestProgram.Click(TestProgram.Opened<RefSetWindow>().CancelButton);
             ViewTests.RunUntilIdle(2);
             Assert.Equal(crosslines, paper.HRefers.Count);
             Assert.Equal(lines + 1, paper.YRefers.Count);
@@ -69,7 +67,7 @@ namespace ValriLia.Tests
             try
             {
                 TestProgram.Click(TestProgram.Find<Button>(MainPage.Current, b => "设置".Equals(b.Content)));
-                var dialog = Opened<SetWindow>();
+                var dialog = TestProgram.Opened<SetWindow>();
                 Assert.Equal(Config.resourcePath, dialog.savepath.Text);
                 dialog.edittextmode.IsChecked = !editWithDialog;
                 dialog.timemargin.Value = timeMargin + 3.7;
@@ -98,19 +96,19 @@ namespace ValriLia.Tests
             var paper = MainPage.viewModel.SelectedPaper;
             double width = paper.Width, height = paper.Height;
             TestProgram.Click(TestProgram.Find<Button>(MainPage.Current, b => "裁切".Equals(b.Content)));
-            var mode = Opened<SetCutModeWindow>();
+            var mode = TestProgram.Opened<SetCutModeWindow>();
             mode.FixMode.IsChecked = true;
             TestProgram.Click(mode.OKButton);
             ViewTests.RunUntilIdle(2);
 
-            var size = Opened<FixSizeSetWindow>();
+            var size = TestProgram.Opened<FixSizeSetWindow>();
             size.pxradio.IsChecked = true;
             size.PaperWidth.Value = 300;
             size.PaperHeight.Value = 150;
             TestProgram.Click(size.OKButton);
             ViewTests.RunUntilIdle(2);
 
-            var frame = Opened<CutFixModeWindow>();
+            var frame = TestProgram.Opened<CutFixModeWindow>();
             Assert.IsType<ClipRectangle>(frame.DataContext);
             TestProgram.Click(frame.OKButton);
             ViewTests.RunUntilIdle(2);

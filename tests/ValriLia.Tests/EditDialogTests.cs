@@ -45,8 +45,6 @@ namespace ValriLia.Tests
             foreach (var added in page.Containers.Except(layers).ToList()) page.Containers.Remove(added);
         }
 
-        static T Opened<T>() where T : ChildWindow { return Assert.IsType<T>(ChildWindow.OpenWindows.Last()); }
-
         /// <summary>The button of MainPage's toolbars with this text.</summary>
         static Button Toolbar(string content)
         {
@@ -153,7 +151,7 @@ namespace ValriLia.Tests
             int count = page.Containers.Count;
 
             TestProgram.Click(Toolbar("复制到"));
-            var copy = Opened<CopyToChildWindow>();
+            var copy = TestProgram.Opened<CopyToChildWindow>();
             var choices = copy.pagelist.Items.Cast<ComboBoxItem>().Select(i => (string)i.Content).ToList();
             copy.pagelist.SelectedIndex = choices.IndexOf("下一页");
             TestProgram.Click(copy.OKButton);
@@ -167,7 +165,7 @@ namespace ValriLia.Tests
 
             model.SelectedContainer = copied;                  // the copy picked on its page
             TestProgram.Click(Toolbar("移动到"));
-            var move = Opened<CopyToChildWindow>();
+            var move = TestProgram.Opened<CopyToChildWindow>();
             Assert.Equal(model.Papers.Count, move.pagelist.Items.Count);
             move.pagelist.SelectedIndex = model.Papers.IndexOf(page);
             TestProgram.Click(move.OKButton);
@@ -187,7 +185,7 @@ namespace ValriLia.Tests
             int index = page.Containers.IndexOf(text);
 
             TestProgram.Click(Toolbar("空心字"));
-            var style = Opened<HollowStyleWindow>();
+            var style = TestProgram.Opened<HollowStyleWindow>();
             Assert.False(style.OKButton.IsEnabled);
             style.strokeCheck.IsChecked = true;
             Assert.True(style.OKButton.IsEnabled);
@@ -213,8 +211,8 @@ namespace ValriLia.Tests
 
             // edit: in the image editor that a double-click on the layer (its Edit) offers
             picture.Edit();
-            TestProgram.Click(Opened<EditConfirmWindow>().EditButton);
-            var edit = Opened<ImageEditWindow>();
+            TestProgram.Click(TestProgram.Opened<EditConfirmWindow>().EditButton);
+            var edit = TestProgram.Opened<ImageEditWindow>();
             var editor = Assert.IsType<Quarafen.ImageEditor.ImageEditor>(edit.LayoutRoot.Children[0]);
             ((Quarafen.ImageEditor.CutProperty)((Quarafen.ImageEditor.EditorViewModel)editor.DataContext).EditingProperty).CutToBest(new Size(8, 6));
             TestProgram.Click(edit.OKButton);
@@ -224,8 +222,8 @@ namespace ValriLia.Tests
 
             // replace: through the brush's change command and a local file in the picker
             brush.ChangeCommand.Execute(null);
-            TestProgram.Click(Opened<EditConfirmWindow>().OKButton);
-            var pick = Opened<LoadResourceWindow>();
+            TestProgram.Click(TestProgram.Opened<EditConfirmWindow>().OKButton);
+            var pick = TestProgram.Opened<LoadResourceWindow>();
             OpenFileDialog.NextFiles.Enqueue(new[] { PngFile(20, 10) });
             TestProgram.Click(TestProgram.Descendants(pick).OfType<Button>().First(b => "本地文件".Equals(b.Content)));
             ViewTests.RunUntilIdle(2);
@@ -236,11 +234,11 @@ namespace ValriLia.Tests
             // the other layer's picture replaced by this one wherever the design uses it
             BaseImage source = other.ForeFill.ImageFrom;
             TestProgram.Click(Toolbar("替换图片"));
-            var replace = Opened<ReplaceImageWindow>();
+            var replace = TestProgram.Opened<ReplaceImageWindow>();
             Assert.Contains(source, replace.DataMenu.ItemsSource.Cast<BaseImage>());
             replace.rebutton.DataContext = source;
             TestProgram.Click(replace.rebutton);
-            var target = Opened<LoadResourceWindow>();
+            var target = TestProgram.Opened<LoadResourceWindow>();
             target.DataMenu.SelectedItem = brush.ImageFrom;
             TestProgram.Click(target.OKButton);
             ViewTests.RunUntilIdle(2);
@@ -265,7 +263,7 @@ namespace ValriLia.Tests
             try
             {
                 AddPicture(40, 30).ForeFill.AICommand.Execute(null);
-                var ai = Opened<ModifyImageTextWindow2>();
+                var ai = TestProgram.Opened<ModifyImageTextWindow2>();
                 TestProgram.Click(ai.OKButton);                                               // no new text: nothing is asked
                 Assert.Same(ai, ChildWindow.OpenWindows.Last());
 
@@ -296,7 +294,7 @@ namespace ValriLia.Tests
             int pages = model.Papers.Count;
 
             TestProgram.Click(Toolbar("批量替换"));
-            var batch = Opened<ReplaceDialog>();
+            var batch = TestProgram.Opened<ReplaceDialog>();
             OpenFileDialog.NextFiles.Enqueue(new[] { XlsxFile(new[] { "姓名", "电话" }, new[] { "王甲", "13800000001" }, new[] { "王乙", "13800000002" }) });
             TestProgram.Click(batch.ImportButton);
             WaitFor(() => batch.Step2Panel.Visibility == Visibility.Visible);
@@ -330,10 +328,10 @@ namespace ValriLia.Tests
             string before = brush.ImageFrom.ID;
 
             TestProgram.Click(Toolbar("抠图"));
-            var modes = Opened<MatModeSelectDialog>();
+            var modes = TestProgram.Opened<MatModeSelectDialog>();
             modes.modeListbox.SelectedIndex = 2;                                  // 人物抠图
             TestProgram.Click(modes.OKButton);
-            var mat = Opened<MatCALTEVODialog>();
+            var mat = TestProgram.Opened<MatCALTEVODialog>();
             Assert.True(mat.loader.IsBusy);
             WaitFor(() => mat.OKButton.IsEnabled);
             Assert.False(mat.loader.IsBusy);
@@ -353,11 +351,11 @@ namespace ValriLia.Tests
             string config = Config.resourcePath + "\\Config\\fontconfig.txt";
 
             text.ChangeCommand.Execute(null);
-            var fonts = Opened<FontsDialog>();
+            var fonts = TestProgram.Opened<FontsDialog>();
             var buttons = TestProgram.Descendants(fonts).OfType<Button>().ToList();
             OpenFileDialog.NextFiles.Enqueue(new[] { TtfFile() });
             TestProgram.Click(buttons[buttons.IndexOf(fonts.OKButton) - 1]);              // 添加本地字体
-            var name = Opened<ValriLia.Views.FontEditor>();
+            var name = TestProgram.Opened<ValriLia.Views.FontEditor>();
             name.FontNameBox.Text = "我的字体";
             TestProgram.Click(name.OKButton);
             ViewTests.RunUntilIdle(2);
@@ -370,7 +368,7 @@ namespace ValriLia.Tests
             Assert.Contains(font.ID, File.ReadAllText(config));
 
             text.ChangeCommand.Execute(null);
-            fonts = Opened<FontsDialog>();
+            fonts = TestProgram.Opened<FontsDialog>();
             fonts.closeButton.DataContext = font;                                 // the remove button of its row
             TestProgram.Click(fonts.closeButton);
             TestProgram.Click(fonts.CancelButton);
@@ -387,17 +385,17 @@ namespace ValriLia.Tests
             string postscript = "EditTest-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
             TestProgram.Click(Toolbar("字体映射"));
-            var manager = Opened<FontManageWindow>();
+            var manager = TestProgram.Opened<FontManageWindow>();
             WaitFor(() => manager.mappingGrid.ItemsSource != null);
             TestProgram.Click(manager.addTopBtn);
-            var add = Opened<FontMappingAddDialog>();
+            var add = TestProgram.Opened<FontMappingAddDialog>();
             add.txtPs.Text = postscript;
             TestProgram.Click(add.addBtn);
             Assert.Same(add, ChildWindow.OpenWindows.Last());                  // no target yet: the dialog stays
             Assert.NotEqual("", add.statusText.Text);
 
             TestProgram.Click(add.pickFontBtn);
-            var fonts = Opened<FontsDialog>();
+            var fonts = TestProgram.Opened<FontsDialog>();
             var font = fonts.DataMenu.ItemsSource.Cast<FontClass>().First();
             fonts.DataMenu.SelectedItem = font;
             TestProgram.Click(fonts.OKButton);

@@ -37,8 +37,6 @@ namespace ValriLia.Tests
             model.Papers.Remove(page);
         }
 
-        static T Opened<T>() where T : ChildWindow { return Assert.IsType<T>(ChildWindow.OpenWindows.Last()); }
-
         static void Press(UIElement element, double x, double y)
         {
             element.RaiseEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs(new Point(x, y)));
@@ -88,7 +86,7 @@ namespace ValriLia.Tests
                 // Ctrl+R opens the library
                 MainPage.Current.RaiseEvent(UIElement.KeyDownEvent, new KeyEventArgs(Key.Ctrl, 17));
                 MainPage.Current.RaiseEvent(UIElement.KeyDownEvent, new KeyEventArgs(Key.R, 82));
-                var dialog = Opened<ResourceDialog>();
+                var dialog = TestProgram.Opened<ResourceDialog>();
                 WaitFor(() => dialog.DataMenu.Items.Count > 0);
                 var shared = Assert.Single(dialog.DataMenu.Items.Cast<ValriLia.Web.Models.ResourceData>(), r => r.ID == id);
                 dialog.DataMenu.SelectedItem = shared;
@@ -113,7 +111,7 @@ namespace ValriLia.Tests
         {
             var barcode = new QRCodeNumContainer("123456");
             DoubleClickOn(barcode);
-            var dialog = Opened<MakeNumQRCodeDailog>();
+            var dialog = TestProgram.Opened<MakeNumQRCodeDailog>();
             Assert.Equal("123456", dialog.QRCodeText.Text);
             dialog.QRCodeText.Text = "编号690123";
             TestProgram.Click(dialog.okButton);
@@ -144,7 +142,7 @@ namespace ValriLia.Tests
         public void PathDrawnWithThePenOverThePageBecomesAFilledPathLayerWhereItWasDrawn()
         {
             TestProgram.Click(TestProgram.Find<Button>(MainPage.Current, b => "路径".Equals(b.Content)));
-            var dialog = Opened<PenPainterWindow>();
+            var dialog = TestProgram.Opened<PenPainterWindow>();
             var pen = (Quarafen.ImageEditor.PenPainter)dialog.LayoutRoot.Children.First();
             var thumb = (System.Windows.Media.Imaging.BitmapSource)((ImageBrush)pen.baseimage.Background).ImageSource;
             // page units a pixel of the picture of the page that the pen draws on
@@ -250,7 +248,7 @@ namespace ValriLia.Tests
             model.AddContainer(layer, new Point(10, 10), 0, false);
             var brush = (MediaBrushValue)layer.ForeFill;
             brush.ChangeCommand.Execute(null);
-            var dialog = Opened<LoadMediaWindow>();
+            var dialog = TestProgram.Opened<LoadMediaWindow>();
             string chosen = Clip("blue", 48, 36);
             OpenFileDialog.NextFiles.Enqueue(new[] { chosen });
             TestProgram.Click(TestProgram.Find<Button>(dialog, b => "本地文件".Equals(b.Content)));
@@ -281,7 +279,7 @@ namespace ValriLia.Tests
             source.Height = 70;
             var target = table.Containers[3];
             TestProgram.Click(TestProgram.Find<Button>(MainPage.Current, b => "复制表格样式".Equals(b.Content)));
-            var dialog = Opened<TableCopyStyleDialog>();
+            var dialog = TestProgram.Opened<TableCopyStyleDialog>();
             target.IsFocused = true;
             dialog.copystyle.IsChecked = true;
             dialog.copyheight.IsChecked = true;

@@ -52,8 +52,6 @@ namespace ValriLia.Tests
             ViewTests.RunUntilIdle(0.5, 0.1);
         }
 
-        static T Opened<T>() where T : ChildWindow { return Assert.IsType<T>(ChildWindow.OpenWindows.Last()); }
-
         T Added<T>() where T : ContainerBase
         {
             var layer = Assert.IsType<T>(page.Containers.Last());
@@ -76,7 +74,7 @@ namespace ValriLia.Tests
         public void TableOfTwoRowsAndThreeColumnsInMillimetres()
         {
             Menu("表格");
-            var dialog = Opened<InsertTableDialog>();
+            var dialog = TestProgram.Opened<InsertTableDialog>();
             dialog.rows.Value = 2;
             dialog.columns.Value = 3;
             dialog.TableWidth.Value = 60;
@@ -97,7 +95,7 @@ namespace ValriLia.Tests
         public void TextQrCodeDecodesToTheTextEnteredAndAnEmptyOneIsRefused()
         {
             Menu("文字二维码");
-            var dialog = Opened<MakeTextQRCodeDailog>();
+            var dialog = TestProgram.Opened<MakeTextQRCodeDailog>();
             dialog.QRCodeText.Text = "  ";
             TestProgram.Click(dialog.okButton);
             Assert.True(dialog.IsOpen);
@@ -116,7 +114,7 @@ namespace ValriLia.Tests
         public void BarcodeTakesTheNumberEnteredAndAnEmptyOneIsRefused()
         {
             Menu("条形码");
-            var dialog = Opened<MakeNumQRCodeDailog>();
+            var dialog = TestProgram.Opened<MakeNumQRCodeDailog>();
             TestProgram.Click(dialog.okButton);
             Assert.True(dialog.IsOpen);
             Assert.Contains("条形码信息不能为空", shown.ToString());
@@ -147,7 +145,7 @@ namespace ValriLia.Tests
                 client.UploadString(new Uri(Application.Current.Host.Source, "/Scan/CreateScan"), "name=" + Uri.EscapeDataString("门店活码"));
 
                 Menu("活码");
-                var dialog = Opened<MyQRCodeDialog>();
+                var dialog = TestProgram.Opened<MyQRCodeDialog>();
                 WaitFor(() => dialog.qrCodeCustom.ItemsSource != null && dialog.qrCodeCustom.Rows.Count == 1);
                 var scan = (scanClass)dialog.qrCodeCustom.Rows[0];
                 var row = (FrameworkElement)((DataGridTemplateColumn)dialog.qrCodeCustom.Columns[2]).CellTemplate.LoadContent();
@@ -174,7 +172,7 @@ namespace ValriLia.Tests
         public void StarOfSixPointsBecomesAFilledPathLayer()
         {
             Menu("星形");
-            var dialog = Opened<StarSetWindow>();
+            var dialog = TestProgram.Opened<StarSetWindow>();
             dialog.bian.Value = 6;
             TestProgram.Click(dialog.OKButton);
             ViewTests.RunUntilIdle(0.5, 0.1);
@@ -191,7 +189,7 @@ namespace ValriLia.Tests
         public void VectorTypedInTheVectorEditorBecomesAVectorLayer()
         {
             Menu("矢量");
-            var dialog = Opened<VectorEditor>();
+            var dialog = TestProgram.Opened<VectorEditor>();
             dialog.edi.Text = "M0,0 L40,0 L20,30 z";
             TestProgram.Click(dialog.OKButton);
             ViewTests.RunUntilIdle(0.5, 0.1);
@@ -214,7 +212,7 @@ namespace ValriLia.Tests
         public void SpecialCharacterChosenInItsDialogBecomesACharacterLayer()
         {
             Menu("特殊字符");
-            var dialog = Opened<CharDialog>();
+            var dialog = TestProgram.Opened<CharDialog>();
             var chosen = ((CharResourceClasses)dialog.DataContext).SelectedCharResources[2];
             dialog.DataMenu.SelectedItem = chosen;
             TestProgram.Click(dialog.OKButton);
@@ -245,7 +243,7 @@ namespace ValriLia.Tests
         public void PaintingMadeInThePainterWindowBecomesAPictureLayerOverThePage()
         {
             Menu("绘画");
-            var dialog = Opened<PainterWindow>();
+            var dialog = TestProgram.Opened<PainterWindow>();
             TestProgram.Click(dialog.OKButton);
             ViewTests.RunUntilIdle(0.5, 0.1);
 
@@ -263,7 +261,7 @@ namespace ValriLia.Tests
             var layer = new PathTextContainer { Text = "沿着路径的文字" };
             model.AddContainer(layer, new Point(40, 30), 0, false);
             layer.Edit();
-            var dialog = Opened<EditObjectWindow>();
+            var dialog = TestProgram.Opened<EditObjectWindow>();
             var copy = Assert.IsType<PathTextContainer>(((DialogViewModel)dialog.DataContext).EditingProperty);
             copy.Text = "改过的文字";
             int index = page.Containers.IndexOf(layer);
@@ -284,7 +282,7 @@ namespace ValriLia.Tests
             Assert.Equal(before, phone.Text);
 
             Menu("设置客户信息");
-            var dialog = Opened<SetCustomerWindow>();
+            var dialog = TestProgram.Opened<SetCustomerWindow>();
             ((Customer)dialog.DataContext).电话 = "02088886666";
             TestProgram.Click(dialog.OKButton);
             ViewTests.RunUntilIdle(0.5, 0.1);

@@ -53,6 +53,9 @@ namespace ValriLia.Tests
         /// <summary>A click on a button, as its automation peer gives it (the way Silverlight raises Click).</summary>
         public static void Click(Button button) { ((System.Windows.Automation.Provider.IInvokeProvider)new System.Windows.Automation.Peers.ButtonAutomationPeer(button)).Invoke(); }
 
+        /// <summary>The window of that type opened last (other windows, such as the page's navigator, may open beside it).</summary>
+        public static T Opened<T>() where T : ChildWindow { return ChildWindow.OpenWindows.OfType<T>().Last(); }
+
         /// <summary>The elements under root in the shown tree, depth first.</summary>
         public static System.Collections.Generic.IEnumerable<DependencyObject> Descendants(DependencyObject root)
         {

@@ -35,15 +35,13 @@ namespace ValriLia.Tests
             model.Papers.Remove(second);
         }
 
-        static T Opened<T>() where T : ChildWindow { return Assert.IsType<T>(ChildWindow.OpenWindows.Last()); }
-
         static Button ButtonIn(DependencyObject root, string content) { return TestProgram.Find<Button>(root, b => content.Equals(b.Content)); }
 
         [Fact]
         public void PageBorderColourChosenInTheDialogBordersTheSelectedPage()
         {
             TestProgram.Click(ButtonIn(MainPage.Current.Footer, "页面边框"));
-            var dialog = Opened<PageBorderDialog>();
+            var dialog = TestProgram.Opened<PageBorderDialog>();
             var colours = dialog.colorLBX.Items.Cast<Color>().ToList();
             Assert.Contains(Colors.Red, colours);
             dialog.colorLBX.SelectedItem = Colors.Red;
@@ -60,7 +58,7 @@ namespace ValriLia.Tests
         public void AnotherPageIsPlacedInThisOneOnceOneIsChosen()
         {
             TestProgram.Click(ButtonIn(MainPage.Current.additems, "其他页面"));
-            var window = Opened<AddFromPapersWindow>();
+            var window = TestProgram.Opened<AddFromPapersWindow>();
             Assert.DoesNotContain(first, window.plist.Items.Cast<object>());
 
             // OK with no page chosen is refused and the window stays open.
@@ -86,7 +84,7 @@ namespace ValriLia.Tests
             try
             {
                 TestProgram.Click(ButtonIn(MainPage.Current.Footer, "页面尺寸"));
-                var window = Opened<ResizeWindow>();
+                var window = TestProgram.Opened<ResizeWindow>();
                 window.mmradio.IsChecked = true;
                 Assert.Equal("毫米(mm)", window.dw1.Text);
                 window.DPIControl.SelectedValue = 300.0;
@@ -118,7 +116,7 @@ namespace ValriLia.Tests
             two.Text = "xAA";
 
             TestProgram.Click(ButtonIn(MainPage.Current.replaceitems, "替换文字"));
-            var dialog = Opened<ReplaceTextDialog>();
+            var dialog = TestProgram.Opened<ReplaceTextDialog>();
             dialog.searchtext.Text = "A";
             dialog.newtext.Text = "B";
             TestProgram.Click(dialog.replaceallbutton);
@@ -131,12 +129,12 @@ namespace ValriLia.Tests
         public void TheStartDialogsNewMakesTheDesignsPage()
         {
             model.ShowStartDialog();
-            var start = Opened<StartDialog>();
+            var start = TestProgram.Opened<StartDialog>();
             TestProgram.Click(start.newbutton);
             Assert.False(start.IsOpen);
-            var types = Opened<BlankTypesDialog>();
+            var types = TestProgram.Opened<BlankTypesDialog>();
             TestProgram.Click(ButtonIn(types, "自定义尺寸"));
-            var size = Opened<BlankMoldDialog>();
+            var size = TestProgram.Opened<BlankMoldDialog>();
             size.pxradio.IsChecked = true;
             size.PaperWidth.Value = 320;
             size.PaperHeight.Value = 240;
