@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using Quarafen.ImageEditor;
 using ValriLia.Web.Models;
 using ValriLia.Web.Services;
@@ -14,8 +15,9 @@ namespace ValriLia
 {
     /// <summary>
     /// The commands of the windows the toolbar opens (compress, page border, other pages placed in
-    /// this one, the template's information, find and replace), and the start's, the page size's
-    /// and the designer file's windows, each handing the window's result to the design.
+    /// this one, the template's information, the design put up in the template store, find and
+    /// replace), and the start's, the page size's and the designer file's windows, each handing the
+    /// window's result to the design.
     /// </summary>
     public partial class MoldViewModel
     {
@@ -152,6 +154,105 @@ namespace ValriLia
                     });
                 return getProductInfoCommand;
             }
+        }
+
+        /// <summary>
+        /// Puts the design up in the template store as a product. A design that is one already (its
+        /// file ID) is uploaded again in its place, unless it is on sale, or as a copy
+        /// (UploadConfirmDialog); SaleGuard takes the product's classes and words, and its OK sends
+        /// the product with the design's file and cover.
+        /// </summary>
+        public ICommand TosaleCommand
+        {
+            get
+            {
+                if (tosaleCommand == null)
+                    tosaleCommand = new RelayCommand(() =>
+                    {
+                        Paper paper = selectedPaper;
+                        if (paper == null)
+                            return;
+                        if (!WebContext.Current.User.IsAuthenticated)
+                        {
+                            MessageBox.Show("请先登陆！");
+                            return;
+                        }
+                        ProductDomainContext context = ResourceWindows.MoldWindow.context;
+                        context.Load(context.GetProductByFileIDQuery(GetFileID()), op =>
+                        {
+                            if (op.HasError)
+                            {
+                                op.MarkErrorAsHandled();
+                                MessageBox.Show(op.Error.Message);
+                                return;
+                            }
+                            Product product = op.Entities.FirstOrDefault();
+                            if (product == null)
+                            {
+                                toSale(null, GetFileID(), paper);
+                                return;
+                            }
+                            UploadConfirmDialog w = new UploadConfirmDialog(product.Uploadable);
+                            EventHandler closed = null;
+                            closed = (s, e) =>
+                            {
+                                w.Closed -= closed;
+                                if (w.DialogResult == true)
+                                    toSale(w.reupload.IsChecked == true ? product : null, Guid.NewGuid(), paper);
+                            };
+                            w.Closed += closed;
+                            w.ShowDialog();
+                        }, null);
+                    });
+                return tosaleCommand;
+            }
+        }
+
+        /// <summary>
+        /// SaleGuard for the product, or for a new one under the file ID given, with the page as its
+        /// cover; its OK gives the design that file ID and submits the product with the design's
+        /// file and the cover (FileData).
+        /// </summary>
+        private void toSale(Product product, Guid fileid, Paper paper)
+        {
+            ProductDomainContext context = ResourceWindows.MoldWindow.context;
+            bool isreupload = product != null;
+            if (!isreupload)
+            {
+                product = new Product(papers.Count, Title, (int)DPI, WebContext.Current.User.Name, (int)paper.Width, (int)paper.Height);
+                product.FileID = fileid;
+                product.CreatTime = DateTime.Now;
+                context.Products.Add(product);
+            }
+            SaleGuard w = new SaleGuard(product, paper, isreupload);
+            EventHandler closed = null;
+            closed = (s, e) =>
+            {
+                w.Closed -= closed;
+                if (w.DialogResult != true)
+                {
+                    context.RejectChanges();
+                    return;
+                }
+                info.FileID = product.FileID;
+                FileData file = product.FileData;
+                if (file == null)
+                {
+                    file = new FileData() { FileID = product.FileID };
+                    if (isreupload)
+                        context.FileDatas.Attach(file);
+                    else
+                        context.FileDatas.Add(file);
+                }
+                SelectedContainer = null;
+                MemoryStream ms = new MemoryStream();
+                SaveMoldToStream(ms);
+                file.Data = ms.ToArray();
+                file.ICO = LoadUtils.ImageToByteArray(new WriteableBitmap(w.IndexICO, null));
+                context.SubmitChanges(ResourceWindows.MoldWindow.Releasereturn, null);
+            };
+            w.Closed += closed;
+            w.ShowDialog();
         }
 
         /// <summary>

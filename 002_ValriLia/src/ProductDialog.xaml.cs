@@ -80,7 +80,7 @@ namespace ValriLia {
                 context.RejectChanges();
             }
         }
-        void Releasereturn(SubmitOperation lo) {
+        internal void Releasereturn(SubmitOperation lo) {
             if (lo.Error != null) {
                 ResourceWindows.MoldWindow.context.RejectChanges();
                 string re = lo.Error.Message.Replace("Submit operation failed. ", "操作失败\r\n");

@@ -1,6 +1,7 @@
 // Stands in for the site's .ashx handlers (GetProduct, GetResource, GetResourceThumb, GetKeywords, GetDesigner,
 // CheckVersion8 ...) and for the files of the code's fixed hosts, which can't be had: it serves the files of its data
-// folder (files/<Type>/<ID> for Get<Type>.ashx, keywords.txt, designer.txt, update.txt, hosts/<host>/<path>).
+// folder (files/<Type>/<ID> for Get<Type>.ashx, keywords.txt, designer.txt, update.txt, hosts/<host>/<path>) and a
+// product's design file, mold/<FileID>, from the Data of the FileData submitted with the product.
 using System;
 using System.IO;
 using System.Linq;
@@ -13,8 +14,9 @@ namespace ValriLia.Server
     {
         readonly string dataFolder;
         readonly Users users;
+        readonly EntityStore store;
 
-        public Handlers(string dataFolder, Users users) { this.dataFolder = dataFolder; this.users = users; }
+        public Handlers(string dataFolder, Users users) { this.dataFolder = dataFolder; this.users = users; store = new EntityStore(dataFolder); }
 
         public void Answer(Uri url, HttpListenerRequest request, string body, HttpListenerResponse response)
         {
@@ -37,7 +39,21 @@ namespace ValriLia.Server
                 File(response, id == null ? null : Path.Combine(dataFolder, "files", type, Path.GetFileName(id)));
             }
             else
-                File(response, Path.Combine(dataFolder, "hosts", url.Host, url.AbsolutePath.TrimStart('/').Replace('/', Path.DirectorySeparatorChar)));
+            {
+                byte[] mold = url.AbsolutePath.StartsWith("/mold/", StringComparison.OrdinalIgnoreCase) ? Mold(name) : null;
+                if (mold != null)
+                    LocalServer.Send(response, 200, "application/octet-stream", mold);
+                else
+                    File(response, Path.Combine(dataFolder, "hosts", url.Host, url.AbsolutePath.TrimStart('/').Replace('/', Path.DirectorySeparatorChar)));
+            }
+        }
+
+        /// <summary>The design file of the FileData with this FileID (its Data, a byte array as the client writes it); null when none is kept.</summary>
+        byte[] Mold(string fileId)
+        {
+            var file = store.All("FileData").FirstOrDefault(f => string.Equals(Json.Get(f, "FileID"), fileId, StringComparison.OrdinalIgnoreCase));
+            var data = file == null ? null : file.Element("Data");
+            return data == null || (string)data.Attribute("type") != "array" ? null : data.Elements().Select(b => byte.Parse(b.Value)).ToArray();
         }
 
         static System.Collections.Specialized.NameValueCollection ParseQuery(string query)

@@ -44,7 +44,7 @@ namespace ValriLia.Tests
             SignOut();
         }
 
-        static void SignOut()
+        internal static void SignOut()
         {
             if (!WebContext.Current.User.IsAuthenticated) return;
             var logout = WebContext.Current.Authentication.Logout(false);
@@ -52,7 +52,7 @@ namespace ValriLia.Tests
         }
 
         /// <summary>Runs the program's loop until done holds (answers come back on pool threads), at most half a minute.</summary>
-        static void WaitFor(Func<bool> done)
+        internal static void WaitFor(Func<bool> done)
         {
             var watch = Stopwatch.StartNew();
             while (!done() && watch.Elapsed < TimeSpan.FromSeconds(30))
@@ -67,7 +67,7 @@ namespace ValriLia.Tests
         static Button Toolbar(string content) { return TestProgram.Descendants(MainPage.Current).OfType<Button>().First(b => content.Equals(b.Content)); }
 
         /// <summary>A new account registered and signed in through the program's own services; its name.</summary>
-        static string SignIn()
+        internal static string SignIn()
         {
             string name = "store" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var created = new UserRegistrationContext().CreateUser(new RegistrationData { UserName = name, Email = name + "@example.com", FriendlyName = name, Question = "q", Answer = "a" }, "secret123", null, null);

@@ -1,8 +1,12 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Net;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using ICSharpCode.SharpZipLib.Zip;
+using ValriLia.Web.Services;
 using Xunit;
 
 namespace ValriLia.Tests
@@ -146,6 +150,46 @@ namespace ValriLia.Tests
             var page = Assert.Single(model.Papers);
             Assert.Equal(new[] { 320.0, 240.0 }, new[] { page.Width, page.Height });
             Assert.Same(page, model.SelectedPaper);
+        }
+
+        /// <summary>
+        /// 上传到模板库: SaleGuard refuses an OK with no class chosen and stays open; once one is, the design reaches the
+        /// site's store as the signed-in user's product, and its file is served where the store opens it from.
+        /// </summary>
+        [Fact]
+        public void DesignPutUpForSaleReachesTheSiteAsAProductWithItsFile()
+        {
+            string user = StoreAndMobileTests.SignIn();
+            try
+            {
+                TestProgram.Click(ButtonIn(MainPage.Current.saveitems, "上传到模板库"));
+                StoreAndMobileTests.WaitFor(() => ChildWindow.OpenWindows.LastOrDefault() is SaleGuard);
+                var sale = Opened<SaleGuard>();
+                TestProgram.Click(sale.OKButton);
+                Assert.True(sale.IsOpen);
+
+                var category = ClientClasses.ClientCates().First(c => c.ID != -1 && c.ProductClasses.Count > 1);
+                sale.CategoryLBX.SelectedItem = category;
+                sale.BusinessCategoryLBX.SelectedItem = ClientClasses.ClientBCates().First(c => c.ID != -1 && c.ProductClasses.Count > 1);
+                TestProgram.Click(sale.OKButton);
+                Assert.False(sale.IsOpen);
+                var context = ResourceWindows.MoldWindow.context;
+                StoreAndMobileTests.WaitFor(() => !context.IsSubmitting && !context.HasChanges);
+
+                Guid fileId = model.GetFileID();
+                var site = new ProductDomainContext();
+                var load = site.Load(site.GetProductByFileIDQuery(fileId));
+                StoreAndMobileTests.WaitFor(() => load.IsComplete);
+                var product = Assert.Single(load.Entities);
+                Assert.Equal(new object[] { user, category.ProductClasses.First(g => g.ID != -1).ID, model.Papers.Count },
+                    new object[] { product.UserName, product.ProductClassID, product.PageCount });
+                using (var zip = new ZipFile(new MemoryStream(new WebClient().DownloadData("http://m.vendor.example/mold/" + fileId))))
+                {
+                    Assert.NotNull(zip.GetEntry("0.txt"));
+                    Assert.NotNull(zip.GetEntry("p" + (model.Papers.Count - 1) + ".tbi"));
+                }
+            }
+            finally { StoreAndMobileTests.SignOut(); }
         }
     }
 }

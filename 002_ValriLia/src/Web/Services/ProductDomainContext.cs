@@ -43,6 +43,15 @@ namespace ValriLia.Web.Services {
         }
 
         /// <summary>
+        /// Gets the set of all <see cref="FileData"/> entities (a product's design file and cover) currently loaded in this <see cref="ProductDomainContext"/>.
+        /// </summary>
+        public EntitySet<FileData> FileDatas {
+            get {
+                return base.EntityContainer.GetEntitySet<FileData>();
+            }
+        }
+
+        /// <summary>
         /// Gets the set of all <see cref="Favarite"/> entities currently loaded in this <see cref="ProductDomainContext"/>.
         /// </summary>
         public EntitySet<Favarite> Favarites {
@@ -317,6 +326,7 @@ namespace ValriLia.Web.Services {
             public ProductDomainContextEntityContainer() {
                 this.CreateEntitySet<Product>(EntitySetOperations.All);
                 this.CreateEntitySet<Favarite>(EntitySetOperations.All);
+                this.CreateEntitySet<FileData>(EntitySetOperations.All);
                 this.CreateEntitySet<View_UsersResourceShare>(EntitySetOperations.None);
                 this.CreateEntitySet<UploadPSD>(EntitySetOperations.None);
             }
