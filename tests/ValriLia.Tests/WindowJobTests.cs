@@ -162,7 +162,7 @@ namespace ValriLia.Tests
             {
                 TestProgram.Click(ButtonIn(MainPage.Current.saveitems, "上传到模板库"));
                 StoreAndMobileTests.WaitFor(() => ChildWindow.OpenWindows.LastOrDefault() is SaleGuard);
-                var sale = Opened<SaleGuard>();
+                var sale = TestProgram.Opened<SaleGuard>();
                 TestProgram.Click(sale.OKButton);
                 Assert.True(sale.IsOpen);
 
