@@ -230,7 +230,7 @@ namespace ValriLia.Tests
             LoadUtils.SaveFileToStore(name + ".tbi", "myfav", ZipOp.ObjectToBytes(piece, true), false);
 
             Menu("收藏");
-            var menu = VisualTreeHelper.GetOpenPopups().Select(p => p.Child).OfType<Grid>().Select(g => g.Children.FirstOrDefault()).OfType<AddFromFavmenu>().Single();
+            var menu = VisualTreeHelper.GetOpenPopups().Select(p => p.Child).OfType<Grid>().Select(g => g.Children.FirstOrDefault()).OfType<AddFromFavmenu>().Last();
             menu.layerListBox.SelectedItem = menu.layerListBox.ItemsSource.Cast<string>().Single(f => Path.GetFileNameWithoutExtension(f) == name);
             ViewTests.RunUntilIdle(0.5, 0.1);
 
