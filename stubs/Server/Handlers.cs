@@ -1,7 +1,9 @@
 // Stands in for the site's .ashx handlers (GetProduct, GetResource, GetResourceThumb, GetKeywords, GetDesigner,
 // CheckVersion8 ...) and for the files of the code's fixed hosts, which can't be had: it serves the files of its data
-// folder (files/<Type>/<ID> for Get<Type>.ashx, keywords.txt, designer.txt, update.txt, hosts/<host>/<path>) and a
-// product's design file, mold/<FileID>, from the Data of the FileData submitted with the product.
+// folder (files/<Type>/<ID> for Get<Type>.ashx, keywords.txt, designer.txt, update.txt, hosts/<host>/<path>), a
+// product's design file, mold/<FileID>, from the Data of the FileData submitted with the product, and an uploaded
+// resource from its ResourceObject: the packed resource (Datas) at rd/<ID> and Get<Type>.ashx, its icon (ICO) at r/<ID>
+// and GetResourceThumb.ashx.
 using System;
 using System.IO;
 using System.Linq;
@@ -36,23 +38,30 @@ namespace ValriLia.Server
             {
                 string type = name.Substring(3, name.Length - 8);
                 string id = query["ID"] ?? query["filename"];
-                File(response, id == null ? null : Path.Combine(dataFolder, "files", type, Path.GetFileName(id)));
+                byte[] kept = id == null ? null : Kept("ResourceObject", "ID", id, type == "ResourceThumb" ? "ICO" : "Datas");
+                if (kept != null)
+                    LocalServer.Send(response, 200, "application/octet-stream", kept);
+                else
+                    File(response, id == null ? null : Path.Combine(dataFolder, "files", type, Path.GetFileName(id)));
             }
             else
             {
-                byte[] mold = url.AbsolutePath.StartsWith("/mold/", StringComparison.OrdinalIgnoreCase) ? Mold(name) : null;
-                if (mold != null)
-                    LocalServer.Send(response, 200, "application/octet-stream", mold);
+                var parts = url.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+                string folder = parts.Length == 2 ? parts[0].ToLowerInvariant() : null;
+                byte[] kept = folder == "mold" ? Kept("FileData", "FileID", name, "Data") : folder == "rd" ? Kept("ResourceObject", "ID", name, "Datas")
+                    : folder == "r" ? Kept("ResourceObject", "ID", name, "ICO") : null;
+                if (kept != null)
+                    LocalServer.Send(response, 200, "application/octet-stream", kept);
                 else
                     File(response, Path.Combine(dataFolder, "hosts", url.Host, Uri.UnescapeDataString(url.AbsolutePath).TrimStart('/').Replace('/', Path.DirectorySeparatorChar)));
             }
         }
 
-        /// <summary>The design file of the FileData with this FileID (its Data, a byte array as the client writes it); null when none is kept.</summary>
-        byte[] Mold(string fileId)
+        /// <summary>The bytes of a kept entity's member (a byte array as the client writes it), the entity found by its key; null when none is kept.</summary>
+        byte[] Kept(string type, string key, string id, string member)
         {
-            var file = store.All("FileData").FirstOrDefault(f => string.Equals(Json.Get(f, "FileID"), fileId, StringComparison.OrdinalIgnoreCase));
-            var data = file == null ? null : file.Element("Data");
+            var file = store.All(type).FirstOrDefault(f => string.Equals(Json.Get(f, key), id, StringComparison.OrdinalIgnoreCase));
+            var data = file == null ? null : file.Element(member);
             return data == null || (string)data.Attribute("type") != "array" ? null : data.Elements().Select(b => byte.Parse(b.Value)).ToArray();
         }
 

@@ -126,6 +126,15 @@ namespace ValriLia.Tests
             var resource = Assert.Single(loaded.Entities, r => r.ID == picture.ID);
             Assert.Equal(new object[] { "红色的图", "红色,图", user, (int)ResourceTypeEnum.Image, 40.0, 30.0, (int)SharedStatusEnum.UnShared },
                 new object[] { resource.Title, resource.KeyWords, resource.UserName, resource.DataType, resource.Width, resource.Height, resource.SharedStatus });
+
+            // Its file, the packed picture the upload sent, as the program downloads it from the site.
+            var download = new ResourceDownloader(resource.ID, ResourceTypeEnum.Image.ToString());
+            var got = new MemoryStream();
+            bool done = false;
+            download.downloadCompleted += (s, e) => { if (e.Result != null) e.Result.CopyTo(got); done = true; };
+            download.Start(false);
+            WaitFor(() => done);
+            Assert.Equal(resource.ResourceObject.Datas, got.ToArray());
         }
     }
 }

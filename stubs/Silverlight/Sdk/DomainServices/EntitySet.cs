@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
 using System.Linq;
 
 namespace System.ServiceModel.DomainServices.Client
@@ -44,6 +45,16 @@ namespace System.ServiceModel.DomainServices.Client
             if (removed.Remove(entity)) { entity.RejectChanges(); Insert(entity, entity.EntityState); return; }
             if (entity.EntitySet != null) throw new InvalidOperationException("The entity is already in an EntitySet.");
             Insert(entity, EntityState.New);
+            // The entities its associations reach that no set holds yet are added to their own sets of the container.
+            foreach (var p in entity.GetType().GetProperties().Where(a => a.IsDefined(typeof(AssociationAttribute), true)))
+            {
+                var value = p.GetValue(entity, null);
+                foreach (var e in (value as IEnumerable ?? new[] { value }).OfType<Entity>().Where(x => x.EntitySet == null).ToList())
+                {
+                    var set = EntityContainer == null ? null : EntityContainer.TryGetEntitySet(e.GetType());
+                    if (set != null) set.Add(e);
+                }
+            }
         }
 
         public void Attach(Entity entity)
