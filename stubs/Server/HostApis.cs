@@ -23,25 +23,16 @@ namespace ValriLia.Server
 {
     class HostApis
     {
-        readonly string dataFolder, folder;
+        readonly string dataFolder;
         readonly Users users;
+        /// <summary>Keeps the lists in the web APIs' folder (webapi/<kind>.json).</summary>
+        readonly WebApis lists;
 
-        public HostApis(string dataFolder, Users users)
+        public HostApis(string dataFolder, Users users, WebApis lists)
         {
+            this.lists = lists;
             this.dataFolder = dataFolder;
-            folder = Path.Combine(dataFolder, "webapi");
             this.users = users;
-        }
-
-        List<XElement> Load(string kind)
-        {
-            string file = Path.Combine(folder, kind + ".json");
-            return File.Exists(file) ? Json.Parse(File.ReadAllText(file)).Elements("item").ToList() : new List<XElement>();
-        }
-
-        void Save(string kind, IEnumerable<XElement> items)
-        {
-            File.WriteAllText(Path.Combine(folder, kind + ".json"), Json.Write(Json.Array("root", items.Select(i => new XElement(i) { Name = "item" }))));
         }
 
         static void Reply(HttpListenerResponse response, int code, string msg, XElement data)
@@ -65,18 +56,18 @@ namespace ValriLia.Server
                     UserFiles(form, users.NameOf(headerToken), response);
                     return true;
                 case "/oss/getproductbypcid":
-                    var made = Load("mobileproducts").Where(p => Json.Get(p, "PCID") == form["PCID"]).ToList();
+                    var made = lists.Load("mobileproducts").Where(p => Json.Get(p, "PCID") == form["PCID"]).ToList();
                     Reply(response, made.Count > 0 ? 1 : 0, made.Count > 0 ? "返回成功" : "没有上传过", Json.Array("data", made));
                     return true;
                 case "/oss/product":
                     MobileProduct(form, user, response);
                     return true;
                 case "/oss/fileproduct":
-                    var products = Load("mobileproducts");
+                    var products = lists.Load("mobileproducts");
                     var linked = products.FirstOrDefault(p => Json.Get(p, "ID") == form["ID"]);
                     if (user == null || linked == null) { Reply(response, 0, user == null ? "请先登录" : "没有这个模板", null); return true; }
                     Json.Set(linked, Json.Str("Images", form["Images"]));
-                    Save("mobileproducts", products);
+                    lists.Save("mobileproducts", products);
                     Reply(response, 1, "关联成功", null);
                     return true;
                 case "/h5/fanyi":
@@ -95,7 +86,7 @@ namespace ValriLia.Server
         /// <summary>The phone's upload to the id that Mobile/CreateMobileWXCode kept: scanned, then the picture.</summary>
         void Phone(string operation, NameValueCollection form, byte[] data, HttpListenerResponse response)
         {
-            var waiting = Load("phoneuploads");
+            var waiting = lists.Load("phoneuploads");
             var one = waiting.FirstOrDefault(w => Json.Get(w, "ImageGuid") == form["ImageGuid"]);
             if (one == null) { Reply(response, 0, "没有这个上传码", null); return; }
             string ext = (form["ext"] ?? "").Trim('.').ToLowerInvariant();
@@ -119,7 +110,7 @@ namespace ValriLia.Server
                     Reply(response, uploaded != null ? 1 : 0, uploaded ?? "", null);
                     return;
             }
-            Save("phoneuploads", waiting);
+            lists.Save("phoneuploads", waiting);
             Reply(response, 1, "", null);
         }
 
@@ -130,7 +121,7 @@ namespace ValriLia.Server
             if (!int.TryParse(form["page"], out page) || page < 1) page = 1;
             if (!int.TryParse(form["page_num"], out size) || size < 1) size = 12;
             string keyword = form["keyword"] ?? "";
-            var files = Load("userfiles").Where(f => Json.Get(f, "UserName") == user && (Json.Get(f, "Title") ?? "").Contains(keyword))
+            var files = lists.Load("userfiles").Where(f => Json.Get(f, "UserName") == user && (Json.Get(f, "Title") ?? "").Contains(keyword))
                 .Skip((page - 1) * size).Take(size)
                 .Select(f => Json.Object("item", Json.Number("ID", Json.GetInt(f, "ID") ?? 0), Json.Str("FileName", Json.Get(f, "FileName")),
                     Json.Str("Title", Json.Get(f, "Title")), Json.Str("Image", Json.Get(f, "Image")), Json.Str("ImageType", Json.Get(f, "ImageType"))));
@@ -141,7 +132,7 @@ namespace ValriLia.Server
         void MobileProduct(NameValueCollection form, string user, HttpListenerResponse response)
         {
             if (user == null) { Reply(response, 0, "请先登录", null); return; }
-            var products = Load("mobileproducts");
+            var products = lists.Load("mobileproducts");
             int id;
             int.TryParse(form["ID"], out id);
             var old = products.FirstOrDefault(p => Json.GetInt(p, "ID") == id);
@@ -149,7 +140,7 @@ namespace ValriLia.Server
             if (id == 0) id = products.Select(p => Json.GetInt(p, "ID") ?? 0).DefaultIfEmpty(0).Max() + 1;
             var product = Json.Object("item", Json.Number("ID", id), form.AllKeys.Where(k => k != null && k != "ID").Select(k => Json.Str(k, form[k])));
             if (old != null) products[products.IndexOf(old)] = product; else products.Add(product);
-            Save("mobileproducts", products);
+            lists.Save("mobileproducts", products);
             Reply(response, 1, "上传成功", Json.Object("data", Json.Number("ID", id)));
         }
 

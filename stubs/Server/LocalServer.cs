@@ -43,7 +43,7 @@ namespace ValriLia.Server
             fonts = new Fonts(DataFolder);
             aiImages = new AiImages(DataFolder);
             webApis = new WebApis(DataFolder, users);
-            hostApis = new HostApis(DataFolder, users);
+            hostApis = new HostApis(DataFolder, users, webApis);
         }
 
         /// <summary>The folder the server keeps its accounts, entities and files in.</summary>

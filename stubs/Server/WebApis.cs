@@ -33,13 +33,13 @@ namespace ValriLia.Server
             this.users = users;
         }
 
-        List<XElement> Load(string kind)
+        internal List<XElement> Load(string kind)
         {
             string file = Path.Combine(folder, kind + ".json");
             return File.Exists(file) ? Json.Parse(File.ReadAllText(file)).Elements("item").ToList() : new List<XElement>();
         }
 
-        void Save(string kind, IEnumerable<XElement> items)
+        internal void Save(string kind, IEnumerable<XElement> items)
         {
             File.WriteAllText(Path.Combine(folder, kind + ".json"), Json.Write(Json.Array("root", items.Select(i => new XElement(i) { Name = "item" }))));
         }

@@ -15,6 +15,7 @@ using ValriLia.Web;
 using ValriLia.Web.Models;
 using ValriLia.Web.Services;
 using Xunit;
+using static ValriLia.Tests.StoreAndMobileTests;
 
 namespace ValriLia.Tests
 {
@@ -42,26 +43,6 @@ namespace ValriLia.Tests
             SignOut();
         }
 
-        static void SignOut()
-        {
-            if (!WebContext.Current.User.IsAuthenticated) return;
-            var logout = WebContext.Current.Authentication.Logout(false);
-            WaitFor(() => logout.IsComplete);
-        }
-
-        /// <summary>Runs the program's loop until done holds (answers come back on pool threads), at most 40 seconds.</summary>
-        static void WaitFor(Func<bool> done)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!done() && watch.Elapsed < TimeSpan.FromSeconds(40))
-            {
-                ViewTests.RunUntilIdle(0.05, 0);
-                Thread.Sleep(20);
-            }
-            ViewTests.RunUntilIdle(0.05, 0);
-            Assert.True(done());
-        }
-
         static T Opened<T>() where T : ChildWindow
         {
             WaitFor(() => ChildWindow.OpenWindows.OfType<T>().Any());
@@ -69,18 +50,6 @@ namespace ValriLia.Tests
         }
 
         static Button Toolbar(string content) { return TestProgram.Descendants(MainPage.Current).OfType<Button>().First(b => content.Equals(b.Content)); }
-
-        /// <summary>A new account (or the one named) registered and signed in through the program's own services.</summary>
-        static string SignIn(string name = null)
-        {
-            name = name ?? "https" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            var created = new UserRegistrationContext().CreateUser(new RegistrationData { UserName = name, Email = name + "@example.com", FriendlyName = name, Question = "q", Answer = "a" }, "secret123", null, null);
-            WaitFor(() => created.IsComplete);
-            var login = WebContext.Current.Authentication.Login(new LoginParameters(name, "secret123"));
-            WaitFor(() => login.IsComplete);
-            Assert.True(login.LoginSuccess);
-            return name;
-        }
 
         static string SiteFile(params string[] path)
         {
@@ -294,7 +263,8 @@ namespace ValriLia.Tests
             WaitFor(() => model.Papers.Count == pages + 1);
         }
 
-        /// <summary>Runs a job that replaces the design, then opens the design as it was (kept in a .tbf by the program's own writer).</summary>
+        /// <summary>Runs a job that replaces the design, then opens the design as it was (kept in a .tbf by the program's own writer)
+        /// and lets go of the pictures that the job's design listed and no page uses (an export asks about those not loaded).</summary>
         void KeepingTheDesign(Action job)
         {
             string kept = Path.Combine(TestProgram.Folder, Guid.NewGuid().ToString("N") + ".tbf");
@@ -304,6 +274,7 @@ namespace ValriLia.Tests
             {
                 model.OpenFile(new FileInfo(kept));
                 ViewTests.RunUntilIdle(5, 0.2);
+                model.clearUnUsedResource();
             }
         }
 

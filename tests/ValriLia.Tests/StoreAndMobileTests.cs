@@ -51,11 +51,11 @@ namespace ValriLia.Tests
             WaitFor(() => logout.IsComplete);
         }
 
-        /// <summary>Runs the program's loop until done holds (answers come back on pool threads), at most half a minute.</summary>
+        /// <summary>Runs the program's loop until done holds (answers come back on pool threads), at most 40 seconds.</summary>
         internal static void WaitFor(Func<bool> done)
         {
             var watch = Stopwatch.StartNew();
-            while (!done() && watch.Elapsed < TimeSpan.FromSeconds(30))
+            while (!done() && watch.Elapsed < TimeSpan.FromSeconds(40))
             {
                 ViewTests.RunUntilIdle(0.05, 0);
                 Thread.Sleep(20);
@@ -66,10 +66,10 @@ namespace ValriLia.Tests
 
         static Button Toolbar(string content) { return TestProgram.Descendants(MainPage.Current).OfType<Button>().First(b => content.Equals(b.Content)); }
 
-        /// <summary>A new account registered and signed in through the program's own services; its name.</summary>
-        internal static string SignIn()
+        /// <summary>A new account (or the one named) registered and signed in through the program's own services; its name.</summary>
+        internal static string SignIn(string name = null)
         {
-            string name = "store" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            name = name ?? "store" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var created = new UserRegistrationContext().CreateUser(new RegistrationData { UserName = name, Email = name + "@example.com", FriendlyName = name, Question = "q", Answer = "a" }, "secret123", null, null);
             WaitFor(() => created.IsComplete);
             var login = WebContext.Current.Authentication.Login(new LoginParameters(name, "secret123"));
