@@ -321,8 +321,11 @@ namespace ValriLia.Tests
                 var stored = Json(File.ReadAllText(SiteFile("webapi", "mobileproducts.json"))).Elements("item").Single();
                 Assert.Equal(new[] { "7", "11", "21" }, new[] { "ID", "ProductClassID", "BusinessClassID" }.Select(m => (string)stored.Element(m)));
                 Assert.True(File.Exists(SiteFile("uploads", "oss", "7.json")));
-                // the next tests find no upload of this one's
+                // the next tests find no upload of this one's, and no product of the design's file (putting it up for sale asks then)
                 File.Delete(SiteFile("uploads", "oss", "7.json"));
+                context.Products.Remove(work);
+                var removed = context.SubmitChanges();
+                WaitFor(() => removed.IsComplete);
             });
         }
 

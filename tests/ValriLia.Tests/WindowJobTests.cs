@@ -161,7 +161,7 @@ namespace ValriLia.Tests
             try
             {
                 TestProgram.Click(ButtonIn(MainPage.Current.saveitems, "上传到模板库"));
-                StoreAndMobileTests.WaitFor(() => ChildWindow.OpenWindows.LastOrDefault() is SaleGuard);
+                StoreAndMobileTests.WaitFor(() => ChildWindow.OpenWindows.OfType<SaleGuard>().Any());
                 var sale = TestProgram.Opened<SaleGuard>();
                 TestProgram.Click(sale.OKButton);
                 Assert.True(sale.IsOpen);
@@ -186,6 +186,10 @@ namespace ValriLia.Tests
                     Assert.NotNull(zip.GetEntry("0.txt"));
                     Assert.NotNull(zip.GetEntry("p" + (model.Papers.Count - 1) + ".tbi"));
                 }
+                // the next tests find no product of the design's file
+                site.Products.Remove(product);
+                var removed = site.SubmitChanges();
+                StoreAndMobileTests.WaitFor(() => removed.IsComplete);
             }
             finally { StoreAndMobileTests.SignOut(); }
         }
