@@ -352,9 +352,8 @@ namespace ValriLia.Tests
 
             text.ChangeCommand.Execute(null);
             var fonts = TestProgram.Opened<FontsDialog>();
-            var buttons = TestProgram.Descendants(fonts).OfType<Button>().ToList();
             OpenFileDialog.NextFiles.Enqueue(new[] { TtfFile() });
-            TestProgram.Click(buttons[buttons.IndexOf(fonts.OKButton) - 1]);              // 添加本地字体
+            TestProgram.Click(TestProgram.Find<Button>(fonts, b => "加载本地字体".Equals(b.Content)));
             var name = TestProgram.Opened<ValriLia.Views.FontEditor>();
             name.FontNameBox.Text = "我的字体";
             TestProgram.Click(name.OKButton);

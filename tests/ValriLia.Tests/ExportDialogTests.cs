@@ -142,17 +142,14 @@ namespace ValriLia.Tests
             using (var image = System.Drawing.Image.FromStream(zip.GetInputStream(zip.GetEntry(entry)))) return image.Size;
         }
 
-        /// <summary>The selected layer's right-click menu (Adornermenu, shown in a popup), and a click on its button at index.</summary>
-        void LayerMenu(int button)
+        /// <summary>The selected layer's right-click menu (Adornermenu, shown in a popup), and a click on its button with this label.</summary>
+        void LayerMenu(string label)
         {
             MainPage.viewModel.SelectedContainer = page.Containers[0];
             MainPage.adorner.RaiseEvent(UIElement.MouseRightButtonUpEvent, new MouseButtonEventArgs(new Point(20, 20)));
             var menu = VisualTreeHelper.GetOpenPopups().Select(p => TestProgram.Descendants(p).OfType<Adornermenu>().FirstOrDefault()).Last(m => m != null);
-            TestProgram.Click(TestProgram.Descendants(menu).OfType<Button>().ElementAt(button));
+            TestProgram.Click(TestProgram.Find<Button>(menu, b => label.Equals(b.Content)));
         }
-
-        // The buttons of Adornermenu.xaml, in order: ... 10 save (export the layer), 12 saveResouce1 (to favourites), 14 toshare.
-        const int ExportLayer = 10, SaveToFavourites = 12, Share = 14;
 
         [Fact]
         public void JpgChosenInTheSaveDialogIsWrittenAtThePageSizeThroughTheSaveFileDialog()
@@ -275,7 +272,7 @@ namespace ValriLia.Tests
             PaidExportOf(new Paper("图层"));
             string file = Queue("图层.png");
 
-            LayerMenu(ExportLayer);
+            LayerMenu("导出图层");
             TestProgram.Click(Opened<SaveResourceDialog>().outputbutton);
             WaitFor(() => Written(file));
 
@@ -293,7 +290,7 @@ namespace ValriLia.Tests
             string name = "名片" + Guid.NewGuid().ToString("N").Substring(0, 6);
             string file = Path.Combine(Config.resourcePath, "myfav", name + ".tbi");
 
-            LayerMenu(SaveToFavourites);
+            LayerMenu("加入收藏");
             var dialog = Opened<SetNameDialog>();
             dialog.filename.Text = name;
             TestProgram.Click(dialog.outputbutton);
@@ -335,9 +332,9 @@ namespace ValriLia.Tests
             SignIn();
             string friend = Register();
 
-            LayerMenu(Share);
+            LayerMenu("分享");
             var shares = Opened<MyShareDialog>();
-            TestProgram.Click(TestProgram.Descendants(shares).OfType<Button>().First());
+            TestProgram.Click(TestProgram.Find<Button>(shares, b => "添加好友".Equals(b.Content)));
             var name = Opened<AddFriendNameWindow>();
             name.ctext.Text = friend + " ";
             TestProgram.Click(name.OKButton);
