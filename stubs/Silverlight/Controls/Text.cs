@@ -85,18 +85,31 @@ namespace System.Windows.Controls
         public FontSource FontSource { get; set; }
         public double BaselineOffset { get { return FontSize * 0.8; } }
 
-        /// <summary>The size the text takes: a wide (CJK) character is FontSize wide, others about half; a line is 1.33 FontSize high.</summary>
+        /// <summary>The size the text takes: a wide (CJK) character is FontSize wide, others about half; a line is 1.33 FontSize high.
+        /// A line ends at \r or \n, and where TextWrapping is Wrap, at the Width too.</summary>
         internal override Size AutoSize()
         {
             Size s = base.AutoSize();
             if (s.Width > 0 || s.Height > 0) return s;
-            string[] lines = (Text ?? "").Split('\n');
+            string[] lines = (Text ?? "").Replace("\r\n", "\n").Split('\r', '\n');
             double fs = FontSize, w = 0;
-            foreach (var l in lines)
-                w = Math.Max(w, l.Sum(c => c > 0x2E80 ? fs : fs * 0.55) + CharacterSpacing * fs / 1000.0 * l.Length);
-            double lh = LineHeight > 0 ? LineHeight : fs * 1.33;
             var p = Padding;
-            return new Size(w + p.Left + p.Right, (Text == "" ? 0 : lines.Length * lh) + p.Top + p.Bottom);
+            double room = TextWrapping == TextWrapping.Wrap && !double.IsNaN(Width) ? Width - p.Left - p.Right : double.MaxValue;
+            int rows = 0;
+            foreach (var l in lines)
+            {
+                w = Math.Max(w, l.Sum(c => c > 0x2E80 ? fs : fs * 0.55) + CharacterSpacing * fs / 1000.0 * l.Length);
+                double x = 0;
+                rows++;
+                foreach (char c in l)
+                {
+                    double cw = (c > 0x2E80 ? fs : fs * 0.55) + CharacterSpacing * fs / 1000.0;
+                    if (x > 0 && x + cw > room) { rows++; x = 0; }
+                    x += cw;
+                }
+            }
+            double lh = LineHeight > 0 ? LineHeight : fs * 1.33;
+            return new Size(w + p.Left + p.Right, (Text == "" ? 0 : rows * lh) + p.Top + p.Bottom);
         }
     }
 
