@@ -71,6 +71,9 @@ namespace ValriLia.Tests
             Assert.Equal(new object[] { "春季促销", 36.0 }, new object[] { saved.Text, Math.Round(saved.FontSizePT, 3) });
         }
 
+        /// <summary>The button of that label in MainPage's property area.</summary>
+        static Button Labelled(string content) { return TestProgram.Find<Button>(MainPage.Current.PropertyPanel, b => content.Equals(b.Content)); }
+
         [Fact]
         public void PictureLayerWidthEditedInTheObjectPanelIsSaved()
         {
@@ -140,6 +143,22 @@ namespace ValriLia.Tests
             Assert.Equal("合计", table.Containers[3].Text);
             var saved = Assert.IsType<TableContainer>(Assert.Single(SavedAndOpened().Containers));
             Assert.Equal("合计", saved.Containers[3].Text);
+        }
+
+        [Fact]
+        public void TableRowInsertedAndCellsMergedFromTheTablePanel()
+        {
+            model.AddContainer(new TableContainer(2, 2, 200, 100));
+            var table = Assert.IsType<TableContainer>(model.SelectedContainer);
+            Shown<TableControlForEdit>();
+
+            TestProgram.Click(Labelled("下方插入行"));
+            Assert.Equal(3, table.Rows.Count);
+            Assert.Equal(6, table.Containers.Count);
+            TestProgram.Click(Labelled("合并右侧单元格"));
+
+            Assert.Equal(2, table.SelectedCell.ColumnSpan);
+            Assert.Equal(0, table.Containers.Single(c => c.Row == table.SelectedCell.Row && c.Column == 1).ColumnSpan);
         }
 
         [Fact]
