@@ -136,8 +136,7 @@ namespace ValriLia
         public override void ReplaceText(string searchtext, string newtext, bool isignoreupper)
         {
             double oldwidth = width;
-            // Matching here is case-sensitive.
-            Text = Text.Replace(searchtext, newtext);
+            Text = isignoreupper ? System.Text.RegularExpressions.Regex.Replace(Text, System.Text.RegularExpressions.Regex.Escape(searchtext), newtext.Replace("$", "$$"), System.Text.RegularExpressions.RegexOptions.IgnoreCase) : Text.Replace(searchtext, newtext);
             if (textAlign != TextAlignment.Left)
             {
                 UIHelper.SetTimeout(300, () =>

@@ -68,11 +68,49 @@ namespace ValriLia.Tests
 
             Assert.Same(font, text.FontClass);
             var saved = Assert.IsType<TextContainer>(Assert.Single(SavedAndOpened().Containers));
-            Assert.Equal(new object[] { "春季促销", 36.0 }, new object[] { saved.Text, Math.Round(saved.FontSizePT, 3) });
+            Assert.Equal(new object[] { "春季促销", 36.0, font.ID }, new object[] { saved.Text, Math.Round(saved.FontSizePT, 3), saved.FontFamily });
         }
 
         /// <summary>The button of that label in MainPage's property area.</summary>
         static Button Labelled(string content) { return TestProgram.Find<Button>(MainPage.Current.PropertyPanel, b => content.Equals(b.Content)); }
+
+        [Fact]
+        public void TextWrappedFromTheTextPanelIsSplitAtItsWidthAndItsUndoBringsItBack()
+        {
+            model.InsertCommand.Execute(null);
+            var text = Assert.IsType<TextContainer>(model.SelectedContainer);
+            text.Text = "春季促销全场五折起春季促销全场五折起";
+            var panel = Shown<TextPropertyPanel>();
+            TestProgram.Click(panel.wrapbutton);
+            Assert.True(text.AutoWrap);
+            // the box narrowed to nine characters at the base size (400), its padding aside
+            text.BaseWidth = 9.5 * 400 + 80 + text.FontClass.Width;
+
+            TestProgram.Click(panel.wrapbutton);
+            Assert.False(text.AutoWrap);
+            Assert.Equal("春季促销全场五折起\r春季促销全场五折起", text.Text);
+            TestProgram.Click(TestProgram.Find<Button>(MainPage.Current, b => b.Name == "UndoButton"));
+            Assert.True(text.AutoWrap);
+            Assert.Equal("春季促销全场五折起春季促销全场五折起", text.Text);
+        }
+
+        [Fact]
+        public void FindAndReplaceWithCaseIgnoredReplacesEveryCase()
+        {
+            model.InsertCommand.Execute(null);
+            var text = Assert.IsType<TextContainer>(model.SelectedContainer);
+            text.Text = "Sale SALE sale";
+
+            TestProgram.Click(TestProgram.Find<Button>(MainPage.Current.replaceitems, b => "替换文字".Equals(b.Content)));
+            var dialog = TestProgram.Opened<ReplaceTextDialog>();
+            dialog.searchtext.Text = "sale";
+            dialog.newtext.Text = "$1";
+            dialog.isignoreupper.IsChecked = true;
+            TestProgram.Click(dialog.replaceallbutton);
+            dialog.Close();
+
+            Assert.Equal("$1 $1 $1", text.Text);
+        }
 
         [Fact]
         public void PictureLayerWidthEditedInTheObjectPanelIsSaved()
