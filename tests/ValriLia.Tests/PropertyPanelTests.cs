@@ -200,6 +200,18 @@ namespace ValriLia.Tests
         }
 
         [Fact]
+        public void PictureLayersEditInThePropertyAreaOpensTheImageEditor()
+        {
+            model.AddImageContainer(new WriteableBitmap(50, 40), false, false);
+            var image = Assert.IsType<ImageContainer>(model.SelectedContainer);
+
+            Assert.Same(image.ForeFill, Shown<ImageBrushControl>().DataContext);
+            TestProgram.Click(Labelled("编辑"));
+            var edit = TestProgram.Opened<ImageEditWindow>();
+            edit.Close();
+        }
+
+        [Fact]
         public void PageWidthInMillimetresSetsThePagesPixelsAtItsDpi()
         {
             model.SelectedContainer = null;
