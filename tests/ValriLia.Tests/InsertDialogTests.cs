@@ -128,6 +128,23 @@ namespace ValriLia.Tests
             Assert.Equal("690123456789", Decode(barcode.QrCodeImageBig));
         }
 
+        [Fact]
+        public void FolderLayerEnteredByADoubleClickIsLeftByTheWorkAreasButton()
+        {
+            var inner = new Paper(120, 40);
+            inner.Containers.Add(new TextContainer("组内的文字", false));
+            var folder = new FolderContainer { Child = inner, Width = 120, Height = 40 };
+            DoubleClickOn(folder);
+            var leave = TestProgram.Find<Button>(MainPage.Current, b => "退出图层组".Equals(b.Content));
+            Assert.Same(inner.Containers, model.Containers);
+            Assert.Equal(Visibility.Visible, leave.Visibility);
+            TestProgram.Click(leave);
+
+            Assert.Same(page.Containers, model.Containers);
+            Assert.Same(folder, model.SelectedContainer);
+            Assert.Equal(Visibility.Collapsed, leave.Visibility);
+        }
+
         /// <summary>The text of a Code 128 barcode drawn dark on transparent.</summary>
         static string Decode(System.Windows.Media.Imaging.WriteableBitmap code)
         {
