@@ -94,18 +94,28 @@ namespace ValriLia.Tests
             ViewTests.RunUntilIdle(5, 0.2);
         }
 
-        /// <summary>A work of the signed-in user's, put on the site through the program's own product context.</summary>
-        static Product PutWork(string user, int productClass, int businessClass)
+        /// <summary>A work of the signed-in user's (shared in the template store under the title given), put on the site
+        /// through the program's own product context.</summary>
+        static Product PutWork(string user, int productClass, int businessClass, string shared = null)
         {
             var context = new ProductDomainContext();
-            var work = new Product { Title = "开业海报", Description = "开业", KeyWords = "", Color = "white", UserName = user, Width = 321, Height = 123, DPI = 72,
-                PageCount = 1, CreatTime = DateTime.Now, ShareStatus = 0, ProductClassID = productClass, BusinessClassID = businessClass };
+            var work = new Product { Title = shared ?? "开业海报", Description = "开业", KeyWords = "", Color = "white", UserName = user, Width = 321, Height = 123, DPI = 72,
+                PageCount = 1, CreatTime = DateTime.Now, ShareStatus = shared == null ? 0 : 2, ProductClassID = productClass, BusinessClassID = businessClass };
             context.Products.Add(work);
             var submit = context.SubmitChanges();
             WaitFor(() => submit.IsComplete);
             Assert.Null(submit.Error);
             Assert.NotEqual(0, work.ID);
             return work;
+        }
+
+        /// <summary>The work's design on the site (GetProduct.ashx), one page of 321 x 123, in the form the program writes a
+        /// design for the phone.</summary>
+        static void PutDesign(Product work)
+        {
+            Directory.CreateDirectory(SiteFile("files", "Product"));
+            using (var file = File.Create(SiteFile("files", "Product", work.ID.ToString())))
+                new DataContractJsonSerializer(typeof(MoldAndResource)).WriteObject(file, new MoldAndResource { Mold = new Mold(work.Title, new Paper(321, 123), 72) });
         }
 
         /// <summary>我的作品 opens the store on the user's works; the work whose number is typed is the one chosen.</summary>
@@ -129,10 +139,7 @@ namespace ValriLia.Tests
         {
             string kept = KeepDesign();
             var work = PutWork(SignIn(), 0, 0);
-            // The template on the site, in the form the program writes a design for the phone.
-            Directory.CreateDirectory(SiteFile("files", "Product"));
-            using (var file = File.Create(SiteFile("files", "Product", work.ID.ToString())))
-                new DataContractJsonSerializer(typeof(MoldAndResource)).WriteObject(file, new MoldAndResource { Mold = new Mold("开业海报", new Paper(321, 123), 72) });
+            PutDesign(work);
             try
             {
                 var store = ChooseInMyWorks(work);
@@ -145,6 +152,47 @@ namespace ValriLia.Tests
                 Assert.DoesNotContain("加载错误", shown.ToString());
             }
             finally { OpenAgain(kept); }
+        }
+
+        /// <summary>
+        /// 更多 → 模板 shows the template page: the store's shared templates of the keyword searched, and the one clicked
+        /// opened as the design, whose pages the template page lists.
+        /// </summary>
+        [Fact]
+        public void TemplateSearchedAndClickedOnTheTemplatePageIsOpenedAsTheDesign()
+        {
+            string kept = KeepDesign();
+            var work = PutWork(SignIn(), 0, 0, "模板" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            PutDesign(work);
+            try
+            {
+                TestProgram.Click(Toolbar("模板"));
+                var page = Assert.IsType<SelectMold>(((BusyIndicator)Application.Current.RootVisual).Content);
+                page.KeyWords.Text = work.Title;
+                TestProgram.Click(TestProgram.Find<Button>(page, b => "搜索".Equals(b.Content)));
+                WaitFor(() => page.DataMenu.Items.Count == 1 && ((Product)page.DataMenu.Items[0]).ID == work.ID);
+                var item = page.DataMenu.ItemContainerGenerator.ContainerFromItem(page.DataMenu.Items[0]);
+                TestProgram.Find<Grid>(item, g => g.DataContext is Product).RaiseEvent(UIElement.MouseLeftButtonDownEvent, new System.Windows.Input.MouseButtonEventArgs(new Point(5, 5)));
+                WaitFor(() => MainPage.viewModel.Title == work.Title);
+
+                var paper = Assert.Single(page.PaperLBX.Items.Cast<Paper>());
+                Assert.Same(MainPage.viewModel.SelectedPaper, paper);
+                Assert.Equal(new[] { 321.0, 123.0 }, new[] { paper.Width, paper.Height });
+                Assert.DoesNotContain("加载错误", shown.ToString());
+            }
+            finally
+            {
+                App.ChangeMainPage(false, null, null);
+                OpenAgain(kept);
+                // the next template pages find no template of the test's
+                var site = new ProductDomainContext();
+                var load = site.Load(site.GetProductOnyByIDQuery(work.ID));
+                WaitFor(() => load.IsComplete);
+                site.Products.Remove(load.Entities.Single());
+                var removed = site.SubmitChanges();
+                WaitFor(() => removed.IsComplete);
+                File.Delete(SiteFile("files", "Product", work.ID.ToString()));
+            }
         }
 
         /// <summary>

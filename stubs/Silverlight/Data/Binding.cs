@@ -83,6 +83,8 @@ namespace System.Windows.Data
             var b = ParentBinding;
             if (b.Source != null) return b.Source;
             var fe = target as FrameworkElement;
+            // a DomainDataSource's query parameter finds the element it names in the name scope of its data source
+            if (b.ElementName != null) fe = fe ?? ((target as System.Windows.Controls.Parameter)?.Owner);
             if (b.ElementName != null) return fe == null ? null : fe.FindName(b.ElementName);
             if (b.RelativeSource != null)
             {

@@ -228,6 +228,9 @@ namespace System.Windows.Controls
         internal override void OnJoinedTree()
         {
             base.OnJoinedTree();
+            // the parameters' bindings find the elements they name once the data source is in its view's tree
+            foreach (var p in QueryParameters)
+                if (p.Bindings != null) foreach (var b in p.Bindings.ToArray()) b.Refresh();
             ready = true;
             TryAutoLoad();
         }
