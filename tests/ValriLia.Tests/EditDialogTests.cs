@@ -301,16 +301,24 @@ namespace ValriLia.Tests
             var fields = batch.MappingGrid.ItemsSource.Cast<FieldMapping>().ToList();
             Assert.Equal(new[] { "姓名", "电话" }, fields.Select(f => f.FieldName));
 
-            // the row of the field 姓名 picks the page's text in its menu of elements
-            var pick = batch.Step2Panel.Children.OfType<Grid>().Single();
-            pick.Tag = fields[0];
-            pick.RaiseEvent(UIElement.MouseLeftButtonDownEvent, new System.Windows.Input.MouseButtonEventArgs(new Point(5, 5)));
-            var menu = TestProgram.Descendants(VisualTreeHelper.GetOpenPopups().Last()).OfType<SelectLayermenu1>().Single();
-            var items = menu.layerListBox.ItemsSource.Cast<ReplaceItem>().ToList();
+            // the row of the field 姓名 picks the page's text in its menu of elements; its 移除 lets the text go again
+            var row = batch.MappingGrid.ItemContainerGenerator.ContainerFromItem(fields[0]);
+            Func<ListBox> pick = () =>
+            {
+                TestProgram.Find<Grid>(row, g => g.Tag == fields[0]).RaiseEvent(UIElement.MouseLeftButtonDownEvent, new System.Windows.Input.MouseButtonEventArgs(new Point(5, 5)));
+                return TestProgram.Descendants(VisualTreeHelper.GetOpenPopups().Last()).OfType<SelectLayermenu1>().Single().layerListBox;
+            };
+            var menu = pick();
+            var items = menu.ItemsSource.Cast<ReplaceItem>().ToList();
             Assert.DoesNotContain(items, i => i.CheckObject is BaseImage);
-            menu.layerListBox.SelectedItem = items.Single(i => "姓名占位".Equals(i.CheckObject));
+            menu.SelectedItem = items.Single(i => "姓名占位".Equals(i.CheckObject));
             ViewTests.RunUntilIdle(1);
             Assert.Equal("姓名占位", fields[0].TargetReplaceItem.CheckObject);
+            TestProgram.Click(TestProgram.Find<Button>(row, b => "移除".Equals(b.Content)));
+            Assert.Null(fields[0].TargetReplaceItem);
+            menu = pick();
+            menu.SelectedItem = menu.ItemsSource.Cast<ReplaceItem>().Single(i => "姓名占位".Equals(i.CheckObject));
+            ViewTests.RunUntilIdle(1);
             TestProgram.Click(batch.GenerateButton);
             ViewTests.RunUntilIdle(2);
 
