@@ -75,6 +75,9 @@ namespace ValriLia.Tests
         {
             Menu("表格");
             var dialog = TestProgram.Opened<InsertTableDialog>();
+            // a table of no rows is refused: the field keeps one
+            dialog.rows.Value = 0;
+            Assert.Equal(1, dialog.rows.Value);
             dialog.rows.Value = 2;
             dialog.columns.Value = 3;
             dialog.TableWidth.Value = 60;
