@@ -1344,11 +1344,6 @@ namespace ValriLia
             get { if (openCommand == null) openCommand = new RelayCommand(openbykey); return openCommand; }
         }
 
-        public ICommand FromCommand
-        {
-            get { if (fromCommand == null) fromCommand = new RelayCommand(creatfromfile); return fromCommand; }
-        }
-
         public ICommand UndoCommand
         {
             get { if (_undoCommand == null) _undoCommand = new RelayCommand(() => UndoManager.Undo()); return _undoCommand; }
@@ -1359,33 +1354,9 @@ namespace ValriLia
             get { if (_redoCommand == null) _redoCommand = new RelayCommand(() => UndoManager.Redo()); return _redoCommand; }
         }
 
-        public ICommand NextpaperCommand
-        {
-            get { if (_nextpaperCommand == null) _nextpaperCommand = new RelayCommand(() => movePaperSelection(1)); return _nextpaperCommand; }
-        }
-
-        public ICommand PrevpaperCommand
-        {
-            get { if (_prevpaperCommand == null) _prevpaperCommand = new RelayCommand(() => movePaperSelection(-1)); return _prevpaperCommand; }
-        }
-
-        private void movePaperSelection(int step)
-        {
-            if (papers == null || papers.Count == 0)
-                return;
-            int index = papers.IndexOf(selectedPaper) + step;
-            if (index >= 0 && index < papers.Count)
-                SelectedPaper = papers[index];
-        }
-
         public ICommand CreateHistoriesCommand
         {
             get { if (createHistoriesCommand == null) createHistoriesCommand = new RelayCommand(createHistory); return createHistoriesCommand; }
-        }
-
-        public ICommand GetHistoriesCommand
-        {
-            get { if (getHistoriesCommand == null) getHistoriesCommand = new RelayCommand(UpdateHistories); return getHistoriesCommand; }
         }
 
         /// <summary>
@@ -1413,11 +1384,6 @@ namespace ValriLia
             get { if (togroupCommand == null) togroupCommand = new RelayCommand(() => togroup(false)); return togroupCommand; }
         }
 
-        public ICommand DelFolderCommand
-        {
-            get { if (delFolderCommand == null) delFolderCommand = new RelayCommand(delfolder); return delFolderCommand; }
-        }
-
         public ICommand EditingFolderCommand
         {
             get
@@ -1432,16 +1398,6 @@ namespace ValriLia
                     });
                 return editingFolderCommand;
             }
-        }
-
-        public ICommand SelectallCommand
-        {
-            get { if (selectallCommand == null) selectallCommand = new RelayCommand(SelectAllLayers); return selectallCommand; }
-        }
-
-        public ICommand RefleshCommand
-        {
-            get { if (refleshCommand == null) refleshCommand = new RelayCommand(RefleshTextLayers); return refleshCommand; }
         }
 
         public ICommand InsertCommand
