@@ -145,7 +145,7 @@ namespace ValriLia
         }
         public override void ReplaceText(string searchtext, string newtext, bool isignoreupper)
         {
-            this.Text = this.Text.Replace(searchtext, newtext);
+            this.Text = TextContainer.Replace(this.Text, searchtext, newtext, isignoreupper);
         }
         public override void ReplaceAllText(string oldtext, string newtext, Type type)
         {

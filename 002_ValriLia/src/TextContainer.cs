@@ -133,10 +133,15 @@ namespace ValriLia
             }
         }
 
+        /// <summary>text with each searchtext replaced by newtext, in any case where isignoreupper is set.</summary>
+        internal static string Replace(string text, string searchtext, string newtext, bool isignoreupper)
+        {
+            return isignoreupper ? System.Text.RegularExpressions.Regex.Replace(text, System.Text.RegularExpressions.Regex.Escape(searchtext), newtext.Replace("$", "$$"), System.Text.RegularExpressions.RegexOptions.IgnoreCase) : text.Replace(searchtext, newtext);
+        }
         public override void ReplaceText(string searchtext, string newtext, bool isignoreupper)
         {
             double oldwidth = width;
-            Text = isignoreupper ? System.Text.RegularExpressions.Regex.Replace(Text, System.Text.RegularExpressions.Regex.Escape(searchtext), newtext.Replace("$", "$$"), System.Text.RegularExpressions.RegexOptions.IgnoreCase) : Text.Replace(searchtext, newtext);
+            Text = Replace(Text, searchtext, newtext, isignoreupper);
             if (textAlign != TextAlignment.Left)
             {
                 UIHelper.SetTimeout(300, () =>
