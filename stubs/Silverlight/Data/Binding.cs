@@ -1,5 +1,5 @@
 // Stands in for Silverlight 5's System.Windows.Data bindings: a binding reads its path from its source (Source,
-// ElementName, RelativeSource Self or the target's DataContext), follows INotifyPropertyChanged along the path,
+// ElementName, RelativeSource Self or the target's DataContext; a brush's or transform's is its element's), follows INotifyPropertyChanged along the path,
 // converts through its Converter, and writes back in TwoWay mode (no registry serves Silverlight).
 using System.Collections;
 using System.ComponentModel;
@@ -82,7 +82,7 @@ namespace System.Windows.Data
         {
             var b = ParentBinding;
             if (b.Source != null) return b.Source;
-            var fe = target as FrameworkElement;
+            var fe = target as FrameworkElement ?? target.Owner;
             if (b.ElementName != null) return fe == null ? null : fe.FindName(b.ElementName);
             if (b.RelativeSource != null)
             {

@@ -119,8 +119,16 @@ namespace System.Windows
             if (Bindings != null) System.Windows.Data.BindingOperations.ValueSetLocally(this, dp);
             object old = GetValue(dp);
             values[dp] = value;
+            var held = value as DependencyObject;
+            if (held != null && !(held is UIElement) && this is FrameworkElement) held.Owner = (FrameworkElement)this;
             Changed(dp, old, value);
         }
+
+        /// <summary>The element whose property holds this object (a brush, a transform): its bindings read that element's DataContext.</summary>
+        internal FrameworkElement Owner;
+
+        /// <summary>The values set on this object's properties.</summary>
+        internal IEnumerable<object> LocalValues { get { return values.Values; } }
 
         public void ClearValue(DependencyProperty dp)
         {

@@ -230,6 +230,8 @@ namespace System.Windows
                 }
                 if (fe.Bindings != null)
                     foreach (var b in fe.Bindings.ToArray()) b.Refresh();
+                foreach (var held in fe.LocalValues.OfType<DependencyObject>().Where(o => o.Owner == fe && o.Bindings != null).ToList())
+                    foreach (var b in held.Bindings.ToArray()) b.Refresh();
             }
         }
 
