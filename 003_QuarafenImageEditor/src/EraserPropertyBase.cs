@@ -20,9 +20,9 @@ namespace Quarafen.ImageEditor
         {
             get
             {
-                // Reading Tools resets the selection to the first brush without a change notice,
-                // and throws on an empty list.
-                selectedTool = tools[0];
+                // Reading Tools resets the selection to the first brush, and throws on an empty
+                // list.
+                SelectedTool = tools[0];
                 return tools;
             }
         }

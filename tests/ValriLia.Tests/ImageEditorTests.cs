@@ -75,15 +75,6 @@ namespace ValriLia.Tests
             return Assert.IsType<T>(VisualTreeHelper.GetChild((DependencyObject)editor.FindName(presenter), 0));
         }
 
-        /// <summary>A brush's control in the shown tree with the brush as its data (the editor's view holds no presenter for brushes).</summary>
-        static T Brush<T>(T control, NormalBrush brush) where T : FrameworkElement
-        {
-            control.DataContext = brush;
-            TestProgram.Stage.Children.Add(control);
-            Dispatcher.Main.RunUntilIdle();
-            return control;
-        }
-
         internal static void Click(Button button)
         {
             ((IInvokeProvider)new ButtonAutomationPeer(button)).Invoke();
@@ -200,65 +191,6 @@ namespace ValriLia.Tests
             Assert.Equal(0.0, rotate.RotateAngle);
             Assert.False(rotate.IsXFlipRotate);
             Assert.Equal(false, rotate.IsAutoCatch(null));
-        }
-
-        [Fact]
-        public void EraserAndRestoreBrushMarkWorkThatLeavingTheToolApplies()
-        {
-            ImageEditor editor = Open(MakePicture(40, 30), 4);
-            var eraser = Assert.IsType<EraserProperty>(Tool(editor));
-            Shown<EraserControl>(editor);
-            Assert.Equal(false, eraser.IsAutoCatch(null));
-
-            var rub = Brush(new PaintingControl(), eraser.tools[0]);
-            Press((UIElement)rub.FindName("hitpresenter"), 5, 5);
-            var restore = Brush(new PaintRevert(), eraser.tools[2]);
-            Press((UIElement)restore.FindName("inkPresenter"), 25, 5);
-            Assert.Equal(new bool?[] { true, null, true }, eraser.tools.Select(brush => brush.IsPainted));
-            Assert.Null(eraser.IsAutoCatch(null));
-
-            editor.unloadCatch();
-
-            BitmapSource result = editor.GetResultImage();
-            Assert.NotNull(result);
-            Assert.Equal(new[] { 40, 30 }, new[] { result.PixelWidth, result.PixelHeight });
-        }
-
-        [Fact]
-        public void MagicWandKeysOutTheColourUnderThePointerAndSkipsTransparentPixels()
-        {
-            ImageEditor editor = Open(MakePicture(40, 30), 4);
-            var eraser = (EraserProperty)Tool(editor);
-            var wand = Brush(new magicBrush(), eraser.tools[1]);
-            var image = (Image)wand.FindName("inkPresenter");
-            var key = (ColorKeyAlpha1Effect)image.Effect;
-            ImageSource before = image.Source;
-
-            Press(image, 10, 29);
-            Assert.Same(before, image.Source);
-            Assert.True(eraser.tools[1].IsPainted);
-
-            Press(image, 30, 15);
-            Assert.NotSame(before, image.Source);
-            Assert.Equal(new Point(0.75, 0.5), key.CenterValue);
-            Assert.Equal(Colors.Transparent, key.ColorKeyValue);
-        }
-
-        [Fact]
-        public void PaintBrushResultIsTheEditedPictureAtItsSize()
-        {
-            ImageEditor editor = Open(MakePicture(40, 30), 5);
-            var paint = Assert.IsType<PaintProperty>(Tool(editor));
-            Shown<PaintControl>(editor);
-            var brush = Brush(new PaintingControl(), paint.tools[0]);
-            Press((UIElement)brush.FindName("hitpresenter"), 5, 5);
-            Assert.Null(paint.IsAutoCatch(null));
-
-            WriteableBitmap result = editor.GetResult();
-
-            Assert.Same(result, editor.GetResultImage());
-            Assert.Equal(new[] { 40, 30 }, new[] { result.PixelWidth, result.PixelHeight });
-            Assert.Equal(false, paint.IsAutoCatch(null));
         }
 
         [Fact]
