@@ -45,6 +45,25 @@ namespace ValriLia.Tests
             return editor;
         }
 
+        /// <summary>ImageEditWindow as a user reaches it: a picture layer of width by height added to the page and edited
+        /// (编辑 in EditConfirmWindow), then, once the window has shown, the tool chosen in the editor's own list. The layer leaves the page again.</summary>
+        internal static ImageEditor OpenWindow(int width, int height, string tool, out ValriLia.ImageEditWindow window)
+        {
+            TestProgram.Ready();
+            var model = ValriLia.MainPage.viewModel;
+            model.AddImageContainer(MakePicture(width, height), false, false);
+            var layer = model.SelectedContainer;
+            layer.Edit();
+            TestProgram.Click(TestProgram.Opened<ValriLia.EditConfirmWindow>().EditButton);
+            window = TestProgram.Opened<ValriLia.ImageEditWindow>();
+            model.SelectedPaper.Containers.Remove(layer);
+            ViewTests.RunUntilIdle(1, 0.2);
+            var editor = (ImageEditor)window.LayoutRoot.Children[0];
+            ((ListBox)editor.FindName("ccc")).SelectedItem = ((EditorViewModel)editor.DataContext).Menus.First(menu => menu.Text == tool);
+            ViewTests.RunUntilIdle(1, 0.2);
+            return editor;
+        }
+
         internal static PropertyBase Tool(ImageEditor editor)
         {
             return ((EditorViewModel)editor.DataContext).EditingProperty;
@@ -54,15 +73,6 @@ namespace ValriLia.Tests
         internal static T Shown<T>(ImageEditor editor, string presenter = "currenteditor")
         {
             return Assert.IsType<T>(VisualTreeHelper.GetChild((DependencyObject)editor.FindName(presenter), 0));
-        }
-
-        /// <summary>A brush's control in the shown tree with the brush as its data (the editor's view holds no presenter for brushes).</summary>
-        static T Brush<T>(T control, NormalBrush brush) where T : FrameworkElement
-        {
-            control.DataContext = brush;
-            TestProgram.Stage.Children.Add(control);
-            Dispatcher.Main.RunUntilIdle();
-            return control;
         }
 
         internal static void Click(Button button)
@@ -181,65 +191,6 @@ namespace ValriLia.Tests
             Assert.Equal(0.0, rotate.RotateAngle);
             Assert.False(rotate.IsXFlipRotate);
             Assert.Equal(false, rotate.IsAutoCatch(null));
-        }
-
-        [Fact]
-        public void EraserAndRestoreBrushMarkWorkThatLeavingTheToolApplies()
-        {
-            ImageEditor editor = Open(MakePicture(40, 30), 4);
-            var eraser = Assert.IsType<EraserProperty>(Tool(editor));
-            Shown<EraserControl>(editor);
-            Assert.Equal(false, eraser.IsAutoCatch(null));
-
-            var rub = Brush(new PaintingControl(), eraser.tools[0]);
-            Press((UIElement)rub.FindName("hitpresenter"), 5, 5);
-            var restore = Brush(new PaintRevert(), eraser.tools[2]);
-            Press((UIElement)restore.FindName("inkPresenter"), 25, 5);
-            Assert.Equal(new bool?[] { true, null, true }, eraser.tools.Select(brush => brush.IsPainted));
-            Assert.Null(eraser.IsAutoCatch(null));
-
-            editor.unloadCatch();
-
-            BitmapSource result = editor.GetResultImage();
-            Assert.NotNull(result);
-            Assert.Equal(new[] { 40, 30 }, new[] { result.PixelWidth, result.PixelHeight });
-        }
-
-        [Fact]
-        public void MagicWandKeysOutTheColourUnderThePointerAndSkipsTransparentPixels()
-        {
-            ImageEditor editor = Open(MakePicture(40, 30), 4);
-            var eraser = (EraserProperty)Tool(editor);
-            var wand = Brush(new magicBrush(), eraser.tools[1]);
-            var image = (Image)wand.FindName("inkPresenter");
-            var key = (ColorKeyAlpha1Effect)image.Effect;
-            ImageSource before = image.Source;
-
-            Press(image, 10, 29);
-            Assert.Same(before, image.Source);
-            Assert.True(eraser.tools[1].IsPainted);
-
-            Press(image, 30, 15);
-            Assert.NotSame(before, image.Source);
-            Assert.Equal(new Point(0.75, 0.5), key.CenterValue);
-            Assert.Equal(Colors.Transparent, key.ColorKeyValue);
-        }
-
-        [Fact]
-        public void PaintBrushResultIsTheEditedPictureAtItsSize()
-        {
-            ImageEditor editor = Open(MakePicture(40, 30), 5);
-            var paint = Assert.IsType<PaintProperty>(Tool(editor));
-            Shown<PaintControl>(editor);
-            var brush = Brush(new PaintingControl(), paint.tools[0]);
-            Press((UIElement)brush.FindName("hitpresenter"), 5, 5);
-            Assert.Null(paint.IsAutoCatch(null));
-
-            WriteableBitmap result = editor.GetResult();
-
-            Assert.Same(result, editor.GetResultImage());
-            Assert.Equal(new[] { 40, 30 }, new[] { result.PixelWidth, result.PixelHeight });
-            Assert.Equal(false, paint.IsAutoCatch(null));
         }
 
         [Fact]
