@@ -893,6 +893,7 @@ namespace ValriLia.Model.Animation
             base.UseStyle(usingsttyle, isResetStopTome);
             this.Zoom = usingsttyle.Zoom;
             this.Direction = usingsttyle.Direction;
+            this.Fade = usingsttyle.Fade;
             // Alignment is written to the fields directly, so no change notification is raised for
             // Halign or Valign.
             this.hAlign = System.Windows.HorizontalAlignment.Center;
