@@ -874,7 +874,7 @@ namespace ValriLia
                     UndoManager.Add(new UndoableAction(
                         () => moveLayerToIndex(tempoldindex, tempnewindex),
                         () => moveLayerToIndex(tempnewindex, tempoldindex),
-                        redocanmerge: true, undocanmerge: false));
+                        dofirst: false, redocanmerge: true, undocanmerge: false));
                 }
 
                 //完成选中对象的显示操作
@@ -988,7 +988,7 @@ namespace ValriLia
                     UndoManager.Add(new UndoableAction(
                      () => movePaperToIndex(tempoldindex, tempnewindex),
                      () => movePaperToIndex(tempnewindex, tempoldindex),
-                     redocanmerge: true, undocanmerge: false));
+                     dofirst: false, redocanmerge: true, undocanmerge: false));
                 }
                 //计算完毕后清空oldindex
                 oldindex = -1;

@@ -80,6 +80,24 @@ namespace ValriLia.Tests
         }
 
         [Fact]
+        public void LayerDraggedDownTheListStaysWhereItIsDroppedAndItsUndoPutsItBack()
+        {
+            model.AddImageContainer(new WriteableBitmap(50, 40), false, false);
+            var top = page.Containers.Last();
+            var before = page.Containers.ToList();
+            var row = TestProgram.Find<Grid>(list.ItemContainerGenerator.ContainerFromItem(top), g => g.DataContext == top);
+            row.RaiseEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs(new Point(2, 2)));
+            MainPage.Current.layerPanel.RaiseEvent(UIElement.MouseMoveEvent, new MouseEventArgs(new Point(2, 40)));
+            var dropped = page.Containers.ToList();
+            MainPage.Current.layerPanel.RaiseEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs(new Point(2, 40)));
+
+            Assert.Equal(before.IndexOf(top) - 1, dropped.IndexOf(top));
+            Assert.Equal(dropped, page.Containers);
+            TestProgram.Click(TestProgram.Find<Button>(MainPage.Current, b => b.Name == "UndoButton"));
+            Assert.Equal(before, page.Containers);
+        }
+
+        [Fact]
         public void PressOnTheLayerListsEmptyPartDragsNoPage()
         {
             var pages = model.Papers.ToList();
