@@ -45,6 +45,25 @@ namespace ValriLia.Tests
             return editor;
         }
 
+        /// <summary>ImageEditWindow as a user reaches it: a picture layer of width by height added to the page and edited
+        /// (编辑 in EditConfirmWindow), then, once the window has shown, the tool chosen in the editor's own list. The layer leaves the page again.</summary>
+        internal static ImageEditor OpenWindow(int width, int height, string tool, out ValriLia.ImageEditWindow window)
+        {
+            TestProgram.Ready();
+            var model = ValriLia.MainPage.viewModel;
+            model.AddImageContainer(MakePicture(width, height), false, false);
+            var layer = model.SelectedContainer;
+            layer.Edit();
+            TestProgram.Click(TestProgram.Opened<ValriLia.EditConfirmWindow>().EditButton);
+            window = TestProgram.Opened<ValriLia.ImageEditWindow>();
+            model.SelectedPaper.Containers.Remove(layer);
+            ViewTests.RunUntilIdle(1, 0.2);
+            var editor = (ImageEditor)window.LayoutRoot.Children[0];
+            ((ListBox)editor.FindName("ccc")).SelectedItem = ((EditorViewModel)editor.DataContext).Menus.First(menu => menu.Text == tool);
+            ViewTests.RunUntilIdle(1, 0.2);
+            return editor;
+        }
+
         internal static PropertyBase Tool(ImageEditor editor)
         {
             return ((EditorViewModel)editor.DataContext).EditingProperty;
