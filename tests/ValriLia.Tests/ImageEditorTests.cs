@@ -64,6 +64,23 @@ namespace ValriLia.Tests
             return editor;
         }
 
+        /// <summary>The window's OK: the picture that EditImage puts in the edited layer's brush in place of the first.</summary>
+        static BitmapSource OK(ValriLia.ImageEditWindow window)
+        {
+            var brush = ValriLia.MainPage.viewModel.editingimagebrush;
+            BitmapSource before = brush.ImageFrom.Image;
+            TestProgram.Click(window.OKButton);
+            ViewTests.RunUntilIdle(2, 0.2);
+            Assert.NotSame(before, brush.ImageFrom.Image);
+            return brush.ImageFrom.Image;
+        }
+
+        /// <summary>The button under root that shows that label.</summary>
+        static Button Labelled(DependencyObject root, string label)
+        {
+            return Buttons(root).Single(button => (string)button.Content == label);
+        }
+
         internal static PropertyBase Tool(ImageEditor editor)
         {
             return ((EditorViewModel)editor.DataContext).EditingProperty;
@@ -177,29 +194,24 @@ namespace ValriLia.Tests
         }
 
         [Fact]
-        public void RotateTurnsTheSidesAndFlipsWaitToBeApplied()
+        public void TurnAndFlipButtonsTurnThePictureThatOKPutsInTheLayer()
         {
-            ImageEditor editor = Open(MakePicture(40, 30), 1);
-            var rotate = Assert.IsType<RotateProperty>(Tool(editor));
-            Shown<RotateControl>(editor);
+            ValriLia.ImageEditWindow window;
+            ImageEditor editor = OpenWindow(40, 30, "旋转", out window);
+            var paper = (Grid)Shown<RotateControl>(editor).FindName("paper");
+            var panel = Shown<RotatePropertyPanel>(editor, "dddd");
 
-            rotate.LeftRotatecommand.Execute(null);
-            Assert.Equal(270.0, rotate.RotateAngle);
-            Assert.Equal(new[] { 30, 40 }, new[] { rotate.ImageWidth, rotate.ImageHeight });
-            rotate.XFlipRotateCommand.Execute(null);
-            rotate.YFlipRotateCommand.Execute(null);
-            rotate.YFlipRotateCommand.Execute(null);
-            Assert.Null(rotate.IsAutoCatch(null));
-            Assert.NotNull(rotate.XFlipEffect);
-            Assert.Null(rotate.YFlipEffect);
+            Click(Labelled(panel, "向左旋转"));
+            Click(Labelled(panel, "水平翻转"));
+            Click(Labelled(panel, "垂直翻转"));
+            Click(Labelled(panel, "垂直翻转"));
+            var picture = (Image)paper.Children[0];
+            Assert.Equal(new[] { 30.0, 40.0 }, new[] { paper.Width, paper.Height });
+            Assert.IsType<Quarafen.ImageEditor.XFlipEffect>(picture.Effect);
+            Assert.Null(paper.Effect);
 
-            editor.unloadCatch();
-
-            BitmapSource result = editor.GetResultImage();
+            BitmapSource result = OK(window);
             Assert.Equal(new[] { 30, 40 }, new[] { result.PixelWidth, result.PixelHeight });
-            Assert.Equal(0.0, rotate.RotateAngle);
-            Assert.False(rotate.IsXFlipRotate);
-            Assert.Equal(false, rotate.IsAutoCatch(null));
         }
 
         [Fact]
