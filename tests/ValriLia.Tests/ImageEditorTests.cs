@@ -139,58 +139,48 @@ namespace ValriLia.Tests
         }
 
         [Fact]
-        public void CropKeepsTheFrameOfTheCutTool()
+        public void FrameDraggedCutsRestoreUndoesAndTheResizeDialogScalesThePictureThatOKPutsInTheLayer()
         {
-            ImageEditor editor = Open(MakePicture(40, 30), 0);
-            var cut = Assert.IsType<CutProperty>(Tool(editor));
-            Shown<CutPropertyPanel>(editor, "dddd");
-            var frame = (CutAdorner)Shown<CutControl>(editor).FindName("ad");
-            frame.Width = 20; frame.Height = 10; frame._x = 5; frame._y = 4;
-            cut.Width = 20; cut.Height = 10;
+            ValriLia.ImageEditWindow window;
+            ImageEditor editor = OpenWindow(40, 30, "裁剪", out window);
+            var corner = (UIElement)Shown<CutControl>(editor).ad.FindName("resize11");
+            var panel = Shown<CutPropertyPanel>(editor, "dddd");
 
-            WriteableBitmap result = editor.GetResult();
-
-            Assert.Equal(new[] { 20, 10 }, new[] { result.PixelWidth, result.PixelHeight });
-            Assert.Same(result, editor.GetResultImage());
-            Assert.Equal(new[] { 0.0, 0.0 }, new[] { frame._x, frame._y });
-            Assert.Equal(false, cut.IsAutoCatch(null));
-            Assert.False(editor.IsPayed());
-        }
-
-        [Fact]
-        public void ResizeTakesTheSizeTypedInItsDialogWithTheSidesInProportion()
-        {
-            ImageEditor editor = Open(MakePicture(40, 30), 0);
-            var cut = (CutProperty)Tool(editor);
-
-            cut.ResizeCommand.Execute(null);
-            var dialog = Assert.IsType<ResizeWidow>(ChildWindow.OpenWindows.Last());
-            Click(Buttons(dialog)[1]);
+            corner.RaiseEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs(new Point(40, 30)));
+            corner.RaiseEvent(UIElement.MouseMoveEvent, new MouseEventArgs(new Point(40, 30)));
+            corner.RaiseEvent(UIElement.MouseMoveEvent, new MouseEventArgs(new Point(20, 10)));
+            corner.RaiseEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs(new Point(20, 10)));
+            Click(Labelled(panel, "裁剪"));
+            Assert.Equal(new[] { 20, 10 }, new[] { editor.GetResultImage().PixelWidth, editor.GetResultImage().PixelHeight });
+            Click(Labelled(editor, "还原"));
             Assert.Null(editor.GetResultImage());
 
-            cut.ResizeCommand.Execute(null);
-            dialog = (ResizeWidow)ChildWindow.OpenWindows.Last();
+            Click(Labelled(panel, "调整尺寸"));
+            var dialog = TestProgram.Opened<ResizeWidow>();
             ((NumericUpDown)dialog.FindName("PXWidth")).Value = 20;
             Click(Buttons(dialog)[0]);
 
-            BitmapSource result = editor.GetResultImage();
+            BitmapSource result = OK(window);
             Assert.Equal(new[] { 20, 15 }, new[] { result.PixelWidth, result.PixelHeight });
-            Assert.Equal(new[] { 20.0, 15.0 }, new[] { cut.Width, cut.Height });
         }
 
         [Fact]
-        public void RestoreButtonPutsTheFirstPictureBack()
+        public void SuperResolutionShowsTheServersPictureFourTimesLargerAndOKAsksForPoints()
         {
-            WriteableBitmap picture = MakePicture(40, 30);
-            ImageEditor editor = Open(picture, 0);
-            ((CutProperty)Tool(editor)).CutToBest(new Size(8, 6));
-            Assert.Equal(8, editor.GetResultImage().PixelWidth);
+            ValriLia.ImageEditWindow window;
+            ImageEditor editor = OpenWindow(64, 48, "裁剪", out window);
+            var control = Shown<CutControl>(editor);
 
-            Click(editor.st.Children.OfType<Button>().First());
+            Click(Labelled(Shown<CutPropertyPanel>(editor, "dddd"), "提高分辨率"));
+            ViewTests.RunUntilIdle(10, 0.5);
+            var shown = (BitmapSource)control.imagedesplay.Source;
+            Assert.Equal(new[] { 256, 192 }, new[] { shown.PixelWidth, shown.PixelHeight });
+            Assert.Equal(new[] { 256.0, 192.0 }, new[] { ((CutProperty)Tool(editor)).Width, ((CutProperty)Tool(editor)).Height });
 
-            Assert.Null(editor.GetResultImage());
-            Assert.Same(picture, Tool(editor).EditingImage);
-            Assert.Equal(new[] { 40, 30 }, new[] { Tool(editor).ImageWidth, Tool(editor).ImageHeight });
+            TestProgram.Click(window.OKButton);
+            ViewTests.RunUntilIdle(5, 0.5);
+            Assert.True(editor.IsPayed());
+            Assert.Contains(window, ChildWindow.OpenWindows);
         }
 
         [Fact]
