@@ -264,21 +264,20 @@ namespace ValriLia.Tests
         }
 
         [Fact]
-        public void ColourEffectIsPendingUntilAppliedAndThenReset()
+        public void ColourSlidersTintThePictureThatOKPutsInTheLayerAndGoBackToTheirDefaults()
         {
-            ImageEditor editor = Open(MakePicture(40, 30), 2);
-            var colour = Assert.IsType<ColorProperty>(Tool(editor));
-            Shown<ColorControl>(editor);
-            var effect = (ScphEffect)colour.ScphEffect;
-            effect.BrightnessValue = 0.3;
-            Assert.Null(colour.IsAutoCatch(null));
+            ValriLia.ImageEditWindow window;
+            ImageEditor editor = OpenWindow(40, 30, "调色", out window);
+            var colour = (ColorProperty)Tool(editor);
+            Slider[] sliders = TestProgram.Descendants(Shown<ColorPropertyPanel>(editor, "dddd")).OfType<Slider>().ToArray();
 
-            editor.unloadCatch();
+            sliders[0].Value = 0.3;
+            sliders[6].Value = 0.5;
+            Assert.Equal(new[] { 0.3, 0.5 }, new[] { ((ScphEffect)colour.ScphEffect).BrightnessValue, ((ShiftHueEffect)colour.HueEffect).HueShiftValue });
 
-            BitmapSource result = editor.GetResultImage();
+            BitmapSource result = OK(window);
             Assert.Equal(new[] { 40, 30 }, new[] { result.PixelWidth, result.PixelHeight });
-            Assert.True(effect.isdefault());
-            Assert.Equal(false, colour.IsAutoCatch(null));
+            Assert.Equal(new[] { 0.0, 0.0, 1.0 }, new[] { sliders[0].Value, sliders[6].Value, sliders[5].Value });
         }
     }
 }
