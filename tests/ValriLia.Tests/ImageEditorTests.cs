@@ -279,5 +279,30 @@ namespace ValriLia.Tests
             Assert.Equal(new[] { 40, 30 }, new[] { result.PixelWidth, result.PixelHeight });
             Assert.Equal(new[] { 0.0, 0.0, 1.0 }, new[] { sliders[0].Value, sliders[6].Value, sliders[5].Value });
         }
+
+        [Fact]
+        public void EffectChosenInTheListIsAppliedByItsButtonAndOKPutsThePictureInTheLayer()
+        {
+            ValriLia.ImageEditWindow window;
+            ImageEditor editor = OpenWindow(40, 30, "特效", out window);
+            var effects = (ListEffectProperty)Tool(editor);
+            var list = (Accordion)Shown<StylePropertyPanel>(editor, "dddd").FindName("acc");
+            var centre = (Grid)Shown<StyleControl>(editor).FindName("eff");
+            Assert.Null(effects.SelectedEffect);
+            Assert.Same(effects.EditingImage, ((Image)centre.Children[0]).Source);
+
+            list.SelectedItem = effects.Effects[0];
+            var item = (AccordionItem)list.ItemContainerGenerator.ContainerFromItem(effects.Effects[0]);
+            TestProgram.Descendants(item).OfType<Slider>().First().Value = 20;
+            Assert.Same(effects.Effects[0], effects.SelectedEffect);
+            Assert.Equal(20, ((PixelateEffect)centre.Effect).PixelWCounts);
+
+            Click(Labelled(item, "应用"));
+            Assert.Null(effects.SelectedEffect);
+            Assert.Null(centre.Effect);
+            Assert.True(effects.Effects[0].Effect.isdefault());
+            BitmapSource result = OK(window);
+            Assert.Equal(new[] { 40, 30 }, new[] { result.PixelWidth, result.PixelHeight });
+        }
     }
 }

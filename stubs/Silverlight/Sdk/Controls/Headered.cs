@@ -170,16 +170,19 @@ namespace System.Windows.Controls
 
     public enum AccordionSelectionMode { One, OneOrMore, ZeroOrOne, ZeroOrMore }
 
-    /// <summary>Items that expand one at a time (SelectionMode One: the selected item is the expanded one).</summary>
+    /// <summary>Items that expand one at a time (SelectionMode One: the selected item is the expanded one). A data item is shown
+    /// in an AccordionItem: its header through ItemTemplate, its content through ContentTemplate.</summary>
     public class Accordion : ItemsControl
     {
         public static readonly DependencyProperty SelectionModeProperty = DependencyProperty.Register("SelectionMode", typeof(AccordionSelectionMode), typeof(Accordion), null);
         public static readonly DependencyProperty SelectedIndexProperty = DependencyProperty.Register("SelectedIndex", typeof(int), typeof(Accordion), new PropertyMetadata(-1, OnSelectedIndexChanged));
-        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(Accordion), null);
+        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(Accordion), new PropertyMetadata(null, OnSelectedItemChanged));
+        public static readonly DependencyProperty ContentTemplateProperty = DependencyProperty.Register("ContentTemplate", typeof(DataTemplate), typeof(Accordion), null);
 
         public AccordionSelectionMode SelectionMode { get { return (AccordionSelectionMode)GetValue(SelectionModeProperty); } set { SetValue(SelectionModeProperty, value); } }
         public int SelectedIndex { get { return (int)GetValue(SelectedIndexProperty); } set { SetValue(SelectedIndexProperty, value); } }
         public object SelectedItem { get { return GetValue(SelectedItemProperty); } set { SelectedIndex = Items.IndexOf(value); } }
+        public DataTemplate ContentTemplate { get { return (DataTemplate)GetValue(ContentTemplateProperty); } set { SetValue(ContentTemplateProperty, value); } }
 
         public event SelectionChangedEventHandler SelectionChanged;
 
@@ -189,9 +192,34 @@ namespace System.Windows.Controls
             int i = (int)e.NewValue;
             object old = a.SelectedItem, item = i >= 0 && i < a.Items.Count ? a.Items[i] : null;
             a.SetValue(SelectedItemProperty, item);
-            foreach (var x in a.Items.OfType<AccordionItem>()) x.IsSelected = x == item;
+            foreach (var x in a.Items)
+            {
+                var container = a.ItemContainerGenerator.ContainerFromItem(x) as AccordionItem;
+                if (container != null) container.IsSelected = x == item;
+            }
             var h = a.SelectionChanged;
             if (h != null && old != item) h(a, new SelectionChangedEventArgs(old == null ? new object[0] : new[] { old }, item == null ? new object[0] : new[] { item }));
+        }
+
+        /// <summary>An item set through SelectedItem (its binding) selects its index.</summary>
+        static void OnSelectedItemChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var a = (Accordion)d;
+            int i = a.Items.IndexOf(e.NewValue);
+            if (a.SelectedIndex != i) a.SelectedIndex = i;
+        }
+
+        protected override bool IsItemItsOwnContainerOverride(object item) { return item is AccordionItem; }
+        protected override DependencyObject GetContainerForItemOverride() { return new AccordionItem(); }
+
+        protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
+        {
+            var container = (AccordionItem)element;
+            container.DataContext = item;
+            container.HeaderTemplate = ItemTemplate;
+            container.Header = item;
+            container.ContentTemplate = ContentTemplate;
+            container.Content = item;
         }
 
         protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
@@ -225,7 +253,8 @@ namespace System.Windows.Controls
         {
             var x = (AccordionItem)d;
             var acc = x.Parent as Accordion;
-            if ((bool)e.NewValue && acc != null && acc.SelectedItem != x) acc.SelectedItem = x;
+            object item = acc == null ? null : acc.ItemContainerGenerator.ItemFromContainer(x);
+            if ((bool)e.NewValue && acc != null && acc.SelectedItem != item) acc.SelectedItem = item;
             var h = (bool)e.NewValue ? x.Selected : x.Unselected;
             if (h != null) h(x, new RoutedEventArgs { OriginalSource = x });
         }
