@@ -80,7 +80,6 @@ namespace Quarafen.ImageEditor
                             new EffectProperty { Title = "径向模糊", Effect = new ZoomBlurEffect() },
                         }
                     } },
-                new NavMenu { Text = "风格", p = new StylesProperty() },
                 new NavMenu { Text = "抠图", p = new MatProperty() },
                 new NavMenu { Text = "美肤", p = new SkinProperty() },
                 new NavMenu { Text = "换天空", p = new SkyChangeProperty() },

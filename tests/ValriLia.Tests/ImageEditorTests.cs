@@ -127,8 +127,8 @@ namespace ValriLia.Tests
         [Theory]
         [InlineData(3, typeof(ColorControl), null)]
         [InlineData(6, typeof(StyleControl), typeof(StylePropertyPanel))]
-        [InlineData(8, typeof(MatControl), typeof(MatPropertyPanel))]
-        [InlineData(11, typeof(DewaterControl), typeof(EraserPropertyPanel))]
+        [InlineData(7, typeof(MatControl), typeof(MatPropertyPanel))]
+        [InlineData(10, typeof(DewaterControl), typeof(EraserPropertyPanel))]
         public void EachToolIsShownByTheTemplateOfItsType(int actionindex, System.Type control, System.Type panel)
         {
             ImageEditor editor = Open(MakePicture(40, 30), actionindex);
