@@ -95,6 +95,8 @@ namespace Quarafen.ImageEditor
         void ct_CatchCommandEvent(object sender, EventArgs e)
         {
             Catch();
+            // The matting kept when the tool is left (MatProperty.MattedImage) is the one MatTypeSelectDialog makes.
+            new MatTypeSelectDialog(this.DataContext as MatProperty).ShowDialog();
         }
         #endregion
 

@@ -119,7 +119,7 @@ namespace Quarafen.ImageEditor
             catch (Exception e) {
                 e.Message.Replace("Out Of Memory", "内存不足");
             }
-            finally { GC.Collect(); }
+            finally { fs.Close(); GC.Collect(); }
             return path;
         }
 

@@ -304,5 +304,29 @@ namespace ValriLia.Tests
             BitmapSource result = OK(window);
             Assert.Equal(new[] { 40, 30 }, new[] { result.PixelWidth, result.PixelHeight });
         }
+
+        [Fact]
+        public void MattingInTheChosenModeIsKeptWhenTheToolIsLeft()
+        {
+            ValriLia.ImageEditWindow window;
+            ImageEditor editor = OpenWindow(48, 40, "抠图", out window);
+            var panel = Shown<MatPropertyPanel>(editor, "dddd");
+            ViewTests.RunUntilIdle(10, 0.5);
+
+            ((ListBox)panel.FindName("modes")).SelectedItem = MatProperty.MatModeClasses[2];
+            Click(Labelled(panel, "抠图"));
+            var dialog = TestProgram.Opened<MatTypeSelectDialog>();
+            Click(dialog.OKButton);
+            ViewTests.RunUntilIdle(10, 0.5);
+            Assert.False(dialog.IsOpen);
+            Assert.Equal(MatMode.Human, MatProperty.SelectedMatModeClass.Mode);
+
+            ((ListBox)editor.FindName("ccc")).SelectedItem = ((EditorViewModel)editor.DataContext).Menus.First(menu => menu.Text == "旋转");
+            Click(TestProgram.Opened<CatchConfirm>().OKButton);
+            ViewTests.RunUntilIdle(1, 0.2);
+            BitmapSource result = editor.GetResultImage();
+            Assert.Equal(new[] { 48, 40 }, new[] { result.PixelWidth, result.PixelHeight });
+            Assert.IsType<RotateProperty>(Tool(editor));
+        }
     }
 }
