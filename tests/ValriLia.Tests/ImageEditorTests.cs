@@ -328,5 +328,27 @@ namespace ValriLia.Tests
             Assert.Equal(new[] { 48, 40 }, new[] { result.PixelWidth, result.PixelHeight });
             Assert.IsType<RotateProperty>(Tool(editor));
         }
+
+        [Fact]
+        public void SkinSlidersSetWhatTheUploadSendsAndOKPutsTheServersPictureInTheLayer()
+        {
+            ValriLia.ImageEditWindow window;
+            ImageEditor editor = OpenWindow(40, 30, "美肤", out window);
+            var skin = (SkinProperty)Tool(editor);
+            var panel = Shown<SkinPropertyPanel>(editor, "dddd");
+            Slider[] sliders = TestProgram.Descendants(panel).OfType<Slider>().ToArray();
+
+            sliders[0].Value = 1.5;
+            sliders[1].Value = 0.4;
+            sliders[2].Value = 0.5;
+            Assert.Equal(new[] { 1.5, 0.4, 0.5 }, new[] { skin.Sharp, skin.Smooth, skin.White });
+            Click(Labelled(panel, "美肤"));
+            ViewTests.RunUntilIdle(10, 0.5);
+            var shown = (BitmapSource)Shown<SkinControl>(editor).imagedesplay.Source;
+            Assert.NotSame(skin.EditingImage, shown);
+
+            BitmapSource result = OK(window);
+            Assert.Equal(new[] { 40, 30 }, new[] { result.PixelWidth, result.PixelHeight });
+        }
     }
 }
