@@ -350,5 +350,34 @@ namespace ValriLia.Tests
             BitmapSource result = OK(window);
             Assert.Equal(new[] { 40, 30 }, new[] { result.PixelWidth, result.PixelHeight });
         }
+
+        [Fact]
+        public void SkyChosenInTheListOrOpenedFromAFileIsKeptWhenTheToolIsLeft()
+        {
+            ValriLia.ImageEditWindow window;
+            ImageEditor editor = OpenWindow(40, 30, "换天空", out window);
+            var sky = (SkyChangeProperty)Tool(editor);
+            var panel = Shown<SkyChangePropertyPanel>(editor, "dddd");
+            var shown = Shown<SkyChangeControl>(editor).imagedesplay;
+            var list = (ListBox)panel.FindName("styleList");
+            Assert.Equal(5, list.Items.Count);
+
+            list.SelectedItem = sky.Styles[1];
+            ViewTests.RunUntilIdle(10, 0.5);
+            var chosen = (BitmapSource)shown.Source;
+            Assert.NotSame(sky.EditingImage, chosen);
+            string file = Path.Combine(TestProgram.Folder, "sky.png");
+            using (var own = new System.Drawing.Bitmap(20, 10)) own.Save(file, System.Drawing.Imaging.ImageFormat.Png);
+            OpenFileDialog.NextFiles.Enqueue(new[] { file });
+            Click(Labelled(panel, "打开图片"));
+            ViewTests.RunUntilIdle(10, 0.5);
+            Assert.NotSame(chosen, shown.Source);
+
+            ((ListBox)editor.FindName("ccc")).SelectedItem = ((EditorViewModel)editor.DataContext).Menus.First(menu => menu.Text == "旋转");
+            Click(TestProgram.Opened<CatchConfirm>().OKButton);
+            ViewTests.RunUntilIdle(1, 0.2);
+            Assert.Same(shown.Source, editor.GetResultImage());
+            Assert.Equal(new[] { 40, 30 }, new[] { editor.GetResultImage().PixelWidth, editor.GetResultImage().PixelHeight });
+        }
     }
 }
