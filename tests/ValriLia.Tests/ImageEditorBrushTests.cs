@@ -27,19 +27,6 @@ namespace ValriLia.Tests
 
         static T Only<T>(DependencyObject root) { return TestProgram.Descendants(root).OfType<T>().Single(); }
 
-        /// <summary>The window's OK: the picture that EditImage puts in the edited layer's brush in place of the first.</summary>
-        static BitmapSource OK(ImageEditWindow window)
-        {
-            var brush = MainPage.viewModel.editingimagebrush;
-            BitmapSource before = brush.ImageFrom.Image;
-            TestProgram.Click(window.OKButton);
-            ViewTests.RunUntilIdle(2, 0.2);
-            Assert.NotSame(before, brush.ImageFrom.Image);
-            return brush.ImageFrom.Image;
-        }
-
-        static Button Labelled(DependencyObject root, string label) { return TestProgram.Descendants(root).OfType<Button>().Single(b => label.Equals(b.Content)); }
-
         static Slider[] Sliders(DependencyObject panel) { return TestProgram.Descendants(panel).OfType<Slider>().ToArray(); }
 
         [Fact]
@@ -73,7 +60,7 @@ namespace ValriLia.Tests
             Assert.Equal(new[] { 10.0, 2 }, new double[] { restore.inkPresenter.Strokes.Single().DrawingAttributes.Width, restore.inkPresenter.Strokes.Single().StylusPoints.Count });
             Assert.Equal(new bool?[] { false, null, true }, eraser.tools.Select(brush => brush.IsPainted));
 
-            BitmapSource result = OK(window);
+            BitmapSource result = ImageEditorTests.OK(window);
             Assert.Equal(new[] { 40, 30 }, new[] { result.PixelWidth, result.PixelHeight });
         }
 
@@ -120,7 +107,7 @@ namespace ValriLia.Tests
             Assert.Equal(120.0, Assert.IsType<Ellipse>(VisualTreeHelper.GetChild(stamp, 0)).Width);
             Assert.Equal(new Thickness(90, 90, 0, 0), stamp.Margin);
 
-            BitmapSource result = OK(window);
+            BitmapSource result = ImageEditorTests.OK(window);
             Assert.Equal(new[] { 400, 300 }, new[] { result.PixelWidth, result.PixelHeight });
         }
 
@@ -138,13 +125,13 @@ namespace ValriLia.Tests
                 var brush = Only<DewaterPaintingControl>(control.mask);
                 Assert.Same(dewater.EditingImage, control.imagedesplay.Source);
                 Stroke(brush.hitpresenter, new Point(5, 5));
-                TestProgram.Click(Labelled(panel, "清除"));
+                TestProgram.Click(ImageEditorTests.Labelled(panel, "清除"));
                 Assert.Empty(brush.inkPresenter.Children);
                 Sliders(panel)[0].Value = 8;
                 Stroke(brush.hitpresenter, new Point(10, 10), new Point(20, 12));
                 Assert.Equal(8.0, Assert.IsType<PathG>(brush.inkPresenter.Children.Single()).p.StrokeThickness);
 
-                TestProgram.Click(Labelled(panel, "消除"));
+                TestProgram.Click(ImageEditorTests.Labelled(panel, "消除"));
                 StoreAndMobileTests.WaitFor(() => control.imagedesplay.Source is BitmapImage);
                 var answer = (BitmapSource)control.imagedesplay.Source;
                 Assert.Equal(new[] { 40, 30 }, new[] { answer.PixelWidth, answer.PixelHeight });
@@ -153,7 +140,7 @@ namespace ValriLia.Tests
                 Assert.True(editor.IsPayed());
 
                 MessageBox.NextResult = MessageBoxResult.OK;                                   // spends the points
-                BitmapSource result = OK(window);
+                BitmapSource result = ImageEditorTests.OK(window);
                 Assert.Equal(new[] { 40, 30 }, new[] { result.PixelWidth, result.PixelHeight });
             }
             finally

@@ -64,6 +64,23 @@ namespace ValriLia.Tests
             return editor;
         }
 
+        /// <summary>The window's OK: the picture that EditImage puts in the edited layer's brush in place of the first.</summary>
+        internal static BitmapSource OK(ValriLia.ImageEditWindow window)
+        {
+            var brush = ValriLia.MainPage.viewModel.editingimagebrush;
+            BitmapSource before = brush.ImageFrom.Image;
+            TestProgram.Click(window.OKButton);
+            ViewTests.RunUntilIdle(2, 0.2);
+            Assert.NotSame(before, brush.ImageFrom.Image);
+            return brush.ImageFrom.Image;
+        }
+
+        /// <summary>The button under root that shows that label.</summary>
+        internal static Button Labelled(DependencyObject root, string label)
+        {
+            return Buttons(root).Single(button => (string)button.Content == label);
+        }
+
         internal static PropertyBase Tool(ImageEditor editor)
         {
             return ((EditorViewModel)editor.DataContext).EditingProperty;
@@ -78,12 +95,6 @@ namespace ValriLia.Tests
         internal static void Click(Button button)
         {
             ((IInvokeProvider)new ButtonAutomationPeer(button)).Invoke();
-        }
-
-        static void Press(UIElement element, double x, double y)
-        {
-            element.RaiseEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs(new Point(x, y)));
-            element.RaiseEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs(new Point(x, y)));
         }
 
         static Button[] Buttons(DependencyObject root)
@@ -101,8 +112,8 @@ namespace ValriLia.Tests
         [Theory]
         [InlineData(3, typeof(ColorControl), null)]
         [InlineData(6, typeof(StyleControl), typeof(StylePropertyPanel))]
-        [InlineData(8, typeof(MatControl), typeof(MatPropertyPanel))]
-        [InlineData(11, typeof(DewaterControl), typeof(EraserPropertyPanel))]
+        [InlineData(7, typeof(MatControl), typeof(MatPropertyPanel))]
+        [InlineData(10, typeof(DewaterControl), typeof(EraserPropertyPanel))]
         public void EachToolIsShownByTheTemplateOfItsType(int actionindex, System.Type control, System.Type panel)
         {
             ImageEditor editor = Open(MakePicture(40, 30), actionindex);
@@ -113,102 +124,186 @@ namespace ValriLia.Tests
         }
 
         [Fact]
-        public void CropKeepsTheFrameOfTheCutTool()
+        public void FrameDraggedCutsRestoreUndoesAndTheResizeDialogScalesThePictureThatOKPutsInTheLayer()
         {
-            ImageEditor editor = Open(MakePicture(40, 30), 0);
-            var cut = Assert.IsType<CutProperty>(Tool(editor));
-            Shown<CutPropertyPanel>(editor, "dddd");
-            var frame = (CutAdorner)Shown<CutControl>(editor).FindName("ad");
-            frame.Width = 20; frame.Height = 10; frame._x = 5; frame._y = 4;
-            cut.Width = 20; cut.Height = 10;
+            ValriLia.ImageEditWindow window;
+            ImageEditor editor = OpenWindow(40, 30, "裁剪", out window);
+            var corner = (UIElement)Shown<CutControl>(editor).ad.FindName("resize11");
+            var panel = Shown<CutPropertyPanel>(editor, "dddd");
 
-            WriteableBitmap result = editor.GetResult();
-
-            Assert.Equal(new[] { 20, 10 }, new[] { result.PixelWidth, result.PixelHeight });
-            Assert.Same(result, editor.GetResultImage());
-            Assert.Equal(new[] { 0.0, 0.0 }, new[] { frame._x, frame._y });
-            Assert.Equal(false, cut.IsAutoCatch(null));
-            Assert.False(editor.IsPayed());
-        }
-
-        [Fact]
-        public void ResizeTakesTheSizeTypedInItsDialogWithTheSidesInProportion()
-        {
-            ImageEditor editor = Open(MakePicture(40, 30), 0);
-            var cut = (CutProperty)Tool(editor);
-
-            cut.ResizeCommand.Execute(null);
-            var dialog = Assert.IsType<ResizeWidow>(ChildWindow.OpenWindows.Last());
-            Click(Buttons(dialog)[1]);
+            corner.RaiseEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs(new Point(40, 30)));
+            corner.RaiseEvent(UIElement.MouseMoveEvent, new MouseEventArgs(new Point(40, 30)));
+            corner.RaiseEvent(UIElement.MouseMoveEvent, new MouseEventArgs(new Point(20, 10)));
+            corner.RaiseEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs(new Point(20, 10)));
+            Click(Labelled(panel, "裁剪"));
+            Assert.Equal(new[] { 20, 10 }, new[] { editor.GetResultImage().PixelWidth, editor.GetResultImage().PixelHeight });
+            Click(Labelled(editor, "还原"));
             Assert.Null(editor.GetResultImage());
 
-            cut.ResizeCommand.Execute(null);
-            dialog = (ResizeWidow)ChildWindow.OpenWindows.Last();
+            Click(Labelled(panel, "调整尺寸"));
+            var dialog = TestProgram.Opened<ResizeWidow>();
             ((NumericUpDown)dialog.FindName("PXWidth")).Value = 20;
             Click(Buttons(dialog)[0]);
 
-            BitmapSource result = editor.GetResultImage();
+            BitmapSource result = OK(window);
             Assert.Equal(new[] { 20, 15 }, new[] { result.PixelWidth, result.PixelHeight });
-            Assert.Equal(new[] { 20.0, 15.0 }, new[] { cut.Width, cut.Height });
         }
 
         [Fact]
-        public void RestoreButtonPutsTheFirstPictureBack()
+        public void SuperResolutionShowsTheServersPictureFourTimesLargerAndOKAsksForPoints()
         {
-            WriteableBitmap picture = MakePicture(40, 30);
-            ImageEditor editor = Open(picture, 0);
-            ((CutProperty)Tool(editor)).CutToBest(new Size(8, 6));
-            Assert.Equal(8, editor.GetResultImage().PixelWidth);
+            ValriLia.ImageEditWindow window;
+            ImageEditor editor = OpenWindow(64, 48, "裁剪", out window);
+            var control = Shown<CutControl>(editor);
 
-            Click(editor.st.Children.OfType<Button>().First());
+            Click(Labelled(Shown<CutPropertyPanel>(editor, "dddd"), "提高分辨率"));
+            ViewTests.RunUntilIdle(10, 0.5);
+            var shown = (BitmapSource)control.imagedesplay.Source;
+            Assert.Equal(new[] { 256, 192 }, new[] { shown.PixelWidth, shown.PixelHeight });
+            Assert.Equal(new[] { 256.0, 192.0 }, new[] { ((CutProperty)Tool(editor)).Width, ((CutProperty)Tool(editor)).Height });
 
-            Assert.Null(editor.GetResultImage());
-            Assert.Same(picture, Tool(editor).EditingImage);
-            Assert.Equal(new[] { 40, 30 }, new[] { Tool(editor).ImageWidth, Tool(editor).ImageHeight });
+            TestProgram.Click(window.OKButton);
+            ViewTests.RunUntilIdle(5, 0.5);
+            Assert.True(editor.IsPayed());
+            Assert.Contains(window, ChildWindow.OpenWindows);
         }
 
         [Fact]
-        public void RotateTurnsTheSidesAndFlipsWaitToBeApplied()
+        public void TurnAndFlipButtonsTurnThePictureThatOKPutsInTheLayer()
         {
-            ImageEditor editor = Open(MakePicture(40, 30), 1);
-            var rotate = Assert.IsType<RotateProperty>(Tool(editor));
-            Shown<RotateControl>(editor);
+            ValriLia.ImageEditWindow window;
+            ImageEditor editor = OpenWindow(40, 30, "旋转", out window);
+            var paper = (Grid)Shown<RotateControl>(editor).FindName("paper");
+            var panel = Shown<RotatePropertyPanel>(editor, "dddd");
 
-            rotate.LeftRotatecommand.Execute(null);
-            Assert.Equal(270.0, rotate.RotateAngle);
-            Assert.Equal(new[] { 30, 40 }, new[] { rotate.ImageWidth, rotate.ImageHeight });
-            rotate.XFlipRotateCommand.Execute(null);
-            rotate.YFlipRotateCommand.Execute(null);
-            rotate.YFlipRotateCommand.Execute(null);
-            Assert.Null(rotate.IsAutoCatch(null));
-            Assert.NotNull(rotate.XFlipEffect);
-            Assert.Null(rotate.YFlipEffect);
+            Click(Labelled(panel, "向左旋转"));
+            Click(Labelled(panel, "水平翻转"));
+            Click(Labelled(panel, "垂直翻转"));
+            Click(Labelled(panel, "垂直翻转"));
+            var picture = (Image)paper.Children[0];
+            Assert.Equal(new[] { 30.0, 40.0 }, new[] { paper.Width, paper.Height });
+            Assert.IsType<Quarafen.ImageEditor.XFlipEffect>(picture.Effect);
+            Assert.Null(paper.Effect);
 
-            editor.unloadCatch();
-
-            BitmapSource result = editor.GetResultImage();
+            BitmapSource result = OK(window);
             Assert.Equal(new[] { 30, 40 }, new[] { result.PixelWidth, result.PixelHeight });
-            Assert.Equal(0.0, rotate.RotateAngle);
-            Assert.False(rotate.IsXFlipRotate);
-            Assert.Equal(false, rotate.IsAutoCatch(null));
         }
 
         [Fact]
-        public void ColourEffectIsPendingUntilAppliedAndThenReset()
+        public void ColourSlidersTintThePictureThatOKPutsInTheLayerAndGoBackToTheirDefaults()
         {
-            ImageEditor editor = Open(MakePicture(40, 30), 2);
-            var colour = Assert.IsType<ColorProperty>(Tool(editor));
-            Shown<ColorControl>(editor);
-            var effect = (ScphEffect)colour.ScphEffect;
-            effect.BrightnessValue = 0.3;
-            Assert.Null(colour.IsAutoCatch(null));
+            ValriLia.ImageEditWindow window;
+            ImageEditor editor = OpenWindow(40, 30, "调色", out window);
+            var colour = (ColorProperty)Tool(editor);
+            Slider[] sliders = TestProgram.Descendants(Shown<ColorPropertyPanel>(editor, "dddd")).OfType<Slider>().ToArray();
 
-            editor.unloadCatch();
+            sliders[0].Value = 0.3;
+            sliders[6].Value = 0.5;
+            Assert.Equal(new[] { 0.3, 0.5 }, new[] { ((ScphEffect)colour.ScphEffect).BrightnessValue, ((ShiftHueEffect)colour.HueEffect).HueShiftValue });
 
-            BitmapSource result = editor.GetResultImage();
+            BitmapSource result = OK(window);
             Assert.Equal(new[] { 40, 30 }, new[] { result.PixelWidth, result.PixelHeight });
-            Assert.True(effect.isdefault());
-            Assert.Equal(false, colour.IsAutoCatch(null));
+            Assert.Equal(new[] { 0.0, 0.0, 1.0 }, new[] { sliders[0].Value, sliders[6].Value, sliders[5].Value });
+        }
+
+        [Fact]
+        public void EffectChosenInTheListIsAppliedByItsButtonAndOKPutsThePictureInTheLayer()
+        {
+            ValriLia.ImageEditWindow window;
+            ImageEditor editor = OpenWindow(40, 30, "特效", out window);
+            var effects = (ListEffectProperty)Tool(editor);
+            var list = (Accordion)Shown<StylePropertyPanel>(editor, "dddd").FindName("acc");
+            var centre = (Grid)Shown<StyleControl>(editor).FindName("eff");
+            Assert.Null(effects.SelectedEffect);
+            Assert.Same(effects.EditingImage, ((Image)centre.Children[0]).Source);
+
+            list.SelectedItem = effects.Effects[0];
+            var item = (AccordionItem)list.ItemContainerGenerator.ContainerFromItem(effects.Effects[0]);
+            TestProgram.Descendants(item).OfType<Slider>().First().Value = 20;
+            Assert.Same(effects.Effects[0], effects.SelectedEffect);
+            Assert.Equal(20, ((PixelateEffect)centre.Effect).PixelWCounts);
+
+            Click(Labelled(item, "应用"));
+            Assert.Null(effects.SelectedEffect);
+            Assert.Null(centre.Effect);
+            Assert.True(effects.Effects[0].Effect.isdefault());
+            BitmapSource result = OK(window);
+            Assert.Equal(new[] { 40, 30 }, new[] { result.PixelWidth, result.PixelHeight });
+        }
+
+        [Fact]
+        public void MattingInTheChosenModeIsKeptWhenTheToolIsLeft()
+        {
+            ValriLia.ImageEditWindow window;
+            ImageEditor editor = OpenWindow(48, 40, "抠图", out window);
+            var panel = Shown<MatPropertyPanel>(editor, "dddd");
+            ViewTests.RunUntilIdle(10, 0.5);
+
+            ((ListBox)panel.FindName("modes")).SelectedItem = MatProperty.MatModeClasses[2];
+            Click(Labelled(panel, "抠图"));
+            var dialog = TestProgram.Opened<MatTypeSelectDialog>();
+            Click(dialog.OKButton);
+            ViewTests.RunUntilIdle(10, 0.5);
+            Assert.False(dialog.IsOpen);
+            Assert.Equal(MatMode.Human, MatProperty.SelectedMatModeClass.Mode);
+
+            ((ListBox)editor.FindName("ccc")).SelectedItem = ((EditorViewModel)editor.DataContext).Menus.First(menu => menu.Text == "旋转");
+            Click(TestProgram.Opened<CatchConfirm>().OKButton);
+            ViewTests.RunUntilIdle(1, 0.2);
+            BitmapSource result = editor.GetResultImage();
+            Assert.Equal(new[] { 48, 40 }, new[] { result.PixelWidth, result.PixelHeight });
+            Assert.IsType<RotateProperty>(Tool(editor));
+        }
+
+        [Fact]
+        public void SkinSlidersSetWhatTheUploadSendsAndOKPutsTheServersPictureInTheLayer()
+        {
+            ValriLia.ImageEditWindow window;
+            ImageEditor editor = OpenWindow(40, 30, "美肤", out window);
+            var skin = (SkinProperty)Tool(editor);
+            var panel = Shown<SkinPropertyPanel>(editor, "dddd");
+            Slider[] sliders = TestProgram.Descendants(panel).OfType<Slider>().ToArray();
+
+            sliders[0].Value = 1.5;
+            sliders[1].Value = 0.4;
+            sliders[2].Value = 0.5;
+            Assert.Equal(new[] { 1.5, 0.4, 0.5 }, new[] { skin.Sharp, skin.Smooth, skin.White });
+            Click(Labelled(panel, "美肤"));
+            ViewTests.RunUntilIdle(10, 0.5);
+            var shown = (BitmapSource)Shown<SkinControl>(editor).imagedesplay.Source;
+            Assert.NotSame(skin.EditingImage, shown);
+
+            BitmapSource result = OK(window);
+            Assert.Equal(new[] { 40, 30 }, new[] { result.PixelWidth, result.PixelHeight });
+        }
+
+        [Fact]
+        public void SkyChosenInTheListOrOpenedFromAFileIsKeptWhenTheToolIsLeft()
+        {
+            ValriLia.ImageEditWindow window;
+            ImageEditor editor = OpenWindow(40, 30, "换天空", out window);
+            var sky = (SkyChangeProperty)Tool(editor);
+            var panel = Shown<SkyChangePropertyPanel>(editor, "dddd");
+            var shown = Shown<SkyChangeControl>(editor).imagedesplay;
+            var list = (ListBox)panel.FindName("styleList");
+            Assert.Equal(5, list.Items.Count);
+
+            list.SelectedItem = sky.Styles[1];
+            ViewTests.RunUntilIdle(10, 0.5);
+            var chosen = (BitmapSource)shown.Source;
+            Assert.NotSame(sky.EditingImage, chosen);
+            string file = Path.Combine(TestProgram.Folder, "sky.png");
+            using (var own = new System.Drawing.Bitmap(20, 10)) own.Save(file, System.Drawing.Imaging.ImageFormat.Png);
+            OpenFileDialog.NextFiles.Enqueue(new[] { file });
+            Click(Labelled(panel, "打开图片"));
+            ViewTests.RunUntilIdle(10, 0.5);
+            Assert.NotSame(chosen, shown.Source);
+
+            ((ListBox)editor.FindName("ccc")).SelectedItem = ((EditorViewModel)editor.DataContext).Menus.First(menu => menu.Text == "旋转");
+            Click(TestProgram.Opened<CatchConfirm>().OKButton);
+            ViewTests.RunUntilIdle(1, 0.2);
+            Assert.Same(shown.Source, editor.GetResultImage());
+            Assert.Equal(new[] { 40, 30 }, new[] { editor.GetResultImage().PixelWidth, editor.GetResultImage().PixelHeight });
         }
     }
 }
