@@ -158,8 +158,10 @@ namespace ValriLia.Tests
 
             Click(Labelled(Shown<CutPropertyPanel>(editor, "dddd"), "提高分辨率"));
             ViewTests.RunUntilIdle(10, 0.5);
-            var shown = (BitmapSource)control.imagedesplay.Source;
+            // The control shows the server's answer: the picture enlarged 4 times, red on the left, blue on the right.
+            var shown = new WriteableBitmap((BitmapSource)control.imagedesplay.Source);
             Assert.Equal(new[] { 256, 192 }, new[] { shown.PixelWidth, shown.PixelHeight });
+            Assert.Equal(new[] { Red, Blue }, new[] { shown.Pixels[90 * 256 + 40], shown.Pixels[90 * 256 + 216] });
             Assert.Equal(new[] { 256.0, 192.0 }, new[] { ((CutProperty)Tool(editor)).Width, ((CutProperty)Tool(editor)).Height });
 
             TestProgram.Click(window.OKButton);
