@@ -235,9 +235,7 @@ namespace ValriLia.Tests
             BaseImage source = other.ForeFill.ImageFrom;
             TestProgram.Click(Toolbar("替换图片"));
             var replace = TestProgram.Opened<ReplaceImageWindow>();
-            Assert.Contains(source, replace.DataMenu.ItemsSource.Cast<BaseImage>());
-            replace.rebutton.DataContext = source;
-            TestProgram.Click(replace.rebutton);
+            TestProgram.Click(TestProgram.Descendants(replace.DataMenu).OfType<Button>().Single(b => b.DataContext == source));
             var target = TestProgram.Opened<LoadResourceWindow>();
             target.DataMenu.SelectedItem = brush.ImageFrom;
             TestProgram.Click(target.OKButton);
@@ -368,8 +366,7 @@ namespace ValriLia.Tests
 
             text.ChangeCommand.Execute(null);
             fonts = TestProgram.Opened<FontsDialog>();
-            fonts.closeButton.DataContext = font;                                 // the remove button of its row
-            TestProgram.Click(fonts.closeButton);
+            TestProgram.Click(TestProgram.Descendants(fonts.DataMenu).OfType<Button>().Single(b => b.DataContext == font));
             TestProgram.Click(fonts.CancelButton);
             ViewTests.RunUntilIdle(2);
 
