@@ -240,6 +240,21 @@ namespace ValriLia.Tests
         }
 
         [Fact]
+        public void FavouriteDeletedFromItsRowInTheMenuLeavesTheStore()
+        {
+            string name = "fav" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            LoadUtils.SaveFileToStore(name + ".tbi", "myfav", ZipOp.ObjectToBytes(new Paper(120, 40), true), false);
+
+            Menu("收藏");
+            var menu = VisualTreeHelper.GetOpenPopups().Select(p => p.Child).OfType<Grid>().Select(g => g.Children.FirstOrDefault()).OfType<AddFromFavmenu>().Last();
+            string file = menu.layerListBox.ItemsSource.Cast<string>().Single(f => Path.GetFileNameWithoutExtension(f) == name);
+            TestProgram.Click(TestProgram.Descendants(menu.layerListBox).OfType<Button>().Single(b => file.Equals(b.Tag)));
+
+            Assert.False(File.Exists(file));
+            Assert.DoesNotContain(VisualTreeHelper.GetOpenPopups(), p => p.Child is Grid && ((Grid)p.Child).Children.Contains(menu));
+        }
+
+        [Fact]
         public void PaintingMadeInThePainterWindowBecomesAPictureLayerOverThePage()
         {
             Menu("绘画");
