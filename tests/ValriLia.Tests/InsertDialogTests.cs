@@ -280,7 +280,8 @@ namespace ValriLia.Tests
             var target = table.Containers[3];
             TestProgram.Click(TestProgram.Find<Button>(MainPage.Current, b => "复制表格样式".Equals(b.Content)));
             var dialog = TestProgram.Opened<TableCopyStyleDialog>();
-            target.IsFocused = true;
+            ViewTests.RunUntilIdle(1, 0.1);
+            Press(TestProgram.Descendants(dialog.LayoutRoot).OfType<Grid>().Single(g => g.DataContext == target), 5, 5);
             dialog.copystyle.IsChecked = true;
             dialog.copyheight.IsChecked = true;
             TestProgram.Click(dialog.OKButton);
