@@ -160,8 +160,7 @@ namespace ValriLia.Tests
                 WaitFor(() => store.miniFilesMenu.ItemsSource != null);
                 var listed = Assert.Single(store.miniFilesMenu.ItemsSource.Cast<WxUserFile>());
                 Assert.Equal("小程序海报", listed.Title);
-                store.miniLoad.DataContext = listed;
-                TestProgram.Click(store.miniLoad);
+                TestProgram.Click(TestProgram.Descendants(store.miniFilesMenu).OfType<Button>().Single(b => b.DataContext == listed));
                 WaitFor(() => model.Title == "小程序海报");
 
                 var paper = Assert.Single(model.Papers);

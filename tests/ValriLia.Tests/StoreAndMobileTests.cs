@@ -108,15 +108,15 @@ namespace ValriLia.Tests
             return work;
         }
 
-        /// <summary>我的作品 opens the store on the user's works; the work whose number is typed is the one chosen.</summary>
+        /// <summary>我的作品 opens the store on the user's works; the work whose row is clicked is the one chosen.</summary>
         static ProductDialog ChooseInMyWorks(Product work)
         {
             TestProgram.Click(Toolbar("我的作品"));
             var store = ChildWindow.OpenWindows.OfType<ProductDialog>().Single();
             Assert.True(store.myworktab.IsSelected);
-            WaitFor(() => store.context.Products.Any(p => p.ID == work.ID));
-            store.KeyWords1.Text = work.ID.ToString();
-            TestProgram.Click(((Panel)store.KeyWords1.Parent).Children.OfType<Button>().First());
+            Func<Grid> row = () => TestProgram.Descendants(store.DataMenu1).OfType<Grid>().FirstOrDefault(g => g.DataContext is Product && ((Product)g.DataContext).ID == work.ID);
+            WaitFor(() => row() != null);
+            row().RaiseEvent(UIElement.MouseLeftButtonDownEvent, new System.Windows.Input.MouseButtonEventArgs(new Point(5, 5)));
             Assert.Equal(work.ID, Assert.IsType<Product>(store.CurrentSelected.DataContext).ID);
             return store;
         }
@@ -143,6 +143,12 @@ namespace ValriLia.Tests
                 var paper = Assert.Single(MainPage.viewModel.Papers);
                 Assert.Equal(new[] { 321.0, 123.0 }, new[] { paper.Width, paper.Height });
                 Assert.DoesNotContain("加载错误", shown.ToString());
+
+                // the work is listed as downloaded, and 删除 in its row takes it off the list
+                TestProgram.Click(Toolbar("我的作品"));
+                Func<IEnumerable<Button>> delete = () => TestProgram.Descendants(store).OfType<Button>().Where(b => "删除".Equals(b.Content) && b.DataContext is Product && ((Product)b.DataContext).ID == work.ID);
+                TestProgram.Click(delete().Single());
+                Assert.Empty(delete());
             }
             finally { OpenAgain(kept); }
         }
