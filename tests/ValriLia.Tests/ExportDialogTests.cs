@@ -326,7 +326,7 @@ namespace ValriLia.Tests
         }
 
         [Fact]
-        public void ShareSetForAFriendFromTheLayerMenuIsKeptByTheSiteWithTheChoicesMade()
+        public void ShareSetForAFriendFromTheLayerMenuIsKeptByTheSiteWithTheChoicesMadeThenEditedAndDeletedFromItsRow()
         {
             Select(new Paper("分享"));
             SignIn();
@@ -346,13 +346,57 @@ namespace ValriLia.Tests
             WaitFor(() => !shares.context.IsSubmitting && !shares.context.HasChanges);
 
             // What the site now keeps for the user.
-            var context = new ValriLia.Web.Services.ResourceDomainContext();
-            var load = context.Load(context.GetUsersResourceSharesQuery());
-            WaitFor(() => load.IsComplete);
-            Assert.Null(load.Error);
-            var share = Assert.Single(load.Entities);
+            Func<IEnumerable<UsersResourceShare>> kept = () =>
+            {
+                var context = new ValriLia.Web.Services.ResourceDomainContext();
+                var load = context.Load(context.GetUsersResourceSharesQuery());
+                WaitFor(() => load.IsComplete);
+                Assert.Null(load.Error);
+                return load.Entities;
+            };
+            var share = Assert.Single(kept());
             Assert.Equal(new[] { user, friend }, new[] { share.UserName, share.ToUserName });
             Assert.Equal(new[] { false, true }, new[] { share.IsShareMold, share.IsShareResource });
+
+            // The share's row in the list: 编辑 opens it again, 删除 takes it off the site.
+            Func<string, Button> row = label => TestProgram.Descendants(shares).OfType<Button>().SingleOrDefault(b => label.Equals(b.Content) && b.Tag is UsersResourceShare);
+            WaitFor(() => row("编辑") != null);
+            TestProgram.Click(row("编辑"));
+            set = Opened<ShareSetWindow>();
+            set.resource.IsChecked = false;
+            TestProgram.Click(set.OKButton);
+            WaitFor(() => !shares.context.IsSubmitting && !shares.context.HasChanges);
+            Assert.False(Assert.Single(kept()).IsShareResource);
+            TestProgram.Click(row("删除"));
+            WaitFor(() => !shares.context.IsSubmitting && !shares.context.HasChanges);
+            Assert.Empty(kept());
+        }
+
+        [Fact]
+        public void ShareFromAFriendIsRefusedFromItsRowInTheSharesToMe()
+        {
+            string friend = SignIn(), me = Register();
+            var context = new ValriLia.Web.Services.ResourceDomainContext();
+            context.UsersResourceShares.Add(new UsersResourceShare { UserName = friend, ToUserName = me, IsShareMold = true, IsShareResource = true });
+            var submit = context.SubmitChanges();
+            WaitFor(() => submit.IsComplete);
+            Assert.Null(submit.Error);
+            var login = WebContext.Current.Authentication.Login(new LoginParameters(me, "secret123"));
+            WaitFor(() => login.IsComplete);
+            user = me;
+
+            TestProgram.Click(TestProgram.Descendants(MainPage.Current).OfType<Button>().First(b => "我的作品".Equals(b.Content)));
+            TestProgram.Click(TestProgram.Find<Button>(Opened<ProductDialog>(), b => "谁分享给我".Equals(b.Content)));
+            var toMe = Opened<ShareToMeDialog>();
+            Func<Button> row = () => TestProgram.Descendants(toMe).OfType<Button>().SingleOrDefault(b => b.Tag is UsersResourceShare);
+            WaitFor(() => row() != null);
+            TestProgram.Click(row());
+            WaitFor(() => !toMe.context.IsSubmitting && !toMe.context.HasChanges);
+
+            var check = new ValriLia.Web.Services.ResourceDomainContext();
+            var load = check.Load(check.GetUsersResourceSharesToMeQuery());
+            WaitFor(() => load.IsComplete);
+            Assert.True(Assert.Single(load.Entities).IsRefused);
         }
     }
 }
