@@ -81,8 +81,18 @@ namespace System.Windows.Controls
             templateRoot = Template.Factory == null ? null : Template.Factory() as FrameworkElement;
             if (templateRoot == null) return false;
             AttachChild(templateRoot);
+            templateRoot.SizeChanged += delegate { QueueSizeChanged(); };
             OnApplyTemplate();
             return true;
+        }
+
+        /// <summary>A control with no size of its own takes its template's, and is measured again when that changes.</summary>
+        internal override Size AutoSize()
+        {
+            Size s = base.AutoSize();
+            if (s.Width > 0 || s.Height > 0 || templateRoot == null) return s;
+            var m = templateRoot.Margin;
+            return new Size(templateRoot.ActualWidth + m.Left + m.Right, templateRoot.ActualHeight + m.Top + m.Bottom);
         }
 
         public virtual void OnApplyTemplate() { }
