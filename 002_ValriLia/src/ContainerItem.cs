@@ -13,7 +13,11 @@ namespace ValriLia
     {
         public ContainerItem()
         {
-            var layer = new DataTypeSelector { FolderTemplate = Application.Current.Resources["FolderTemplate"] as DataTemplate };
+            var layer = new DataTypeSelector
+            {
+                TextTemplate = LayerTemplate("TextTemplate"), ImageTemplate = LayerTemplate("ImageTemplate"), VectorTemplate = LayerTemplate("VectorTemplate"),
+                ShaderTemplate = LayerTemplate("ShaderTemplate"), FolderTemplate = LayerTemplate("FolderTemplate"), IndexPaperTemplate = LayerTemplate("IndexPaperTemplate")
+            };
             layer.SetBinding(ContentControl.ContentProperty, new Binding());
             var canvas = new Canvas();
             canvas.SetBinding(FrameworkElement.WidthProperty, new Binding("Width"));
@@ -22,6 +26,12 @@ namespace ValriLia
             var viewbox = new Viewbox();
             viewbox.Child = canvas;
             Content = new ContentPresenter() { Content = viewbox };
+        }
+
+        /// <summary>The template of that key in MainPage's resources (whose text template measures the text), else in the application's.</summary>
+        static DataTemplate LayerTemplate(string key)
+        {
+            return (MainPage.Current?.Resources[key] ?? Application.Current.Resources[key]) as DataTemplate;
         }
     }
 }

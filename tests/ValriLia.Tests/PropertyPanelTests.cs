@@ -75,16 +75,37 @@ namespace ValriLia.Tests
         static Button Labelled(string content) { return TestProgram.Find<Button>(MainPage.Current.PropertyPanel, b => content.Equals(b.Content)); }
 
         [Fact]
+        public void TextInsertedFromTheToolbarIsMeasuredOnThePageAndItsBoxFollowsItsText()
+        {
+            TestProgram.Click(TestProgram.Find<Button>(MainPage.Current.Header, b => "文字".Equals(b.Content)));
+            var text = Assert.IsType<TextContainer>(model.SelectedContainer);
+            var panel = Shown<TextPropertyPanel>();
+            var shown = TestProgram.Find<MyTextBlock>(MainPage.Current.obcontainer, b => b.DataContext == text);
+            // measured at 72 on the page, the layer's base size is at 400
+            Assert.Equal(shown.ActualWidth * 400 / 72, text.BaseWidth, 6);
+            double width = text.Width, height = text.Height, baseWidth = text.BaseWidth;
+
+            panel.TextWords.Focus();
+            panel.TextWords.Text = text.Text + text.Text;
+            ViewTests.RunUntilIdle(2, 0.1);
+
+            // six characters more, 400 each; the box widens as much, its height (the font size) kept
+            Assert.Equal(baseWidth + 6 * 400, text.BaseWidth, 6);
+            Assert.Equal(width * text.BaseWidth / baseWidth, text.Width, 6);
+            Assert.Equal(height, text.Height);
+        }
+
+        [Fact]
         public void TextWrappedFromTheTextPanelIsSplitAtItsWidthAndItsUndoBringsItBack()
         {
             model.InsertCommand.Execute(null);
             var text = Assert.IsType<TextContainer>(model.SelectedContainer);
-            text.Text = "春季促销全场五折起春季促销全场五折起";
+            text.Text = "春季促销全场五折起";
             var panel = Shown<TextPropertyPanel>();
             TestProgram.Click(panel.wrapbutton);
             Assert.True(text.AutoWrap);
-            // the box narrowed to nine characters at the base size (400), its padding aside
-            text.BaseWidth = 9.5 * 400 + 80 + text.FontClass.Width;
+            // the box keeps the width measured for nine characters
+            text.Text = "春季促销全场五折起春季促销全场五折起";
 
             TestProgram.Click(panel.wrapbutton);
             Assert.False(text.AutoWrap);
