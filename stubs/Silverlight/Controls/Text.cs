@@ -50,6 +50,7 @@ namespace System.Windows.Controls
                     inlines = new InlineCollection();
                     string t = (string)GetValue(TextProperty);
                     if (!string.IsNullOrEmpty(t)) inlines.Add(new Run { Text = t });
+                    inlines.Changed = QueueSizeChanged;
                 }
                 return inlines;
             }

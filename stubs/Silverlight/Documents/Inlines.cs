@@ -65,6 +65,11 @@ namespace System.Windows.Documents
     {
         internal override void OnAdding(Inline item) { if (item == null) throw new ArgumentNullException("value"); }
 
+        /// <summary>Run when a run is added or removed (the TextBlock that holds the runs is measured again).</summary>
+        internal Action Changed;
+        internal override void OnAdded(Inline item) { if (Changed != null) Changed(); }
+        internal override void OnRemoved(Inline item) { if (Changed != null) Changed(); }
+
         public void Add(string text) { Add(new Run { Text = text }); }
 
         internal string Text
