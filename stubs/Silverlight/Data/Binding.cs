@@ -82,9 +82,8 @@ namespace System.Windows.Data
         {
             var b = ParentBinding;
             if (b.Source != null) return b.Source;
+            // a brush, a transform or a DomainDataSource's query parameter reads through the element that holds it
             var fe = target as FrameworkElement ?? target.Owner;
-            // a DomainDataSource's query parameter finds the element it names in the name scope of its data source
-            if (b.ElementName != null) fe = fe ?? ((target as System.Windows.Controls.Parameter)?.Owner);
             if (b.ElementName != null) return fe == null ? null : fe.FindName(b.ElementName);
             if (b.RelativeSource != null)
             {

@@ -124,7 +124,7 @@ namespace System.Windows
             Changed(dp, old, value);
         }
 
-        /// <summary>The element whose property holds this object (a brush, a transform): its bindings read that element's DataContext.</summary>
+        /// <summary>The element whose property holds this object (a brush, a transform), or the DomainDataSource of a query parameter: its bindings read through that element.</summary>
         internal FrameworkElement Owner;
 
         /// <summary>The values set on this object's properties.</summary>

@@ -16,12 +16,12 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(object), typeof(Parameter), new PropertyMetadata(null, OnValueChanged));
         public string ParameterName { get; set; }
         public object Value { get { return GetValue(ValueProperty); } set { SetValue(ValueProperty, value); } }
-        internal DomainDataSource Owner;
 
         static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var p = (Parameter)d;
-            if (p.Owner != null) p.Owner.ParametersChanged();
+            var owner = p.Owner as DomainDataSource;
+            if (owner != null) owner.ParametersChanged();
         }
     }
 
