@@ -164,6 +164,7 @@ namespace ValriLia.Tests
             Assert.Equal("双击编辑文字", ((TextContainer)layers[0]).Text);
             Assert.Equal(12.0, layers[0].CanvasLeft);
             Assert.Empty(model.Papers[1].Containers);
+            Assert.Equal(Visibility.Collapsed, TestProgram.Find<Button>(MainPage.Current, b => "退出图层组".Equals(b.Content)).Visibility);
         }
 
         [Fact]
