@@ -26,6 +26,31 @@ namespace ValriLia
             }
         }
 
+        public string OK
+        {
+            get { return "确定"; }
+        }
+        public string Cancel
+        {
+            get { return "取消"; }
+        }
+        public string Print
+        {
+            get { return "打印"; }
+        }
+        public string PageFit
+        {
+            get { return "适合纸张"; }
+        }
+        public string PageSetupIcon
+        {
+            get { return "页面设置"; }
+        }
+        public string ZoomTitle
+        {
+            get { return "缩放"; }
+        }
+
         /// <summary>
         /// Scales the picked page, keeping its proportions, to fill the printable size (the page
         /// less its margins) and centres it there. Nothing happens with no page picked.

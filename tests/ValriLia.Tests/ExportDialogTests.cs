@@ -312,14 +312,12 @@ namespace ValriLia.Tests
             Report report = preview.Report;
             Assert.Equal(MainPage.viewModel.Papers.Count, report.TotalPageCount);
 
-            // The tool bar: page set-up, OK, cancel, print.
-            var buttons = TestProgram.Descendants(preview.ToolPanel).OfType<Button>().ToList();
-            TestProgram.Click(buttons[0]);
+            TestProgram.Click(TestProgram.Find<Button>(preview.ToolPanel, b => "页面设置".Equals(b.Content)));
             var setup = Opened<PageSetUp>();
             setup.IsVertical = false;
-            TestProgram.Click(setup.OKButton);
+            TestProgram.Click(TestProgram.Find<Button>(setup, b => "确定".Equals(b.Content)));
             Assert.Equal(new Size(1122, 793), report.DefaultPageSize);
-            TestProgram.Click(buttons[3]);
+            TestProgram.Click(TestProgram.Find<Button>(preview.ToolPanel, b => "打印".Equals(b.Content)));
 
             Assert.Equal(report.TotalPageCount, report.PrintDocument.PrintedPageCount);
             Assert.DoesNotContain(null, report.PrintDocument.PrintedPages);
