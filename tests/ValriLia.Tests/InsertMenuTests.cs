@@ -16,7 +16,7 @@ using Xunit;
 namespace ValriLia.Tests
 {
     /// <summary>
-    /// The layers that MainPage's menus 形状, 二维码 and 客户信息 add to a page, each through the dialog that the
+    /// The layers and pages that MainPage's menus 形状, 二维码, 客户信息, 图片 and 添加 add, each through the dialog that the
     /// menu item opens, and the first mistake that dialog refuses.
     /// </summary>
     public class InsertMenuTests : IClassFixture<RunningProgram>, IDisposable
@@ -289,6 +289,59 @@ namespace ValriLia.Tests
             Assert.Same(copy, page.Containers[index]);
             Assert.DoesNotContain(layer, page.Containers);
             Assert.Equal("改过的文字", copy.Text);
+        }
+
+        [Fact]
+        public void PictureInsertedFromALocalFileIsALayerOfItsSizeAndInsertPathOpensThePathLibrary()
+        {
+            string file = Path.Combine(TestProgram.Folder, Guid.NewGuid().ToString("N") + ".png");
+            using (var bitmap = new System.Drawing.Bitmap(40, 20))
+                bitmap.Save(file, System.Drawing.Imaging.ImageFormat.Png);
+            Menu("插入图片");
+            var pick = TestProgram.Opened<LoadResourceWindow>();
+            OpenFileDialog.NextFiles.Enqueue(new[] { file });
+            TestProgram.Click(TestProgram.Find<Button>(pick, b => "本地文件".Equals(b.Content)));
+            ViewTests.RunUntilIdle(1, 0.1);
+
+            Assert.False(pick.IsOpen);
+            var picture = Added<ImageContainer>();
+            Assert.Equal(new[] { 40.0, 20.0 }, new[] { picture.Width, picture.Height });
+
+            Menu("插入路径");
+            Assert.Same(ResourceWindows.PathWindow, TestProgram.Opened<ResourceDialog>());
+        }
+
+        [Fact]
+        public void VideoInsertedFromALocalFileIsAVideoLayerOfItsSize()
+        {
+            string clip = Path.Combine(TestProgram.Folder, Guid.NewGuid().ToString("N") + ".mp4");
+            Process.Start(new ProcessStartInfo("ffmpeg", $"-v error -y -f lavfi -i color=c=green:s=32x24:d=1 -pix_fmt yuv420p \"{clip}\"") { UseShellExecute = false }).WaitForExit();
+            Menu("插入视频");
+            var pick = TestProgram.Opened<LoadMediaWindow>();
+            OpenFileDialog.NextFiles.Enqueue(new[] { clip });
+            TestProgram.Click(TestProgram.Find<Button>(pick, b => "本地文件".Equals(b.Content)));
+            ViewTests.RunUntilIdle(1, 0.1);
+
+            Assert.False(pick.IsOpen);
+            var video = Added<MediaContainer>();
+            Assert.Equal(new[] { 32.0, 24.0 }, new[] { video.Width, video.Height });
+        }
+
+        [Fact]
+        public void PageAddedAsACopyOfAPageOfTheDesignHasItsSizeAndLayers()
+        {
+            model.AddContainer(new TextContainer("页上的文字", false), new Point(10, 10), 0, false);
+            Menu("添加页面");
+            var pick = TestProgram.Opened<AddPaperChildWindow>();
+            pick.plist.SelectedItem = page;
+            TestProgram.Click(pick.OKButton);
+            ViewTests.RunUntilIdle(0.5, 0.1);
+
+            var copy = model.Papers[model.Papers.IndexOf(page) + 1];
+            model.Papers.Remove(copy);
+            Assert.NotSame(page, copy);
+            Assert.Equal(new[] { 1080.0, 1920.0 }, new[] { copy.Width, copy.Height });
+            Assert.Equal("页上的文字", Assert.IsType<TextContainer>(Assert.Single(copy.Containers)).Text);
         }
 
         [Fact]
