@@ -340,7 +340,7 @@ namespace ValriLia.Tests
             var text = model.Containers.Last();
             try
             {
-                model.AddPaperCommand.Execute(null);
+                TestProgram.Click(TestProgram.Find<Button>(MainPage.Current, b => "添加页面".Equals(b.Content)));
                 var pick = Opened<AddPaperChildWindow>();
                 var choices = pick.plist.Items.Cast<Paper>().ToList();
                 Assert.Empty(choices[0].Containers);

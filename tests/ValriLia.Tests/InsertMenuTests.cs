@@ -16,7 +16,7 @@ using Xunit;
 namespace ValriLia.Tests
 {
     /// <summary>
-    /// The layers and pages that MainPage's menus 形状, 二维码, 客户信息, 图片 and 添加 add, each through the dialog that the
+    /// The layers that MainPage's menus 形状, 二维码, 客户信息 and 图片 add, each through the dialog that the
     /// menu item opens, and the first mistake that dialog refuses.
     /// </summary>
     public class InsertMenuTests : IClassFixture<RunningProgram>, IDisposable
@@ -325,23 +325,6 @@ namespace ValriLia.Tests
             Assert.False(pick.IsOpen);
             var video = Added<MediaContainer>();
             Assert.Equal(new[] { 32.0, 24.0 }, new[] { video.Width, video.Height });
-        }
-
-        [Fact]
-        public void PageAddedAsACopyOfAPageOfTheDesignHasItsSizeAndLayers()
-        {
-            model.AddContainer(new TextContainer("页上的文字", false), new Point(10, 10), 0, false);
-            Menu("添加页面");
-            var pick = TestProgram.Opened<AddPaperChildWindow>();
-            pick.plist.SelectedItem = page;
-            TestProgram.Click(pick.OKButton);
-            ViewTests.RunUntilIdle(0.5, 0.1);
-
-            var copy = model.Papers[model.Papers.IndexOf(page) + 1];
-            model.Papers.Remove(copy);
-            Assert.NotSame(page, copy);
-            Assert.Equal(new[] { 1080.0, 1920.0 }, new[] { copy.Width, copy.Height });
-            Assert.Equal("页上的文字", Assert.IsType<TextContainer>(Assert.Single(copy.Containers)).Text);
         }
 
         [Fact]
