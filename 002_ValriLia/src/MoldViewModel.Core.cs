@@ -517,6 +517,7 @@ namespace ValriLia
                 foreach (Paper p in e.NewItems)
                 {
                     AddUndo(papers, p, true, e.NewStartingIndex);
+                    p.MakeBrush();
                 }
                 if (selectedPaper == null && papers.Count > 0)
                     SelectedPaper = papers[0];

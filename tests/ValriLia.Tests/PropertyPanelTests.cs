@@ -233,6 +233,25 @@ namespace ValriLia.Tests
         }
 
         [Fact]
+        public void PictureOfAPageAddedFromALocalFileEditsInThePropertyArea()
+        {
+            string file = Path.Combine(fixture.Folder, Guid.NewGuid().ToString("N") + ".png");
+            using (var bitmap = new System.Drawing.Bitmap(60, 30))
+                bitmap.Save(file, System.Drawing.Imaging.ImageFormat.Png);
+            OpenFileDialog.NextFiles.Enqueue(new[] { file });
+            TestProgram.Click(TestProgram.Find<Button>(MainPage.Current.Header, b => "本地文件".Equals(b.Content)));
+            ViewTests.RunUntilIdle(2, 0.1);
+            model.SelectedContainer = Assert.IsType<ImageContainer>(Assert.Single(model.SelectedPaper.Containers));
+
+            TestProgram.Click(Labelled("编辑"));
+            var edit = Assert.Single(ChildWindow.OpenWindows.OfType<ImageEditWindow>());
+            var editor = (Quarafen.ImageEditor.ImageEditor)edit.LayoutRoot.Children[0];
+            var picture = ((Quarafen.ImageEditor.EditorViewModel)editor.DataContext).EditingProperty.EditingImage;
+            Assert.Equal(new[] { 60, 30 }, new[] { picture.PixelWidth, picture.PixelHeight });
+            edit.Close();
+        }
+
+        [Fact]
         public void PageWidthInMillimetresSetsThePagesPixelsAtItsDpi()
         {
             model.SelectedContainer = null;
