@@ -218,6 +218,10 @@ namespace ValriLia
             // made transparent so the later groups render without it.
             if (index == 0)
             {
+                // The page's background music, found as a video layer's file is; none for the null media.
+                vp.BGSoundFilePath = p.BGSound.ImageBrushUrl == "nullmedia" ? "" : LoadUtils.MakeFilePath("mediaresource", p.BGSound.ImageBrushUrl.Split('.').First() + p.BGSound.ImageFrom.Ext).Replace("\\", "/");
+                vp.IsPlayAllTime = p.IsPlayAllTime;
+                vp.AutoLoop = p.AutoLoop;
                 string pngname = Guid.NewGuid() + ".png";
                 string tempath = LoadUtils.MakeFilePath("mett", pngname);
                 frame.FilePath = mettshort + pngname;
