@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.ServiceModel.DomainServices.Client.ApplicationServices;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows;
 using System.Windows.Automation.Peers;
@@ -246,9 +248,28 @@ namespace ValriLia.Tests
         [Fact]
         public void Mp4OfTheDesignIsMadeByFfmpegAndWrittenThroughTheSaveFileDialog()
         {
-            PaidExportOf(new Paper { Width = 120, Height = 80 });
+            var paper = PaidExportOf(new Paper { Width = 120, Height = 80 });
             // The film is made of every page of the design: here of this one alone.
             foreach (var other in pages) MainPage.viewModel.Papers.Remove(other);
+            string silent = Path.Combine(folder, "无声.mp4"), tone = Path.Combine(folder, "音乐.mp3"), none = paper.BGSound.ImageBrushUrl;
+            Process.Start(new ProcessStartInfo("ffmpeg", $"-v error -y -f lavfi -i color=c=red:s=32x24:d=1 -pix_fmt yuv420p \"{silent}\"") { UseShellExecute = false }).WaitForExit();
+            Process.Start(new ProcessStartInfo("ffmpeg", $"-v error -y -f lavfi -i sine=frequency=440:duration=2 \"{tone}\"") { UseShellExecute = false }).WaitForExit();
+            // The page holds a one-second clip with no sound: the film lasts a second.
+            var clip = Helps.initMedia(new FileInfo(silent));
+            MoldViewModel.AddToLayouterMedias(clip);
+            MainPage.viewModel.AddContainer(new MediaContainer(clip), new Point(), 0, false);
+            MainPage.viewModel.SelectedContainer = null;
+            Dispatcher.Main.RunUntilIdle();
+            // The page's music, chosen with 背景音乐 in the page panel through 本地文件: that clip is refused, a tone is taken.
+            TestProgram.Click(TestProgram.Find<Button>(MainPage.Current.PropertyPanel, b => "背景音乐".Equals(b.Content)));
+            OpenFileDialog.NextFiles.Enqueue(new[] { silent });
+            TestProgram.Click(TestProgram.Find<Button>(Opened<LoadMediaWindow>(), b => "本地文件".Equals(b.Content)));
+            Assert.Equal(none, paper.BGSound.ImageBrushUrl);
+            TestProgram.Click(TestProgram.Find<Button>(MainPage.Current.PropertyPanel, b => "背景音乐".Equals(b.Content)));
+            OpenFileDialog.NextFiles.Enqueue(new[] { tone });
+            TestProgram.Click(TestProgram.Find<Button>(Opened<LoadMediaWindow>(), b => "本地文件".Equals(b.Content)));
+            WaitFor(() => File.Exists(LoadUtils.MakeFilePath("MediaResource", Path.GetFileNameWithoutExtension(clip.ID) + ".mp4"))
+                && File.Exists(LoadUtils.MakeFilePath("MediaResource", Path.GetFileNameWithoutExtension(paper.BGSound.ImageBrushUrl) + ".mp3")));
             string file = Queue("视频.mp4");
             MessageBox.NextResult = MessageBoxResult.Cancel;                                        // no waiting for a film that never comes
 
@@ -264,6 +285,11 @@ namespace ValriLia.Tests
             string size = ffprobe.StandardOutput.ReadToEnd().Trim();
             ffprobe.WaitForExit();
             Assert.Equal("60,40", size);
+            // Its sound is the tone, not the silence laid under every film (-91 dB).
+            var volume = Process.Start(new ProcessStartInfo("ffmpeg", $"-i \"{file}\" -map 0:a:0 -af volumedetect -f null -") { UseShellExecute = false, RedirectStandardError = true });
+            string detected = volume.StandardError.ReadToEnd();
+            volume.WaitForExit();
+            Assert.InRange(double.Parse(Regex.Match(detected, @"max_volume: (-?[\d.]+) dB").Groups[1].Value, CultureInfo.InvariantCulture), -40, 0);
         }
 
         [Fact]
