@@ -1090,8 +1090,8 @@ namespace ValriLia
             try
             {
                 string imagename1 = imagename.Split('.').First() + ext;
-                string picpath = MakeFilePath("mediaresource", imagename1);
-                string basicvideopath = MakeFilePath("mediaresource", imagename);
+                string picpath = MakeFilePath("MediaResource", imagename1);
+                string basicvideopath = MakeFilePath("MediaResource", imagename);
                 if (!File.Exists(picpath))
                 {
                     return null;
@@ -1119,15 +1119,15 @@ namespace ValriLia
             try
             {
                 string imagename1 = imagename.Split('.').First() + ext;
-                string picpath = MakeFilePath("mediaresource", imagename1);
-                string basicvideopath = MakeFilePath("mediaresource", imagename);
+                string picpath = MakeFilePath("MediaResource", imagename1);
+                string basicvideopath = MakeFilePath("MediaResource", imagename);
                 if (!File.Exists(picpath))
                 {
                    
                     return null;
                 }
 
-                Stream tbvstream = GetFileFromStoree(imagename, "mediaresource");
+                Stream tbvstream = GetFileFromStoree(imagename, "MediaResource");
                  
 
                 if (tbvstream == null)
@@ -1221,7 +1221,7 @@ namespace ValriLia
                 }
                 else
                 {
-                    Stream imageStreamSource = GetFileFromStoree(imagename, "mediaresource");
+                    Stream imageStreamSource = GetFileFromStoree(imagename, "MediaResource");
                     if (imageStreamSource == null) { return null; }
                     BitmapImage bi = new BitmapImage();
                     bi.SetSource(imageStreamSource);

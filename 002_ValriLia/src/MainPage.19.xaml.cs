@@ -219,7 +219,7 @@ namespace ValriLia
             if (index == 0)
             {
                 // The page's background music, found as a video layer's file is; none for the null media.
-                vp.BGSoundFilePath = p.BGSound.ImageBrushUrl == "nullmedia" ? "" : LoadUtils.MakeFilePath("mediaresource", p.BGSound.ImageBrushUrl.Split('.').First() + p.BGSound.ImageFrom.Ext).Replace("\\", "/");
+                vp.BGSoundFilePath = p.BGSound.ImageBrushUrl == "nullmedia" ? "" : LoadUtils.MakeFilePath("MediaResource", p.BGSound.ImageBrushUrl.Split('.').First() + p.BGSound.ImageFrom.Ext).Replace("\\", "/");
                 vp.IsPlayAllTime = p.IsPlayAllTime;
                 vp.AutoLoop = p.AutoLoop;
                 string pngname = Guid.NewGuid() + ".png";
@@ -289,7 +289,7 @@ namespace ValriLia
                 re.Y = frame.Y;
                 frame.X = (int)(mc.ActualCanvaLeft - layers[0].BorderThickness + p.ChildrenRect.X);
                 frame.Y = (int)(mc.ActualCanvaTop - layers[0].BorderThickness + p.ChildrenRect.Y);
-                frame.FilePath = LoadUtils.MakeFilePath("mediaresource", mc.ForeFill.ImageBrushUrl.Split('.').First() + mresource.Ext).Replace("\\", "/");
+                frame.FilePath = LoadUtils.MakeFilePath("MediaResource", mc.ForeFill.ImageBrushUrl.Split('.').First() + mresource.Ext).Replace("\\", "/");
                 frame.FrameRate = mresource.FrameRate;
                 Rect re2 = new Rect();
                 bool IsCropOut = false;

@@ -172,7 +172,7 @@ namespace ValriLia
         {
             // The stored id ends in ".png"; it is swapped for the media's real extension to find
             // the file.
-            String mediapath = LoadUtils.MakeFilePath("mediaresource", imageBrushUrl.Replace(".png", this.ImageFrom.Ext));
+            String mediapath = LoadUtils.MakeFilePath("MediaResource", imageBrushUrl.Replace(".png", this.ImageFrom.Ext));
             // Paths containing a double quote would break out of the quoted shell argument, so
             // they are not run.
             if (mediapath.IndexOf('"') >= 0)

@@ -78,7 +78,7 @@ namespace ValriLia
 
             try
             {
-                using (Stream thumb = LoadUtils.GetFileFromStoree(ID, "mediaresource"))
+                using (Stream thumb = LoadUtils.GetFileFromStoree(ID, "MediaResource"))
                 {
                     if (thumb != null)
                     {

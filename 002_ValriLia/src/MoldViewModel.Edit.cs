@@ -1084,7 +1084,7 @@ namespace ValriLia
         {
             if (brush == null || brush.ImageFrom == null)
                 return;
-            string file = LoadUtils.MakeFilePath("mediaresource", brush.ImageFrom.MediaFileName ?? brush.ImageFrom.ID);
+            string file = LoadUtils.MakeFilePath("MediaResource", brush.ImageFrom.MediaFileName ?? brush.ImageFrom.ID);
             if (!File.Exists(file))
             {
                 MessageBox.Show("文件不存在");

@@ -737,7 +737,7 @@ namespace ValriLia
                                             MemoryStream basemediaImageStream = new MemoryStream(bytes);
 
 
-                                            LoadUtils.SaveFileToStore(baseimagetheEntry.Name, "mediaresource", bytes, false);
+                                            LoadUtils.SaveFileToStore(baseimagetheEntry.Name, "MediaResource", bytes, false);
 
                                             if(baseimagetheEntry.Name.EndsWith(".png")|| baseimagetheEntry.Name.EndsWith(".jpg")){
                                             BitmapImage bitmapImage = new BitmapImage();
@@ -986,10 +986,10 @@ namespace ValriLia
                     byte[] buff = new byte[theEntry.Size];
                     s.Read(buff, 0, buff.Length);
 
-                    LoadUtils.SaveFileToStore(theEntry.Name, "mediaresource", buff, false);
+                    LoadUtils.SaveFileToStore(theEntry.Name, "MediaResource", buff, false);
 
                 
-                    resource = Helps.initMedia(LoadUtils.MakeFileInfo("mediaresource", theEntry.Name));
+                    resource = Helps.initMedia(LoadUtils.MakeFileInfo("MediaResource", theEntry.Name));
                     theEntry = null;
                     return resource;
                 }
