@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Markup;
 using System.Windows.Media;
 
 namespace ValriLia
@@ -13,23 +12,6 @@ namespace ValriLia
     /// </summary>
     public class DialogPanel : ContentControl
     {
-        /// <summary>
-        /// Default template: the title bar (TitleBar, TitleText, CloseButton) over the content.
-        /// </summary>
-        private const string DialogPanelDefaultTemplate =
-            "<ControlTemplate " +
-            "xmlns=\"http://schemas.microsoft.com/client/2007\" " +
-            "xmlns:x=\"http://schemas.microsoft.com/winfx/2006/xaml\">" +
-            "<Grid>" +
-            "<Grid.RowDefinitions><RowDefinition Height=\"Auto\"/><RowDefinition/></Grid.RowDefinitions>" +
-            "<Grid x:Name=\"TitleBar\" Background=\"Transparent\">" +
-            "<TextBlock x:Name=\"TitleText\"/>" +
-            "<Button x:Name=\"CloseButton\" HorizontalAlignment=\"Right\"/>" +
-            "</Grid>" +
-            "<ContentPresenter Grid.Row=\"1\"/>" +
-            "</Grid>" +
-            "</ControlTemplate>";
-
         public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(DialogPanel),
             new PropertyMetadata(null, OnTitleChanged));
 
@@ -48,7 +30,7 @@ namespace ValriLia
         public DialogPanel()
         {
             this.RenderTransform = position;
-            this.Template = XamlReader.Load(DialogPanelDefaultTemplate) as ControlTemplate;
+            this.DefaultStyleKey = typeof(DialogPanel);
         }
 
         public string Title

@@ -161,7 +161,11 @@ namespace ValriLia.Tests
             panel.strokeb.ccc.RaiseEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs(new Point(2, 2)));
             var popup = BrushButton.BrushDialog;
             Assert.True(popup.IsOpen);
-            popup.Brushcontrol.colorPicker.SelectedColor = Color.FromArgb(255, 0x12, 0x80, 0x40);
+            ViewTests.RunUntilIdle(2, 0.1);
+            var picker = popup.Brushcontrol.colorPicker;
+            TestProgram.Find<NumericUpDown>(picker, n => n.Name == "rValue").Value = 0x12;
+            TestProgram.Find<NumericUpDown>(picker, n => n.Name == "gValue").Value = 0x80;
+            TestProgram.Find<NumericUpDown>(picker, n => n.Name == "bValue").Value = 0x40;
             popup.Close();
 
             Assert.Equal(Color.FromArgb(255, 0x12, 0x80, 0x40), shape.BorderBrush.SolidColor);

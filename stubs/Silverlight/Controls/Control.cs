@@ -1,8 +1,10 @@
 // Stands in for Silverlight 5's System.Windows.Controls.Control, ControlTemplate, ContentControl, ContentPresenter,
-// UserControl and Border. A template is applied only if it was read with content; content that is not an element is shown
-// through ContentTemplate or the implicit DataTemplate for its type (no registry serves Silverlight).
+// UserControl and Border. A template is applied only if it was read with content; a control with no Template takes the
+// default style of its DefaultStyleKey type from that type's assembly's themes/generic.xaml; content that is not an
+// element is shown through ContentTemplate or the implicit DataTemplate for its type (no registry serves Silverlight).
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Documents;
@@ -74,9 +76,11 @@ namespace System.Windows.Controls
 
         // ---- template ----
 
-        /// <summary>Builds the template's tree once (when the template was read with content) and calls OnApplyTemplate.</summary>
+        /// <summary>Builds the template's tree once (when the template was read with content) and calls OnApplyTemplate; a control
+        /// with no Template first takes the default style of its DefaultStyleKey.</summary>
         public bool ApplyTemplate()
         {
+            if (templateRoot == null && Template == null) ApplyDefaultStyle();
             if (templateRoot != null || Template == null) return false;
             templateRoot = Template.Factory == null ? null : Template.Factory() as FrameworkElement;
             if (templateRoot == null) return false;
@@ -84,6 +88,35 @@ namespace System.Windows.Controls
             templateRoot.SizeChanged += delegate { QueueSizeChanged(); };
             OnApplyTemplate();
             return true;
+        }
+
+        static readonly Dictionary<Assembly, ResourceDictionary> themes = new Dictionary<Assembly, ResourceDictionary>();
+
+        /// <summary>The Style kept under the DefaultStyleKey type in its assembly's themes/generic.xaml (read once); its setters
+        /// apply to the properties that have no value or binding of their own.</summary>
+        void ApplyDefaultStyle()
+        {
+            var key = DefaultStyleKey as Type;
+            if (key == null) return;
+            ResourceDictionary theme;
+            lock (themes)
+                if (!themes.TryGetValue(key.Assembly, out theme))
+                {
+                    var uri = new Uri("/" + key.Assembly.GetName().Name + ";component/themes/generic.xaml", UriKind.Relative);
+                    var found = Application.GetResourceStream(uri);
+                    if (found != null)
+                    {
+                        found.Stream.Dispose();
+                        Application.LoadComponent(theme = new ResourceDictionary(), uri);
+                    }
+                    themes[key.Assembly] = theme;
+                }
+            var style = theme == null ? null : theme[key] as Style;
+            if (style == null) return;
+            foreach (var setter in style.Setters.OfType<Setter>())
+                if (setter.Property != null && ReadLocalValue(setter.Property) == DependencyProperty.UnsetValue
+                    && (Bindings == null || !Bindings.Any(b => b.TargetProperty == setter.Property)))
+                    SetValue(setter.Property, setter.Value);
         }
 
         /// <summary>A control with no size of its own takes its template's, and is measured again when that changes.</summary>

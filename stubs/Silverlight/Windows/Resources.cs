@@ -1,6 +1,7 @@
 // Stands in for Silverlight 5's System.Windows ResourceDictionary, Style, Setter, FrameworkTemplate and DataTemplate.
-// Styles are kept as objects, not applied; a DataTemplate is applied by ContentControl and ContentPresenter: the one they
-// are given, else the implicit one for the content's type (no registry serves Silverlight).
+// Styles are kept as objects (Control applies the default style of its DefaultStyleKey); a DataTemplate is applied by
+// ContentControl and ContentPresenter: the one they are given, else the implicit one for the content's type (no registry
+// serves Silverlight).
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
