@@ -647,6 +647,16 @@ namespace ValriLia
             Paper p = viewModel.Papers[0];
             viewModel.SelectedPaper = p;
             int mainpapercount = viewModel.Papers.Count;
+            // A folder whose layers are animated or hold a video is filmed as a child page after the main pages.
+            for (int i = 0; i < mainpapercount; i++)
+                foreach (FolderContainer folder in viewModel.Papers[i].Containers.OfType<FolderContainer>().ToList())
+                {
+                    folder.Child.initbeforeexport();
+                    if (!folder.Child.HasChildAnimation) continue;
+                    folder.Child.ParentPaperIndex = i;
+                    folder.Child.initCanvasPosition();
+                    viewModel.Papers.Add(folder.Child);
+                }
             Loader.ShowInfo("抓取图层中，请稍候。。。", MeasureCacheMaxCount);
             UIHelper.SetTimeout(200, () =>
             {

@@ -254,10 +254,18 @@ namespace ValriLia.Tests
             string silent = Path.Combine(folder, "无声.mp4"), tone = Path.Combine(folder, "音乐.mp3"), none = paper.BGSound.ImageBrushUrl;
             Process.Start(new ProcessStartInfo("ffmpeg", $"-v error -y -f lavfi -i color=c=red:s=32x24:d=1 -pix_fmt yuv420p \"{silent}\"") { UseShellExecute = false }).WaitForExit();
             Process.Start(new ProcessStartInfo("ffmpeg", $"-v error -y -f lavfi -i sine=frequency=440:duration=2 \"{tone}\"") { UseShellExecute = false }).WaitForExit();
-            // The page holds a one-second clip with no sound: the film lasts a second.
+            // The page holds a folder made with 组合 (Ctrl+A, then the toolbar's button) of a text and a one-second clip with
+            // no sound: the folder is filmed as a page of its own, and the film lasts a second.
             var clip = Helps.initMedia(new FileInfo(silent));
             MoldViewModel.AddToLayouterMedias(clip);
             MainPage.viewModel.AddContainer(new MediaContainer(clip), new Point(), 0, false);
+            MainPage.viewModel.AddContainer(new TextContainer("片头", false), new Point(), 0, false);
+            MainPage.Current.RaiseEvent(UIElement.KeyDownEvent, new KeyEventArgs(Key.Ctrl, 17));
+            MainPage.Current.RaiseEvent(UIElement.KeyDownEvent, new KeyEventArgs(Key.A, 65));
+            MainPage.Current.RaiseEvent(UIElement.KeyUpEvent, new KeyEventArgs(Key.Ctrl, 17));
+            MessageBox.NextResult = MessageBoxResult.OK;
+            TestProgram.Click(MainPage.Current.movetogether);
+            Assert.Equal(2, Assert.IsType<FolderContainer>(Assert.Single(paper.Containers)).Child.Containers.Count);
             MainPage.viewModel.SelectedContainer = null;
             Dispatcher.Main.RunUntilIdle();
             // The page's music, chosen with 背景音乐 in the page panel through 本地文件: that clip is refused, a tone is taken.
@@ -285,6 +293,10 @@ namespace ValriLia.Tests
             string size = ffprobe.StandardOutput.ReadToEnd().Trim();
             ffprobe.WaitForExit();
             Assert.Equal("60,40", size);
+            var duration = Process.Start(new ProcessStartInfo("ffprobe", $"-v error -show_entries format=duration -of csv=p=0 \"{file}\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            Assert.InRange(double.Parse(duration.StandardOutput.ReadToEnd().Trim(), CultureInfo.InvariantCulture), 0.9, 1.3);
+            // The folder's page, added for the film, is gone again.
+            WaitFor(() => MainPage.viewModel.Papers.Count == 1);
             // Its sound is the tone, not the silence laid under every film (-91 dB).
             var volume = Process.Start(new ProcessStartInfo("ffmpeg", $"-i \"{file}\" -map 0:a:0 -af volumedetect -f null -") { UseShellExecute = false, RedirectStandardError = true });
             string detected = volume.StandardError.ReadToEnd();
