@@ -57,9 +57,8 @@ namespace ValriLia
             else
             {
                 MessageBox.Show(e.Error.Message);
-                // After the message, the error is thrown again as an exception on the completion
-                // callback.
-                throw new Exception("检查用户名错误," + e.Error.Message);
+                // After the message, the window stays open so the check can be tried again.
+                return;
             }
             
         }
