@@ -65,9 +65,9 @@ namespace ValriLia
             }
             System.Threading.Thread.Sleep(2);
             bool b = false;
-            // Any text that parses as a bool counts as success, so a "false" reply also loads the
-            // code image.
-            if (bool.TryParse(e.Result, out b))
+            // Only a reply that parses as true counts as success; a "false" reply shows the
+            // failure message.
+            if (bool.TryParse(e.Result, out b) && b)
             {
                 (sender as ApiDownloader).downloadCompleted -= productclassdownload_downloadCompleted;
                 
