@@ -60,6 +60,7 @@ namespace ValriLia
             if (canvas == null)
             {
                 MessageBox.Show("没有任何xaml文件");
+                UndoManager.IsIniting = false;
                 return;
             }
             try
@@ -141,6 +142,7 @@ namespace ValriLia
             catch (Exception eee)
             {
                 MessageBox.Show(eee.Message);
+                UndoManager.IsIniting = false;
             }
             finally
             {
@@ -352,9 +354,9 @@ namespace ValriLia
                                 explanwidth += (width - size / 6);
                             }
                             ppaper.Containers.Add(textn);
-                            // totalwidth ends up as the advance of the last run plus its width. It
+                            // totalwidth ends up as the last run's left plus its width. It
                             // is only used to scale the runs so they fill the folder's width.
-                            totalwidth = explanwidth + textn.Width;
+                            totalwidth = textn.CanvasLeft + textn.Width;
                             maxheight = Math.Max(maxheight, textn.Height);
                         }
                         // If every run is empty, maxheight and totalwidth stay 0, the ratios
@@ -475,7 +477,7 @@ namespace ValriLia
                                 double width = singlewidth;
                                 if ((int)strchar < 256)
                                 {
-                                    if (strchar == '\n')
+                                    if (strchar == '\r')
                                     {
                                         nous = 0;
                                         width = 0;
@@ -485,9 +487,9 @@ namespace ValriLia
                                         width = singlewidth / 2;
                                     }
                                 }
-                                // Line breaks were already replaced by "\r" above, so the '\n'
-                                // test does not match here. Only the half-width rule applies to
-                                // narrow characters.
+                                // Line breaks were already replaced by "\r" above, so the "\r"
+                                // test resets the running width. Other narrow characters count
+                                // as half width.
                                 if (nous + width < text.Width)
                                 {
                                     nous += width;
@@ -997,7 +999,10 @@ namespace ValriLia
                         {
                             if (txt.Text.Contains("\n") && strarray.Length == 5)
                             {
-                                txt.LineHeight = txt.FontSize * double.Parse(strarray[0]) / double.Parse(strarray[2]);
+                                if (strarray[2] != "0")
+                                {
+                                    txt.LineHeight = txt.FontSize * double.Parse(strarray[0]) / double.Parse(strarray[2]);
+                                }
                                 // At most three line breaks are trimmed from each end, so text
                                 // with more of them keeps the extra blank lines.
                                 if (txt.Text.EndsWith("\n\n\n"))//last
