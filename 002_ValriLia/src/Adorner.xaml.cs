@@ -161,6 +161,7 @@ namespace ValriLia
             {
                 // The group's content is shown inside the adorner but does not take hits, so
                 // clicks still reach the thumbs.
+                clipTop.Visibility = clipRight.Visibility = clipLeft.Visibility = clipBottom.Visibility = System.Windows.Visibility.Collapsed;
                 gg.IsHitTestVisible = false;
                 gg.Content = notify;
             }
@@ -1086,6 +1087,11 @@ namespace ValriLia
             else if (isresize && _adornedObject is PathTextContainer)
             {
                 (_adornedObject as PathTextContainer).resetFitSize();
+                if (undops != null)
+                {
+                    undops.PropertysChanged();
+                }
+                undops = null;
             }
             else if (_adornedObject is TableContainer)
             {
