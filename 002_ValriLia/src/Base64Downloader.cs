@@ -278,7 +278,7 @@ namespace ValriLia
                 ResultText = "传输速度有点慢！请稍候";
                 if (_timer.Interval < TimeSpan.FromSeconds(80))
                 {
-                    _timer.Interval += TimeSpan.FromSeconds(6000);
+                    _timer.Interval += TimeSpan.FromMilliseconds(6000);
                     return;
                 }
                 _timer.Stop();
@@ -391,12 +391,19 @@ namespace ValriLia
                 DownloadCompletedEventArgs args = new DownloadCompletedEventArgs();
                 if (e.Result.Length == 0)
                 {
+                    Status = FileDownLoadStatus.Error;
                     if (e.UserState != null)
                     {
                         args.ErrorMessage = "加载失败了！";
-                        return;
                     }
-                    args.ErrorMessage = "未找到文件";
+                    else
+                    {
+                        args.ErrorMessage = "未找到文件";
+                    }
+                    if (downloadCompleted != null)
+                    {
+                        downloadCompleted(this, args);
+                    }
                     return;
                 }
                 // On success the event args carry no ErrorMessage. Base64 is stored on the
