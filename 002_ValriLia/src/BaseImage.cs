@@ -608,7 +608,7 @@ namespace ValriLia
                 {
                     return false;
                 }
-                // The extension is taken from the last four characters of the ID, so an ID without
+                // The extension is taken from the last dot of the ID onwards, so an ID without
                 // a dot is refused.
                 if (this.ID == null || !this.ID.Contains("."))
                 {
@@ -647,7 +647,7 @@ namespace ValriLia
                     cuttargetsizefit = cuttargetsize;
                 }
 
-                string sretid = Guid.NewGuid().ToString() + this.ID.Substring(this.ID.Length - 4);
+                string sretid = Guid.NewGuid().ToString() + this.ID.Substring(this.ID.LastIndexOf('.'));
 
                 // Cuts only when forced, or when the result would be under 90% of the current size
                 // on an axis and the image is over 600 pixels on a side.
