@@ -150,8 +150,8 @@ namespace ValriLia {
             lxfh.CharResources.Add(new CharResource("＿", "下横杆下横线"));
             lxfh.CharResources.Add(new CharResource("￣", "上横杆上横线"));
             lxfh.CharResources.Add(new CharResource("―", "居中横杆居中横线"));
-            lxfh.CharResources.Add(new CharResource("♂", "女神符号火星符号女性别女孩女人女厕所"));
-            lxfh.CharResources.Add(new CharResource("♀", "男神符号男性别男孩男人男厕所"));
+            lxfh.CharResources.Add(new CharResource("♂", "男神符号火星符号男性别男孩男人男厕所"));
+            lxfh.CharResources.Add(new CharResource("♀", "女神符号女性别女孩女人女厕所"));
             ListCharResourceClass.Add(lxfh);
 
             var hbfh = new CharResourceClass("货币符号");
