@@ -381,6 +381,11 @@ namespace ValriLia
         {
             isResizing = false;
             isMoving = false;
+            // The handle or fill that took the capture on button down lets it go.
+            foreach (UIElement element in aaaa.Children)
+            {
+                element.ReleaseMouseCapture();
+            }
         }
 
 
@@ -407,6 +412,8 @@ namespace ValriLia
             // pushes further out. Both edges move together so the size holds.
             if (OnlyInParent)
             {
+                deltaX = System.Math.Max(-startLeft, System.Math.Min(deltaX, ParentWidth - endLeft));
+                deltaY = System.Math.Max(-startTop, System.Math.Min(deltaY, ParentHeight - endTop));
                 if (!(startLeft == 0 && deltaX < 0) && !(endLeft == ParentWidth && deltaX > 0))
                 {
                     StartLeft = StartLeft + deltaX;
