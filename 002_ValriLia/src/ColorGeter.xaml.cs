@@ -67,7 +67,7 @@ namespace ValriLia
             // The bitmap is a snapshot of the root visual, so mouse coordinates relative to the
             // root map directly onto pixels. The row-major index is width * y + x; for example, at
             // width 800 a click at (10, 2) reads pixel 1610.
-            var pixel = image.Pixels[(int)((image.PixelWidth) * mouseposition.Y + mouseposition.X)];
+            var pixel = image.Pixels[(image.PixelWidth) * (int)mouseposition.Y + (int)mouseposition.X];
             pixel.ToString();
             var selectedcolor = GetColorFromPixel(pixel);
             RGBValue.Text = selectedcolor.ToString();
