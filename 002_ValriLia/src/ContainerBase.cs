@@ -529,8 +529,10 @@ namespace ValriLia
                     if (cb.OutLighterEffectData != null)
                         OutLighterEffectData = cb.OutLighterEffectData;
                     BorderThickness = cb.BorderThickness;
-                    BorderBrush = cb.borderBrush;
-                    Fill = cb.Fill;
+                    BorderBrush = cb.borderBrush == null ? null : Helps.DeepClone<CustomerBrush>(cb.borderBrush);
+                    if (BorderBrush != null) BorderBrush.MakeBrush();
+                    Fill = cb.Fill == null ? null : Helps.DeepClone<CustomerBrush>(cb.Fill);
+                    if (Fill != null) Fill.MakeBrush();
                     if (cb.ShadowEffectData != null)
                         ShadowEffectData = cb.ShadowEffectData;
                     ShowShadowed = cb.ShowShadowed;
