@@ -213,12 +213,14 @@ namespace ValriLia
                     }
                     else
                     {
-                        throw new Exception("创建二维码失败");
+                        MessageBox.Show("创建二维码失败");
+                        this.okinfo.Visibility = Visibility.Collapsed;
                     }
                 }
                 else
                 {
-                    throw new Exception("创建二维码失败," + ee.Error.Message);
+                    MessageBox.Show("创建二维码失败," + ee.Error.Message);
+                    this.okinfo.Visibility = Visibility.Collapsed;
                 }
             };
             downloader.Start(false);
