@@ -286,7 +286,8 @@ namespace ValriLia
         /// </summary>
         private void GradientStopValues_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "GradientBrush")
+            if (e.PropertyName == "GradientBrush"
+                && brushType == TypeBrush.RadialGradientBrush && gradientStopValues != null)
             {
                 LayouterBrush = gradientStopValues.GradientBrush;
             }
