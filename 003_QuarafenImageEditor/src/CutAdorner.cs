@@ -527,8 +527,11 @@ namespace Quarafen.ImageEditor
                     _currentCursorData.Rotate = pathSizeRotate;
                     _currentCursorData.Translate = pathSizeTranslate;
                     break;
+                case DragType.Move:
+                    // The move cursor is not drawn, so nothing is shown for the move thumb.
+                    return;
                 default:
-                    // The move thumb is registered as Move, so entering it reaches this throw.
+                    // Any other drag type has no cursor glyph.
                     throw new ArgumentException("Unsupported mouse cursor: " + type);
             }
             UpdateCursorAngle();
