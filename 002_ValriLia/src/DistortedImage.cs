@@ -227,10 +227,16 @@ namespace ValriLia
                 else
                 {
                     // Any source that is not a BitmapImage is read as a WriteableBitmap for its
-                    // pixel size.
+                    // pixel size; null or any other source leaves no image loaded.
                     IsImageLoaded = true;
                     OriginalImage.SetValue( Image.SourceProperty, value );
                     WriteableBitmap OriginalImage1 = value as WriteableBitmap;
+                    if( OriginalImage1 == null )
+                    {
+                        IsImageLoaded = false;
+                        RemoveTransform();
+                        return;
+                    }
                     OriginalImageWidth = OriginalImage1.PixelWidth;
                     OriginalImageHeight = OriginalImage1.PixelHeight;
                     if( this.ReadLocalValue(PrecisionProperty) == DependencyProperty.UnsetValue )
