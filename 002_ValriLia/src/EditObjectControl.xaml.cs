@@ -518,8 +518,8 @@ namespace ValriLia
                             var newHeight = viewModel.EditingProperty.Height;
                             // Adjusts position by the size change, comparing the width and height
                             // recorded before the second notification with the values after it.
-                            viewModel.EditingProperty.CanvasLeft =width- newwidth;
-                            viewModel.EditingProperty.CanvasTop =height - newHeight;
+                            viewModel.EditingProperty.CanvasLeft =left + width- newwidth;
+                            viewModel.EditingProperty.CanvasTop =top + height - newHeight;
                             App.FinishEditTextPath(true, viewModel.EditingProperty, _scale);
                         }
                     };
