@@ -362,6 +362,8 @@ namespace ValriLia
             showArea.Height = BgForclick.ActualHeight * daohanscale;
 
 
+            if (daohanborder == null)
+                return;
             daohanborder.VerticalOffset = this.ActualHeight - daohanborder.Height - 50;
             daohanborder.HorizontalOffset = this.ActualWidth - daohanborder.Width - 50;
 
