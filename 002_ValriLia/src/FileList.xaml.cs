@@ -75,7 +75,7 @@ namespace ValriLia
                         File.Move(tempoldname, tempnewname);
                         // The field is updated only after the file move succeeds. A failed move
                         // keeps the old name and shows the error.
-                        fileName = value;
+                        fileName = tempnew;
                         this.RaisePropertyChanged("FileName");
                     }
                     catch (Exception e)
