@@ -181,8 +181,8 @@ namespace ValriLia
         }
 
         /// <summary>
-        /// Switching to pixels converts the current millimetre values at the current DPI, then
-        /// resets the DPI to 72.
+        /// Switching to pixels converts the current millimetre values at the DPI selected in the
+        /// list, then resets the DPI to 72.
         /// </summary>
         private void RadioButton_Checked(object sender, RoutedEventArgs e)
         {
@@ -190,6 +190,9 @@ namespace ValriLia
             if (dw1 == null)
                 return;
             var button = sender as RadioButton;
+            double selecteddpi;
+            if (DPIControl.SelectedValue != null && double.TryParse(DPIControl.SelectedValue.ToString(), out selecteddpi) && selecteddpi > 0)
+                this.DPI = selecteddpi;
 
             dw1.Text = dw2.Text = button.Content as string;
             PaperWidth.Value = mmtopx(PaperWidth.Value);
