@@ -20,10 +20,12 @@ namespace ValriLia
     {
         Paper child;
         ContainerBase selectedChild;
+        // The caller's undo state, read before the base constructor turns undo back on.
+        bool undoenableatnew = UndoManager.IsUndoEnable;
         public FolderContainer()
         {
             // Undo is turned off while the nested page is built, so creating a folder records no
-            // undo steps.
+            // undo steps, and the caller's undo state comes back at the end.
             UndoManager.IsUndoEnable = false;
             
             child = new Paper();
@@ -31,7 +33,7 @@ namespace ValriLia
             // The nested page must not rescale itself. The folder drives its size through ReSize.
             child.Rescale = false;
             Fill.TypeBrush = TypeBrush.TransParent;
-            UndoManager.IsUndoEnable = true;
+            UndoManager.IsUndoEnable = undoenableatnew;
         }
         public override void needCutImage(Size containerSize)
         {
