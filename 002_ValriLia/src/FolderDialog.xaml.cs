@@ -28,20 +28,30 @@ namespace ValriLia
 
             try
             {
-                // A COMException while enumerating ends the loop silently, so drives found before
+                // A drive whose volume name can't be read (no media) is left out. Any other
+                // COMException while enumerating ends the loop silently, so drives found before
                 // the failure stay listed and the rest are skipped.
                 foreach (dynamic d in Drives)
                 {
                     Drive drive = new Drive();
                     // Drives with no volume label get a fixed display name instead of an empty
                     // one.
-                    if (string.IsNullOrEmpty(d.VolumeName))
+                    string volumeName;
+                    try
+                    {
+                        volumeName = d.VolumeName;
+                    }
+                    catch (COMException)
+                    {
+                        continue;
+                    }
+                    if (string.IsNullOrEmpty(volumeName))
                     {
                         drive.VolumeName = "Local Disk";
                     }
                     else
                     {
-                        drive.VolumeName = d.VolumeName;
+                        drive.VolumeName = volumeName;
                     }
                     drive.DriveLetter = d.DriveLetter;
                     TreeViewItem item = new TreeViewItem();
@@ -97,7 +107,17 @@ namespace ValriLia
         private void GetFolders(string path)
         {
             dynamic FSO = AutomationFactory.CreateObject("Scripting.FileSystemObject");
-            dynamic folders = FSO.GetFolder(string.Format(@"{0}:\",path)).SubFolders;
+            dynamic folders;
+            try
+            {
+                folders = FSO.GetFolder(string.Format(@"{0}:\",path)).SubFolders;
+            }
+            catch (Exception ex)
+            {
+                FolderList = null;
+                MessageBox.Show(ex.Message);
+                return;
+            }
             GetFolders(folders);
                      
         }
