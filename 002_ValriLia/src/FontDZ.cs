@@ -42,9 +42,9 @@ namespace ValriLia
             if (_normalizedMap == null)
                 BuildNormalizedMap();
 
-            // An exact match (ignoring case) is tried before the normalized lookup. If an entry's
-            // PostScript is null, this throws.
-            FontDZ temp = fontDZList.FirstOrDefault(p => p.PostScript.ToUpper() == postscript.ToUpper());
+            // An exact match (ignoring case) is tried before the normalized lookup. Entries with
+            // a null PostScript, and a null name, never match here.
+            FontDZ temp = fontDZList.FirstOrDefault(p => p.PostScript != null && postscript != null && p.PostScript.ToUpper() == postscript.ToUpper());
             if (temp != null)
             {
                 return temp.FontID;
