@@ -353,6 +353,7 @@ namespace ValriLia
         private void saveInkTextBtn_Click(object sender, RoutedEventArgs e)
         {
             if (_currentRow == null) { MessageBox.Show("请先在列表中选中一条对照。"); return; }
+            MappingRowVM row = _currentRow;
             string ink = txtInkText.Text == null ? "" : txtInkText.Text.Trim();
             // The existing mapping and substitute flag are sent unchanged, so this upsert changes
             // only the ink text.
@@ -373,7 +374,7 @@ namespace ValriLia
                     }
                     // The row is updated only after the server accepts the change. On failure the
                     // grid still shows the old text.
-                    _currentRow.InkText = ink; // 同步到行数据（驱动列表「墨迹文字」列刷新）
+                    row.InkText = ink; // 同步到行数据（驱动列表「墨迹文字」列刷新）
                     editStatus.Text = "墨迹文字已保存: " + summary;
                 }));
             });
@@ -467,6 +468,7 @@ namespace ValriLia
         private void clearMapBtn_Click(object sender, RoutedEventArgs e)
         {
             if (_currentRow == null) { MessageBox.Show("请先在列表中选中要清除映射的对照。"); return; }
+            MappingRowVM row = _currentRow;
             // A row with no mapping returns before the confirmation, so no service call is made.
             if (string.IsNullOrEmpty(_currentRow.MappedFontId))
             {
@@ -490,9 +492,12 @@ namespace ValriLia
                 {
                     clearMapBtn.IsEnabled = true;
                     if (ex != null) { editStatus.Text = "清除失败: " + ex.Message; return; }
-                    _currentRow.MappedFontId = "";
-                    txtEditMap.Text = "";
-                    UpdateFontPreview(); // 同步刷新「映射预览」（映射目标已清空 → 走默认回落）
+                    row.MappedFontId = "";
+                    if (row == _currentRow)
+                    {
+                        txtEditMap.Text = "";
+                        UpdateFontPreview(); // 同步刷新「映射预览」（映射目标已清空 → 走默认回落）
+                    }
                     editStatus.Text = "映射已清除: " + summary;
                 }));
             });
