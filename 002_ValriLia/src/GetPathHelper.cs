@@ -306,7 +306,7 @@ namespace ValriLia
 
             try
             {
-                string cacheKey = "kf:" + fontFamily;
+                string cacheKey = "kf:" + fontFile.FullName + ":" + fontFamily;
                 byte[] cached;
                 if (_fontBytesCache.TryGetValue(cacheKey, out cached))
                     return cached;
@@ -330,7 +330,7 @@ namespace ValriLia
             string resPath = CustomerFontPath;
             try
             {
-                string cacheKey = "f:" + fontFamily;
+                string cacheKey = "f:" + (fontId ?? "") + ":" + fontFamily;
                 byte[] cached;
                 if (_fontBytesCache.TryGetValue(cacheKey, out cached))
                     return cached;
