@@ -23,7 +23,7 @@ namespace ValriLia.Gif
         {
             // Exports every frame whose delay is non-zero as one frame of an animated image in the
             // chosen file. SetRepeat(0) makes the image loop forever.
-            SaveFileDialog sfd = new SaveFileDialog { DefaultExt = "MP4", Filter = "MP4 (*.MP4)|*.MP4", FilterIndex = 1, DefaultFileName = string.Format("{0:yyyyMMddHHmmss}", DateTime.Now) };
+            SaveFileDialog sfd = new SaveFileDialog { DefaultExt = "GIF", Filter = "GIF (*.GIF)|*.GIF", FilterIndex = 1, DefaultFileName = string.Format("{0:yyyyMMddHHmmss}", DateTime.Now) };
             if (sfd.ShowDialog() == true)
             {
                 GifViewModel paper = this.DataContext as GifViewModel;
