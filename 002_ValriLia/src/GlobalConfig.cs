@@ -191,7 +191,7 @@ namespace ValriLia
                     return;
                 }
                 curScaleValue = value;
-                ScaleValueChanged(null, null);
+                if (ScaleValueChanged != null) ScaleValueChanged(null, null);
             }
         }
 
@@ -244,12 +244,12 @@ namespace ValriLia
         /// <summary>
         /// The result is 25.4 times the smaller of two terms. The first is MaxPaperWidth / newdpi.
         /// The second is MaxTotalPX divided by the other side in pixels at the global DPI, not
-        /// newdpi. For example, newdpi 300 makes the first term 100, giving 2540 mm when it is the
+        /// newdpi, then divided by newdpi. For example, newdpi 300 makes the first term 100, giving 2540 mm when it is the
         /// smaller.
         /// </summary>
         public static double GetMaxMM(double newdpi, double othersidemm)
         {
-            return inchtomm * Math.Min(MaxPaperWidth / newdpi, MaxTotalPX / MMTOPX(othersidemm));
+            return inchtomm * Math.Min(MaxPaperWidth / newdpi, MaxTotalPX / MMTOPX(othersidemm) / newdpi);
         }
 
         /// <summary>
