@@ -207,10 +207,11 @@ namespace ValriLia
             if ((sender as ListBox).SelectedIndex != -1)
             {
                 var old = stops.GradientStops;
+                var target = stops;
                 // A deep clone is stored so that later edits to the stops never change the preset,
                 // while undo puts back the old collection.
-                UndoManager.Add(new UndoableAction(() => stops.ResetStops(Helps.DeepClone(((MyStops)e.AddedItems[0]).MyStopList)),
-                    () => stops.ResetStops(old), true, true));
+                UndoManager.Add(new UndoableAction(() => target.ResetStops(Helps.DeepClone(((MyStops)e.AddedItems[0]).MyStopList)),
+                    () => target.ResetStops(old), true, true));
                 drager.Content = stops.GradientStops[0];
 
                 (sender as ListBox).SelectedIndex = -1;
