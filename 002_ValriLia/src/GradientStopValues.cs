@@ -245,10 +245,11 @@ namespace ValriLia {
                     }
                 } else {
                     try {
-                        // The cached radial brush is reused without reapplying RadiusX or RadiusY,
-                        // so radius changes made after it was first built do not reach it.
+                        // The cached radial brush is reused, so its geometry is reapplied on each read.
                         RadialBrushForObject.Center = center;
                         RadialBrushForObject.GradientOrigin = center;
+                        RadialBrushForObject.RadiusX = radiusX;
+                        RadialBrushForObject.RadiusY = radiusY;
                         if (linearBrushForObject != null) {
                             linearBrushForObject.GradientStops = null;
                         }
@@ -385,7 +386,11 @@ namespace ValriLia {
             {
                 gradientStops.CollectionChanged -= GradientStops_CollectionChanged;
             }
-            gradientStops = NormalizeStopsForRender(MyStops);
+            gradientStops = NormalizeStopsForRender(MyStops) ?? new ObservableCollection<MyStop>();
+            if (gradientStopCollection == null)
+            {
+                gradientStopCollection = new GradientStopCollection();
+            }
             gradientStopCollection.Clear();
             updateStops();
             GradientStops.CollectionChanged += new NotifyCollectionChangedEventHandler(GradientStops_CollectionChanged);
