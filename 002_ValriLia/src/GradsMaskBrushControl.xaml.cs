@@ -77,6 +77,8 @@ namespace ValriLia
         private void ClickArea_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             GradientStopValues tem = this.DataContext as GradientStopValues;
+            if (tem == null)
+                return;
             Point p = e.GetPosition(ClickArea);
             // Offset is the click's fraction of the track width, e.g. x=60 on a 240-wide area
             // gives 0.25.
