@@ -34,7 +34,7 @@ namespace ValriLia
             height = _height;
             // The font is sized from the width and the text length. For example, width 100 with 12
             // characters gives 100 / 10 = 10.
-            FontSize = _width / (tx.Length - 2);
+            FontSize = _width / Math.Max(tx.Length - 2, 1);
             // Line height is kept at 1.25 times the font size, so a 10 font gives a line height of
             // 12.5.
             LineHeight = FontSize * 1.25;
@@ -113,19 +113,21 @@ namespace ValriLia
         //替换成对应的文本
         public override void ReplaceSplitText(string newtext)
         {
-            for (int i = 0; i < text.Length; i++)
+            char[] chars = text.ToCharArray();
+            for (int i = 0; i < chars.Length; i++)
             {
-                char ch = text[i];
+                char ch = chars[i];
                 // Each character found in TextEnum is swapped for the character at the same index
                 // in newtext. Characters with no counterpart in newtext are left as they are.
                 int oldid = MoldViewModel.TextEnum.IndexOf(ch);
                 if (oldid != -1 && oldid < newtext.Length)
                 {
-                    // Replace swaps every copy of the character at once. Later loop steps then see
-                    // text that has already been replaced.
-                    this.Text = this.Text.Replace(ch, newtext[oldid]);
+                    // Each position is mapped once from the original text, so a replaced character
+                    // is not mapped again.
+                    chars[i] = newtext[oldid];
                 }
             }
+            this.Text = new string(chars);
         }
         public override void MakeBrush()
         {
