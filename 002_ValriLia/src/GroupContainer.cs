@@ -444,6 +444,10 @@ namespace ValriLia
                {
                    cb.CanvasLeft = scale * (cb.CanvasLeft + cb.Width / 2) - cb.Width / 2;
                }
+               else
+               {
+                   cb.CanvasLeft = scale * cb.CanvasLeft;
+               }
                if (valign == VerticalAlignment.Bottom)
                {
                    cb.CanvasTop = scale * (cb.CanvasTop + cb.Height) - cb.Height;
@@ -451,6 +455,10 @@ namespace ValriLia
                else if (valign == VerticalAlignment.Center)
                {
                    cb.CanvasTop = scale * (cb.CanvasTop + cb.Height / 2) - cb.Height / 2;
+               }
+               else
+               {
+                   cb.CanvasTop = scale * cb.CanvasTop;
                }
                temp.Add(cb);
            }
@@ -465,6 +473,10 @@ namespace ValriLia
            {
                fc.CanvasLeft = CanvasLeft - ((scale - 1) * Width / 2);
            }
+           else
+           {
+               fc.CanvasLeft = CanvasLeft;
+           }
            if (valign == VerticalAlignment.Bottom)
            {
                fc.CanvasTop = CanvasTop - ((scale - 1) * Height);
@@ -472,6 +484,10 @@ namespace ValriLia
            else if (valign == VerticalAlignment.Center)
            {
                fc.CanvasTop = CanvasTop - ((scale - 1) * Height / 2);
+           }
+           else
+           {
+               fc.CanvasTop = CanvasTop;
            }
         
            fc.Child.Width = Child.Width * scale;
@@ -734,7 +750,9 @@ namespace ValriLia
                }
                i++;
            }
-           this.BaseContainers.Insert(i, cb);        
+           this.BaseContainers.Add(cb);
+           this.BaseContainers.Move(this.BaseContainers.Count - 1, i);
+           this.Child.Containers.Move(this.Child.Containers.Count - 1, i);
        }
        /// <summary>
        /// Group容器的析构方法
