@@ -25,7 +25,7 @@ namespace ValriLia
                 this.desctiption.Text = _description;
                 desctiption.Visibility = System.Windows.Visibility.Visible;
             }
-            if (_imagepath != "")
+            if (!string.IsNullOrEmpty(_imagepath))
             {
                 img.Visibility = System.Windows.Visibility.Visible;
                 // The image path may be relative, resolved against the application, or absolute.
