@@ -572,7 +572,7 @@ namespace ValriLia
             Guid filenameguid = Guid.NewGuid();
             string filename = filenameguid + ".txt";
             string fileoutputpath = Config.resourcePath + "\\mett\\" + filename;
-            ShellExecute(System.IntPtr.Zero, "open", "cmd", "/c curl http://www.designsite.example/testnet.html >" + fileoutputpath, null, 0);
+            ShellExecute(System.IntPtr.Zero, "open", "cmd", "/c curl http://www.designsite.example/testnet.html >" + QuoteCmdPath(fileoutputpath), null, 0);
             for (int i = 0; i < 10; i++)
             {
                 if (System.IO.File.Exists(fileoutputpath) && !Helps.FileIsUsed(fileoutputpath))
@@ -618,7 +618,7 @@ namespace ValriLia
             Guid filenameguid = Guid.NewGuid();
             string filename = filenameguid + ".txt";
             string fileoutputpath = Config.resourcePath + "\\mett\\" + filename;
-            ShellExecute(System.IntPtr.Zero, "open", "cmd", "/c ping www.baidu.com >" + fileoutputpath, null, 0);
+            ShellExecute(System.IntPtr.Zero, "open", "cmd", "/c ping www.baidu.com >" + QuoteCmdPath(fileoutputpath), null, 0);
             for (int i = 0; i < 10; i++)
             {
                 if (System.IO.File.Exists(fileoutputpath) && !Helps.FileIsUsed(fileoutputpath))
@@ -1073,7 +1073,7 @@ namespace ValriLia
         {
             string filepath = filename.Split('.').First();
 
-            string para = "-i " + LoadUtils.MakeFilePath("MediaResource", filename) + " -ss " + taketime + " j:\\tmp1\\" + filepath + ".jpg";
+            string para = "-i " + LoadUtils.MakeFilePath("MediaResource", filename) + " -ss " + taketime + " " + QuoteCmdPath(LoadUtils.MakeFilePath("MediaResource", filepath + "_000.jpg"));
             ShellExecute(System.IntPtr.Zero, "open", "ffmpeg.exe", para, GlobalConfig.InstallDllPath, 0);
             return filepath + "_000.jpg";
         }
@@ -1299,7 +1299,8 @@ namespace ValriLia
                     string filename = "a" + fileinfo.Name;
                     //每次固定的同一地址被占用
                     oldsourcefilepath = fileinfo.Directory.FullName + "\\" + filename;
-                    fileinfo.MoveTo(oldsourcefilepath);
+                    if (fileinfo.Exists)
+                        fileinfo.MoveTo(oldsourcefilepath);
                 }
                 CutImageThrumb(sourcefilepath, storePath, x, y, w, h, fixpx);
 
@@ -2118,7 +2119,7 @@ namespace ValriLia
 
         private static void getFrameImageBytime(string Mediafilename, string imagefilepath, double taketime)
         {
-            string para = " -y  -i \"" + Mediafilename + "\" -ss " + Math.Round(taketime,1) + " -frames:v 1 " + imagefilepath;
+            string para = " -y  -i \"" + Mediafilename + "\" -ss " + Math.Round(taketime,1) + " -frames:v 1 " + QuoteCmdPath(imagefilepath);
             ShellExecute(System.IntPtr.Zero, "open", "ffmpeg.exe", para, GlobalConfig.InstallDllPath, 0);
         }
         /// <summary>
@@ -2363,9 +2364,9 @@ namespace ValriLia
         static List<TextContainer> textcontainerstyles = null;
         public static List<TextContainer> GetTextStyleList()
         {
-            UndoManager.IsIniting = true;
             if (textcontainerstyles != null)
                 return textcontainerstyles;
+            UndoManager.IsIniting = true;
             try
             {
 
