@@ -148,6 +148,15 @@ namespace ValriLia
             }
 
             fillPath.Fill = FillBrush;
+            // For the outside outline the fill carries an unseen stroke of the same width, so it
+            // stretches into the same box as the under stroke and leaves its outer half visible.
+            if (Alignment == StrokeAlignment.Outside) {
+                fillPath.Stroke = new SolidColorBrush(Colors.Transparent);
+                fillPath.StrokeThickness = StrokeWidth;
+            } else {
+                fillPath.Stroke = null;
+                fillPath.ClearValue(Shape.StrokeThicknessProperty);
+            }
 
             strokeUnder.Stroke = StrokeBrush;
             strokeUnder.StrokeThickness = StrokeWidth;
