@@ -21,10 +21,11 @@ namespace ValriLia
                 helpcontnet.Visibility = Visibility.Visible;
             }
             // The link is shown if either the text or the address is non-empty; an empty address
-            // with text reaches new Uri("") and throws.
+            // leaves the link without a target.
             if (hypelinkURI != "" || hyperlinkcontent != "")
             {
-                link.NavigateUri = new Uri(hypelinkURI);
+                if (hypelinkURI != "")
+                    link.NavigateUri = new Uri(hypelinkURI);
                 link.Content = hyperlinkcontent;
                 link.Visibility = Visibility.Visible;
             }
