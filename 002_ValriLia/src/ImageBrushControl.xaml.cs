@@ -22,8 +22,8 @@ namespace ValriLia
         }
 
         /// <summary>
-        /// Created on the first mouse-down and then kept for the life of the control, so later
-        /// drags reuse the same tracker of Width, Height, TranX and TranY.
+        /// Created on each mouse-down, so each drag has its own tracker of Width, Height, TranX
+        /// and TranY on the current DataContext.
         /// </summary>
         UndoablePropertys undops;
 
@@ -47,9 +47,8 @@ namespace ValriLia
             }
             Prisoner.Width = s.Width;
             Prisoner.Height = s.Height;
-            // IsFixSize is cleared after the fitted size is applied, the same state the unchecked
-            // handler leaves.
-            Prisoner.IsFixSize = false;
+            // IsFixSize is set after the fitted size is applied; the unchecked handler clears it.
+            Prisoner.IsFixSize = true;
         }
 
         public bool IsMask
@@ -126,10 +125,7 @@ namespace ValriLia
 
         private void Prisoner_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (undops == null)
-            {
-                undops = new UndoablePropertys(Prisoner.DataContext, new string[] { "Width", "Height", "TranY", "TranX" });
-            }
+            undops = new UndoablePropertys(Prisoner.DataContext, new string[] { "Width", "Height", "TranY", "TranX" });
         }
 
         /// <summary>
@@ -153,7 +149,7 @@ namespace ValriLia
                 if (IsMask)
                 {
                     BaseImage img = MoldViewModel.AddBaseImage(files[0], 1500, ResourceTypeEnum.ImageMask);
-                    if (double.IsNaN(img.Width) || double.IsNaN(img.Height) || img.Height == 0d || img.Width == 0d)
+                    if (img != null && (double.IsNaN(img.Width) || double.IsNaN(img.Height) || img.Height == 0d || img.Width == 0d))
                     {
                         MessageBox.Show("图片太大或内存不足");
                         return;
