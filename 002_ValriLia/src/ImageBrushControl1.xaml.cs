@@ -76,7 +76,7 @@ namespace ValriLia
                 this.Prisoner.Width = size.Width;
                 this.Prisoner.Height = size.Height;
             }
-            this.Prisoner.IsFixSize = false;
+            this.Prisoner.IsFixSize = true;
 
 
         }
@@ -105,10 +105,9 @@ namespace ValriLia
 
         private void Prisoner_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            // The undo snapshot of Width, Height, TranY and TranX is created only on the first
-            // press and then reused. Each mouse-up records the change against it.
-            if (undops == null)
-                undops = new UndoablePropertys(this.Prisoner.DataContext,"Width", "Height", "TranY", "TranX");
+            // A new undo snapshot of Width, Height, TranY and TranX is taken on each press, so
+            // each mouse-up records the change of the current DataContext since that press.
+            undops = new UndoablePropertys(this.Prisoner.DataContext,"Width", "Height", "TranY", "TranX");
         }
 
         private void Prisoner_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -137,7 +136,7 @@ namespace ValriLia
                     var ss=  MoldViewModel.AddBaseImage(ivs[0], 1500, ResourceTypeEnum.ImageMask);
                     // A NaN or zero size from AddBaseImage is taken as a failed load (too large or
                     // out of memory), and nothing is changed.
-                    if (Double.IsNaN(ss.Width) || Double.IsNaN(ss.Height) || ss.Height == 0 || ss.Width == 0)
+                    if (ss != null && (Double.IsNaN(ss.Width) || Double.IsNaN(ss.Height) || ss.Height == 0 || ss.Width == 0))
                     {
                         MessageBox.Show("图片太大或内存不足");
                         return;
@@ -504,8 +503,13 @@ namespace ValriLia
             // This expects the current selection to be a MediaResource and copies its file from
             // MediaResource into myfav.
             var test = this.ResultFile as MediaResource;
+            if (test == null)
+            {
+                MessageBox.Show("没有选择任何对象!");
+                return;
+            }
             File.Copy(LoadUtils.getfilepath((test).MediaFileName,"MediaResource"),
-            LoadUtils.getfilepath((test).MediaFileName, "myfav"));
+            LoadUtils.getfilepath((test).MediaFileName, "myfav"), true);
             MessageBox.Show("收藏成功");
         }
 
