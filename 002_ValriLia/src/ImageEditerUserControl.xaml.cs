@@ -100,15 +100,15 @@ namespace ValriLia
         private void saveandreturn(string orderno)
         {
 
-            // The result has to be read before Dispose, because the editor is released right
-            // after.
+            // The result is read here; the editor is released only once the image has been
+            // handled, so a failed save can be tried again.
             imageditor.unloadCatch();
 
             BitmapSource bs = imageditor.GetResultImage();
-            imageditor.Dispose();
             // A null result returns to the main page as a failure, and nothing is written.
             if (bs == null)
             {
+                imageditor.Dispose();
                 App.ChangeMainPage(false,"", null);
                 return;
             }
@@ -125,6 +125,7 @@ namespace ValriLia
                 if (LoadUtils.SaveImage2(bs as WriteableBitmap,
                     targetimagename, "image"))
                 {
+                    imageditor.Dispose();
                     LayoutRoot.Children.Clear();
                     imageditor = null;
                     App.ChangeMainPage(true, targetimagename, bs);
@@ -140,12 +141,14 @@ namespace ValriLia
                 // before JPG, and nothing is written if either one exists.
                 if (LoadUtils.IsInStore(targetimagename + ".png", "image"))
                 {
+                    imageditor.Dispose();
                     targetimagename += ".png";
                     App.ChangeMainPage(true, targetimagename, bs);
                     return;
                 }
                 if (LoadUtils.IsInStore(targetimagename + ".jpg", "image"))
                 {
+                    imageditor.Dispose();
                     targetimagename += ".jpg";
                     App.ChangeMainPage(true, targetimagename, bs);
                     return;
@@ -157,6 +160,7 @@ namespace ValriLia
                 try
                 {
                     LoadUtils.WriteBitmapSourceToStore(bs, targetimagename, "image");
+                    imageditor.Dispose();
                     LayoutRoot.Children.Clear();
                     imageditor = null;
                     App.ChangeMainPage(true, targetimagename, bs);
