@@ -29,7 +29,7 @@ namespace ValriLia
         }
         public override bool IsEmpty()
         {
-            return width == 0 || height == 0 || width == double.NaN || height == double.NaN;
+            return width == 0 || height == 0 || double.IsNaN(width) || double.IsNaN(height);
         }
         /// <summary>
         /// The base class checks its own brushes first. The stroke and fore-fill checks only run
