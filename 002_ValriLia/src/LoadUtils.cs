@@ -899,7 +899,7 @@ namespace ValriLia
             {
                 if (!File.Exists(picpath))
                 {
-                    picpath = picpath.Split('.').First() + ".tbi";
+                    picpath = Path.ChangeExtension(picpath, ".tbi");
                     if (File.Exists(picpath))
                     {
                         img = ZipOp.UnZip(GetFileFromStoree(imagename, "image")
@@ -917,7 +917,7 @@ namespace ValriLia
                     picpath = MakeFilePath("serverImage", imagename);
                     if (!File.Exists(picpath))
                     {
-                        picpath = picpath.Split('.').First() + ".tbi";
+                        picpath = Path.ChangeExtension(picpath, ".tbi");
                         if (File.Exists(picpath))
                         {
                             img = ZipOp.UnZip(GetFileFromStoree(imagename, "serverImage")
@@ -1144,6 +1144,7 @@ namespace ValriLia
                 MemoryStream mem1 = new MemoryStream();
 
                 tbvstream.CopyTo(mem1);
+                mem1.Seek(0, SeekOrigin.Begin);
                 var jjj = new BitmapImage();
 
                 jjj.SetSource(mem1);
@@ -1419,6 +1420,7 @@ namespace ValriLia
 
                 BitmapImage bi = new BitmapImage();
                 bi.SetSource(fileStreamSave);
+                fileStreamSave.Close();
 
 
                 return bi;
@@ -1451,6 +1453,8 @@ namespace ValriLia
                 {
                     bitmap.WritePNG(fileStreamSave);
                 }
+                fileStreamSave.Flush();
+                fileStreamSave.Close();
                 return true;
             }
             catch
