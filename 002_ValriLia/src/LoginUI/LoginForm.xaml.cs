@@ -218,7 +218,7 @@ namespace ValriLia.LoginUI
                         timer.Stop(); timer = null;
                         try
                         {
-                            wxlogin();
+                            if (iswxlogin) wxlogin();
                         }
                         catch { }
                     };
@@ -250,14 +250,21 @@ namespace ValriLia.LoginUI
 
         private void LoginForm_Unloaded(object sender, RoutedEventArgs e)
         {
-            // One last check when the panel is unloaded. It has an effect only in QR mode, when
-            // the user is already authenticated.
+            // One last check when the panel is unloaded, which also ends QR polling. It closes the
+            // window only in QR mode, when the user is already authenticated.
             authService.LoadUser(OnLoadUser_Completed1, null);
         }
         private void OnLoadUser_Completed1(LoadUserOperation operation)
         {
+            if (operation.HasError)
+            {
+                operation.MarkErrorAsHandled();
+                iswxlogin = false;
+                return;
+            }
             if (!iswxlogin)
                 return;
+            iswxlogin = false;
             if (WebContext.Current.User.IsAuthenticated)
             {
                 status.Text = "登陆成功！";
