@@ -31,6 +31,8 @@ namespace ValriLia.LoginUI
 
             this.Loaded += new RoutedEventHandler(LoginTest_Loaded);
 
+            this.Closed += new EventHandler(LoginTest_Closed);
+
             this.Title = "QQ授权登陆";
 
             this.ad.Navigate(new Uri("http://www.imageservice.example/account/qqapplogin"));
@@ -43,6 +45,13 @@ namespace ValriLia.LoginUI
         private void LoginTest_Loaded(object sender, RoutedEventArgs e)
         {
             Helps.SuppressScriptErrors(ad);
+        }
+
+        private void LoginTest_Closed(object sender, EventArgs e)
+        {
+            authService.LoggedIn -= Authentication_LoggedIn;
+            timer.Stop();
+            timer.Tick -= new EventHandler(timer_Tick);
         }
 
         private void startcheckload()
