@@ -36,6 +36,7 @@ namespace ValriLia.LoginUI
                 this.txtTitle.Text = "正在打开系统浏览器进行微信或QQ授权登录...";
             }
             this.Loaded += new RoutedEventHandler(QQLoginWindow_Loaded);
+            this.Closed += (s, e) => { timeoutTimer.Stop(); countDownTimer.Stop(); };
             // Both timers start in the constructor, not in Loaded, so the ten-minute limit counts
             // from construction.
             StartTimeout();
@@ -211,6 +212,11 @@ namespace ValriLia.LoginUI
         {
             this.InitializeComponent();
             this.Loaded += new RoutedEventHandler(QQLoginWindowWeb_Loaded);
+            this.Closed += (s, e) =>
+            {
+                StopTimers();
+                authService.LoggedIn -= new EventHandler<System.ServiceModel.DomainServices.Client.ApplicationServices.AuthenticationEventArgs>(Authentication_LoggedIn);
+            };
         }
 
         private void QQLoginWindowWeb_Loaded(object sender, RoutedEventArgs e)
