@@ -508,7 +508,7 @@ namespace ValriLia
                 double leading = tx.LineHeight;
                 double charspace = tx.CharacterSpacing;
                 // Bold is not applied for families whose names begin with "Source Han".
-                bool isbold = (tx.IsBold) && (!tx.FontClass.FontFamily.StartsWith("Source Han"));
+                bool isbold = (tx.IsBold) && (tx.FontClass == null || !tx.FontClass.FontFamily.StartsWith("Source Han"));
                 bool isitalic = tx.IsItalic;
                 bool isunderline = tx.IsUnderline;
 
