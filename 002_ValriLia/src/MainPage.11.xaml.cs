@@ -368,10 +368,13 @@ namespace ValriLia
                                     if (sfd.ShowDialog() == true)
                                     {
                                         Loader.ShowLoadingImageMask("正在写入PDF文件，请稍候");
-                                        // The stream from OpenFile is not disposed here. Save
-                                        // writes to it, and cleanup then runs in the finally
-                                        // block.
-                                        document.Save(sfd.OpenFile());
+                                        // Save writes to the stream from OpenFile, which is
+                                        // disposed afterwards, and cleanup then runs in the
+                                        // finally block.
+                                        using (Stream fs = sfd.OpenFile())
+                                        {
+                                            document.Save(fs);
+                                        }
                                     }
                                 }
                                 catch (Exception ex)
@@ -811,7 +814,10 @@ namespace ValriLia
 
                         try
                         {
-                            merged.Save(dlg.OpenFile());
+                            using (Stream fs = dlg.OpenFile())
+                            {
+                                merged.Save(fs);
+                            }
                         }
                         catch (Exception ex)
                         {
