@@ -55,6 +55,8 @@ namespace ValriLia
             var path = geo.ToXGraphicsPath();
             path.FillMode = XFillMode.Winding;
             var f = cb.FontClass;
+            if (f == null)
+                f = MoldViewModel.SearchFontByFontFamily("SimHei");
             var size = cb.FontSize;
             var scale = size / FONT_BASE_SIZE;
             // scaleY is the ratio of horizontal to vertical stretch since the box was created.
@@ -352,7 +354,7 @@ namespace ValriLia
                     for (int i = t0 - 1; i >= t00; i--)    // Loop through List with for
                     {
                         int Nobr = -1;
-                        for (int j = t00; j < i; j++)    // Loop through List with for
+                        for (int j = t0 - 1; j > i; j--)    // Loop through List with for
                         {
                             if (t[j].X == t[i].X && t[j].Y == t[i].Y && t2[j].X == t2[i].X && t2[j].Y == t2[i].Y)
                             {
@@ -365,7 +367,7 @@ namespace ValriLia
                         // match, so identical lines are rendered only once. A new bitmap is
                         // rendered when no match exists or when the match's index lies past the
                         // end of qbit.
-                        WriteableBitmap brush = (Nobr == -1 || Nobr - t00 > Helps.Count(qbit) - 1) ? new WriteableBitmap((UIElement)fore, null) : qbit[Nobr - t00];
+                        WriteableBitmap brush = (Nobr == -1 || t0 - 1 - Nobr > Helps.Count(qbit) - 1) ? new WriteableBitmap((UIElement)fore, null) : qbit[t0 - 1 - Nobr];
                         qbit.Add(brush);
                         DrawImage(document, gf, w5, h2, bds.X, i * h1, brush, 1, dan, cb);
                     }
