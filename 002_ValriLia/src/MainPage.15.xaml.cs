@@ -200,9 +200,9 @@ namespace ValriLia
 						{
 							continue;
 						}
-						// lineCount > 1 means three or more lines. With one or two lines, right
+						// lineCount > 0 means two or more lines. With one line, right
 						// and centred text falls through to the left-aligned band below.
-						if (cb.TextAlign == TextAlignment.Right && lineCount > 1)
+						if (cb.TextAlign == TextAlignment.Right && lineCount > 0)
 						{
 							Size lineSize = MeasureString1(lineText, font, cb.IsBold, cb.IsItalic, cb.CharacterSpacing, cb.LineHeight, FONT_BASE_SIZE);
 							string trimmedLine = ((!cb.IsItalic) ? lineText.TrimEnd(default(char[])) : (lineText.TrimEnd(default(char[])) + " "));
@@ -224,7 +224,7 @@ namespace ValriLia
 							rightBitmap = null;
 							continue;
 						}
-						if (cb.TextAlign == TextAlignment.Center && lineCount > 1)
+						if (cb.TextAlign == TextAlignment.Center && lineCount > 0)
 						{
 							Size startTrimmedSize = MeasureString1(lineText.TrimStart(default(char[])), font, cb.IsBold, cb.IsItalic, cb.CharacterSpacing, cb.LineHeight, FONT_BASE_SIZE);
 							Size centerLineSize = MeasureString1(lineText, font, cb.IsBold, cb.IsItalic, cb.CharacterSpacing, cb.LineHeight, FONT_BASE_SIZE);
