@@ -355,7 +355,7 @@ namespace ValriLia
                                     tg.Children.Add(new TranslateTransform() { X = scaletosize * tranx, Y = scaletosize * trany });
                                     source.Render(im, tg);
                                     source.Invalidate();
-                                    DrawImage(document, gfx_unified, re.Width, line_count, re.X, re.Y, source, 1, false, cb);
+                                    DrawImage(document, gfx_unified, re.Width, re.Height, re.X, re.Y, source, 1, false, cb);
                                     rendered = true;
                                 }
                             }
