@@ -368,9 +368,11 @@ namespace ValriLia
 
         /// <summary>
         /// Recursively set Effect = null on every UIElement under <paramref name="root"/>.
-        /// Returns the list of suppressed UIElements so the caller can clear
-        /// the local Effect value on them afterward.
+        /// Returns the list of suppressed UIElements so the caller can restore
+        /// the Effect value on them afterward.
         /// </summary>
+        private readonly Dictionary<UIElement, object> suppressedEffectValues = new Dictionary<UIElement, object>();
+
         private List<UIElement> SuppressVisualEffects(DependencyObject root)
         {
             List<UIElement> suppressed = new List<UIElement>();
@@ -389,6 +391,7 @@ namespace ValriLia
             if (ui != null && ui.Effect != null)
             {
                 suppressed.Add(ui);
+                suppressedEffectValues[ui] = ui.ReadLocalValue(UIElement.EffectProperty);
                 ui.Effect = null;
             }
             int n = VisualTreeHelper.GetChildrenCount(d);
@@ -403,10 +406,16 @@ namespace ValriLia
             if (suppressed == null) return;
             foreach (UIElement ui in suppressed)
             {
-                // The local value is cleared rather than the old effect reassigned. An effect that
-                // came from a style or binding reappears, while one set locally is not restored by
-                // this step.
-                try { ui.ClearValue(UIElement.EffectProperty); }
+                // A locally set effect is reassigned; otherwise the local value is cleared so an
+                // effect that came from a style reappears.
+                object saved;
+                bool hadSaved = suppressedEffectValues.TryGetValue(ui, out saved);
+                suppressedEffectValues.Remove(ui);
+                try
+                {
+                    if (hadSaved && saved != DependencyProperty.UnsetValue) ui.SetValue(UIElement.EffectProperty, saved);
+                    else ui.ClearValue(UIElement.EffectProperty);
+                }
                 catch { }
             }
         }
