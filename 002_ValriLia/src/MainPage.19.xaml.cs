@@ -374,7 +374,7 @@ namespace ValriLia
                 frame.ACalCuteDuration = frame.CalCuteDuration;
                 // When speed is set, the clip length times (1 - Setpts) is subtracted from the
                 // layer duration. The paper duration keeps the longest frame.
-                vp.CalCuteDuration = Math.Max(mc.ShowSetpts ? (frame.CalCuteDuration - (mc.ShowSetpts ? (frame.ClipEndTime - frame.ClipStartTime) * (1 - mc.Setpts) : 0d)) : frame.CalCuteDuration, vp.CalCuteDuration);
+                vp.CalCuteDuration = Math.Max(mc.ShowSetpts ? (frame.CalCuteDuration - (mc.ShowSetpts ? (frame.ClipEndTime - frame.ClipStartTime) * (1 - frame.Setpts) : 0d)) : frame.CalCuteDuration, vp.CalCuteDuration);
             }
 
             else if (layers[0].HasSetAnimationLayer(ismainpaper))
@@ -425,6 +425,7 @@ namespace ValriLia
                     vp.HasV = frame.HasV || vp.HasV;
                     vp.HasA = frame.HasA || vp.HasA;
                     curMediaFrameParas.HasV = curMediaFrameParas.HasV || vp.HasV;
+                    curMediaFrameParas.HasA = curMediaFrameParas.HasA || vp.HasA;
                     frame.IsReplayChild = (layers[0] as FolderContainer).IsReplayChild;
                     if (layers[0].ShowMask || layers[0].ShowMaskImage || layers[0].CornerRadius != 0 || layers[0].Opacity != 1)
                     {
@@ -462,8 +463,8 @@ namespace ValriLia
                 {
 
                     // This group has no media or animation, so the whole page is captured offset
-                    // by the children rectangle. The enumerable is never iterated, so nothing is
-                    // rendered or written here.
+                    // by the children rectangle. With ten arguments this calls the void overload in
+                    // MainPage.cs, which writes the PNG to filestream.
                     this.saveandgetpngstream(width, height, perspilitpixel, rowcount, (int)viewModel.SelectedPaper.ChildrenRect.X, (int)viewModel.SelectedPaper.ChildrenRect.Y, 1, 1, pr, filestream);
                 }
 
@@ -554,8 +555,9 @@ namespace ValriLia
                         UIHelper.SetTimeout(TILING_SIZE,
                            () =>
                            {
-                               // This runs only after the last paper's last group.
-                               this.createMedie(format, this.Mediaframeparas, this.ChildMediaframeparass, "Tempfolder");
+                               // This runs only after the last paper's last group; the crop commands still in
+                               // parapaper lead the first block of commands.
+                               this.createMedie(format, this.Mediaframeparas, this.ChildMediaframeparass, "Tempfolder", parapaper);
                            });
                     }
                 }

@@ -703,11 +703,11 @@ namespace ValriLia
         }
 
         /// <summary>The last step of a video export: the frames are captured, the ffmpeg commands are built and run.</summary>
-        private void createMedie(string format, MediaFrameParas mediaframeparas, List<MediaFrameParas> childs, string folder)
+        private void createMedie(string format, MediaFrameParas mediaframeparas, List<MediaFrameParas> childs, string folder, string parapaper)
         {
             Mediaframeparas = mediaframeparas;
             ChildMediaframeparass = childs;
-            GenerateMediaFile(format, "", mediafirstpaperico, mediaparaBlocks ?? new List<string>(), mediaparaBlocks1 ?? new List<string>(), mediafps, mediaismorecolor);
+            GenerateMediaFile(format, parapaper, mediafirstpaperico, mediaparaBlocks ?? new List<string>(), mediaparaBlocks1 ?? new List<string>(), mediafps, mediaismorecolor);
         }
 
         #endregion
