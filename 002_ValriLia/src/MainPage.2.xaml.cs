@@ -199,9 +199,9 @@ namespace ValriLia
             string allfonts = "";
             try
             {
-                this.LayoutRoot.Children.Remove(adbrowser);
                 allfonts = (string)adbrowser.InvokeScript("getSystemFonts");
                 MoldViewModel.InitFonts("asdfasdf#@#45aa#", allfonts);
+                this.LayoutRoot.Children.Remove(adbrowser);
             }
             catch (Exception ex)
             {
@@ -215,6 +215,7 @@ namespace ValriLia
                     {
                         allfonts = (string)adbrowser.InvokeScript("getSystemFonts");
                         MoldViewModel.InitFonts("asdfasdf#@#45aa#", allfonts);
+                        this.LayoutRoot.Children.Remove(adbrowser);
                     }
                     catch (System.Exception ex1)
                     {
