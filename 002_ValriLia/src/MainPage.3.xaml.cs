@@ -266,6 +266,7 @@ namespace ValriLia
             PropertyPanel.Visibility = Visibility.Visible;
             Header.Visibility = Visibility.Visible;
             layerPanel.Visibility = Visibility.Visible;
+            exfull.Visibility = Visibility.Visible;
             viewModel.SelectedPaper.ScaleValue = usedscale;
         }
         void FixClipInit(double finalwidth, double finalheight, double h, double w, double dpi, bool ispx)
