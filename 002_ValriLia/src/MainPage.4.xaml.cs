@@ -510,9 +510,6 @@ using System.IO;
                     string newresourseid = Guid.NewGuid() + ".png";
 
                     BitmapImage bitmap = currentlayertoImageLayer(newresourseid, SaveMode.SaveAndReturnBitmapImage, default(Rect));
-                    if (bitmap == null) return;
-
-                    BaseImage image = new BaseImage(newresourseid, bitmap, 0, 0, ResourceTypeEnum.Image);
 
                     viewModel.SelectedContainer.RotateAngle = rotate;
                     viewModel.SelectedContainer.RotateX = rotatex;
@@ -523,6 +520,9 @@ using System.IO;
 
                     viewModel.SelectedContainer.CanvasLeft = tstleft;
                     viewModel.SelectedContainer.CanvasTop = tsttop;
+                    if (bitmap == null) return;
+
+                    BaseImage image = new BaseImage(newresourseid, bitmap, 0, 0, ResourceTypeEnum.Image);
                     // The transforms are restored before the conversion, so the new image
                     // container is built from the original placement.
                     viewModel.convertoimagecontainer(image);
