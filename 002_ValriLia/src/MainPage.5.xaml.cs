@@ -926,7 +926,7 @@ namespace ValriLia
         void webClient_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
             // A server reply of "1" accepts the settings sent along as the user state.
-            if (e.Result == "1")
+            if (e.Error == null && !e.Cancelled && e.Result == "1")
             {
 
                 usersetsting = e.UserState.ToString();
