@@ -266,6 +266,10 @@ namespace ValriLia
                     recoverPoint("用户取消");
                 }
             }
+            else
+            {
+                Loader.HideLoading();
+            }
         }
 
         #region private bool beforecheck()
