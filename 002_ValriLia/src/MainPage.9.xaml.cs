@@ -262,8 +262,8 @@ namespace ValriLia
                     double pw = paperwidth;//页长
                     double ph = paperheight;//页宽
                     //页数量
-                    int pwcount = (int)(pw / w);
-                    int phcount = (int)(ph / h);
+                    int pwcount = Math.Max(1, (int)(pw / w));
+                    int phcount = Math.Max(1, (int)(ph / h));
 
                     //页间距
                     double pwmargin = pw / pwcount;
@@ -274,14 +274,14 @@ namespace ValriLia
                     // If centring leaves less than the margin on each side, one copy is dropped
                     // and the cell is recomputed. For a 100 mm page: 2 cells of 101 mm give 0.5 mm
                     // < 0.8 mm, so it drops to 1 cell of 202 mm with xoffset 51 mm. The count is
-                    // only reduced once, and a page wider than the sheet would give a count of 0.
-                    if (xoffset < papermargin)
+                    // only reduced once and never below 1, so a page wider than the sheet still gets one copy.
+                    if (xoffset < papermargin && pwcount > 1)
                     {
                         pwcount--;
                         pwmargin = pw / pwcount;
                         xoffset = (pwmargin - w) / 2;
                     }
-                    if (yoffset < papermargin)
+                    if (yoffset < papermargin && phcount > 1)
                     {
                         phcount--;
                         phmargin = ph / phcount;
@@ -347,6 +347,7 @@ namespace ValriLia
                     prints.Add(pc);
                 }
             }
+            if (report == null) return;
             report.ItemsSource = prints;
             report.Preview();
         }
