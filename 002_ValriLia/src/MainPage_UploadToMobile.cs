@@ -42,8 +42,8 @@ namespace ValriLia
                 return;
             }
 
-            // Undo is switched off during the upload steps and switched back on only when the
-            // automatic save fails; later paths restore state through the saved history instead.
+            // Undo is switched off during the upload steps and switched back on when the
+            // automatic save fails or rasterising is declined; later paths restore state through the saved history instead.
             UndoManager.IsIniting = true;
             UndoManager.IsUndoEnable = false;
 
@@ -86,6 +86,8 @@ namespace ValriLia
                     // Declining rasterisation selects the first unsupported layer so the user can
                     // see it, and stops the upload.
                     viewModel.SelectedContainer = containercantov.First();
+                    UndoManager.IsUndoEnable = true;
+                    UndoManager.IsIniting = false;
                     return;
                 }
             }
