@@ -27,7 +27,7 @@ namespace ValriLia
 
         /// <summary>
         /// Saves the bitmap under a new name, then crops it before upload when the clip is offset
-        /// by more than 10 pixels or is more than about 91% of the image in either direction;
+        /// by more than 10 pixels or is less than about 91% of the image in either direction;
         /// otherwise the whole file is sent.
         /// </summary>
         public MatCALTEVODialog(WriteableBitmap bitmap, double tranX, double tranY, double clipWidth, double clipHeight,int pixelWidth,int pixelHeight, MatMode mode) :this()
@@ -36,20 +36,21 @@ namespace ValriLia
            name = Guid.NewGuid() + ".png";
 
             LoadUtils.WriteBitmapSourceToStream(bitmap, name, "mett", null);
-            if (tranX > 10 || tranY > 10 || clipWidth*1.1 > pixelWidth || clipHeight*1.1 > pixelHeight)
+            string savedPath = LoadUtils.MakeFilePath("mett", name);
+            if (tranX > 10 || tranY > 10 || clipWidth*1.1 < pixelWidth || clipHeight*1.1 < pixelHeight)
             {
                 string path = LoadUtils.MakeFilePath("mett", Guid.NewGuid() + ".png");
                 // The last argument is the longer clip side, e.g. 300x200 gives 300.
-                Helps.CutImageThrumb(name, path, (int)tranX, (int)tranY, (int)clipWidth, (int)clipHeight, (int)Math.Max(clipWidth, clipHeight));
+                Helps.CutImageThrumb(savedPath, path, (int)tranX, (int)tranY, (int)clipWidth, (int)clipHeight, (int)Math.Max(clipWidth, clipHeight));
                 Upload(new FileInfo(path), mode);
             }
             else
-                Upload(new FileInfo(name), mode);
+                Upload(new FileInfo(savedPath), mode);
         }
 
         public MatCALTEVODialog(FileInfo imageFileInfo,double tranX,double tranY, double clipWidth, double clipHeight,int pixelWidth, int pixelHeight, MatMode mode):this()
         {
-            if (tranX > 10 || tranY > 10 || clipWidth * 1.1 > pixelWidth || clipHeight * 1.1 > pixelHeight)
+            if (tranX > 10 || tranY > 10 || clipWidth * 1.1 < pixelWidth || clipHeight * 1.1 < pixelHeight)
             {
                 string path = LoadUtils.MakeFilePath("mett", Guid.NewGuid() + imageFileInfo.Extension);
                 Helps.CutImageThrumb(imageFileInfo.FullName, path, (int)tranX, (int)tranY, (int)clipWidth, (int)clipHeight, (int)Math.Max(clipWidth, clipHeight));
@@ -87,6 +88,8 @@ namespace ValriLia
 
 		void RequestReady(IAsyncResult asyncResult)
 		{
+            try
+            {
 			HttpWebRequest request = asyncResult.AsyncState as HttpWebRequest;
             StreamWriter postStreamWriter = new StreamWriter(request.EndGetRequestStream(asyncResult));
 
@@ -96,6 +99,15 @@ namespace ValriLia
             postStreamWriter.Dispose();
 
             request.BeginGetResponse(new AsyncCallback(ResponseReady), request);
+            }
+            catch (Exception ex)
+            {
+                this.Dispatcher.BeginInvoke(() => {
+                    loader.IsBusy = false;
+                    MessageBox.Show(ex.Message);
+                    DialogResult =  false;
+                });
+            }
 		}
 
 		void ResponseReady(IAsyncResult asyncResult)
@@ -140,11 +152,11 @@ namespace ValriLia
             
             Quarafen.ImageEditor.APIJsonMessage res = null;
            
-            res =  Helps.GetOjectFromJson<Quarafen.ImageEditor.APIJsonMessage>(res,json);
+            try { res =  Helps.GetOjectFromJson<Quarafen.ImageEditor.APIJsonMessage>(res,json); } catch { }
 
-            // Only code 0 shows an image and enables OK; for any other code the busy indicator is
-            // left on.
-            if (res.code == 0)
+            // Only code 0 shows an image and enables OK; for any other code or an unreadable reply
+            // a message is shown and the dialog closes with false.
+            if (res != null && res.code == 0)
             {
                 streamBase = System.Convert.FromBase64String(res.data);
 
@@ -168,6 +180,15 @@ namespace ValriLia
                         return ;
                     img.Width = width;
                     img.Height = height;
+                });
+            }
+            else
+            {
+                this.Dispatcher.BeginInvoke(() =>
+                {
+                    loader.IsBusy = false;
+                    MessageBox.Show("抠图失败");
+                    DialogResult = false;
                 });
             }
 
