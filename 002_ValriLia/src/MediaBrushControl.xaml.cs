@@ -50,7 +50,7 @@ namespace ValriLia {
                 size = MainPage.viewModel.SelectedPaper.FitSize(new Size(Prisoner.Width, Prisoner.Height), this.DataContext as MediaBrushValue);
             Prisoner.Width = size.Width;
             Prisoner.Height = size.Height;
-            Prisoner.IsFixSize = false;
+            Prisoner.IsFixSize = true;
         }
 
         private void CheckBox_Unchecked(object sender, RoutedEventArgs e) {
@@ -77,10 +77,8 @@ namespace ValriLia {
         UndoablePropertys undops;
 
         private void Prisoner_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
-            // Created once on the first press and kept for later drags, so it stays tied to the
-            // first DataContext.
-            if (undops == null)
-                undops = new UndoablePropertys(Prisoner.DataContext, "Width", "Height", "TranY", "TranX");
+            // Created on each press, so it stays tied to the current DataContext.
+            undops = new UndoablePropertys(Prisoner.DataContext, "Width", "Height", "TranY", "TranX");
         }
 
         private void Prisoner_MouseLeftButtonUp(object sender, MouseButtonEventArgs e) {
