@@ -267,9 +267,12 @@ namespace ValriLia
             // Assigning DisplayV also rebuilds the brush.
             this.DisplayA = this.displayA && tu.HasA;
             this.DisplayV = this.displayV && tu.HasV;
-            // End is set before start so a start beyond the old end is not clamped against it.
+            // End is set before start so a start beyond the old end is not clamped against it,
+            // and again after it, since an old start at or past the new duration clamps the first
+            // end to that start + 1.
             this.ClipEndTime = tu.Duration;
             this.ClipStartTime = 0;
+            this.ClipEndTime = tu.Duration;
             this.ImageBrushUrl = tu.ID;
 
             RaisePropertyChanged("ImageFrom");
@@ -320,7 +323,7 @@ namespace ValriLia
                 // The empty placeholder is returned as is and never checked for an image.
                 if (this.ImageBrushUrl == "nullmedia")
                 {
-                    if (imageFrom == null)
+                    if (imageFrom != GlobalConfig.MediaNullDefault)
                     {
                         imageFrom = GlobalConfig.MediaNullDefault;
                     }
@@ -537,6 +540,7 @@ namespace ValriLia
                 this.myImageBrush.Transform = this.tran;
                 this.tran.X = (-this.TranX);
                 this.tran.Y = (-this.TranY);
+                this.myImageBrush.ImageSource = this.ImageFrom.Image;
             }
         }
         [System.Runtime.Serialization.DataMember()]
