@@ -457,9 +457,8 @@ namespace ValriLia
                         if (addspeed < 0)
                         {
                             poins1 = string.Format("max({2},{0}+{3}*({1}))", point1.X, addspeed, point3.X, chabu);
-                            // This branch substitutes reduce (d-SkipTime) for t, while the other
-                            // axis branches substitute d.
-                            xpos = fd.SpiltExpression(poins1.Replace("t", reduce.ToString()));
+                            // Like the other axis branches, this one substitutes d for t.
+                            xpos = fd.SpiltExpression(poins1.Replace("t", d.ToString()));
                         }
                         else
                         {
@@ -878,15 +877,15 @@ namespace ValriLia
                     {
                         double a = Math.Round(f.Width * s.FadeDeap / 100, 4);
                         double c1 = Math.Round(f.Width / s.PlayTime / 2, 4);
-                        // This mask uses alpha(X,Y) literally instead of the {3} placeholder.
-                        yl = "if(lte(X,{0}*(T-{2})),0,if(gte(X,W-{0}*(T-{2})),0,if(lte(X,W/2),clip(alpha(X,Y)*(X-{0}*(T-{2}))/{1},0,alpha(X,Y)),clip(alpha(X,Y)*(W-X-{0}*(T-{2}))/{1},0,alpha(X,Y)))))";
+                        // This mask uses the {3} placeholder for the target alpha.
+                        yl = "if(lte(X,{0}*(T-{2})),0,if(gte(X,W-{0}*(T-{2})),0,if(lte(X,W/2),clip({3}*(X-{0}*(T-{2}))/{1},0,{3}),clip({3}*(W-X-{0}*(T-{2}))/{1},0,{3}))))";
                         yl = string.Format(yl, c1, a, d, alpha);
                     }
                     else if (s.Fade == FadeEnum.RectangleCenterV)
                     {
                         double a = Math.Round(f.Height * s.FadeDeap / 100, 4);
                         double c1 = Math.Round(f.Height / s.PlayTime / 2, 4);
-                        yl = "if(lte(Y,{0}*(T-{2})),0,if(gte(Y,H-{0}*(T-{2})),0,if(lte(Y,H/2),clip(alpha(X,Y)*(Y-{0}*(T-{2}))/{1},0,alpha(X,Y)),clip(alpha(X,Y)*(H-Y-{0}*(T-{2}))/{1},0,alpha(X,Y)))))";
+                        yl = "if(lte(Y,{0}*(T-{2})),0,if(gte(Y,H-{0}*(T-{2})),0,if(lte(Y,H/2),clip({3}*(Y-{0}*(T-{2}))/{1},0,{3}),clip({3}*(H-Y-{0}*(T-{2}))/{1},0,{3}))))";
                         yl = string.Format(yl, c1, a, d, alpha);
                     }
                     else if (s.Fade == FadeEnum.WindowH)
@@ -996,10 +995,10 @@ namespace ValriLia
                 }
                 else
                 {
-                    // With an end animation but no end move, the layer stays at its origin from c
-                    // to ee and is hidden after that.
-                    xend = string.Format("if(between(t,{0},{1}),{2},NAN)", c, ee, f.X);
-                    yend = string.Format("if(between(t,{0},{1}),{2},NAN)", c, ee, f.Y);
+                    // With an end animation but no end move, the layer stays at its resting
+                    // position from c to ee and is hidden after that.
+                    xend = string.Format("if(between(t,{0},{1}),{2},NAN)", c, ee, xpos);
+                    yend = string.Format("if(between(t,{0},{1}),{2},NAN)", c, ee, ypos);
                 }
                 if (Math.Round(s.StartHorizontalZoom, 4) != 1)
                 {
@@ -1065,7 +1064,7 @@ namespace ValriLia
                         {
                             speedmax = parentspeed;
                             add = Math.Round((speedmax - 1) / (s.PlayTime * frame), 4);
-                            zoomstring = string.Format("if(lte(on,{6}),1,min(pzoom-{2},{3}))", f.Width * speedmax, f.Height * speedmax, add, speedmax, f.Width, f.Height, frameframe);
+                            zoomstring = string.Format("if(lte(on,{6}),1,min(pzoom+{2},{3}))", f.Width * speedmax, f.Height * speedmax, add, speedmax, f.Width, f.Height, frameframe);
                             if (m != "") { m += ","; }
                             m += string.Format("scale={0}:{1},zoompan=z='{11}':d=1:x='{12}':y='{13}':s={4}x{5}", f.Width * speedmax, f.Height * speedmax, startspeed, speedmax, f.Width, f.Height, frameframe, frame, accel, offsetX, offsetY, zoomstring, dx, dy);
                         }
@@ -1114,7 +1113,7 @@ namespace ValriLia
                         if (parentsize.Height % 2 == 1) { parentsize.Height += 1; }
                         add = (parentspeed1 - speedmax1) / (s.PlayTime * frame);
                         accel = Math.Round((parentspeed1 - speedmax1 - startspeed * s.PlayTime) * 2 / (s.PlayTime * s.PlayTime), 4);
-                        zoomstring = string.Format("if(lte(on,{6}),{9},min(pzoom+{8},{3}))", f.Width * speedmax, f.Height * speedmax, startspeed, speedmax1, f.Width, f.Height, frameframe, frame, add, parentspeed1);
+                        zoomstring = string.Format("if(lte(on,{6}),{3},min(pzoom+{8},{9}))", f.Width * speedmax, f.Height * speedmax, startspeed, speedmax1, f.Width, f.Height, frameframe, frame, add, parentspeed1);
                         if (m != "") { m += ","; }
                         n += string.Format("pad=w={0}:h={1}:color=0x00000000:x='{9}':y='{10}',zoompan=z='{11}':d=1:x='{12}':y='{13}':s={4}x{5}", parentsize.Width, parentsize.Height, startspeed, 0, f.Width, f.Height, frameframe, frame, accel, offsetX, offsetY, zoomstring, dx, dy);
                         if (sc)
