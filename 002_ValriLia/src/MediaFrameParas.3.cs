@@ -321,9 +321,8 @@ namespace ValriLia
             }
             else if (format == ".mov")
             {
-                // The MOV branch adds no -map options, so the usual default stream choice applies
-                // instead of [vout] and the audio input.
-                resultpara = " -vcodec qtrle ";
+                // The MOV branch maps [vout] and the audio input and encodes the video with qtrle.
+                resultpara = string.Format(" -map \"[vout]\"  -map {0} -vcodec qtrle ", CurrentI);
             }
             else if (format == ".gif")
             {
