@@ -498,8 +498,8 @@ namespace ValriLia
                         // the nearer edge.
                         filterzoomout2 = "if(lte(X,{0}*(T-{2})),0" +
                                              ",if(gte(X,W-{0}*(T-{2})),0" +
-                                             ",if(lte(X,W/2),clip(alpha(X,Y)*(X-{0}*(T-{2}))/{1},0,alpha(X,Y))" +
-                                             ",clip(alpha(X,Y)*(W-X-{0}*(T-{2}))/{1},0,alpha(X,Y)))))";
+                                             ",if(lte(X,W/2),clip({3}*(X-{0}*(T-{2}))/{1},0,{3})" +
+                                             ",clip({3}*(W-X-{0}*(T-{2}))/{1},0,{3}))))";
                         filterzoomout2 = string.Format(filterzoomout2, dZoominTempHid, dZoominFrameHeight, endoffset, alpha);
                     }
                     else if (tlanim.Fade == FadeEnum.RectangleCenterV)
@@ -509,8 +509,8 @@ namespace ValriLia
                         double dZoominTempHid = Math.Round(f.Height / tlanim.PlayTime / 2, 4);
                         filterzoomout2 = "if(lte(Y,{0}*(T-{2})),0" +
                                              ",if(gte(Y,H-{0}*(T-{2})),0" +
-                                             ",if(lte(Y,H/2),clip(alpha(X,Y)*(Y-{0}*(T-{2}))/{1},0,alpha(X,Y))" +
-                                             ",clip(alpha(X,Y)*(H-Y-{0}*(T-{2}))/{1},0,alpha(X,Y)))))";
+                                             ",if(lte(Y,H/2),clip({3}*(Y-{0}*(T-{2}))/{1},0,{3})" +
+                                             ",clip({3}*(H-Y-{0}*(T-{2}))/{1},0,{3}))))";
                         filterzoomout2 = string.Format(filterzoomout2, dZoominTempHid, dZoominFrameHeight, endoffset, alpha);
                     }
                     else if (tlanim.Fade == FadeEnum.WindowH)
@@ -602,7 +602,7 @@ namespace ValriLia
                             zoomInSpeed = Math.Round((dMaxZoom - 1) / (tlanim.PlayTime * fps), 4);
                             // The exit counterpart for a start above 1 reuses the scaled-up input
                             // with the zoom capped at dMaxZoom.
-                            zoom = "if(lte(on,{6}),1,min(pzoom-{2},{3}))";
+                            zoom = "if(lte(on,{6}),1,min(pzoom+{2},{3}))";
                             zoom = string.Format(zoom, f.Width * dMaxZoom, f.Height * dMaxZoom,
                                 zoomInSpeed, dMaxZoom, f.Width, f.Height, iZoomOffset, fps, dZoomOut);
                             filterzoomout += string.Format("scale={0}:{1},zoompan=z='{11}':d=1:x='{12}':y='{13}':s={4}x{5}",
@@ -675,7 +675,7 @@ namespace ValriLia
                             // climbs to the capped ceiling.
                             zoom = "if(lte(on,{6}),{9},min(pzoom+{8},{3}))";
                             zoom = string.Format(zoom, f.Width * dMaxZoom, f.Height * dMaxZoom,
-                                x, dMaxZoomInit, f.Width, f.Height, iZoomOffset, fps, zoomInSpeed, dMaxZoom);
+                                x, dMaxZoom, f.Width, f.Height, iZoomOffset, fps, zoomInSpeed, dMaxZoomInit);
                             filterzoomout += string.Format("pad=w={0}:h={1}:color=0x00000000:x='{9}':y='{10}',zoompan=z='{11}':d=1:x='{12}':y='{13}':s={4}x{5}",
                                 size.Width, size.Height,
                                 x, 0, f.Width, f.Height, iZoomOffset, fps, dZoomOut, zoomHorizontalAlignment, zoomVerticalAlignment, zoom, xzoomHorizontalAlignment, xzoomVerticalAlignment);
@@ -710,7 +710,7 @@ namespace ValriLia
                 if (!hasalpha)
                 {
                     //如果没有有alpha通道，就生成一个alpha通道
-                    filtertemp = String.Format("color=black:s={0}x{1}:d={2},format=bgra[{3}black];[{3}black]alphaextract,geq='{4}'[{3}black];[{3}][{3}black]alphamerge[{3}];", f.Width, f.Height, duration, 0, filterzoomin2);
+                    filtertemp = String.Format("color=black:s={0}x{1}:d={2},format=bgra[{3}black];[{3}black]alphaextract,geq='{4}'[{3}black];[{3}L][{3}black]alphamerge[{3}L];", f.Width, f.Height, duration, 0, filterzoomin2);
                 }
                 else
                 {
