@@ -64,7 +64,7 @@ namespace ValriLia
                     currentlayname = AudioCount + "L";
                     // 循环播放
                     string loop = string.Format(" -ss {0} -t {1} {2} ", 0, _mf.EndAnimation.StartCondition == StartConditionEnum.ParentEnd ? p.CalCuteDurationPlus - _mf.StartAnimation.SkipTime : _mf.ACalCuteDuration - _mf.StartAnimation.SkipTime, _mf.IsReplayChild ? " -stream_loop -1 " : "");
-                    string paras = string.Format(" {0} -i {1}", loop, _mf.FilePath);
+                    string paras = string.Format(" {0} -i \"{1}\"", loop, _mf.FilePath);
                     string speedparas = "";
                     if (_mf.Setpts != 0 && _mf.Setpts != 1)
                     {
@@ -126,7 +126,7 @@ namespace ValriLia
                     if (tempallDuration > 0)
                     {
                         string loop = string.Format(" -ss {0} -t {1} {2} ", 0, tempallDuration, p.AutoLoop ? " -stream_loop -1 " : "");
-                        string paras = string.Format(" {0} -i {1}", loop, p.BGSoundFilePath);
+                        string paras = string.Format(" {0} -i \"{1}\"", loop, p.BGSoundFilePath);
 
                         // This uses the same lead-in and clip pair as the item audio. Here the
                         // offset is only the page start, because background music has no SkipTime.
@@ -163,7 +163,7 @@ namespace ValriLia
             aparas += combinestring;
             aparas = string.Format(" -filter_complex \"{0}\"", aparas);
             string mapParas = string.Format(" -acodec aac -t {0} ", AllTotalDuration);
-            return wavfilepath + aparas + mapParas + filepath;
+            return wavfilepath + aparas + mapParas + "\"" + filepath + "\"";
         }
 
 
@@ -213,7 +213,7 @@ namespace ValriLia
 
                     if (index == 0)
                     {
-                        tempO += string.Format(" -i {0}", _f.FilePath);
+                        tempO += string.Format(" -i \"{0}\"", _f.FilePath);
                         // The first frame is the base layer 0L. It is looped as a still image for
                         // the longer of the page's set duration and its computed duration.
                         tempO = " -loop 1 -t " + Math.Max(p.Duration, p.CalCuteDurationPlus) + tempO;
@@ -254,13 +254,13 @@ namespace ValriLia
                         {
                             // After setpts, the stream is trimmed so the sped-up layer does not
                             // run past its computed length.
-                            tempV += string.Format("[{0}]trim=duration={1}[{0}];", currentlayname, (_f.CalCuteDuration - _f.StartAnimation.SkipTime - (_f.ClipEndTime - _f.ClipStartTime) * (1 - _f.Setpts)));
+                            tempV += string.Format("[{0}]trim=duration={1}[{0}];", currentlayname, (_f.CalCuteDuration - _f.StartAnimation.SkipTime - (_f.EndAnimation.StartCondition != StartConditionEnum.ParentStart ? 0 : (_f.ClipEndTime - _f.ClipStartTime) * (1 - _f.Setpts))));
                         }
 
                         //我们特意计算出具体持续多少秒，更新至CalCuteDuration.这里我考虑到了素材翻新的情况
                         if (_f.HasV)
                         {
-                            tempO += string.Format(" {0} -an  -i {1} ", loop, _f.FilePath);
+                            tempO += string.Format(" {0} -an  -i \"{1}\" ", loop, _f.FilePath);
 
                             if (_f.StartAnimation.SkipTime != 0)
                             {
@@ -321,7 +321,7 @@ namespace ValriLia
                                 // The pre-rendered .mov gets queued first in prestrings so it
                                 // exists before this page's command runs. Its animations are then
                                 // cleared, since they are already in the file.
-                                tempO += string.Format("  -i {1} ", loop, lmov2);
+                                tempO += string.Format("  -i \"{1}\" ", loop, lmov2);
                                 if (_f.StartAnimation.SkipTime != 0)
                                 {
                                     tempO = " -itsoffset " + _f.StartAnimation.SkipTime + tempO;
@@ -335,7 +335,7 @@ namespace ValriLia
                             else
                             {
                                 //素材页的播放时长可能大于具体的对象播放时长，登录至尾部
-                                tempO += string.Format(" -loop 1 -t {1} -i {0} ", _f.FilePath, Math.Max(Math.Min(p.CalCuteDurationPlus,_f.CalCuteDuration + 0.1),0.1));
+                                tempO += string.Format(" -loop 1 -t {1} -i \"{0}\" ", _f.FilePath, Math.Max(Math.Min(p.CalCuteDurationPlus,_f.CalCuteDuration + 0.1),0.1));
 
                             }
                         }
@@ -431,7 +431,7 @@ namespace ValriLia
                     mapParas = " -vcodec qtrle  ";
                 }
 
-                stringlist.Add(paras + mapParas + _paras);
+                stringlist.Add(paras + mapParas + "\"" + _paras + "\"");
             }
             return stringlist;
         }
