@@ -74,13 +74,12 @@ namespace ValriLia
         }
         private void ResetButton_Click(object sender, RoutedEventArgs e)
         {
-            // Only the items shown are reset. Folders already placed in a group are not shown, so
-            // they keep 1 or 2.
-            foreach (object ol in plist.Items)
+            // Every folder is reset, including those already placed in a group.
+            foreach (object ol in cbs)
             {
                 ((ol as ContainerBase).isSelected) = 0;
             }
-            // Shows the whole list, including folders already in a group.
+            // Shows the whole list again.
             plist.ItemsSource = cbs;
             plist.SelectAll();
         }
