@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using System.Globalization;
 
 namespace ValriLia.Model.Animation
 {
@@ -43,14 +44,14 @@ namespace ValriLia.Model.Animation
         public override Point PointStartAndEnd(double paperwidth, double paperheight, double selfwidth, double selfheight, double selfx, double selfy, out Point nextstartpoint)
         {
 
-            String templyendpoint = this.EndPosition.Replace("x", selfx.ToString()).Replace("X", selfx.ToString()).Replace("Y", selfy.ToString()).Replace("y", selfy.ToString()).Replace("W", paperwidth.ToString()).Replace("w", selfwidth.ToString()).Replace("H", paperheight.ToString()).Replace("h", selfheight.ToString());
+            String templyendpoint = this.EndPosition.Replace("x", selfx.ToString(CultureInfo.InvariantCulture)).Replace("X", selfx.ToString(CultureInfo.InvariantCulture)).Replace("Y", selfy.ToString(CultureInfo.InvariantCulture)).Replace("y", selfy.ToString(CultureInfo.InvariantCulture)).Replace("W", paperwidth.ToString(CultureInfo.InvariantCulture)).Replace("w", selfwidth.ToString(CultureInfo.InvariantCulture)).Replace("H", paperheight.ToString(CultureInfo.InvariantCulture)).Replace("h", selfheight.ToString(CultureInfo.InvariantCulture));
             String[] endpoint = templyendpoint.Split(',');
             double thepositionx = 0.0;
             double thepositiony = 0.0;
             Point currentendpoint = new Point();
             // Plain numbers skip the formula evaluator; anything else, such as "120-100", goes to
             // FormulaDeal.
-            if (Double.TryParse(endpoint[0], out thepositionx) && Double.TryParse(endpoint[1], out thepositiony))
+            if (Double.TryParse(endpoint[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out thepositionx) && Double.TryParse(endpoint[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out thepositiony))
             {
                 currentendpoint = new Point(thepositionx, thepositiony);
             }
@@ -61,7 +62,7 @@ namespace ValriLia.Model.Animation
             }
             // The formula is overwritten with the computed numbers, so a second call starts from a
             // fixed point, not from the element's position.
-            this.EndPosition = currentendpoint.X + "," + currentendpoint.Y;
+            this.EndPosition = currentendpoint.X.ToString(CultureInfo.InvariantCulture) + "," + currentendpoint.Y.ToString(CultureInfo.InvariantCulture);
             nextstartpoint = currentendpoint;
             return new Point(currentendpoint.X, currentendpoint.Y);
         }
@@ -70,7 +71,7 @@ namespace ValriLia.Model.Animation
         {
             // Wraps the stored end point in offsets; the result holds a comma, so later splitting
             // gives "-mx+X" and "Y+-my" parts for the evaluator.
-            this.EndPosition = (-minpoint.X) + "+" + this.EndPosition + "+" + (-minpoint.Y);
+            this.EndPosition = (-minpoint.X).ToString(CultureInfo.InvariantCulture) + "+" + this.EndPosition + "+" + (-minpoint.Y).ToString(CultureInfo.InvariantCulture);
         }
     }
 }
