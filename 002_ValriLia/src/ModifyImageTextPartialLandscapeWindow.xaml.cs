@@ -192,8 +192,8 @@ namespace ValriLia
                 top = Math.Max(0, Math.Min(_startPoint.Y, currentPoint.Y));
                 // Width and height are cut at the canvas edge so the box never goes past the right
                 // or bottom side.
-                width = Math.Min(cw - left, Math.Abs(currentPoint.X - _startPoint.X));
-                height = Math.Min(ch - top, Math.Abs(currentPoint.Y - _startPoint.Y));
+                width = Math.Min(cw - left, Math.Max(_startPoint.X, currentPoint.X) - left);
+                height = Math.Min(ch - top, Math.Max(_startPoint.Y, currentPoint.Y) - top);
             }
 
             Canvas.SetLeft(SelectionRect, left);
@@ -486,7 +486,10 @@ namespace ValriLia
                 tempImg.Arrange(new Rect(0, 0, fullW, fullH));
 
                 // 按裁剪区域偏移渲染
-                wb.Render(tempImg, new TranslateTransform { X = -cropX, Y = -cropY });
+                TransformGroup renderTransform = new TransformGroup();
+                renderTransform.Children.Add(new TranslateTransform { X = -cropX, Y = -cropY });
+                renderTransform.Children.Add(new ScaleTransform { ScaleX = scale, ScaleY = scale });
+                wb.Render(tempImg, renderTransform);
                 wb.Invalidate();
                 return wb;
             }
