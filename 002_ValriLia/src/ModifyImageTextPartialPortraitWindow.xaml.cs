@@ -200,8 +200,8 @@ namespace ValriLia
                 // 正常模式：绘制/调整选框
                 double left = Math.Max(0, Math.Min(_startPoint.X, currentPoint.X));
                 double top = Math.Max(0, Math.Min(_startPoint.Y, currentPoint.Y));
-                double width = Math.Min(canvasWidth - left, Math.Abs(currentPoint.X - _startPoint.X));
-                double height = Math.Min(canvasHeight - top, Math.Abs(currentPoint.Y - _startPoint.Y));
+                double width = Math.Min(canvasWidth - left, Math.Max(_startPoint.X, currentPoint.X) - left);
+                double height = Math.Min(canvasHeight - top, Math.Max(_startPoint.Y, currentPoint.Y) - top);
 
                 Canvas.SetLeft(SelectionRect, left);
                 Canvas.SetTop(SelectionRect, top);
@@ -546,13 +546,10 @@ namespace ValriLia
                 paintImg.Arrange(new Rect(0, 0, origW, origH));
 
                 // Shifting the image by -cropX and -cropY puts the crop corner at the bitmap's
-                // origin. Because the transform has no scale, anything beyond dstW x dstH is
-                // clipped. When cropScale < 1, the bitmap holds only the top-left part of the crop
-                // at full size.
-                result.Render(paintImg, new TranslateTransform
+                // origin, and scaling by cropScale fits the whole crop into dstW x dstH.
+                result.Render(paintImg, new MatrixTransform
                 {
-                    X = -cropX,
-                    Y = -cropY
+                    Matrix = new Matrix(cropScale, 0, 0, cropScale, -cropX * cropScale, -cropY * cropScale)
                 });
                 result.Invalidate();
 
