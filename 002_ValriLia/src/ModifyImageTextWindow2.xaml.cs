@@ -533,8 +533,8 @@ namespace ValriLia
                     {
                         float t = (d - thrSoftStart) / soft;
                         byte newA = (byte)(a * t);
-                        // The colour channels are kept; only alpha changes.
-                        pixels[i] = (newA << 24) | (r << 16) | (g << 8) | b;
+                        // The colour channels are scaled with alpha, as the pixels are premultiplied.
+                        pixels[i] = (newA << 24) | ((byte)(r * t) << 16) | ((byte)(g * t) << 8) | (byte)(b * t);
                     }
                 }
             }
