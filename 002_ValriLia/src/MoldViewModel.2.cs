@@ -506,7 +506,7 @@ namespace ValriLia
             {
                 if (window.DialogResult.GetValueOrDefault(false) && window.DialogResult.HasValue)
                 {
-                    // IsIniting is set here and not cleared within this method.
+                    // IsIniting is set here and cleared in the finally block.
                     UndoManager.IsIniting = true;
                     var resultFile = ((window as IResourceDialog).ResultFile);
                     (window as IResourceDialog).ResultFile = null;
@@ -630,12 +630,12 @@ namespace ValriLia
                             // UserName is filled in from the library entry. Any unlisted type is
                             // unpacked as a Paper.
                             if (ee.Result != null)
-                                if (datatype==ResourceTypeEnum.Image)
+                                if (datatype==ResourceTypeEnum.Image || datatype==ResourceTypeEnum.ImageMask)
 
                                 {
 
                                     var baseimage = ZipOp.UnZip(ee.Result, new BaseImage(resultFile as ResourceData)) as BaseImage;
-                                    baseimage.RT = ResourceTypeEnum.Image;
+                                    baseimage.RT = datatype;
                                     if (baseimage.UserName == "")
                                     {
                                         baseimage.UserName = resultFile.UserName;
@@ -722,6 +722,7 @@ namespace ValriLia
             }
             finally
             {
+                UndoManager.IsIniting = false;
                 // The resource window is disposed after each use, and a fresh one is constructed
                 // in its place.
                 if (window is LoadResourceWindow)
