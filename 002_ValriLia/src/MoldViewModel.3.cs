@@ -97,7 +97,7 @@ namespace ValriLia
 
                 // The blank page is removed only after the new pages have been added. That way
                 // Papers is never empty and SelectedPaper always has a page to move to.
-                if (IsFistAddImage)
+                if (IsFistAddImage && Papers.Count > 1)
                 {
                     // Index 0 is the original blank page, because the new pages were all appended
                     // after it.
@@ -266,11 +266,15 @@ namespace ValriLia
 
         /// <summary>
         /// Picks the next page as the new selection, or the previous page when p is the last one.
-        /// For a single page the index becomes -1 and the lookup throws. If p is not in Papers,
+        /// When Papers holds only one page, nothing is deleted. If p is not in Papers,
         /// index is -1 and Papers[0] is selected.
         /// </summary>
         public void DelPaper(Paper p)
         {
+            if (Papers.Count <= 1)
+            {
+                return;
+            }
             int index = Papers.IndexOf(p);
             // Example: with 3 pages, deleting index 1 selects index 2, and deleting index 2
             // selects index 1.
@@ -888,6 +892,7 @@ namespace ValriLia
                 //最后一步 清空oldindex
                 oldlayerindex = -1;
                 moveinglayer = null;
+                forbiddenclear = false;
                 containers.CollectionChanged += new NotifyCollectionChangedEventHandler(containers_CollectionChanged);
             }
         }
