@@ -498,6 +498,8 @@ namespace ValriLia
             leaveConditionItems.Add(new StartConditionItem(StartConditionEnum.ParentEnd, "本页结束"));
             leaveConditionItems.Add(new StartConditionItem(StartConditionEnum.SelfPlayed, "播放结束"));
             leaveConditionItems.Add(new StartConditionItem(StartConditionEnum.ParentStart, "页面开始第"));
+
+            focusConditionItems = new List<StartConditionItem>();
         }
     }//class
 }
