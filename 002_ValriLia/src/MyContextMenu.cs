@@ -90,7 +90,9 @@ namespace ValriLia
         {
             if (_popup != null)
             {
-                return;
+                // Detach the previous content so it can be placed in the new popup.
+                _grid.Children.Clear();
+                _popup.Child = null;
             }
 
             _popup = new Popup();
