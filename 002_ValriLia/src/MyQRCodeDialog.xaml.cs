@@ -26,7 +26,7 @@ namespace ValriLia
             this.InsertQRCodeID = 0;
             this.InsertQRCodeTitle = "";
             string urlpostdata = "";
-            // Every request goes over plain http to the same host the application was loaded from.
+            // Every request goes to the same host the application was loaded from; the ticket requests use the application's own scheme.
             htmlurl = Application.Current.Host.Source.Host;
             ApiDownloader ad = new ApiDownloader("http://" + htmlurl + "/Scan/GetAllScanEnableList", urlpostdata);
             ad.downloadCompleted += (ss, ee) =>
@@ -116,7 +116,7 @@ namespace ValriLia
         }
         private void WebEdit_Click(object sender, RoutedEventArgs e)
         {
-            ApiDownloader ad = new ApiDownloader("http://" + htmlurl + "/Scan/GetScanTicket", "");
+            ApiDownloader ad = new ApiDownloader(Application.Current.Host.Source.Scheme + "://" + htmlurl + "/Scan/GetScanTicket", "");
             ad.downloadCompleted += (ss, ee) =>
             {
                 if (ee.Error == null)
@@ -162,7 +162,7 @@ namespace ValriLia
             scanClass scanitem = sender2.Tag as scanClass;
             int scanid = scanitem.id;
             string param = "id=" + scanid;
-            ApiDownloader ad = new ApiDownloader("http://" + htmlurl + "/Scan/GetScanEditInfo", param);
+            ApiDownloader ad = new ApiDownloader(Application.Current.Host.Source.Scheme + "://" + htmlurl + "/Scan/GetScanEditInfo", param);
             ad.downloadCompleted += (ss, ee) =>
             {
                 if (ee.Error == null)
