@@ -347,14 +347,14 @@ namespace ValriLia
             }
             else if (TextOrientation == TextAlignment.Justify)
             {
-                st0 = changeor(Text.Replace('\r', '鬞'));
+                st0 = changeor((Text ?? "").Replace('\r', '鬞'));
             }
             else
             {
                 // '\r' is swapped for '鬞' before mapping because it is below 127 and ToSBC would
                 // otherwise widen it. The marker survives the mapping and becomes the split point,
                 // so each piece is one source line.
-                st0 = ToSBC(Text.Replace('\r', '鬞'));
+                st0 = ToSBC((Text ?? "").Replace('\r', '鬞'));
             }
             string[] strs = st0.Split('鬞');
             int MaxCount = 0;
