@@ -82,8 +82,8 @@ namespace ValriLia
         /// </summary>
         private void setfontclass()
         {
-            // Reached only from the FontClass callback. Non-local and null fonts set the family on
-            // m_TT, while a local font sets it on this control.
+            // Reached only from the FontClass callback. Every case sets the family on
+            // m_TT.
             if (m_TT == null)
                 return;
             if (FontClass != null)
@@ -93,11 +93,11 @@ namespace ValriLia
                     m_TT.FontSource = FontClass.FontSource;
                     if (FontClass.FontSource == null)
                     {
-                        this.FontFamily = new FontFamily(FontClass.FontFamily + "," + GlobalConfig.DefaultFontFamily);
+                        m_TT.FontFamily = new FontFamily(FontClass.FontFamily + "," + GlobalConfig.DefaultFontFamily);
                     }
                     else
                     {
-                        this.FontFamily = new FontFamily(FontClass.FontFamily + "," + GlobalConfig.DefaultFontFamily);
+                        m_TT.FontFamily = new FontFamily(FontClass.FontFamily + "," + GlobalConfig.DefaultFontFamily);
                     }
                 }
                 else
