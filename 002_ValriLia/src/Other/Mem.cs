@@ -6,22 +6,22 @@ namespace ValriLia.Other
     public static class Mem
     {
         /// <summary>
-        /// The layout uses 32-bit fields and totals 40 bytes, matching the 32-bit layout of the
-        /// native struct.
+        /// The layout uses pointer-sized size fields, matching the native struct in both 32-bit
+        /// and 64-bit processes.
         /// </summary>
-        [StructLayout(LayoutKind.Sequential, Size = 40)]
+        [StructLayout(LayoutKind.Sequential)]
         public struct PROCESS_MEMORY_COUNTERS
         {
             public uint cb;
             public uint PageFaultCount;
-            public uint PeakWorkingSetSize;
-            public uint WorkingSetSize;
-            public uint QuotaPeakPagedPoolUsage;
-            public uint QuotaPagedPoolUsage;
-            public uint QuotaPeakNonPagedPoolUsage;
-            public uint QuotaNonPagedPoolUsage;
-            public uint PagefileUsage;  // 经常会变的东西就是这个PagefileUsage
-            public uint PeakPagefileUsage;
+            public UIntPtr PeakWorkingSetSize;
+            public UIntPtr WorkingSetSize;
+            public UIntPtr QuotaPeakPagedPoolUsage;
+            public UIntPtr QuotaPagedPoolUsage;
+            public UIntPtr QuotaPeakNonPagedPoolUsage;
+            public UIntPtr QuotaNonPagedPoolUsage;
+            public UIntPtr PagefileUsage;  // 经常会变的东西就是这个PagefileUsage
+            public UIntPtr PeakPagefileUsage;
         }
         [DllImport("KERNEL32.DLL", EntryPoint = "GetCurrentProcess", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
         internal static extern IntPtr GetCurrentProcess();
@@ -70,7 +70,7 @@ namespace ValriLia.Other
                 IntPtr intPr = GetCurrentProcess();
                 // The return value is ignored. A native failure leaves pmc zeroed and reports 0.
                 GetProcessMemoryInfo(intPr, out pmc, (uint)Marshal.SizeOf(typeof(PROCESS_MEMORY_COUNTERS)));
-                return pmc.PagefileUsage;
+                return (uint)pmc.PagefileUsage.ToUInt64();
             }
             catch (Exception ex)
             {
