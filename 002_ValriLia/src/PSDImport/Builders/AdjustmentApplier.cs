@@ -93,10 +93,12 @@ namespace ValriLia.PSDImport.Builders {
         private static void ApplyCurves(byte[] d, int[] pixels) {
             if (d == null || d.Length < 7) return;
             // In sampled form each channel is 256 bytes of lookup table; otherwise it is a point
-            // count followed by points.
+            // count followed by points. The flag is followed by the version (2 bytes) and the
+            // channel bitmap (4 bytes); version 1 has one curve for each bit set, version 4 gives
+            // the count itself.
             bool sampled = d[0] != 0;
-            int channelMask = U16(d, 1);
-            int nch = channelMask == 1 ? PopCount(channelMask) : channelMask;
+            int channelMask = I32(d, 3);
+            int nch = U16(d, 1) == 1 ? PopCount(channelMask) : channelMask;
             int off = 7;
             int[][] curves = new int[4][];          // null = 恒等
             for (int t = 0; t < nch; t++) {
