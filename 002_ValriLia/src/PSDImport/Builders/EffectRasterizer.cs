@@ -105,8 +105,8 @@ namespace ValriLia.PSDImport.Builders
             // ---------- 投影: 位移 alpha -> 模糊 -> 染色(Clr) -> 不透明度(Opct) ----------
             if (lfx.HasShadow)
             {
-                // Shadow and glow write fx directly rather than compositing; glow comes second and
-                // overwrites shadow wherever the glow alpha passes the threshold.
+                // Shadow writes fx directly; glow comes second and is composited over the shadow
+                // wherever the glow alpha passes the threshold.
                 int r = BlurRadius(lfx.ShadowBlur * k);
                 float[] s = BlurAlpha(maskA, cw, ch, r);
                 byte cR = lfx.ShadowColor.R, cG = lfx.ShadowColor.G, cB = lfx.ShadowColor.B;
@@ -142,6 +142,7 @@ namespace ValriLia.PSDImport.Builders
                 if (lfx.GlowBlur > 0) { choke = lfx.GlowChoke / (lfx.GlowBlur * 2.0); if (choke < 0) choke = 0; if (choke > 0.9) choke = 0.9; }
                 byte cR = lfx.GlowColor.R, cG = lfx.GlowColor.G, cB = lfx.GlowColor.B;
                 float opct = (float)lfx.GlowOpacity;
+                var glow = new int[cw * ch];
                 for (int i = 0; i < g.Length; i++)
                 {
                     float a = g[i];
@@ -149,8 +150,9 @@ namespace ValriLia.PSDImport.Builders
                     if (choke > 0) a = (a - (float)choke) / (float)(1 - choke);
                     if (a <= 0.003f) continue;
                     a *= opct;
-                    fx[i] = Premul(cR, cG, cB, a);
+                    glow[i] = Premul(cR, cG, cB, a);
                 }
+                CompositeOver(fx, glow, cw * ch);
             }
 
             // ---------- 描边(外部/居中): 掩码距离场 -> alpha 带 -> 染色 ----------
@@ -622,13 +624,21 @@ namespace ValriLia.PSDImport.Builders
             for (int i = 0; i < fa.Length; i++) fa[i] = ((stroke[i] >> 24) & 255) / 255f;
             var tmp = new float[fa.Length];
             BoxH(fa, tmp, w, h, 1); BoxV(tmp, fa, w, h, 1);
+            var outC = new int[stroke.Length];
+            var fc = new float[stroke.Length];
+            for (int sh = 0; sh <= 16; sh += 8)
+            {
+                for (int i = 0; i < fc.Length; i++) fc[i] = ((stroke[i] >> sh) & 255) / 255f;
+                BoxH(fc, tmp, w, h, 1); BoxV(tmp, fc, w, h, 1);
+                for (int i = 0; i < fc.Length; i++) outC[i] |= Math.Min(255, (int)(fc[i] * 255 + 0.5f)) << sh;
+            }
             for (int i = 0; i < stroke.Length; i++)
             {
-                // Only alpha is blurred; RGB keeps the old premultiplied values, so colour and
-                // alpha are slightly out of step at the edges.
+                // Alpha and the premultiplied colour are blurred alike, so colour and alpha stay
+                // in step at the edges.
                 int a = (int)(fa[i] * 255 + 0.5f);
                 if (a <= 0) stroke[i] = 0;
-                else { if (a > 255) a = 255; stroke[i] = (stroke[i] & 0x00FFFFFF) | (a << 24); }
+                else { if (a > 255) a = 255; int c = outC[i]; stroke[i] = (a << 24) | (Math.Min(a, (c >> 16) & 255) << 16) | (Math.Min(a, (c >> 8) & 255) << 8) | Math.Min(a, c & 255); }
             }
             return stroke;
         }
