@@ -296,6 +296,7 @@ namespace ValriLia.PSDImport.Core
                 string bsig = r.ReadSignature();
                 if (bsig != "8BIM" && bsig != "8B64")
                 {
+                    r.Seek(r.Position - 4);
                     // When resync fails the block scan stops. The following seek to extraEnd still
                     // keeps the stream aligned.
                     if (!TryResync(r, extraEnd)) break;
