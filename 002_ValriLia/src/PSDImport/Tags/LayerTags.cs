@@ -128,8 +128,8 @@ namespace ValriLia.PSDImport.Tags
                     break;
 
                 case "iOpa":
-                    // Integer scaling with truncation: for example, 50 becomes 50*255/100 = 127.
-                    layer.FillOpacity = (byte)(block.Data[0] * 255 / 100);
+                    // The stored byte is already on the 0–255 scale, so it is used as is.
+                    layer.FillOpacity = block.Data[0];
                     break;
 
                 case "GdFl":
