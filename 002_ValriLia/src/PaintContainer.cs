@@ -30,7 +30,7 @@ namespace ValriLia
             set
             {
                 bmp = value;
-                RaisePropertyChanged("Child");
+                RaisePropertyChanged("BMP");
             }
         }
         #endregion
