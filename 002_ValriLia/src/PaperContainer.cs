@@ -78,6 +78,10 @@ namespace ValriLia
 
         public override void UsedFonts(List<FontClass> usedfonts)
         {
+            if (this.Child == null)
+            {
+                return;
+            }
             foreach (ContainerBase cb in this.Child.Containers)
             {
                 cb.UsedFonts(usedfonts);
@@ -86,6 +90,10 @@ namespace ValriLia
 
         public override void UsedFontText(List<ITextContainer> texts)
         {
+            if (this.Child == null)
+            {
+                return;
+            }
             foreach (ContainerBase cb in this.Child.Containers)
             {
                 cb.UsedFontText(texts);
@@ -94,6 +102,10 @@ namespace ValriLia
 
         public override void GetTextContainers(System.Collections.Generic.List<ContainerBase> texts)
         {
+            if (this.Child == null)
+            {
+                return;
+            }
             this.Child.GetTextContainers(texts);
         }
 
@@ -145,14 +157,24 @@ namespace ValriLia
         /// </summary>
         public override void ReplaceText(string searchtext, string newtext, bool isignoreupper)
         {
-            child.ReplaceText(searchtext, newtext, isignoreupper);
+            if (child != null)
+            {
+                child.ReplaceText(searchtext, newtext, isignoreupper);
+            }
         }
         public override void ReplaceAllText(string oldtext, string newtext, Type type)
         {
-            child.ReplaceAllText(oldtext, newtext,type);
+            if (child != null)
+            {
+                child.ReplaceAllText(oldtext, newtext,type);
+            }
         }
         public override void ReplaceImage(BaseImage oldimage, BaseImage newimage, bool isunloadimg)
         {
+            if (child == null)
+            {
+                return;
+            }
             child.ReplaceImage(oldimage, newimage, isunloadimg);
             // The brush is remade after the replacement so the child's fill reflects the new
             // image.
