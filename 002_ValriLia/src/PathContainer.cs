@@ -572,15 +572,14 @@ namespace ValriLia
                 if (textOrientation.HasValue) TextInfo.TextOrientation = textOrientation.Value;
                 if (lineHeightPT.HasValue) TextInfo.LineHeightPT = lineHeightPT.Value;
                 if (characterSpacing.HasValue) TextInfo.CharacterSpacing = characterSpacing.Value;
-                // Text is set last and is never left null; an empty string makes IsHollowText
-                // false, and the rebuild below then does nothing.
-                TextInfo.Text = text ?? "";
+                // Text is not stored here; the rebuild below checks it and stores it only once
+                // the new outline has been built, so blank text keeps the old text and outline.
             }
             finally
             {
                 hollowBatchUpdate = false;
             }
-            RebuildHollowPath(TextInfo.Text);
+            RebuildHollowPath(text ?? "");
         }
 
         /// <summary>
