@@ -361,6 +361,9 @@ namespace ValriLia {
                     if (_preserveShiftMove) {
                         // Under Shift, deltas smaller than 2 are ignored. Only the dominant axis
                         // moves, so the drag stays horizontal or vertical.
+                        if (Math.Abs(deltaMouse.X) < 2 && Math.Abs(deltaMouse.Y) < 2) {
+                            return;
+                        }
                         if (Math.Abs(deltaMouse.X) >= 2 || Math.Abs(deltaMouse.Y) >= 2) {
                             if (Math.Abs(deltaMouse.X) > Math.Abs(deltaMouse.Y)) {
                                 if (_currentCursorData.Translate != null) {
