@@ -59,12 +59,12 @@ namespace ValriLia
 
         private void Report_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            // Deferred so the host's ActualWidth and ActualHeight are final when read; unlike the
-            // constructor this does not divide by the system scale.
+            // Deferred so the host's ActualWidth and ActualHeight are final when read; like the
+            // constructor this divides by the system scale.
             Dispatcher.BeginInvoke(() =>
                 {
-                    Sv.Width = Application.Current.Host.Content.ActualWidth - 80;
-                    Sv.Height = Application.Current.Host.Content.ActualHeight - 120;
+                    Sv.Width = (Application.Current.Host.Content.ActualWidth / GlobalConfig.SystemScale) - 80;
+                    Sv.Height = (Application.Current.Host.Content.ActualHeight / GlobalConfig.SystemScale) - 120;
                 });
         }
 
@@ -87,7 +87,7 @@ namespace ValriLia
         /// </summary>
         private void PrintPreview_VerticalScrollChanged(object sender, EventArgs e)
         {
-            int pageCurrent = (int)Math.Ceiling((Sv.VerticalOffset) / Report.DefaultPageSize.Height);
+            int pageCurrent = (int)Math.Floor((Sv.VerticalOffset) / Report.DefaultPageSize.Height) + 1;
             if (pageCurrent > 0 && pageCurrent <= Report.TotalPageCount)
             {
                 if (pageCurrent != Report.CurrentPageIndex)
