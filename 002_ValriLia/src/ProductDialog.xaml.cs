@@ -82,7 +82,7 @@ namespace ValriLia {
         }
         internal void Releasereturn(SubmitOperation lo) {
             if (lo.Error != null) {
-                ResourceWindows.MoldWindow.context.RejectChanges();
+                context.RejectChanges();
                 string re = lo.Error.Message.Replace("Submit operation failed. ", "操作失败\r\n");
                 MessageBox.Show(re);
                 lo.MarkErrorAsHandled();
@@ -561,6 +561,9 @@ namespace ValriLia {
                 if (k2 >= 0 && sb[k2] == ',') spanStart = k2;
                 sb.Remove(spanStart, end - spanStart);
                 sb.Insert(insertIdx + 1, span + ",");
+                foreach (int[] t in spans)
+                    for (int j = 0; j < 3; j++)
+                        if (t[j] > insertIdx) t[j] += span.Length + 1;
             }
             return sb.ToString();
         }
