@@ -35,6 +35,12 @@ namespace ValriLia
 
         private void ProductLoadedIDCallback(LoadOperation<QRICO> obj)
         {
+            if (obj.HasError)
+            {
+                MessageBox.Show(obj.Error.Message);
+                obj.MarkErrorAsHandled();
+                return;
+            }
             icos.ItemsSource=obj.AllEntities;
         }
 
