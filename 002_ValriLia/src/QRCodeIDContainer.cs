@@ -338,7 +338,7 @@ namespace ValriLia
 
             string subGuid = "id=" + this.qrCodeID;
             string host = Application.Current.Host.Source.Host;
-            ApiDownloader addproduct = new ApiDownloader("http://" + host + "/Scan/GetScanEditInfo", subGuid, "", false);
+            ApiDownloader addproduct = new ApiDownloader(Application.Current.Host.Source.Scheme + "://" + host + "/Scan/GetScanEditInfo", subGuid, "", false);
             addproduct.downloadCompleted += (ss, ee) =>
             {
                 if (ee.Error == null)
