@@ -109,11 +109,11 @@ namespace ValriLia
         }
         private void AutoTempButton_Click(object sender, RoutedEventArgs e)
         {
-           (DataContext as StoreManageMoldView).Search(keyworstbx.Text.Trim(), fromDatePicker.SelectedDate.Value, toDatePicker.SelectedDate.Value, false, false);
+           (DataContext as StoreManageMoldView).Search(keyworstbx.Text.Trim(), fromDatePicker.SelectedDate ?? DateTime.MinValue, toDatePicker.SelectedDate ?? DateTime.MaxValue, false, false);
         }
         private void TempButton_Click(object sender, RoutedEventArgs e)
         {
-            (DataContext as StoreManageMoldView).Search(keyworstbx.Text.Trim(), fromDatePicker.SelectedDate.Value, toDatePicker.SelectedDate.Value, true, false);
+            (DataContext as StoreManageMoldView).Search(keyworstbx.Text.Trim(), fromDatePicker.SelectedDate ?? DateTime.MinValue, toDatePicker.SelectedDate ?? DateTime.MaxValue, true, false);
         }
 
         private void keyworstbx_TextChanged(object sender, TextChangedEventArgs e)
