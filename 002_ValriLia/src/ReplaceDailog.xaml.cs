@@ -324,6 +324,8 @@ namespace ValriLia
                     {
                         actionTimeered = () =>
                         {
+                            try
+                            {
                             string filePath = dialog.File.FullName;
                             _xlsPath = dialog.File.DirectoryName;
                             // 导入Excel
@@ -364,6 +366,12 @@ namespace ValriLia
                             {
                                 MessageBox.Show("Excel文件为空或格式不正确", "提示", MessageBoxButton.OK);
                             }
+                            }
+                            catch (Exception ex)
+                            {
+                                loader.IsBusy = false;
+                                MessageBox.Show("导入失败: " + ex.Message, "错误", MessageBoxButton.OK);
+                            }
                         };
                     }
                     // Exceptions inside the delayed action happen after this method returns, so
@@ -403,6 +411,10 @@ namespace ValriLia
                 }
                 // Marking the item checked hides it from later menus, so each element is bound to
                 // at most one field.
+                if (_currentEditingMapping.TargetReplaceItem != null)
+                {
+                    _currentEditingMapping.TargetReplaceItem.IsChecked = false;
+                }
                 item.IsChecked = true;
                 _currentEditingMapping.TargetReplaceItem = item;
             };
@@ -491,7 +503,10 @@ namespace ValriLia
         private void removeButton_Click(object sender, RoutedEventArgs e)
         {
             var currentmap = (sender as Button).Tag as FieldMapping;
-            currentmap.TargetReplaceItem.IsChecked = false;
+            if (currentmap.TargetReplaceItem != null)
+            {
+                currentmap.TargetReplaceItem.IsChecked = false;
+            }
             currentmap.TargetReplaceItem = null;
         }
     }
