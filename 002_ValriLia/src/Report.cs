@@ -353,6 +353,8 @@ namespace ValriLia
                 p.Width = this.DefaultPageSize.Width;
                 p.Height = this.DefaultPageSize.Height;
                 p.Margin = this.Margin;
+                if (p.Parent is Panel)
+                    (p.Parent as Panel).Children.Remove(p);
                 pages.Children.Add(p);
             }
             return pages;
