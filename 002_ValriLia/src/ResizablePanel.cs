@@ -63,11 +63,13 @@ namespace ValriLia
               DependencyPropertyChangedEventArgs e)
           {
               ResizablePanel item = d as ResizablePanel;
-              // The handler is only attached here once parentCanvas has been found in
-              // OnApplyTemplate. Turning the property on before the template is applied does
+              // Once the template has been applied, parentCanvas is looked up here if it was not
+              // found in OnApplyTemplate. Turning the property on before the template is applied does
               // nothing here.
               if ((bool)e.NewValue)
               {
+                  if (item.parentCanvas == null && item.m_RootElement != null)
+                      item.parentCanvas = item.Parent as Canvas;
                   if (item.parentCanvas != null)
                   {
                       item.parentCanvas.SizeChanged += new SizeChangedEventHandler(item.parentCanvas_SizeChanged);
@@ -417,9 +419,11 @@ namespace ValriLia
             double Voffset;
             // Free room to the right of and below the panel. It goes negative if the panel already
             // overflows the parent, and Width, Height and parentWidth must be real numbers for the
-            // clamp to mean anything.
-            Size Prison = new Size(parentWidth - Canvas.GetLeft(this) - this.Width, parentHeight - Canvas.GetTop(this) - this.Height);
-            Hoffset=checkHOffset(Hoffset, Prison);
+            // clamp to mean anything. The parent's size is read only with OnlyInPrison, so only then
+            // is there a room (and growth checked against it); a shrinking step is always checked.
+            Size Prison = OnlyInPrison ? new Size(parentWidth - Canvas.GetLeft(this) - this.Width, parentHeight - Canvas.GetTop(this) - this.Height) : new Size();
+            if (OnlyInPrison || Hoffset < 0)
+                Hoffset=checkHOffset(Hoffset, Prison);
             // Computed before updateWidth changes Width, so the ratio is the one from before this
             // step.
             Voffset = Hoffset * Height / Width;
@@ -429,9 +433,10 @@ namespace ValriLia
         private void fixByWidthRightTop(double Hoffset) 
         {
             double Voffset;
-            // The width is limited by the room above the panel (its Top) because growing this
-            // corner moves the top edge upward; the height is limited by the room below it.
-            Hoffset = checkHOffset(Hoffset, new Size(Canvas.GetTop(this), parentHeight - Canvas.GetTop(this) - this.Height));
+            // The width is limited by the room to the right of the panel; the height is limited by
+            // the room above it (its Top) because growing this corner moves the top edge upward.
+            if (OnlyInPrison || Hoffset < 0)
+                Hoffset = checkHOffset(Hoffset, OnlyInPrison ? new Size(parentWidth - Canvas.GetLeft(this) - this.Width, Canvas.GetTop(this)) : new Size());
             Voffset = Hoffset * Height / Width;
             updateWidth(Hoffset);
             // The top edge moves up by Voffset, so the sign is flipped before it goes to
@@ -443,8 +448,8 @@ namespace ValriLia
             double Voffset;
             // The left edge grows outward when the mouse moves left (negative offset), so the sign
             // is flipped in, checked against the room to the left, and flipped back.
-            Hoffset = checkHOffset(-Hoffset, new Size(Canvas.GetLeft(this), parentHeight - Canvas.GetTop(this) - this.Height));
-            Hoffset = -Hoffset;
+            if (OnlyInPrison || Hoffset > 0)
+                Hoffset = -checkHOffset(-Hoffset, OnlyInPrison ? new Size(Canvas.GetLeft(this), parentHeight - Canvas.GetTop(this) - this.Height) : new Size());
             Voffset = Hoffset * Height / Width;
             // Negated because a leftward drag (negative Hoffset) must make the panel taller at the
             // bottom.
@@ -478,8 +483,9 @@ namespace ValriLia
         {
             double Hoffset;
             // Same room as fixByWidth: the free space to the right of and below the panel.
-            Size Prison = new Size(parentWidth - Canvas.GetLeft(this) - this.Width, parentHeight - Canvas.GetTop(this) - this.Height);
-            Voffset = checkVOffset(Voffset, Prison);
+            Size Prison = OnlyInPrison ? new Size(parentWidth - Canvas.GetLeft(this) - this.Width, parentHeight - Canvas.GetTop(this) - this.Height) : new Size();
+            if (OnlyInPrison || Voffset < 0)
+                Voffset = checkVOffset(Voffset, Prison);
             Hoffset = Voffset * Width / Height;
             // The order is height first, then width; Hoffset was already worked out from the size
             // before either update.
@@ -517,11 +523,11 @@ namespace ValriLia
             if (Height - Voffset <= MinHeight)
                 Voffset = Height - MinHeight;
 
-            // With OnlyInPrison the top may not go above 0. The step becomes the current Top,
-            // which is a positive value.
+            // With OnlyInPrison the top may not go above 0. The step becomes minus the current
+            // Top, so the top edge stops at 0.
             if (OnlyInPrison && Canvas.GetTop(this) + Voffset < 0)
             {
-                Voffset = Canvas.GetTop(this);
+                Voffset = -Canvas.GetTop(this);
             }
 
             // Top moves first; the height then changes by the opposite amount so the bottom edge
@@ -558,7 +564,7 @@ namespace ValriLia
 
             if (OnlyInPrison && Canvas.GetLeft(this) + Hoffset < 0)
             {
-                Hoffset = Canvas.GetLeft(this);
+                Hoffset = -Canvas.GetLeft(this);
             }
 
 
