@@ -65,6 +65,10 @@ namespace ValriLia
                 setdouble.ShowDialog();
                 setdouble.Closed += new EventHandler(ss_Closed);
             }
+            else
+            {
+                DPI = (double)DPIControl.SelectedValue;
+            }
         }
 
         void ss_Closed(object sender, EventArgs e)
@@ -137,6 +141,7 @@ namespace ValriLia
                 {
                     usetoall = true;
                 }
+                this.IsFixSize = (bool)isfixsize.IsChecked;
                 base.DialogResult = new bool?(true);
             }
             else
