@@ -843,11 +843,13 @@ namespace ValriLia
                     }
                     else
                     {
+                        // Attached first, so the new data and icon count as changes that the
+                        // submit sends.
                         ResourceObject con = new ResourceObject();
+                        con.ResourceData = owner;
+                        context.ResourceObjects.Attach(con);
                         con.Datas = data2;
                         con.ICO = rRGBA;
-                        con.ResourceData = owner;
-                        context.ResourceObjects.Attach(owner.ResourceObject);
                     }
                     // The edit window decides the outcome. red_Closed submits on confirm and
                     // rejects all pending changes otherwise. Cancelling the confirmation box
@@ -1113,7 +1115,7 @@ namespace ValriLia
             resource.Height = DatacontentControl.ActualHeight;
             ResourceData model = new ResourceData();
             model.ParentID = sourcedata.ID;
-            model.ID = Guid.NewGuid() + resource.ID.Split('.').Last();
+            model.ID = Guid.NewGuid() + "." + resource.ID.Split('.').Last();
             model.UserName = sourcedata.UserName;
             model.SharedStatus = (int)SharedStatusEnum.Private;
             model.Title = sourcedata.Title + "副本";
@@ -1458,8 +1460,8 @@ namespace ValriLia
         }
 
         /// <summary>
-        /// Removes the entry from the list and deletes its file from "server" plus its type folder.
-        /// Errors are ignored.
+        /// Removes the entry from the list and deletes its file from "server" plus its type folder,
+        /// or the .ttf file from the fonts folder for a font. Errors are ignored.
         /// </summary>
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
@@ -1473,7 +1475,13 @@ namespace ValriLia
                     ps.Remove(rd);
                     string foldername = Config.resourcePath;
                     string foldernamepngservice = foldername + @"\server" + rt;
-                    File.Delete(foldernamepngservice + "//" + rd.ID);
+                    string filename = rd.ID;
+                    if (rt == ResourceTypeEnum.Font)
+                    {
+                        foldernamepngservice = foldername + "//fonts";
+                        filename = rd.ID.Replace(".png", ".ttf");
+                    }
+                    File.Delete(foldernamepngservice + "//" + filename);
                 }
                 catch { }
             }
