@@ -645,6 +645,7 @@ namespace ValriLia
                         finally
                         {
                             e.Result.Position = 0;
+                            arg.Result = e.Result;
                         }
                     }
                     else
