@@ -117,6 +117,7 @@ namespace ValriLia
                                     }
                                     else if (System.Windows.MessageBox.Show(img + "已存在,替换请点【确定】,替换会导致被替换文件丢失", "请确认", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                                     {
+                                        File.Delete(newPath2);
                                         File.Move(img, newPath2);
                                     }
 
@@ -409,6 +410,7 @@ namespace ValriLia
                                     }
                                     else if (System.Windows.MessageBox.Show(img + "已存在,替换请点【确定】,替换会导致被替换文件丢失", "请确认", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                                     {
+                                        File.Delete(newPath2);
                                         File.Move(img, newPath2);
                                     }
 
