@@ -38,7 +38,7 @@ namespace ValriLia
             
             String pri = "-v quiet -print_format json -show_format -show_streams  J:\\ffmpeg\\input.mp4  >c:\\text125.txt";
             // Show command 0 hides the window, so the probe runs without a visible console.
-            IntPtr iop = ShellExecute(IntPtr.Zero, "open", "ffprobe.exe", pri, @"j:\ffmpeg", 0);
+            IntPtr iop = ShellExecute(IntPtr.Zero, "open", "cmd", "/c ffprobe.exe " + pri, @"j:\ffmpeg", 0);
             return;
         }
 
