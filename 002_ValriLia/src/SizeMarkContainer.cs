@@ -95,10 +95,9 @@ namespace ValriLia {
 
         public override double FontSize {
             get {
-                // The offset is scaled by DPI*96/72/72 here, but the FontSizePT getter divides by
-                // 96/72*72/DPI. The two getters therefore agree only for particular DPI values.
+                // The offset is in pixels, matching the pixel size that FontSizePT converts to points.
                 // The result is clamped at zero, so a large negative offset hides the text.
-                return Math.Max(0, height + fontSize * GlobalConfig.DPI * 96 / 72 / 72);
+                return Math.Max(0, height + fontSize);
             }
             set {
                 // This stores the raw offset without conversion or change notification, unlike the
