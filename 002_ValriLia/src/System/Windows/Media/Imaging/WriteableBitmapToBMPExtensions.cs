@@ -297,8 +297,8 @@ namespace System.Windows.Media.Imaging
             info.ClrImportant = 0;
             Write(writer, info);
 
-            var data = WriteDataChunks(image);
-            writedata(writer, amount, image.PixelHeight, 4, 0, data);
+            var data = image.WriteableBitmapsToBMPBytes();
+            writedata(writer, image.PixelWidth, image.PixelHeight, amount - image.PixelWidth, 0, data);
             writer.Flush();
         }
 
