@@ -162,17 +162,19 @@ namespace ValriLia
         public override void ReplaceSplitText(string newtext)
         {
             // Each character found in TextEnum is replaced everywhere by the character at the same
-            // index in newtext. The loop reads the text as updated so far, and index values past
+            // index in newtext. The loop reads the original text, and index values past
             // the end of newtext are left alone.
+            char[] chars = text.ToCharArray();
             for (int i = 0; i < text.Length; i++)
             {
                 char ch = text[i];
                 int index = MoldViewModel.TextEnum.IndexOf(ch);
                 if (index != -1 && index < newtext.Length)
                 {
-                    Text = text.Replace(ch, newtext[index]);
+                    chars[i] = newtext[index];
                 }
             }
+            Text = new string(chars);
         }
 
         public override bool IsFormatFirst()
