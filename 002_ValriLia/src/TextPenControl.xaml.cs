@@ -83,7 +83,7 @@ namespace ValriLia
         private void InitPoints(List<Point> ps)
         {
             //闭合状态
-            IsClosed = ps.Last().X == ps.First().X && ps.Last().Y == ps.First().Y;
+            IsClosed = ps.Count > 0 && ps.Last().X == ps.First().X && ps.Last().Y == ps.First().Y;
 
             points = new List<ControlPoint>();
 
