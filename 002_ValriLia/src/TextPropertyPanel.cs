@@ -29,14 +29,14 @@ namespace ValriLia
 
 
         /// <summary>
-        /// The check runs against the context already in place when the handler fires, so only a
+        /// The check runs against the context being replaced when the handler fires, so only a
         /// TextContainer has its edit closed.
         /// </summary>
         void TextPropertyPanel_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (this.DataContext is TextContainer)
+            if (e.OldValue is TextContainer)
             {
-                ((TextContainer)this.DataContext).FinishEdit();
+                ((TextContainer)e.OldValue).FinishEdit();
             }
         }
 
