@@ -80,7 +80,9 @@ namespace ValriLia.Web.Models
             {
                 string rt="";
                 string ggrt="";
-                // A null DataType cast to the enum throws here; ResourceT guards against it.
+                // A null DataType gives an empty string before the enum cast, as in ResourceT.
+                if (DataType == null)
+                    return "";
                 switch ((ResourceTypeEnum)DataType)
                 {
                     case ResourceTypeEnum.Image:
