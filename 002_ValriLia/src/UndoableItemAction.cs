@@ -71,6 +71,7 @@ namespace ValriLia
             else
             {
                 ListObject.Insert(Index, Item);
+                IsAdd = true;
             }
         }
 
