@@ -70,6 +70,7 @@ namespace ValriLia
             else
             {
                 ListObject.Insert(Index, Item);
+                IsAdd = true;
             }
         }
 
