@@ -80,6 +80,7 @@ namespace ValriLia
                     ListObject.Add(Item);
                 else
                     ListObject.Insert(Index, Item);
+                IsAdd = true;
             }
         }
 
