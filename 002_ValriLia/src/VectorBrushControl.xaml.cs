@@ -62,8 +62,8 @@ namespace ValriLia
 
         private void Prisoner_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            // This relies on a preceding press on Prisoner having created undops.
-            undops.PropertysChanged();
+            // undops exists only after a preceding press on Prisoner.
+            if (undops != null) undops.PropertysChanged();
         }
     }
 }
