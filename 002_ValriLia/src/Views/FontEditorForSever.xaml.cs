@@ -379,6 +379,8 @@ namespace ValriLia.Views
             };
             foreach (var word in words)
             {
+                paddingLeft = 120;
+                paddingBottom = 120;
                 pre.Text = word;
                 WriteableBitmap wbb = new WriteableBitmap(pre, null);
 
@@ -410,8 +412,7 @@ namespace ValriLia.Views
                     }
                 }
                 pre.Text = pre1content;
-                // Minimums are not reset between words, so each addition is the running minimum so
-                // far and not that word's own value.
+                // Minimums are reset for each word, so each addition is that word's own value.
                 if (finalpaddingLeft == 0)
                 {
                     finalpaddingLeft = paddingLeft;
