@@ -59,6 +59,10 @@ namespace ValriLia.Views
                 {
                     string x = f.FileName + ".tbf";
                     string filename = LoadUtils.MakeFilePath("autotemp", x);
+                    if (!File.Exists(filename))
+                    {
+                        filename = LoadUtils.MakeFilePath("autotemp", f.FileName + ".json");
+                    }
 
                     File.Delete(filename);
                     autoHistories.Remove(f);
