@@ -760,7 +760,7 @@ namespace ValriLia
                                 }
                                 continue;
                             }
-                            catch { break; }
+                            catch { continue; }
                         }
                         #endregion
                         #region 数据与行为二
