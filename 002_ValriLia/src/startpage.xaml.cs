@@ -18,15 +18,20 @@ namespace ValriLia
 
         private void Image_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            // Waits 2100 ms on the calling thread before the link is opened.
-            System.Threading.Thread.Sleep(2100);
-            // Invokes the automation peer of a detached HyperlinkButton as if it were clicked, so
-            // the address opens like a normal link click.
-            HyperlinkButtonAutomationPeer peer = new HyperlinkButtonAutomationPeer(new HyperlinkButton() { NavigateUri = new Uri("https://www.product.example", UriKind.Absolute) });
-            peer.RaiseAutomationEvent(AutomationEvents.InvokePatternOnInvoked);
-            IInvokeProvider provider = peer as IInvokeProvider;
-            if (provider != null)
-                provider.Invoke();
+            // Waits 2100 ms, without blocking the calling thread, before the link is opened.
+            System.Windows.Threading.DispatcherTimer timer = new System.Windows.Threading.DispatcherTimer() { Interval = TimeSpan.FromMilliseconds(2100) };
+            timer.Tick += (s, args) =>
+            {
+                timer.Stop();
+                // Invokes the automation peer of a detached HyperlinkButton as if it were clicked, so
+                // the address opens like a normal link click.
+                HyperlinkButtonAutomationPeer peer = new HyperlinkButtonAutomationPeer(new HyperlinkButton() { NavigateUri = new Uri("https://www.product.example", UriKind.Absolute) });
+                peer.RaiseAutomationEvent(AutomationEvents.InvokePatternOnInvoked);
+                IInvokeProvider provider = peer as IInvokeProvider;
+                if (provider != null)
+                    provider.Invoke();
+            };
+            timer.Start();
         }
 
     
