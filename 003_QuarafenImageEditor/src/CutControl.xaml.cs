@@ -138,7 +138,17 @@ namespace Quarafen.ImageEditor
                 param = Convert.ToInt32(Math.Sqrt(witdth)) > 4 ? 4 : Convert.ToInt32(Math.Sqrt(witdth));
             }
 
-            string fileUrl = SaveImage(image, "png", rotate ? 90 : 0);
+            string fileUrl;
+            try
+            {
+                fileUrl = SaveImage(image, "png", rotate ? 90 : 0);
+            }
+            catch (Exception ex)
+            {
+                EditorViewModel.Loader.IsBusy = false;
+                MessageBox.Show(ex.Message);
+                return;
+            }
             System.IO.FileInfo f = new System.IO.FileInfo(fileUrl);
             // 3145728 bytes is 3 x 1024 x 1024. Over this size the busy state is cleared and
             // nothing is sent.
@@ -176,12 +186,23 @@ namespace Quarafen.ImageEditor
         /// </summary>
         private void RequestReady(IAsyncResult asyncResult)
         {
+            try
+            {
             HttpWebRequest req = (HttpWebRequest)asyncResult.AsyncState;
             StreamWriter sw = new StreamWriter((req.EndGetRequestStream(asyncResult)));
             sw.Write(postData);
             sw.Close();
             sw.Dispose();
             req.BeginGetResponse(ResponseReady, req);
+            }
+            catch (Exception ex)
+            {
+                this.Dispatcher.BeginInvoke(() =>
+                    {
+                        EditorViewModel.Loader.IsBusy = false;
+                        MessageBox.Show(ex.Message);
+                    });
+            }
         }
 
         private void ResponseReady(IAsyncResult asyncResult)
