@@ -81,10 +81,14 @@ namespace Quarafen.ImageEditor
             }
             catch (OutOfMemoryException)
             {
+                EditorViewModel.Loader.IsBusy = false;
+                this.mask.Background = new SolidColorBrush(Colors.Transparent);
                 MessageBox.Show("生成图片内存不足,请保存快照后重启软件再试下，客服QQ：800000000");
             }
             catch (Exception ex)
             {
+                EditorViewModel.Loader.IsBusy = false;
+                this.mask.Background = new SolidColorBrush(Colors.Transparent);
                 MessageBox.Show(string.Format("生成图片失败,请保存快照后重启软件再试下，客服QQ：800000000，错误内容{0}", ex.Message));
             }
             finally
@@ -266,6 +270,7 @@ namespace Quarafen.ImageEditor
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message.Replace("Out Of Memory","内存不足"));
+                throw;
             }
             finally
             {
@@ -340,6 +345,7 @@ namespace Quarafen.ImageEditor
 
             catch (Exception e)
             {
+                EditorViewModel.Loader.IsBusy = false;
                 MessageBox.Show(e.Message);
             }
         }
@@ -360,12 +366,25 @@ namespace Quarafen.ImageEditor
         private void RequestReady(IAsyncResult asyncResult)
         {
 
+            try
+            {
             HttpWebRequest webRequest = asyncResult.AsyncState as HttpWebRequest;
             StreamWriter swwwwww = new StreamWriter(webRequest.EndGetRequestStream(asyncResult));
             swwwwww.Write(postData);
             swwwwww.Close();
             swwwwww.Dispose();
             webRequest.BeginGetResponse(new AsyncCallback(ResponseReady), webRequest);
+            }
+            catch (Exception e)
+            {
+                this.Dispatcher.BeginInvoke(
+                () =>
+                {
+                    EditorViewModel.Loader.IsBusy = false;
+                    MessageBox.Show(e.Message);
+                }
+               );
+            }
         }
 
         private void ResponseReady(IAsyncResult asyncResult)
