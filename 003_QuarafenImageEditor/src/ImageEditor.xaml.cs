@@ -430,7 +430,6 @@ namespace Quarafen.ImageEditor
             if (daohanborder != null)
             {
                 daohanborder.Close();
-                daohanborder = null;
             }
            
             loginstatus.Child = null;
