@@ -80,8 +80,6 @@ namespace Quarafen.ImageEditor
         }
         private void Upload(string rt, double param)
         {
-            EditorViewModel.Loader.IsBusy = true;
-
             int type = 0;
             bool colorImg = (curControl as PropertyBase).IsColorImage;
              string path = "";
@@ -89,13 +87,12 @@ namespace Quarafen.ImageEditor
             // Later calls send the file already stored in ImgPath.
             if (!colorImg)
             {
-                (curControl as PropertyBase).IsColorImage = true;
-
                 var bmpOld = (curControl as PropertyBase).EditingImage;
                 if (imgSize(bmpOld))
                 {
                     path = SaveImage(bmpOld, "png");
                     (curControl as ListEraserableEffectProperty).ImgPath = path;
+                    (curControl as PropertyBase).IsColorImage = true;
 
                 }
                 else
@@ -107,6 +104,7 @@ namespace Quarafen.ImageEditor
             else {
                 path = (curControl as ListEraserableEffectProperty).ImgPath;
             }
+            EditorViewModel.Loader.IsBusy = true;
 
             FileInfo fileInfo = new FileInfo(path);
             var fileName = fileInfo.Name.ToString();
@@ -139,6 +137,8 @@ namespace Quarafen.ImageEditor
 
         private void RequestReady(IAsyncResult asyncResult)
         {
+            try
+            {
             HttpWebRequest request = asyncResult.AsyncState as HttpWebRequest;
 
             Stream requestStream = request.EndGetRequestStream(asyncResult);
@@ -150,6 +150,15 @@ namespace Quarafen.ImageEditor
             sw.Dispose();
 
             request.BeginGetResponse(ResponseReady, request);
+            }
+            catch (Exception ex)
+            {
+                this.Dispatcher.BeginInvoke(() =>
+                {
+                    EditorViewModel.Loader.IsBusy = false;
+                    MessageBox.Show(ex.Message);
+                });
+            }
         }
 
         private void ResponseReady(IAsyncResult asyncResult)
@@ -214,6 +223,7 @@ namespace Quarafen.ImageEditor
                 string[] files = { path };
                 // The temporary upload file is removed only after a successful result.
                 Helps.DeleteTempfiles(files);
+                (curControl as PropertyBase).IsColorImage = false;
             }
             else
             {
@@ -278,6 +288,7 @@ namespace Quarafen.ImageEditor
             catch (Exception writeExp)
             {
                         writeExp.Message.Replace("Out Of Memory","内存不足");
+                        throw;
             }
             finally
             {
