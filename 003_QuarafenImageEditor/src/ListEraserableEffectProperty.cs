@@ -95,6 +95,10 @@ namespace Quarafen.ImageEditor
         public override void UnloadCatch()
         {
             var ep = selectedEffect as EraserPropertyBase;
+            if (ep == null)
+            {
+                return;
+            }
             bool b = false;
             foreach (var item in ep.Tools)
             {
