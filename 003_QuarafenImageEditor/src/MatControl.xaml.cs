@@ -154,9 +154,10 @@ namespace Quarafen.ImageEditor
             }
             catch (Exception ex)
             {
-                // Failures are swallowed and the path is still returned, so the file may be
-                // missing or partial.
+                // Failures are passed on to the caller, so no path is returned for a missing or
+                // partial file.
                 ex.Message.Replace("Out Of Memory", "内存不足");
+                throw;
             }
             finally
             {
@@ -258,9 +259,9 @@ namespace Quarafen.ImageEditor
         /// </summary>
         private void Upload(BitmapSource image,int type)
         {
-            EditorViewModel.Loader.IsBusy = true;
             showMessage = false;
             string url = SaveImage(image, "png");
+            EditorViewModel.Loader.IsBusy = true;
             uploadPath = url;
             FileInfo file = new FileInfo(url);
             string name = file.Name.ToString();
@@ -299,15 +300,32 @@ namespace Quarafen.ImageEditor
         /// </summary>
         private void RequestReady(IAsyncResult asyncResult)
         {
-            HttpWebRequest request = asyncResult.AsyncState as HttpWebRequest;
-            Stream output = request.EndGetRequestStream(asyncResult);
-            FileInfo fifo = new FileInfo(uploadPath);
-            PushData(fifo, output);
-            StreamWriter stOut = new StreamWriter(output);
-            stOut.Write(postData);
-            stOut.Close();
-            stOut.Dispose();
-            request.BeginGetResponse(new AsyncCallback(ResponseReady), request);
+            Stream output = null;
+            try
+            {
+                HttpWebRequest request = asyncResult.AsyncState as HttpWebRequest;
+                output = request.EndGetRequestStream(asyncResult);
+                FileInfo fifo = new FileInfo(uploadPath);
+                PushData(fifo, output);
+                StreamWriter stOut = new StreamWriter(output);
+                stOut.Write(postData);
+                stOut.Close();
+                stOut.Dispose();
+                output = null;
+                request.BeginGetResponse(new AsyncCallback(ResponseReady), request);
+            }
+            catch (Exception ex)
+            {
+                if (output != null)
+                {
+                    output.Close();
+                }
+                base.Dispatcher.BeginInvoke(() =>
+                {
+                    EditorViewModel.Loader.IsBusy = false;
+                    MessageBox.Show(ex.Message);
+                });
+            }
         }
 
         private void ResponseReady(IAsyncResult asyncResult)
