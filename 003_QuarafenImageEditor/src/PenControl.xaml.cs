@@ -554,6 +554,11 @@ namespace Quarafen.ImageEditor
                     // With a single point, only that anchor is removed and nothing stays selected.
                     points.Remove(PickedPoint);
                     PickedPoint = P2;
+                    // Keeps the property in step when removing an anchor has opened the path.
+                    if (!IsClosed && ct.IsClosed)
+                    {
+                        ct.IsClosed = false;
+                    }
                     Draw();
                 }
             }
