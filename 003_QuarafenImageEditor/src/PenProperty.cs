@@ -83,7 +83,7 @@ namespace Quarafen.ImageEditor
             {
                 colorKey = value;
                 (scphEffect as ColorKeyAlpha1Effect).ColorKey = value;
-                RaisePropertyChanged("ColorKey1");
+                RaisePropertyChanged("ColorKey");
             }
             get
             {
