@@ -63,7 +63,7 @@ namespace Quarafen.CommonControls
             WriteableBitmap wb = new WriteableBitmap(pickerpage, null);
 
             // Row-major index: row Y times PixelWidth, plus X.
-            Color color = GetColorFromPixel(wb.Pixels[(int)(wb.PixelWidth * pt.Y + pt.X)]);
+            Color color = GetColorFromPixel(wb.Pixels[wb.PixelWidth * (int)pt.Y + (int)pt.X]);
 
             this.RGBValue.Text = color.ToString();
             SelectedColorView.Fill = new SolidColorBrush(color);
