@@ -8,13 +8,13 @@ namespace Quarafen.ImageEditor
         #region IValueConverter Members
 
         /// <summary>
-        /// Value must be a boxed double and parameter a number parsed in the current culture, e.g.
+        /// Value must be a boxed double and parameter a number parsed in the invariant culture, e.g.
         /// 200 with "0.5" gives 100.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             double val = (double) value;
-            double scale = double.Parse(parameter.ToString());
+            double scale = double.Parse(parameter.ToString(), System.Globalization.CultureInfo.InvariantCulture);
             return val*scale;
         }
 
