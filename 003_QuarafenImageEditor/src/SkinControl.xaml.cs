@@ -117,9 +117,9 @@ namespace Quarafen.ImageEditor
             }
             catch (Exception ex)
             {
-                // The exception is dropped and the path is still returned, so the file can be
-                // empty or partial.
+                // The exception is passed on, so a failed save is not uploaded.
                 string s = ex.Message.Replace("Out Of Memory", "内存不足");
+                throw;
             }
             finally
             {
@@ -230,7 +230,15 @@ namespace Quarafen.ImageEditor
         {
             EditorViewModel.Loader.IsBusy = true;
             BitmapSource bitmapsource = cut();
-            Upload(bitmapsource);
+            try
+            {
+                Upload(bitmapsource);
+            }
+            catch (Exception ex)
+            {
+                EditorViewModel.Loader.IsBusy = false;
+                MessageBox.Show(ex.Message);
+            }
         
         }
         void Upload(BitmapSource image)
@@ -269,6 +277,8 @@ namespace Quarafen.ImageEditor
         }
         private void RequestReady(IAsyncResult asyncResult)
         {
+            try
+            {
             HttpWebRequest httpRequest = asyncResult.AsyncState as HttpWebRequest;
             StreamWriter sw = new StreamWriter(httpRequest.EndGetRequestStream(asyncResult));
             sw.Write(postData);
@@ -277,6 +287,15 @@ namespace Quarafen.ImageEditor
             sw.Close();
             sw.Dispose();
             httpRequest.BeginGetResponse(new AsyncCallback(ResponseReady), httpRequest);
+            }
+            catch (Exception ex)
+            {
+                Dispatcher.BeginInvoke(() =>
+                {
+                    EditorViewModel.Loader.IsBusy = false;
+                    MessageBox.Show(ex.Message);
+                });
+            }
         }
         private void ResponseReady(IAsyncResult asyncResult)
         {
