@@ -123,11 +123,11 @@ namespace Quarafen.ImageEditor
                 BitmapSource source = Helps.LoadNewImage();
                 // Returns before the busy flag is set, so cancelling leaves the indicator off.
                 if (source == null) return;
-                EditorViewModel.Loader.IsBusy = true;
                 // Both images are saved as JPEG, flattened on white, so any transparency in them
                 // is lost.
                 string filename = this.SaveImage(dest, "jpg");
                 string fileto = this.SaveImage(source, "jpg");
+                EditorViewModel.Loader.IsBusy = true;
                 FileInfo finfo = new FileInfo(filename);
                 FileInfo finfo2 = new FileInfo(fileto);
                 string name = finfo.Name.ToString();
@@ -172,23 +172,22 @@ namespace Quarafen.ImageEditor
                 StyleImage st = (DataContext as SkyChangeProperty).SelectedStyle;
                 // isSave is already true when no style is selected and the method returns here.
                 if (st == null) return;
-                EditorViewModel.Loader.IsBusy = true;
                 // Unloaded resets IsColorImage to false, so reopening the tool saves the current
                 // image afresh.
                 bool check=(this.DataContext as PropertyBase).IsColorImage;
                 string finfoname="";
                 if (!check)
                 {
-                    (this.DataContext as PropertyBase).IsColorImage = true;
                     BitmapSource dest = (DataContext as PropertyBase).EditingImage;
                     finfoname = this.SaveImage(dest, "jpg");
                    (DataContext as SkyChangeProperty).ImgPath=finfoname;
+                    (this.DataContext as PropertyBase).IsColorImage = true;
                 }
                 else
                 {
-                    // The editing image is saved once, on the first pick, and its path is kept in
-                    // ImgPath. Later picks reuse that file, so every sky is applied to the same
-                    // base image rather than to the previous result.
+                    // The editing image is saved on the first pick, and its path is kept in
+                    // ImgPath until a reply deletes that file. EditingImage is not changed, so every
+                    // sky is applied to the same base image rather than to the previous result.
                     finfoname = (DataContext as SkyChangeProperty).ImgPath;
                 }
               
@@ -196,6 +195,7 @@ namespace Quarafen.ImageEditor
                 // The sample comes from an embedded resource and is written to a new temp file on
                 // every pick.
                 string fileto = this.SaveImage(st.imgSource, "jpg");
+                EditorViewModel.Loader.IsBusy = true;
                 FileInfo finfo = new FileInfo(finfoname);
                 FileInfo finfo2 = new FileInfo(fileto);
                 string name = finfo.Name.ToString();
@@ -224,6 +224,8 @@ namespace Quarafen.ImageEditor
         }
         private void RequestReady(IAsyncResult asyncResult)
         {
+            try
+            {
             // 写入Post参数到请求的数据流
             HttpWebRequest httpRequest = asyncResult.AsyncState as HttpWebRequest;
             // Closing the writer completes the body before BeginGetResponse is called.
@@ -233,6 +235,15 @@ namespace Quarafen.ImageEditor
             sw.Dispose();
             // 接收响应数据
             httpRequest.BeginGetResponse(new AsyncCallback(ResponseReady), httpRequest);
+            }
+            catch (Exception ex)
+            {
+                Dispatcher.BeginInvoke(() =>
+                {
+                    EditorViewModel.Loader.IsBusy = false;
+                    MessageBox.Show(ex.Message);
+                });
+            }
         }
         private void ResponseReady(IAsyncResult asyncResult)
         {
@@ -294,6 +305,7 @@ namespace Quarafen.ImageEditor
                     string fileN = (this.DataContext as SkyChangeProperty).ImgPath;
                     string[] path=   new string[]{fileN};
                     Helps.DeleteTempfiles(path);
+                    (this.DataContext as PropertyBase).IsColorImage = false;
                 }
                 
             }
@@ -353,9 +365,9 @@ namespace Quarafen.ImageEditor
                 }
                 catch (Exception ex)
                 {
-                    // The exception is dropped and the path is still returned, so the file can be
-                    // empty or partial.
+                    // The exception is passed on, so a failed save is not uploaded.
                     string s = ex.Message.Replace("Out Of Memory", "内存不足");
+                    throw;
                 }
                 finally {
                     fileStream.Close();
