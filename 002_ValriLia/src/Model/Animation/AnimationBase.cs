@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Runtime.Serialization;
 using System.Windows;
 
@@ -718,19 +719,19 @@ namespace ValriLia.Model.Animation
                 // Tokens are swapped for their values, case by case. Example: self at (50,40),
                 // size 100x60, paper 800 wide: "-w,y" becomes "-100,40" and "W-w,y" becomes
                 // "800-100,40".
-                string startstring = this.StartPosition.Replace("x", selfx.ToString()).Replace("X", selfx.ToString()).Replace("Y", selfy.ToString()).Replace("y", selfy.ToString()).Replace("W", paperwidth.ToString()).Replace("w", selfwidth.ToString()).Replace("H", paperheight.ToString()).Replace("h", selfheight.ToString());
+                string startstring = this.StartPosition.Replace("x", selfx.ToString(CultureInfo.InvariantCulture)).Replace("X", selfx.ToString(CultureInfo.InvariantCulture)).Replace("Y", selfy.ToString(CultureInfo.InvariantCulture)).Replace("y", selfy.ToString(CultureInfo.InvariantCulture)).Replace("W", paperwidth.ToString(CultureInfo.InvariantCulture)).Replace("w", selfwidth.ToString(CultureInfo.InvariantCulture)).Replace("H", paperheight.ToString(CultureInfo.InvariantCulture)).Replace("h", selfheight.ToString(CultureInfo.InvariantCulture));
                 string[] startstirngsplit = startstring.Split(',');
                 double startx = 0;
                 double starty = 0;
                 Point start = new System.Windows.Point();
-                string endstring = this.EndPosition.Replace("x", selfx.ToString()).Replace("X", selfx.ToString()).Replace("Y", selfy.ToString()).Replace("y", selfy.ToString()).Replace("W", paperwidth.ToString()).Replace("w", selfwidth.ToString()).Replace("H", paperheight.ToString()).Replace("h", selfheight.ToString());
+                string endstring = this.EndPosition.Replace("x", selfx.ToString(CultureInfo.InvariantCulture)).Replace("X", selfx.ToString(CultureInfo.InvariantCulture)).Replace("Y", selfy.ToString(CultureInfo.InvariantCulture)).Replace("y", selfy.ToString(CultureInfo.InvariantCulture)).Replace("W", paperwidth.ToString(CultureInfo.InvariantCulture)).Replace("w", selfwidth.ToString(CultureInfo.InvariantCulture)).Replace("H", paperheight.ToString(CultureInfo.InvariantCulture)).Replace("h", selfheight.ToString(CultureInfo.InvariantCulture));
                 string[] endstirngsplit = endstring.Split(',');
                 double endx = 0;
                 double endy = 0;
                 Point end = new System.Windows.Point();
                 // Plain numbers are parsed directly. Anything that still contains an operator,
                 // such as "800-100", is evaluated by FormulaDeal.
-                if (double.TryParse(startstirngsplit[0], out startx) && double.TryParse(startstirngsplit[1], out starty) && double.TryParse(endstirngsplit[0], out endx) && double.TryParse(endstirngsplit[1], out endy))
+                if (double.TryParse(startstirngsplit[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out startx) && double.TryParse(startstirngsplit[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out starty) && double.TryParse(endstirngsplit[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out endx) && double.TryParse(endstirngsplit[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out endy))
                 {
                     start = new Point(startx, starty);
                     end = new Point(endx, endy);
@@ -743,8 +744,8 @@ namespace ValriLia.Model.Animation
                 }
                 // The resolved numbers replace the expressions, so later calls work from these
                 // fixed coordinates and no longer follow the element's size or position.
-                this.StartPosition = start.X + "," + start.Y;
-                this.EndPosition = end.X + "," + end.Y;
+                this.StartPosition = start.X.ToString(CultureInfo.InvariantCulture) + "," + start.Y.ToString(CultureInfo.InvariantCulture);
+                this.EndPosition = end.X.ToString(CultureInfo.InvariantCulture) + "," + end.Y.ToString(CultureInfo.InvariantCulture);
                 nextstartpoint = end;
                 // Example: from (-100,40) to (50,40), the result is (-100,40). ResetPoint uses
                 // this corner to shift paths that start above or to the left of the paper.
@@ -932,8 +933,8 @@ namespace ValriLia.Model.Animation
         {
             if (this.direction != DirectionEnum.None)
             {
-                StartPosition = -minpoint.X + "+" + StartPosition + "+" + -minpoint.Y;
-                EndPosition = -minpoint.X + "+" + EndPosition + "+" + -minpoint.Y;
+                StartPosition = (-minpoint.X).ToString(CultureInfo.InvariantCulture) + "+" + StartPosition + "+" + (-minpoint.Y).ToString(CultureInfo.InvariantCulture);
+                EndPosition = (-minpoint.X).ToString(CultureInfo.InvariantCulture) + "+" + EndPosition + "+" + (-minpoint.Y).ToString(CultureInfo.InvariantCulture);
             }
         }
         #endregion
