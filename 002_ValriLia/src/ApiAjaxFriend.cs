@@ -282,9 +282,9 @@ namespace ValriLia
 
         /// <summary>
         /// If there has been no progress at all, the tick cancels and completes with null args,
-        /// which reports a timeout Error. If there is partial progress, the first tick adds to the
-        /// interval (60 s becomes 6060 s) and the next tick ends the request the same way. At 100
-        /// the timer just stops.
+        /// which reports a timeout Error. If there is partial progress, each tick adds 6 s to the
+        /// interval (60 s becomes 66 s) until it reaches 80 s, and the tick after that ends the
+        /// request the same way. At 100 the timer just stops.
         /// </summary>
         void timer1_Tick(object sender, EventArgs e)
         {
@@ -314,7 +314,7 @@ namespace ValriLia
                 ResultText = "传输速度有点慢！请稍候";
                 if (timer1.Interval < TimeSpan.FromSeconds(80))
                 {
-                    timer1.Interval += TimeSpan.FromSeconds(6000);
+                    timer1.Interval += TimeSpan.FromMilliseconds(6000);
                     return;
                 }
                 timer1.Stop();
