@@ -157,10 +157,9 @@ namespace ValriLia
         public override void ReplaceSplitText(string newtext)
         {
 
-            // The loop walks "text" while Text is being replaced, and each Replace swaps every
-            // copy of a character at once. A character whose replacement is also listed in
-            // TextEnum can be swapped again when the loop reaches a later position, so the result
-            // depends on the order in the text.
+            // Each position is mapped once from the original text, so a replaced character is
+            // not mapped again.
+            char[] chars = text.ToCharArray();
             for (int i = 0; i < text.Length; i++)
             {
                 char tmp = text[i];
@@ -169,10 +168,11 @@ namespace ValriLia
                 // replaced; all other characters stay as they are.
                 if (order != -1 && order < newtext.Length)
                 {
-                    this.Text = text.Replace(tmp, newtext[order]);
+                    chars[i] = newtext[order];
                 }
 
             }
+            this.Text = new string(chars);
 
         }
         internal override void ReplaceR2N()
