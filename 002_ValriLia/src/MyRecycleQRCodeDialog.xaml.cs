@@ -133,7 +133,7 @@ namespace ValriLia
                             if(MessageBox.Show("还原成功，是否编辑?","",MessageBoxButton.OKCancel)==MessageBoxResult.OK)
                             {
                                 string qrpara = "id=" + id;
-                                ApiDownloader dish = new ApiDownloader("http://" + htmlurl + "/Scan/GetScanEditInfo", qrpara);
+                                ApiDownloader dish = new ApiDownloader(Application.Current.Host.Source.Scheme + "://" + htmlurl + "/Scan/GetScanEditInfo", qrpara);
                                 dish.downloadCompleted += (sss, eee) =>
                                 {
                                     if (eee.Error == null)
