@@ -153,6 +153,8 @@ namespace Quarafen.ImageEditor
             if (EditingProperty != null)
                 EditingProperty.PropertyChanged -= EditingProperty_PropertyChanged;
             selectedMenu = menu;
+            // The brushes' shared image is the last tool's (画笔 leaves a blank one); the new tool's brushes fill it afresh.
+            NormalBrush.editingImage = null;
             EditingProperty = menu.GetNewProperty();
             if (EditingProperty != null)
                 EditingProperty.PropertyChanged += EditingProperty_PropertyChanged;
