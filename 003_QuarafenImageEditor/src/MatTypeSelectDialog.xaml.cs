@@ -118,6 +118,7 @@ namespace Quarafen.ImageEditor
             }
             catch (Exception e) {
                 e.Message.Replace("Out Of Memory", "内存不足");
+                throw;
             }
             finally { fs.Close(); GC.Collect(); }
             return path;
@@ -214,6 +215,8 @@ namespace Quarafen.ImageEditor
         } 
         private void RequestReady(IAsyncResult asyncResult)
         {
+            try
+            {
             WebStatus status = asyncResult.AsyncState as WebStatus;
             uploadData data = status.Data;
             HttpWebRequest req = status.Request;
@@ -247,6 +250,14 @@ namespace Quarafen.ImageEditor
                     req.BeginGetResponse(new AsyncCallback(ResponseReady), req);
                 }
             }     
+            }
+            catch (Exception e) {
+                this.Dispatcher.BeginInvoke(() => {
+                    EditorViewModel.Loader.IsBusy = false;
+                    MessageBox.Show(e.Message);
+                    this.DialogResult = false;
+               });
+            }
         }
         byte[] GetNewBuffer(byte[] buffer, int bytesRead)
         {
@@ -344,13 +355,13 @@ namespace Quarafen.ImageEditor
 
         private void OKButton_Click(object sender, RoutedEventArgs e)
         {
+            // The numeric value of the selected mode is sent as form field "t".
+            int type=(int)(MatProperty.SelectedMatModeClass.Mode);
+            Upload(PropertyBase.editingImage, type);
             // Disabling OK stops a second click from starting a parallel upload. It is not
             // re-enabled here.
             loader.IsBusy = true;
             OKButton.IsEnabled = false;
-            // The numeric value of the selected mode is sent as form field "t".
-            int type=(int)(MatProperty.SelectedMatModeClass.Mode);
-            Upload(PropertyBase.editingImage, type);
         }
     }
 }
