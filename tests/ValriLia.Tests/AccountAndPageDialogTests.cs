@@ -329,6 +329,33 @@ namespace ValriLia.Tests
             model.UpdateHistories();
         }
 
+        /// <summary>The snapshot manager's 自动模板 and 模板 search by name with no dates picked: the automatic snapshots,
+        /// then the local ones.</summary>
+        [Fact]
+        public void SnapshotManagerSearchesWithNoDatesPicked()
+        {
+            var model = MainPage.viewModel;
+            TestProgram.Click(MainPage.Current.creatsnap);
+            Run();
+            var snapshot = model.Histories.First();
+            try
+            {
+                TestProgram.Click(TestProgram.Find<Button>(MainPage.Current, b => "快照管理".Equals(b.Content)));
+                var manager = Opened<QuickTempFolderDialog>();
+                var view = (ValriLia.Views.StoreManageMoldView)manager.DataContext;
+                manager.keyworstbx.Text = snapshot.FileName;
+                TestProgram.Click(TestProgram.Find<Button>(manager, b => "自动模板".Equals(b.Content)));
+                Assert.DoesNotContain(view.SearchResults, f => f.FileName == snapshot.FileName);
+                TestProgram.Click(TestProgram.Find<Button>(manager, b => "模板".Equals(b.Content)));
+                Assert.Contains(view.SearchResults, f => f.FileName == snapshot.FileName);
+            }
+            finally
+            {
+                File.Delete(Path.Combine(Config.resourcePath, "temp", snapshot.FileName + ".tbf"));
+                model.UpdateHistories();
+            }
+        }
+
         [Fact]
         public void PageAddedFromTheDialogIsACopyOfTheChosenPageAndTheStripsMenuDeletesIt()
         {

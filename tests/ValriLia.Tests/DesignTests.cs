@@ -135,6 +135,23 @@ namespace ValriLia.Tests
         }
 
         [Fact]
+        public void PageAddedIsTakenOutAgainByAnUndoAfterItsRedo()
+        {
+            OpenDesignOfOnePage("页面", 800, 600);
+            UndoManager.ClearAll();
+            model.AddPaperCommand.Execute(null);
+            Click(ChildWindow.OpenWindows.OfType<AddPaperChildWindow>().Last().OKButton);
+            var added = model.Papers[1];
+
+            model.UndoCommand.Execute(null);
+            Assert.Single(model.Papers);
+            model.RedoCommand.Execute(null);
+            Assert.Same(added, model.Papers[1]);
+            model.UndoCommand.Execute(null);
+            Assert.DoesNotContain(added, model.Papers);
+        }
+
+        [Fact]
         public void DesignSavedAsTbfOpensAgainWithItsPagesAndLayers()
         {
             OpenDesignOfOnePage("海报", 800, 600);

@@ -119,5 +119,26 @@ namespace ValriLia.Tests
             paper.Width = width;
             paper.Height = height;
         }
+
+        [Fact]
+        public void FixedCropSizeInMillimetresTurnsToPixelsAtTheResolutionChosen()
+        {
+            TestProgram.Click(TestProgram.Find<Button>(MainPage.Current, b => "裁切".Equals(b.Content)));
+            var mode = TestProgram.Opened<SetCutModeWindow>();
+            mode.FixMode.IsChecked = true;
+            TestProgram.Click(mode.OKButton);
+            ViewTests.RunUntilIdle(2);
+
+            var size = TestProgram.Opened<FixSizeSetWindow>();
+            size.mmradio.IsChecked = true;
+            size.DPIControl.SelectedValue = 300.0;
+            size.PaperWidth.Value = 100;
+            size.PaperHeight.Value = 50;
+            size.pxradio.IsChecked = true;
+            // 100 mm by 50 mm at 300 DPI are 1181 by 591 pixels.
+            Assert.InRange(size.PaperWidth.Value, 1180.5, 1181.5);
+            Assert.InRange(size.PaperHeight.Value, 590, 591);
+            TestProgram.Click(size.CancelButton);
+        }
     }
 }

@@ -305,6 +305,32 @@ namespace ValriLia.Tests
         }
 
         [Fact]
+        public void Mp4OfAVideoLayerTrimmedToItsFirstSecondLastsThatSecond()
+        {
+            PaidExportOf(new Paper { Width = 120, Height = 80 });
+            foreach (var other in pages) MainPage.viewModel.Papers.Remove(other);
+            string film = Path.Combine(folder, "两秒.mp4");
+            Process.Start(new ProcessStartInfo("ffmpeg", $"-v error -y -f lavfi -i color=c=red:s=32x24:d=2 -pix_fmt yuv420p \"{film}\"") { UseShellExecute = false }).WaitForExit();
+            var clip = Helps.initMedia(new FileInfo(film));
+            MoldViewModel.AddToLayouterMedias(clip);
+            var layer = new MediaContainer(clip);
+            MainPage.viewModel.AddContainer(layer, new Point(), 0, false);
+            WaitFor(() => File.Exists(LoadUtils.MakeFilePath("MediaResource", Path.GetFileNameWithoutExtension(clip.ID) + ".mp4")));
+            // The clip is cut to its first second: its cut copy is made before the film.
+            layer.ForeFill.ClipEndTime = 1;
+            MainPage.viewModel.SelectedContainer = null;
+            string file = Queue("剪裁.mp4");
+            MessageBox.NextResult = MessageBoxResult.Cancel;                                        // no waiting for a film that never comes
+
+            TestProgram.Click(SaveButton("mp4"));
+            TestProgram.Click(Opened<SaveMediaDialog>().OKButton);
+            WaitFor(() => Written(file));
+
+            var duration = Process.Start(new ProcessStartInfo("ffprobe", $"-v error -show_entries format=duration -of csv=p=0 \"{file}\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            Assert.InRange(double.Parse(duration.StandardOutput.ReadToEnd().Trim(), CultureInfo.InvariantCulture), 0.9, 1.3);
+        }
+
+        [Fact]
         public void LayerExportedFromItsMenuIsWrittenAsAPngOfTheLayersSize()
         {
             PaidExportOf(new Paper("图层"));

@@ -65,6 +65,22 @@ namespace ValriLia.Tests
         }
 
         [Fact]
+        public void EraserChosenAfterThePaintBrushRubsThePictureNotThePaintBrushsBlankCanvas()
+        {
+            ImageEditor editor = ImageEditorTests.OpenWindow(40, 30, "画笔", out ImageEditWindow window);
+            var menus = ((EditorViewModel)editor.DataContext).Menus;
+            var list = (ListBox)editor.FindName("ccc");
+            list.SelectedItem = menus.First(menu => menu.Text == "旋转");
+            ViewTests.RunUntilIdle(1, 0.2);
+            list.SelectedItem = menus.First(menu => menu.Text == "橡皮擦");
+            ViewTests.RunUntilIdle(1, 0.2);
+
+            var eraser = (EraserProperty)ImageEditorTests.Tool(editor);
+            var rub = Only<PaintingControl>(ImageEditorTests.Shown<EraserControl>(editor).paper);
+            Assert.Same(eraser.EditingImage, rub.im.Source);
+        }
+
+        [Fact]
         public void BackgroundEraserKeysOutTheColourClickedAndSkipsTransparentPixels()
         {
             ImageEditor editor = ImageEditorTests.OpenWindow(40, 30, "橡皮擦", out ImageEditWindow window);

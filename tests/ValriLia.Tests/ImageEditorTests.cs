@@ -307,5 +307,24 @@ namespace ValriLia.Tests
             Assert.Same(shown.Source, editor.GetResultImage());
             Assert.Equal(new[] { 40, 30 }, new[] { editor.GetResultImage().PixelWidth, editor.GetResultImage().PixelHeight });
         }
+
+        [Fact]
+        public void SecondSkyChosenAfterAnAnsweredOneIsAppliedToo()
+        {
+            ValriLia.ImageEditWindow window;
+            ImageEditor editor = OpenWindow(40, 30, "换天空", out window);
+            var sky = (SkyChangeProperty)Tool(editor);
+            var shown = Shown<SkyChangeControl>(editor).imagedesplay;
+            var list = (ListBox)Shown<SkyChangePropertyPanel>(editor, "dddd").FindName("styleList");
+
+            list.SelectedItem = sky.Styles[1];
+            ViewTests.RunUntilIdle(10, 0.5);
+            ImageSource first = shown.Source;
+            Assert.NotSame(sky.EditingImage, first);
+            list.SelectedItem = sky.Styles[2];
+            ViewTests.RunUntilIdle(10, 0.5);
+            Assert.NotSame(first, shown.Source);
+            Assert.False(EditorViewModel.Loader.IsBusy);
+        }
     }
 }

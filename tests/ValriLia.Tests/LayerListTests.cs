@@ -98,6 +98,24 @@ namespace ValriLia.Tests
         }
 
         [Fact]
+        public void LayerDeletedAfterItsDragInTheListComesBackWithUndo()
+        {
+            model.AddImageContainer(new WriteableBitmap(50, 40), false, false);
+            var top = page.Containers.Last();
+            var row = TestProgram.Find<Grid>(list.ItemContainerGenerator.ContainerFromItem(top), g => g.DataContext == top);
+            row.RaiseEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs(new Point(2, 2)));
+            MainPage.Current.layerPanel.RaiseEvent(UIElement.MouseMoveEvent, new MouseEventArgs(new Point(2, 40)));
+            MainPage.Current.layerPanel.RaiseEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs(new Point(2, 40)));
+
+            // the dropped layer, still selected, is deleted with the Delete key
+            MessageBox.NextResult = MessageBoxResult.OK;
+            MainPage.Current.RaiseEvent(UIElement.KeyDownEvent, new KeyEventArgs(Key.Delete, 46));
+            Assert.DoesNotContain(top, page.Containers);
+            TestProgram.Click(TestProgram.Find<Button>(MainPage.Current, b => b.Name == "UndoButton"));
+            Assert.Contains(top, page.Containers);
+        }
+
+        [Fact]
         public void PressOnTheLayerListsEmptyPartDragsNoPage()
         {
             var pages = model.Papers.ToList();

@@ -173,6 +173,36 @@ namespace ValriLia.Tests
             Assert.Equal(Color.FromArgb(255, 0x12, 0x80, 0x40), saved.BorderBrush.SolidColor);
         }
 
+        /// <summary>The gradient tab of the stroke button's popup, shown for the selected layer.</summary>
+        static GradientBrushControl StrokeGradient()
+        {
+            Shown<ObjectPropertyPanel>().strokeb.ccc.RaiseEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs(new Point(2, 2)));
+            ViewTests.RunUntilIdle(2, 0.1);
+            return TestProgram.Find<GradientBrushControl>(BrushButton.BrushDialog.Brushcontrol, g => true);
+        }
+
+        [Fact]
+        public void GradientPresetPickedForAShapeIsUndoneOnThatShapeAfterAnotherShapesBrushIsShown()
+        {
+            model.AddPath(new RectangleGeometry { Rect = new Rect(10, 10, 80, 60) }, 1, true, false);
+            var first = Assert.IsType<PathContainer>(model.SelectedContainer);
+            model.AddPath(new RectangleGeometry { Rect = new Rect(100, 10, 80, 60) }, 1, true, false);
+            var second = Assert.IsType<PathContainer>(model.SelectedContainer);
+            Func<PathContainer, string> stops = c => string.Join(" ", c.BorderBrush.GradientStopValues.GradientStops.OrderBy(s => s.Offset).Select(s => s.Color + "@" + s.Offset));
+            string firstStops = stops(first), secondStops = stops(second);
+
+            model.SelectedContainer = first;
+            StrokeGradient().GradsList.SelectedIndex = 0;
+            Assert.NotEqual(firstStops, stops(first));
+            BrushButton.BrushDialog.Close();
+            model.SelectedContainer = second;
+            StrokeGradient();
+            BrushButton.BrushDialog.Close();
+            TestProgram.Click(MainPage.Current.UndoButton);
+
+            Assert.Equal(new[] { firstStops, secondStops }, new[] { stops(first), stops(second) });
+        }
+
         [Fact]
         public void QRCodeLayerTextTypedInItsPanelIsSaved()
         {
@@ -234,6 +264,26 @@ namespace ValriLia.Tests
             TestProgram.Click(Labelled("编辑"));
             var edit = TestProgram.Opened<ImageEditWindow>();
             edit.Close();
+        }
+
+        /// <summary>With the picture panel's fixed ratio ticked, the frame's bottom-right handle dragged outward grows
+        /// the frame at that ratio.</summary>
+        [Fact]
+        public void PictureFrameWithItsRatioFixedGrowsFromItsBottomRightHandle()
+        {
+            model.AddImageContainer(new WriteableBitmap(50, 40), false, false);
+            var panel = Shown<ImageBrushControl>();
+            panel.Prisoner.Width = 25;                          // the frame's size, which nothing in the view sets
+            panel.Prisoner.Height = 20;
+            TestProgram.Find<CheckBox>(panel, c => true).IsChecked = true;
+            double width = panel.Prisoner.Width, height = panel.Prisoner.Height;
+            var handle = TestProgram.Find<Border>(panel.Prisoner, b => b.Cursor == Cursors.SizeNWSE && b.VerticalAlignment == VerticalAlignment.Bottom);
+            handle.RaiseEvent(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventArgs(new Point(0, 0)));
+            handle.RaiseEvent(UIElement.MouseMoveEvent, new MouseEventArgs(new Point(10, 0)));
+            handle.RaiseEvent(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventArgs(new Point(10, 0)));
+
+            Assert.Equal(width + 10, panel.Prisoner.Width, 6);
+            Assert.Equal(height * (width + 10) / width, panel.Prisoner.Height, 6);
         }
 
         [Fact]

@@ -24,6 +24,7 @@ namespace ValriLia.Tests
         public string Name = "Layer";
         public int Top, Left, Bottom, Right;
         public bool Rle;
+        public byte Clipping;
         public List<KeyValuePair<short, byte[]>> Channels = new List<KeyValuePair<short, byte[]>>();
         public List<KeyValuePair<string, byte[]>> Blocks = new List<KeyValuePair<string, byte[]>>();
         public int[] Mask; // top, left, bottom, right
@@ -97,7 +98,7 @@ namespace ValriLia.Tests
                     data.Add(enc);
                     info.I16(c.Key); info.I32(enc.Length);
                 }
-                info.A("8BIM"); info.A("norm"); info.B(255); info.B(0); info.B(0); info.B(0);
+                info.A("8BIM"); info.A("norm"); info.B(255); info.B(l.Clipping); info.B(0); info.B(0);
                 var ex = new BE();
                 if (l.Mask != null) { ex.I32(20); ex.I32(l.Mask[0]); ex.I32(l.Mask[1]); ex.I32(l.Mask[2]); ex.I32(l.Mask[3]); ex.B(0); ex.B(0); ex.I16(0); }
                 else ex.I32(0);
@@ -384,6 +385,27 @@ namespace ValriLia.Tests
             var image = Assert.IsType<ImageContainer>(Assert.Single(paper.Containers));
             Assert.Equal(new[] { 2.0, 1.0 }, new[] { image.CanvasLeft, image.CanvasTop });
             Assert.Equal(new[] { unchecked((int)0xFF00FFFF), -1 }, Pixels(image));
+        }
+
+        /// <summary>A layer whose fill opacity block holds Photoshop's usual 255, under a curves adjustment clipped to it
+        /// with curves for the composite and red (channel bitmap 0b11): it stays opaque and both curves apply.</summary>
+        [Fact]
+        public void FullFillOpacityKeepsALayerOpaqueAndACurvesAdjustmentAppliesEachOfItsCurves()
+        {
+            var layer = new TestLayer { Name = "red", Top = 0, Left = 0, Bottom = 1, Right = 2 };
+            layer.Channels.Add(new KeyValuePair<short, byte[]>(0, new byte[] { 100, 0 }));
+            for (short c = 1; c < 3; c++) layer.Channels.Add(new KeyValuePair<short, byte[]>(c, Fill(2, 0)));
+            layer.Blocks.Add(new KeyValuePair<string, byte[]>("iOpa", new byte[] { 255, 0, 0, 0 }));
+            var curves = new PsdTestWriter.BE();
+            curves.B(0); curves.I16(1); curves.I32(3);
+            curves.I16(2); curves.I16(0); curves.I16(0); curves.I16(255); curves.I16(255);   // composite: unchanged
+            curves.I16(2); curves.I16(0); curves.I16(255); curves.I16(255); curves.I16(0);   // red: inverted
+            var adjustment = new TestLayer { Name = "curves", Clipping = 1 };
+            adjustment.Blocks.Add(new KeyValuePair<string, byte[]>("curv", curves.Arr()));
+            Paper paper = Open(PsdTestWriter.Write(2, 1, 3, new List<TestLayer> { layer, adjustment }, new[] { Fill(2, 0), Fill(2, 0), Fill(2, 0) }));
+
+            var image = Assert.IsType<ImageContainer>(Assert.Single(paper.Containers));
+            Assert.Equal(new[] { unchecked((int)0xFF9B0000), unchecked((int)0xFFFF0000) }, Pixels(image));
         }
 
         /// <summary>EngineData: strings in UTF-16 with escaped parentheses and backslashes (also where a character's

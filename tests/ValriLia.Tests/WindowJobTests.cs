@@ -79,6 +79,17 @@ namespace ValriLia.Tests
         }
 
         [Fact]
+        public void DesignerXamlConfirmedWithNoFileLeavesUndoRecordingOn()
+        {
+            TestProgram.Click(ButtonIn(MainPage.Current.additems, "设计稿XAML"));
+            var window = TestProgram.Opened<AddPaperByXAMLWindow>();
+            // OK with no file dropped is refused, and the edits after it are recorded for undo again.
+            TestProgram.Click(window.OKButton);
+            Assert.True(window.IsOpen);
+            Assert.False(UndoManager.IsIniting);
+        }
+
+        [Fact]
         public void PageResizedInMillimetresAtAPrintResolutionScalesItsLayers()
         {
             model.InsertCommand.Execute(null);
