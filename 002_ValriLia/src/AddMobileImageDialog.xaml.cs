@@ -92,7 +92,7 @@ namespace ValriLia
             productclassdownload.downloadCompleted += checkscanCompleted;
             DispatcherTimer timer = new DispatcherTimer();
             timer.Interval = TimeSpan.FromSeconds(waittime);
-            timer.Tick += (sss, eee) =>
+            timer.Tick += (ticksender, tickargs) =>
             {
                 // Each timer stops itself on its next tick once its stage is done or the window is
                 // closed, so a request may still go out for up to waittime seconds.
@@ -110,7 +110,7 @@ namespace ValriLia
             productclassdownload.downloadCompleted += uploadCompleted;
             DispatcherTimer timer = new DispatcherTimer();
             timer.Interval = TimeSpan.FromSeconds(waittime);
-            timer.Tick += (sss, eee) =>
+            timer.Tick += (ticksender, tickargs) =>
             {
                 if (closed || isupload) { timer.Stop(); timer = null; return; }
                 productclassdownload.Start(false);

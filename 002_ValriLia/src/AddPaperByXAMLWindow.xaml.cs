@@ -127,7 +127,7 @@ namespace ValriLia
                         DispatcherTimer stt1 = new DispatcherTimer();
                         // Undo recording is turned back on 3 seconds after the resize, so that
                         // changes from the resize are not recorded as user edits.
-                        stt1.Tick += (sse, eee) =>
+                        stt1.Tick += (ticksender, tickargs) =>
                         {
                             UndoManager.IsIniting = false;
                             stt1.Stop();
@@ -139,9 +139,9 @@ namespace ValriLia
                 stt.Interval = TimeSpan.FromMilliseconds(5000);
                 stt.Start();
             }
-            catch (Exception eee)
+            catch (Exception ex)
             {
-                MessageBox.Show(eee.Message);
+                MessageBox.Show(ex.Message);
                 UndoManager.IsIniting = false;
             }
             finally
@@ -809,9 +809,9 @@ namespace ValriLia
                                     prev.Child = canvaschild;
                                     droppedfiles.Add(file);
                                 }
-                                catch (Exception eee)
+                                catch (Exception ex)
                                 {
-                                    MessageBox.Show(string.Format("无效的xaml,错误信息:{0}", eee.Message));
+                                    MessageBox.Show(string.Format("无效的xaml,错误信息:{0}", ex.Message));
                                 }
                             }
                         }

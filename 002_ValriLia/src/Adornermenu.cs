@@ -27,7 +27,7 @@ namespace ValriLia
                  RoutedEventHandler windowcloseevent1 = null;
                  // These handlers unhook themselves, so each fires once per menu instance and the
                  // popup is closed before the image action starts.
-                 windowcloseevent1 = (ssss, eeee) =>
+                 windowcloseevent1 = (clicksender, clickargs) =>
                  {
                      // The popup's visual tree must be Popup > Grid > this control, and every
                      // close below relies on that.
@@ -38,7 +38,7 @@ namespace ValriLia
                  this.replaceimage.Click += windowcloseevent1;
 
                  RoutedEventHandler windowcloseevent2 = null;
-                 windowcloseevent2 = (ssss, eeee) =>
+                 windowcloseevent2 = (clicksender, clickargs) =>
                  {
                      this.editimage.Click -= windowcloseevent2;
                      ((((this.Parent as Grid).Parent) as Popup)).IsOpen = false;
@@ -57,11 +57,11 @@ namespace ValriLia
                     this.editimage.Visibility = System.Windows.Visibility.Visible;
                     // For a path the image brush is reached through ImageBrushValue, and the
                     // change call passes true, while an image container passes false.
-                    this.replaceimage.Click += (ssss, eeee) =>
+                    this.replaceimage.Click += (clicksender, clickargs) =>
                     {
                         (cb as PathContainer).ForeFill.ImageBrushValue.ChangeImageBrush(true);
                     };
-                    this.editimage.Click += (ssss, eeee) =>
+                    this.editimage.Click += (clicksender, clickargs) =>
                     {
                         (cb as PathContainer).ForeFill.ImageBrushValue.EidtImageBrush();
                     };
@@ -71,7 +71,7 @@ namespace ValriLia
             {
                 this.replaceimage.Visibility = System.Windows.Visibility.Visible;
                 // For a vector, "replace" swaps the source file, and no edit action is shown.
-                this.replaceimage.Click += (ssss, eeee) =>
+                this.replaceimage.Click += (clicksender, clickargs) =>
                 {
                     (cb as VectorContainer).changeFile();
                 };

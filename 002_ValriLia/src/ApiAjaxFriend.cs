@@ -725,16 +725,16 @@ namespace ValriLia
             var client = WcfFactory<ServiceReference6.UploadOssServiceClient, ServiceReference6.IUploadOssService>.CreateServiceClient();
             client.IsFileUploadedAsync(filename);
             // The handler is attached after the async call is made.
-            client.IsFileUploadedCompleted += (sss, eee) =>
+            client.IsFileUploadedCompleted += (uploadedsender, uploadedargs) =>
             {
-                if (eee == null || eee.Error != null || eee.Cancelled)
+                if (uploadedargs == null || uploadedargs.Error != null || uploadedargs.Cancelled)
                 {
                     Status = FileDownLoadStatus.Error;
                     ResultText = "检查文件是否存在出错";
                 }
                 else
                 {
-                    if (eee.Result == false)//不存在，可以上传
+                    if (uploadedargs.Result == false)//不存在，可以上传
                     {
                         byte[] buff = null;
                         string uploadFileName = fileinfo.Name.ToLower();

@@ -62,7 +62,7 @@ namespace ValriLia
             System.Windows.Threading.DispatcherTimer timer = new System.Windows.Threading.DispatcherTimer();
             timer.Interval = TimeSpan.FromMilliseconds(20);
             EventHandler windowcloseevent2 = null;
-            windowcloseevent2 = delegate(object ssss, EventArgs ss)
+            windowcloseevent2 = delegate(object ticksender, EventArgs tickargs)
             {
                 currentBrush.TypeBrush = (TypeBrush)i;
                 currentBrush.MakeBrush();

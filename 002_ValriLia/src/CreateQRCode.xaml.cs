@@ -167,7 +167,7 @@ namespace ValriLia
 
             MultiLoading multi = new MultiLoading(downloaders);
             Loader.ShowLoading(multi);
-            multi.downloadCompleted += (sss, eee) =>
+            multi.downloadCompleted += (downloadsender, downloadargs) =>
             {
                 System.Threading.Thread.Sleep(2000);
                 Helps.ExcuteCommand(string.Format("/c {0}", string.Format("rd /s/q {0}", finalfolder)));

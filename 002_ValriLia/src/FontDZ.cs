@@ -128,19 +128,19 @@ namespace ValriLia
                                                 // A new PostScript name is added. A name already
                                                 // present is kept as it is, and the conflict or
                                                 // match is collected for the report.
-                                                FontDZ sss = fontDZList.FirstOrDefault(p => p.PostScript == dz.PostScript);
+                                                FontDZ existing = fontDZList.FirstOrDefault(p => p.PostScript == dz.PostScript);
 
-                                                if (sss == null)
+                                                if (existing == null)
                                                 {
                                                     fontDZList.Add(dz);
                                                 }
-                                                else if (sss.FontID != dz.FontID)
+                                                else if (existing.FontID != dz.FontID)
                                                 {
-                                                    strhasExistedFont += sss.PostScript + "旧的对照名id;" + sss.FontID + " 新的对照名id;" + dz.FontID + "\r\n";
+                                                    strhasExistedFont += existing.PostScript + "旧的对照名id;" + existing.FontID + " 新的对照名id;" + dz.FontID + "\r\n";
                                                 }
                                                 else
                                                 {
-                                                    strhasExistedFont += sss.PostScript + "新旧对照一致" + sss.FontID + "\r\n";
+                                                    strhasExistedFont += existing.PostScript + "新旧对照一致" + existing.FontID + "\r\n";
                                                 }
                                             }
                                         }

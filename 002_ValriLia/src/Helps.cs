@@ -396,9 +396,9 @@ namespace ValriLia
 
                 DispatcherTimer memoryTimer = new DispatcherTimer();
                 EventHandler windowcloseevent = null;
-                windowcloseevent = (sss, eee) =>
+                windowcloseevent = (ticksender, tickargs) =>
                     {
-                        DispatcherTimer timer = sss as DispatcherTimer;
+                        DispatcherTimer timer = ticksender as DispatcherTimer;
                         System.GC.Collect();
                         if (timer.Interval == TimeSpan.FromMilliseconds(2 * milliseconds))
                         {

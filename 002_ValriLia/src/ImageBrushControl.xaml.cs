@@ -248,7 +248,7 @@ namespace ValriLia
                                     // The handler removes itself on close so the dialog reference
                                     // can be dropped.
                                     EventHandler windowcloseevent = null;
-                                    windowcloseevent = (eee, sss) =>
+                                    windowcloseevent = (closedsender, closedargs) =>
                                     {
 
 

@@ -237,7 +237,7 @@ namespace ValriLia
                             // itself. Each dialog then fires it once and the dialog reference is
                             // released.
                             EventHandler windowcloseevent = null;
-                            windowcloseevent = (eee, sss) =>
+                            windowcloseevent = (closedsender, closedargs) =>
                             {
                                 icc.Closed -= windowcloseevent;
                                 icc = null;

@@ -703,7 +703,7 @@ namespace ValriLia
             , string FileName, string FileExtension, double tranX, double tranY, double width, double height, int OldWidth, int OldHeight, double Scale)
         {
             int scale = -1;
-            double ssss = 1;
+            double result = 1;
             string imgs = LoadUtils.getfilepath(FileName, "image");
             string ext = FileExtension;
             switch (cutmode)
@@ -712,12 +712,12 @@ namespace ValriLia
                     scale = 0;
                     if (width >= OldWidth && height >= OldHeight)
                     {
-                        ssss = Helps.initImage(new System.IO.FileInfo(FileFullName), imgs, scale);
+                        result = Helps.initImage(new System.IO.FileInfo(FileFullName), imgs, scale);
                     }
                     else
                     {
 
-                        ssss = Helps.ImageCut(FileFullName, imgs, (int)(tranX / Scale), (int)(tranY / Scale)
+                        result = Helps.ImageCut(FileFullName, imgs, (int)(tranX / Scale), (int)(tranY / Scale)
                                , (int)(width / Scale), (int)(height / Scale)
                                , (int)Math.Max(width / Scale, height / Scale)
                               , ext == ".png");
@@ -727,7 +727,7 @@ namespace ValriLia
                     scale = 3200;
                     if (!(width >= OldWidth && height >= OldHeight))
                     {
-                        ssss = Helps.ImageCut(imgs, imgs, (int)(tranX / Scale), (int)(tranY / Scale)
+                        result = Helps.ImageCut(imgs, imgs, (int)(tranX / Scale), (int)(tranY / Scale)
                                , (int)(width / Scale), (int)(height / Scale)
                                , scale
                               , ext == ".png");
@@ -737,12 +737,12 @@ namespace ValriLia
                     scale = 2500;
                     if (width >= OldWidth && height >= OldHeight)
                     {
-                        ssss = Helps.ScalImage(imgs, imgs, (double)scale / Math.Max(OldWidth, OldHeight));
+                        result = Helps.ScalImage(imgs, imgs, (double)scale / Math.Max(OldWidth, OldHeight));
                     }
                     else
                     {
 
-                        ssss = Helps.ImageCut(imgs, imgs, (int)(tranX / Scale), (int)(tranY / Scale)
+                        result = Helps.ImageCut(imgs, imgs, (int)(tranX / Scale), (int)(tranY / Scale)
                                , (int)(width / Scale), (int)(height / Scale), scale
                               , ext == ".png");
                     }
@@ -751,11 +751,11 @@ namespace ValriLia
                     scale = 2000;
                     if (width >= OldWidth && height >= OldHeight)
                     {
-                        ssss = Helps.ScalImage(imgs, imgs, (double)scale / Math.Max(OldWidth, OldHeight));
+                        result = Helps.ScalImage(imgs, imgs, (double)scale / Math.Max(OldWidth, OldHeight));
                     }
                     else
                     {
-                        ssss = Helps.ImageCut(imgs, imgs, (int)(tranX / Scale), (int)(tranY / Scale)
+                        result = Helps.ImageCut(imgs, imgs, (int)(tranX / Scale), (int)(tranY / Scale)
                                , (int)(width / Scale), (int)(height / Scale), scale
                               , ext == ".png");
                     }
@@ -764,11 +764,11 @@ namespace ValriLia
                     scale = 1500;
                     if (width >= OldWidth && height >= OldHeight)
                     {
-                        ssss = Helps.ScalImage(imgs, imgs, (double)scale / Math.Max(OldWidth, OldHeight));
+                        result = Helps.ScalImage(imgs, imgs, (double)scale / Math.Max(OldWidth, OldHeight));
                     }
                     else
                     {
-                        ssss = Helps.ImageCut(imgs, imgs, (int)(tranX / Scale), (int)(tranY / Scale)
+                        result = Helps.ImageCut(imgs, imgs, (int)(tranX / Scale), (int)(tranY / Scale)
                               , (int)(width / Scale), (int)(height / Scale), scale
                              , ext == ".png");
                     }
@@ -777,23 +777,23 @@ namespace ValriLia
                     scale = 1000;
                     if (width >= OldWidth && height >= OldHeight)
                     {
-                        ssss = Helps.ScalImage(imgs, imgs, (double)scale / Math.Max(OldWidth, OldHeight));
+                        result = Helps.ScalImage(imgs, imgs, (double)scale / Math.Max(OldWidth, OldHeight));
                     }
                     else
                     {
 
-                        ssss = Helps.ImageCut(imgs, imgs, (int)(tranX / Scale), (int)(tranY / Scale)
+                        result = Helps.ImageCut(imgs, imgs, (int)(tranX / Scale), (int)(tranY / Scale)
                             , (int)(width / Scale), (int)(height / Scale), scale
                            , ext == ".png");
                     }
                     break;
             }
 
-            if (ssss == 0)
+            if (result == 0)
             {
                 MessageBox.Show("文件为空!");
             }
-            else if (ssss == -1)
+            else if (result == -1)
             {
                 MessageBox.Show("操作失败!");
             }

@@ -68,7 +68,7 @@ namespace ValriLia
             // No completion event exists for a plain element, so the overlay clears itself after
             // 200 seconds unless replaced or hidden sooner.
             timer.Interval = TimeSpan.FromSeconds(200);
-            timer.Tick += (sss, eee) =>
+            timer.Tick += (ticksender, tickargs) =>
             {
                 timer.Stop();timer = null;
                 if (GuidMark != gg)
@@ -120,7 +120,7 @@ namespace ValriLia
             Guid gg = GuidMark = Guid.NewGuid();
             var timer = new System.Windows.Threading.DispatcherTimer();
             timer.Interval = TimeSpan.FromSeconds(30);
-            timer.Tick += (sss, eee) =>
+            timer.Tick += (ticksender, tickargs) =>
             {
                 timer.Stop(); timer = null;
                 if (GuidMark != gg)
@@ -143,7 +143,7 @@ namespace ValriLia
             var timer = new System.Windows.Threading.DispatcherTimer();
             // Ten-minute fallback, for long operations that call HideLoading when done.
             timer.Interval = TimeSpan.FromSeconds(600);
-            timer.Tick += (sss, eee) =>
+            timer.Tick += (ticksender, tickargs) =>
             {
                 timer.Stop(); timer = null;
                 if (GuidMark != gg)
@@ -183,7 +183,7 @@ namespace ValriLia
             Guid gg = GuidMark = Guid.NewGuid();
             var timer = new System.Windows.Threading.DispatcherTimer();
             timer.Interval = TimeSpan.FromSeconds(600);
-            timer.Tick += (sss, eee) =>
+            timer.Tick += (ticksender, tickargs) =>
             {
                 timer.Stop(); timer = null;
                 if (GuidMark != gg)
@@ -205,7 +205,7 @@ namespace ValriLia
             beBusy(true);
             var timer = new System.Windows.Threading.DispatcherTimer();
             timer.Interval = TimeSpan.FromSeconds(60);
-            timer.Tick += (sss, eee) =>
+            timer.Tick += (ticksender, tickargs) =>
             {
                 timer.Stop(); timer = null;
                 if (GuidMark != gg)
@@ -229,7 +229,7 @@ namespace ValriLia
             if (closedseconds==0)
                 closedseconds=200;
             timer.Interval = TimeSpan.FromSeconds(closedseconds);
-            timer.Tick += (sss, eee) =>
+            timer.Tick += (ticksender, tickargs) =>
             {
                 timer.Stop(); timer = null;
                 if (GuidMark != gg)

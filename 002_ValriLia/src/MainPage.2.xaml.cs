@@ -158,7 +158,7 @@ namespace ValriLia
                     MessageBox.Show(ex.Message);
                     System.Windows.Threading.DispatcherTimer timer2 = new DispatcherTimer();
                     timer2.Interval = TimeSpan.FromSeconds(3);
-                    timer2.Tick += (sss, eee) =>
+                    timer2.Tick += (ticksender, tickargs) =>
                     {
                         timer2.Stop();
                         timer2 = null;

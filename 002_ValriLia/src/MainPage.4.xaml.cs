@@ -167,7 +167,7 @@ using System.IO;
 
             SaveResourceDialog sd = new SaveResourceDialog();
             EventHandler windowcloseevent2 = null;
-            windowcloseevent2 = (ssss, eeee) =>
+            windowcloseevent2 = (closedsender, closedargs) =>
             {
 
                 // Unsubscribe first so this lambda runs once per dialog.

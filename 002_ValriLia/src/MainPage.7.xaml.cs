@@ -109,7 +109,7 @@ namespace ValriLia
                         var ord = new OrderReturnDialog();
 
                         EventHandler windowcloseevent1 = null;
-                        windowcloseevent1 = (sss, eee) =>
+                        windowcloseevent1 = (closedsender, closedargs) =>
                         {
                             ord.Closed -= windowcloseevent1;
                             if (ord.DialogResult.GetValueOrDefault() && ord.DialogResult.HasValue)
@@ -140,7 +140,7 @@ namespace ValriLia
                         var ord = new OrderReturnDialog();
 
                         EventHandler windowcloseevent1 = null;
-                        windowcloseevent1 = (sss, eee) =>
+                        windowcloseevent1 = (closedsender, closedargs) =>
                         {
                             ord.Closed -= windowcloseevent1;
                             if (ord.DialogResult.GetValueOrDefault() && ord.DialogResult.HasValue)

@@ -157,7 +157,7 @@ namespace ValriLia
                 Copytosavedialog(tempFileName);
                 this.Visibility = Visibility.Visible;
             }
-            catch (OutOfMemoryException eee)
+            catch (OutOfMemoryException ex)
             {
                 double width = viewModel.SelectedPaper.Width;
                 double height = viewModel.SelectedPaper.Height;
@@ -167,7 +167,7 @@ namespace ValriLia
                 UIHelper.SetTimeout(10000, () =>
                 {//这里加延时器是因为上面刚刚显示loading皆面，这里就调用非ui线程的大图模式，就会卡死，所以延长loading时间
                     string guidname = Guid.NewGuid().ToString();
-                    saveverybigfile(eee.Message, guidname, ext.Substring(1, ext.Length - 1), iscmyk);
+                    saveverybigfile(ex.Message, guidname, ext.Substring(1, ext.Length - 1), iscmyk);
                 });
             }
             catch (Exception ex)
@@ -241,9 +241,9 @@ namespace ValriLia
                     {
                         LoadUtils.Deletefiles("mett");
                     }
-                    catch (Exception eee)
+                    catch (Exception ex)
                     {
-                        MessageBox.Show(eee.Message);
+                        MessageBox.Show(ex.Message);
                     }
 
 

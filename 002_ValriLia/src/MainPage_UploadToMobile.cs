@@ -308,9 +308,9 @@ namespace ValriLia
                             pro = pro.GetOjectFromJson<unloadedproductsdata>(ee.Result);
 
                             var we = new replaceMobileMold(pro.data);  //更换模板窗口
-                            we.Closed += (sss, eee) =>
+                            we.Closed += (closedsender, closedargs) =>
                             {
-                                var replace = sss as replaceMobileMold;
+                                var replace = closedsender as replaceMobileMold;
 
                                 if (replace.DialogResult == true)
                                 {
@@ -407,7 +407,7 @@ namespace ValriLia
             // 1 s and 2 s. The second tick sees 2000 ms, stops the timer and starts the image
             // cutting and local save.
             DispatcherTimer timer = new DispatcherTimer();
-            timer.Tick += (sss, eee) =>
+            timer.Tick += (ticksender, tickargs) =>
             {
                 GC.Collect();
 

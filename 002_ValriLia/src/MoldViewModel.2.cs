@@ -140,7 +140,7 @@ namespace ValriLia
                             // back the file written under the same generated name.
                             var icc = new ImageCutControl(filename, file.FullName, file.Extension, file.Length, insertresult, ResourceTypeEnum.Image) { };
                             EventHandler windowcloseevent = null;
-                            windowcloseevent = (eee, sss) =>
+                            windowcloseevent = (closedsender, closedargs) =>
                             {
                                 // The handler unhooks itself and drops the control reference, so
                                 // the closure does not keep the dialog alive.

@@ -135,11 +135,11 @@ namespace ValriLia
                             {
                                 string qrpara = "id=" + id;
                                 ApiDownloader dish = new ApiDownloader(Application.Current.Host.Source.Scheme + "://" + htmlurl + "/Scan/GetScanEditInfo", qrpara);
-                                dish.downloadCompleted += (sss, eee) =>
+                                dish.downloadCompleted += (downloadsender, downloadargs) =>
                                 {
-                                    if (eee.Error == null)
+                                    if (downloadargs.Error == null)
                                     {
-                                        var qrres = Helps.GetOjectFromJson<WebApiCallBack<editScanFeedback>>(null, eee.Result);
+                                        var qrres = Helps.GetOjectFromJson<WebApiCallBack<editScanFeedback>>(null, downloadargs.Result);
                                         if (qrres.status)
                                         {
                                             #region 启动浏览器编辑二维码
@@ -159,7 +159,7 @@ namespace ValriLia
                                     }
                                     else
                                     {
-                                        throw new Exception("编辑二维码失败,"+eee.Error.Message);
+                                        throw new Exception("编辑二维码失败,"+downloadargs.Error.Message);
                                     }
                                 };
                                 dish.Start(false);

@@ -186,7 +186,7 @@ namespace ValriLia
 
                     timer.Interval = TimeSpan.FromMilliseconds(100);
                     EventHandler windowcloseevent2 = null;
-                    windowcloseevent2 = delegate(object ssss, EventArgs ss)
+                    windowcloseevent2 = delegate(object ticksender, EventArgs tickargs)
                     {
                         if (id != 2)
                         {

@@ -200,7 +200,7 @@ namespace ValriLia {
             // it back to true.
             DispatcherTimer timer = new DispatcherTimer();
             timer.Interval = TimeSpan.FromSeconds(60);
-            timer.Tick += new EventHandler((sss, eee) => {
+            timer.Tick += new EventHandler((ticksender, tickargs) => {
                 timer.Stop();
                 timer = null;
 

@@ -57,20 +57,20 @@ namespace ValriLia
             EventHandler windowcloseevent = null;
             windowcloseevent = (ss, ee) =>  //事件处理，封装新页面的返回结果
             {
-                LoadResourceWindow sss = ss as LoadResourceWindow;
-                sss.Closed -= windowcloseevent;
+                LoadResourceWindow pickerwindow = ss as LoadResourceWindow;
+                pickerwindow.Closed -= windowcloseevent;
                 // Only an OK result closes this dialog with true; cancelling the picker leaves
                 // this dialog open for another choice.
-                if (sss.DialogResult.GetValueOrDefault() && sss.DialogResult != null)
+                if (pickerwindow.DialogResult.GetValueOrDefault() && pickerwindow.DialogResult != null)
                 {
-                    var file = sss.ResultFile;
+                    var file = pickerwindow.ResultFile;
                     if (file != null)
                     {
                         TargetResultFile = file;
                     }
                     // The picker's result is cleared after being copied so the picker keeps no
                     // reference to it.
-                    sss.ResultFile = null;
+                    pickerwindow.ResultFile = null;
                     this.DialogResult = true;
                 }
             };

@@ -255,7 +255,7 @@ namespace ValriLia
             DispatcherTimer timer = new DispatcherTimer();
             timer.Interval = TimeSpan.FromMilliseconds(2);
             EventHandler windowcloseevent2 = null;
-            windowcloseevent2 = (ss, ss1) =>
+            windowcloseevent2 = (ticksender, tickargs) =>
             {
                 timer.Tick -= windowcloseevent2;
                 CurrentSelected.DataContext = null;
@@ -320,7 +320,7 @@ namespace ValriLia
             // canload back to true when it fires.
             var timer = new DispatcherTimer();
             timer.Interval = TimeSpan.FromSeconds(3);
-            timer.Tick += (sss, eee) => { timer.Stop(); timer = null; canload = true; };
+            timer.Tick += (ticksender, tickargs) => { timer.Stop(); timer = null; canload = true; };
             timer.Start();
             try
             {
@@ -650,7 +650,7 @@ namespace ValriLia
                                     // The handler detaches itself, so it runs only for this crop
                                     // control.
                                     EventHandler windowcloseevent = null;
-                                    windowcloseevent = (eee, sss) =>
+                                    windowcloseevent = (closedsender, closedargs) =>
                                     {
                                         icc.Closed -= windowcloseevent;
                                         icc = null;
@@ -1283,10 +1283,10 @@ namespace ValriLia
         private void BclassMenu_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var rds = e.AddedItems[0];
-            var ssss = rds as ClientCategory;
-            this.SclassMenu.ItemsSource = ssss.ProductClasses;
+            var category = rds as ClientCategory;
+            this.SclassMenu.ItemsSource = category.ProductClasses;
             SclassMenu.SelectedIndex = 0;
-            if (Helps.Count(ssss.ProductClasses) == 1)
+            if (Helps.Count(category.ProductClasses) == 1)
             {
                 this.SclassMenu.Visibility = System.Windows.Visibility.Collapsed;
             }
@@ -1298,10 +1298,10 @@ namespace ValriLia
         private void BclassMenuuser_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var rds = e.AddedItems[0];
-            var ssss = rds as ClientCategory;
-            this.SclassMenuuser.ItemsSource = ssss.ProductClasses;
+            var category = rds as ClientCategory;
+            this.SclassMenuuser.ItemsSource = category.ProductClasses;
             SclassMenuuser.SelectedIndex = 0;
-            if (Helps.Count(ssss.ProductClasses) == 1)
+            if (Helps.Count(category.ProductClasses) == 1)
             {
                 this.SclassMenuuser.Visibility = System.Windows.Visibility.Collapsed;
             }
@@ -1569,10 +1569,10 @@ namespace ValriLia
         private void BclassMenu2_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var rds = e.AddedItems[0];
-            var ssss = rds as ClientCategory;
-            this.SclassMenu2.ItemsSource = ssss.ProductClasses;
+            var category = rds as ClientCategory;
+            this.SclassMenu2.ItemsSource = category.ProductClasses;
             SclassMenu2.SelectedIndex = 0;
-            if (Helps.Count(ssss.ProductClasses) == 1)
+            if (Helps.Count(category.ProductClasses) == 1)
             {
                 this.SclassMenu2.Visibility = System.Windows.Visibility.Collapsed;
             }

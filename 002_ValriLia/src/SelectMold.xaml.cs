@@ -110,7 +110,7 @@ namespace ValriLia
             timer.Interval = TimeSpan.FromSeconds(1);
             // The timer waits one second after Loaded so the hidden page's script can define
             // getSystemFonts. It is stopped first, so the tick body runs only once.
-            timer.Tick += (sss, eee) =>
+            timer.Tick += (ticksender, tickargs) =>
             {
                 timer.Stop();
                 timer = null;
@@ -146,7 +146,7 @@ namespace ValriLia
             string allfonts = "";
             DispatcherTimer timer = new DispatcherTimer();
             timer.Interval = TimeSpan.FromSeconds(2);
-            timer.Tick += (sss, eee) =>
+            timer.Tick += (ticksender, tickargs) =>
             {
                 timer.Stop();
                 timer = null;
@@ -164,7 +164,7 @@ namespace ValriLia
                     MessageBox.Show(a.Message);
                     DispatcherTimer timer2 = new DispatcherTimer();
                     timer2.Interval = TimeSpan.FromSeconds(3);
-                    timer2.Tick += (ssss, eeee) =>
+                    timer2.Tick += (tick2sender, tick2args) =>
                     {
                         timer2.Stop();
                         timer2 = null;

@@ -134,7 +134,7 @@ namespace ValriLia.LoginUI
         {
             System.Windows.Threading.DispatcherTimer timer = new System.Windows.Threading.DispatcherTimer();
             timer.Interval = TimeSpan.FromSeconds(2);
-            timer.Tick += (sss, eee) =>
+            timer.Tick += (ticksender, tickargs) =>
             {
                 // Stopping on the first tick makes each timer fire only once.
                 timer.Stop(); timer = null;
@@ -167,7 +167,7 @@ namespace ValriLia.LoginUI
             status.Visibility = System.Windows.Visibility.Visible;
             System.Windows.Threading.DispatcherTimer timer = new System.Windows.Threading.DispatcherTimer();
             timer.Interval = TimeSpan.FromSeconds(2);
-            timer.Tick += (sss, eee) =>
+            timer.Tick += (ticksender, tickargs) =>
             {
                 timer.Stop(); timer = null;
                 try
@@ -198,7 +198,7 @@ namespace ValriLia.LoginUI
                     // The window closes 2 seconds after the success text appears.
                     System.Windows.Threading.DispatcherTimer timer = new System.Windows.Threading.DispatcherTimer();
                     timer.Interval = TimeSpan.FromMilliseconds(2000);
-                    timer.Tick += (sss, eee) =>
+                    timer.Tick += (ticksender, tickargs) =>
                     {
                         timer.Stop(); timer = null;
                         try
@@ -213,7 +213,7 @@ namespace ValriLia.LoginUI
                 {
                     System.Windows.Threading.DispatcherTimer timer = new System.Windows.Threading.DispatcherTimer();
                     timer.Interval = TimeSpan.FromMilliseconds(1000);
-                    timer.Tick += (sss, eee) =>
+                    timer.Tick += (ticksender, tickargs) =>
                     {
                         timer.Stop(); timer = null;
                         try

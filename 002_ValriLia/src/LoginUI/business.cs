@@ -226,7 +226,7 @@ namespace ValriLia.LoginUI
             TimeSpan usedtime = TimeSpan.FromSeconds(0);
 
             timer.Interval = TimeSpan.FromSeconds(waittime);
-            timer.Tick += (sss, eee) =>
+            timer.Tick += (ticksender, tickargs) =>
             {
                 if (closed)
                 {
@@ -435,7 +435,7 @@ namespace ValriLia.LoginUI
             TimeSpan usedtime = TimeSpan.FromSeconds(0);
 
             timer.Interval = TimeSpan.FromSeconds(waittime);
-            timer.Tick += (sss, eee) =>
+            timer.Tick += (ticksender, tickargs) =>
             {
                 if (closed)
                 {
