@@ -298,8 +298,8 @@ namespace ValriLia
 
                 try
                 {
-                    double fff = Helps.initImage(file, LoadUtils.getfilepath(filename, "image"), fixpx);
-                    if (fff == 0)
+                    double result = Helps.initImage(file, LoadUtils.getfilepath(filename, "image"), fixpx);
+                    if (result == 0)
                     {
                         if (fallname == ".jpg" || fallname == ".png" || fallname == ".jpeg")
                             if (file.Length < 3000000)
@@ -322,7 +322,7 @@ namespace ValriLia
                                 return LoadUtils.InsertImageFromFileInfo(file, filename, rst, fixpx, true);
                             }
                         }
-                        return fff;
+                        return result;
                     }
 
                 }
@@ -1145,14 +1145,14 @@ namespace ValriLia
 
                 tbvstream.CopyTo(mem1);
                 mem1.Seek(0, SeekOrigin.Begin);
-                var jjj = new BitmapImage();
+                var thumbnail = new BitmapImage();
 
-                jjj.SetSource(mem1);
+                thumbnail.SetSource(mem1);
 
                 tbvstream.Flush();
                 tbvstream.Close();
 
-                return jjj;
+                return thumbnail;
             }
             catch (Exception)
             {
@@ -1173,9 +1173,9 @@ namespace ValriLia
             {
                 using (Stream imageStreamSource = GetFileFromStoree(imagepath))
                 {
-                    BitmapImage jjj = new BitmapImage();
-                    jjj.SetSource(imageStreamSource);
-                    return jjj;
+                    BitmapImage image = new BitmapImage();
+                    image.SetSource(imageStreamSource);
+                    return image;
                 }
                
             }
@@ -2099,22 +2099,22 @@ namespace ValriLia
 
         internal static bool doctoimages(string docfilepath, string jpgfilename)
         {
-            string ppp = getfilepath(jpgfilename, "mett");
+            string outputfolder = getfilepath(jpgfilename, "mett");
             CreateDir("mett\\" + jpgfilename);
 
-            string ppparm = "w2p.exe";
+            string converter = "w2p.exe";
 
-            string ppparm2 = string.Format("{0} \"{1}\" \"{2}\" \"{3}\"", ppparm, docfilepath, ppp, jpgfilename);
+            string command = string.Format("{0} \"{1}\" \"{2}\" \"{3}\"", converter, docfilepath, outputfolder, jpgfilename);
 
 
-            string ppp3 = getfilepath("a" + jpgfilename, "mett");
-            ppparm2 += string.Format("&&md \"{0}\"", ppp3);
-            Helps.ExcuteCommand(string.Format("/c {0}", ppparm2));
+            string donefolder = getfilepath("a" + jpgfilename, "mett");
+            command += string.Format("&&md \"{0}\"", donefolder);
+            Helps.ExcuteCommand(string.Format("/c {0}", command));
             int times = 60;
 
             for (int i = 0; i < times; i++)
             {
-                if (Directory.Exists(ppp3))
+                if (Directory.Exists(donefolder))
                 {
                     break;
                 }
@@ -2141,22 +2141,22 @@ namespace ValriLia
 
         internal static bool pdftoimages(string pdffilepath, string jpgfilename)
         {
-            string ppp = getfilepath(jpgfilename, "mett");
+            string outputfolder = getfilepath(jpgfilename, "mett");
             CreateDir("mett\\" + jpgfilename);
-            string ppp2 = ppp + "\\" + jpgfilename + "%d.jpg";
+            string outputpattern = outputfolder + "\\" + jpgfilename + "%d.jpg";
             string gspath = "gswin32c.exe";
             if (!File.Exists(gspath))
             {
                 gspath = "gswin64c.exe";
             }
-            string ppparm = string.Format(@"{0} -r300 -dSAFER -dBATCH -dNOPAUSE  -sDEVICE=jpeg -dGraphicsAlphaBits=4  -dDEVICEWIDTHPOINTS=960  -dDEVICEHEIGHTPOINTS=960  -dPDFFitPage -sOutputFile=""{1}"" ""{2}""", gspath, ppp2, pdffilepath);
-            string ppp3 = getfilepath("a" + jpgfilename, "mett");
-            ppparm += string.Format("&&md \"{0}\"", ppp3);
-            Helps.ExcuteCommand(string.Format("/c {0}", ppparm));
+            string command = string.Format(@"{0} -r300 -dSAFER -dBATCH -dNOPAUSE  -sDEVICE=jpeg -dGraphicsAlphaBits=4  -dDEVICEWIDTHPOINTS=960  -dDEVICEHEIGHTPOINTS=960  -dPDFFitPage -sOutputFile=""{1}"" ""{2}""", gspath, outputpattern, pdffilepath);
+            string donefolder = getfilepath("a" + jpgfilename, "mett");
+            command += string.Format("&&md \"{0}\"", donefolder);
+            Helps.ExcuteCommand(string.Format("/c {0}", command));
             int times = 60;
             for (int i = 0; i < times; i++)
             {
-                if (Directory.Exists(ppp3))
+                if (Directory.Exists(donefolder))
                 {
                     break;
                 }
@@ -2183,40 +2183,40 @@ namespace ValriLia
         internal static bool trimimages(string jpgfilename, string finishfolder)
         {
 
-            string ppp = getfilepath(jpgfilename, "mett");
-            string ppp1 = getfilepath(finishfolder, "mett");
+            string pagesfolder = getfilepath(jpgfilename, "mett");
+            string outputfolder = getfilepath(finishfolder, "mett");
 
             string addresspath = QuarafenNative.Utility.NativeDllHP.GetCALTEVONavPath();
-            string ppparm2= "set amdd=" + ppp1 + "\\&&set nav=\"" + addresspath + "\"";
-            string ppparm4 = "call %nav%twwconvert86";
+            string command= "set amdd=" + outputfolder + "\\&&set nav=\"" + addresspath + "\"";
+            string convertcall = "call %nav%twwconvert86";
 
             for (int ii = 1; ii < 1000; ii++)
             {
-                if (ppparm2.Length > 7500)
+                if (command.Length > 7500)
                 {
                     MessageBox.Show(string.Format("页数太多，只取前面{0}页", ii - 1));
                     break;
                 }
 
-                string ppp3 = getfilepath(jpgfilename + ii + ".jpg", "mett\\" + jpgfilename);
-                if (!File.Exists(ppp3))
+                string pagefile = getfilepath(jpgfilename + ii + ".jpg", "mett\\" + jpgfilename);
+                if (!File.Exists(pagefile))
                 {
                     break;
                 }
 
-                string ppparm3 = string.Format("\"{0}\" -trim +repage -resize \"{1}\" \"{2}\""
-                    , ppp3, "1280x4000>", "%amdd%" + jpgfilename + ii + ".jpg");
-                ppparm2 += string.Format("&&{2} {0}", ppparm3, "%amdd%" + jpgfilename + ii + ".jpg", ppparm4);
+                string trimargs = string.Format("\"{0}\" -trim +repage -resize \"{1}\" \"{2}\""
+                    , pagefile, "1280x4000>", "%amdd%" + jpgfilename + ii + ".jpg");
+                command += string.Format("&&{2} {0}", trimargs, "%amdd%" + jpgfilename + ii + ".jpg", convertcall);
             }
 
-            ppparm2 += string.Format("&&rd /s/q \"{0}\"", ppp);
-            Helps.ExcuteCommand(string.Format("/c {0}", ppparm2));
+            command += string.Format("&&rd /s/q \"{0}\"", pagesfolder);
+            Helps.ExcuteCommand(string.Format("/c {0}", command));
 
             int times = 60;
 
             for (int i = 0; i < times; i++)
             {
-                if (!Directory.Exists(ppp))
+                if (!Directory.Exists(pagesfolder))
                 {
                     break;
                 }
