@@ -85,16 +85,16 @@ namespace ValriLia
                 // before conversion to points.
                 var width = (double)new XUnit(w / scaleY / GlobalConfig.DPI, XGraphicsUnit.Point);
                 var height = (double)new XUnit(h / GlobalConfig.DPI, XGraphicsUnit.Point);
-                // rrr and rr are the fractions of the box that remain after padding. Width 100
+                // contentRateX and contentRateY are the fractions of the box that remain after padding. Width 100
                 // with 10 + 10 padding gives about 0.833, and every placement is scaled by them.
-                var rrr = cb.Width / (cb.Width + cb.PaddingLeft + cb.PaddingRight);
-                var rr = cb.Height / (cb.Height + cb.PaddingTop + cb.PaddingBottom);
-                x = (cb.CanvasLeft + (shadowOffsetX + left / scaleY + bds.X / scaleY) * rrr) / fix;
+                var contentRateX = cb.Width / (cb.Width + cb.PaddingLeft + cb.PaddingRight);
+                var contentRateY = cb.Height / (cb.Height + cb.PaddingTop + cb.PaddingBottom);
+                x = (cb.CanvasLeft + (shadowOffsetX + left / scaleY + bds.X / scaleY) * contentRateX) / fix;
                 // Normalises line breaks and turns tabs into two spaces, so the split and
                 // measuring see the same characters.
                 var htext = cb.FixedText.Replace("\r\n", "\n").Replace("\r", "\n").Replace("\t", "  ");
-                string texttt = Helps.ResetText(htext, cb.TextOrientation);
-                string[] itemss = texttt.Split('\n');
+                string orientedText = Helps.ResetText(htext, cb.TextOrientation);
+                string[] itemss = orientedText.Split('\n');
                 // Italic text, or any line starting or ending with an ASCII or full-width space,
                 // turns off the alignment shift below. Those cases are placed at the left origin.
                 bool isNeedWordSpace = false;
@@ -112,15 +112,15 @@ namespace ValriLia
                 // Centre and right offsets are added only for multi-line text with zero character
                 // spacing and no edge spaces. The same condition selects the padding rule when the
                 // form is placed.
-                if (cb.CharacterSpacing == 0 && texttt.Contains("\n") && !isNeedWordSpace)
+                if (cb.CharacterSpacing == 0 && orientedText.Contains("\n") && !isNeedWordSpace)
                 {
                     if (cb.TextAlign == TextAlignment.Center)
-                        x += cb.Width / 2 / fix - left * rrr / fix / scaleY - (right - left) * rrr / 2 / fix / scaleY;
+                        x += cb.Width / 2 / fix - left * contentRateX / fix / scaleY - (right - left) * contentRateX / 2 / fix / scaleY;
                     else if (cb.TextAlign == TextAlignment.Right)
-                        x += (-left * rrr - right * rrr) / fix / scaleY + cb.Width / fix;
+                        x += (-left * contentRateX - right * contentRateX) / fix / scaleY + cb.Width / fix;
                 }
                 // The shadow's vertical position includes the offset directly and is not scaled by
-                // rr.
+                // contentRateY.
                 y = (cb.CanvasTop + shadowOffsetY + bds.Y + top) / fix;
                 using (var gg = XGraphics.FromForm(form))
                 {
@@ -134,17 +134,17 @@ namespace ValriLia
                     else
                         gg.DrawRectangle(new XSolidBrush(shadowBrush.Color.ToXColor(1)), new Rect(bds.X, bds.Y, bds.Width, bds.Height));
                 }
-                if (cb.CharacterSpacing == 0 && texttt.Contains("\n") && !isNeedWordSpace)
+                if (cb.CharacterSpacing == 0 && orientedText.Contains("\n") && !isNeedWordSpace)
                 {
                     if (cb.TextAlign == TextAlignment.Center)
-                        gfx.DrawImage(form, new Rect(x + (-cb.PaddingRight + cb.PaddingLeft) / 2 * rrr / fix, y + cb.PaddingTop * rr / fix, width * rrr, height * rr));
+                        gfx.DrawImage(form, new Rect(x + (-cb.PaddingRight + cb.PaddingLeft) / 2 * contentRateX / fix, y + cb.PaddingTop * contentRateY / fix, width * contentRateX, height * contentRateY));
                     else if (cb.TextAlign == TextAlignment.Right)
-                        gfx.DrawImage(form, new Rect(x - cb.PaddingRight * rrr / fix, y + cb.PaddingTop * rr / fix, width * rrr, height * rr));
+                        gfx.DrawImage(form, new Rect(x - cb.PaddingRight * contentRateX / fix, y + cb.PaddingTop * contentRateY / fix, width * contentRateX, height * contentRateY));
                     else
-                        gfx.DrawImage(form, new Rect(x + cb.PaddingLeft * rrr / fix, y + cb.PaddingTop * rr / fix, width * rrr, height * rr));
+                        gfx.DrawImage(form, new Rect(x + cb.PaddingLeft * contentRateX / fix, y + cb.PaddingTop * contentRateY / fix, width * contentRateX, height * contentRateY));
                 }
                 else
-                    gfx.DrawImage(form, new Rect(x + cb.PaddingLeft * rrr / fix, y + cb.PaddingTop * rr / fix, width * rrr, height * rr));
+                    gfx.DrawImage(form, new Rect(x + cb.PaddingLeft * contentRateX / fix, y + cb.PaddingTop * contentRateY / fix, width * contentRateX, height * contentRateY));
             }
         }
 
@@ -180,17 +180,17 @@ namespace ValriLia
                 var height = (double)new XUnit(h / GlobalConfig.DPI, XGraphicsUnit.Point);
 
                 double x, y1; 
-                var rrr = cb.Width / (cb.Width + cb.PaddingLeft + cb.PaddingRight);
-                var rr = cb.Height / (cb.Height + cb.PaddingTop + cb.PaddingBottom);
-                x = (cb.CanvasLeft + (left / scaleY + bds.X / scaleY) * rrr) / fix;
+                var contentRateX = cb.Width / (cb.Width + cb.PaddingLeft + cb.PaddingRight);
+                var contentRateY = cb.Height / (cb.Height + cb.PaddingTop + cb.PaddingBottom);
+                x = (cb.CanvasLeft + (left / scaleY + bds.X / scaleY) * contentRateX) / fix;
                 var htext = cb.FixedText.Replace("\r\n", "\n").Replace("\r", "\n").Replace("\t", "  ");
-                string texttt = Helps.ResetText(htext, cb.TextOrientation);
+                string orientedText = Helps.ResetText(htext, cb.TextOrientation);
                 var isNeedWordSpace = false;
                 if (cb.IsItalic)
                     isNeedWordSpace = true;
                 else
                 {
-                    string[] itemss = texttt.Split('\n');
+                    string[] itemss = orientedText.Split('\n');
                     foreach (var itt in itemss)
                     {
                         if (itt.StartsWith(" ") || itt.EndsWith(" ") || itt.StartsWith("　") || itt.EndsWith("　"))
@@ -200,13 +200,13 @@ namespace ValriLia
                         }
                     }
                 }
-                // Unlike the shadow, the glyph top plus margin is scaled by rr here.
-                y1 = (cb.CanvasTop + (bds.Y + top) * rr) / fix;
+                // Unlike the shadow, the glyph top plus margin is scaled by contentRateY here.
+                y1 = (cb.CanvasTop + (bds.Y + top) * contentRateY) / fix;
                 if (forebrush.TypeBrush == TypeBrush.SolidBrush)
                     gf.DrawRectangle(new XSolidBrush(forebrush.SolidColor.ToXColor(1)), new Rect(bds.X, bds.Y, bds.Width, bds.Height));
                 else if (forebrush.TypeBrush == TypeBrush.RadialGradientBrush)
                 {
-                    var count = texttt.Count(c => c == '\n');
+                    var count = orientedText.Count(c => c == '\n');
                     double h1 = cb.FontSize * cb.LineHeight / FONT_BASE_SIZE;
                     // h2 is the height left for one line after removing the other lines' advances
                     // and the top and bottom margins. For example, Height 300, h1 60, two breaks,
@@ -228,7 +228,7 @@ namespace ValriLia
                         fore.Width = newS.Width;
                         fore.Height = newS.Height;
                     }
-                    string[] lines = texttt.Split('\n');
+                    string[] lines = orientedText.Split('\n');
                     var startp = cb.ForeFill.GradientStopValues.StartPoint;
                     var endp = cb.ForeFill.GradientStopValues.EndPoint;
                     var center = cb.ForeFill.GradientStopValues.Center;
@@ -382,25 +382,25 @@ namespace ValriLia
                     var Tran_Y = -imageBrush.TranY;
                     var W = imageBrush.Width;
                     var H = imageBrush.Height;
-                    var ssi = Helps.FitTosize(new Size(W, H), new Size(bds.Width, cb.FontSize));
-                    var rs = (ssi.Width + 1) / W; //rs 为W缩小倍数
-                    var wq = texttt.Count(c => c == '\n');
+                    var fitSize = Helps.FitTosize(new Size(W, H), new Size(bds.Width, cb.FontSize));
+                    var rs = (fitSize.Width + 1) / W; //rs 为W缩小倍数
+                    var breakCount = orientedText.Count(c => c == '\n');
                     // A single line uses a fixed line height of 500 instead of the box's
                     // LineHeight.
-                    double h1 = (wq == 0) ? cb.FontSize * 500 / FONT_BASE_SIZE : cb.FontSize * cb.LineHeight / FONT_BASE_SIZE;
-                    double h2 = cb.Height - h1 * (wq) - top - bottom;
-                    if (wq == 0)
+                    double h1 = (breakCount == 0) ? cb.FontSize * 500 / FONT_BASE_SIZE : cb.FontSize * cb.LineHeight / FONT_BASE_SIZE;
+                    double h2 = cb.Height - h1 * (breakCount) - top - bottom;
+                    if (breakCount == 0)
                     {
                         // Very large images that would be shrunk below 80% are pre-scaled into a
-                        // bitmap of size ssi, provided it stays under 3,000,000 pixels. All other
+                        // bitmap of size fitSize, provided it stays under 3,000,000 pixels. All other
                         // cases pass the image brush straight to DrawImage.
                         if (image.Width * image.Height > 2000 * 2000)
                         {
                             if (W / image.Width < 0.8 || H / image.Height < 0.8 || rs < 0.8)
                             {
-                                if (ssi.Width * ssi.Height < 3000 * 1000)
+                                if (fitSize.Width * fitSize.Height < 3000 * 1000)
                                 {
-                                    var z1 = new WriteableBitmap((int)(ssi.Width + 1), (int)(ssi.Height + 1));
+                                    var z1 = new WriteableBitmap((int)(fitSize.Width + 1), (int)(fitSize.Height + 1));
                                     Image im = new Image();
                                     im.Source = image.Image;
                                     TransformGroup tg = new TransformGroup();
@@ -435,7 +435,7 @@ namespace ValriLia
                     {
                         string newText = "";
                         var t = new List<Point>();
-                        string[] lines1 = texttt.Split('\n');
+                        string[] lines1 = orientedText.Split('\n');
                         var w1low = new List<double>();
                         foreach (var uids in lines1)
                         {
@@ -470,13 +470,13 @@ namespace ValriLia
                        
                         // Pre-scaling is also considered when the text has more than four line
                         // breaks, even for smaller images.
-                        if (image.Width * image.Height > 1000000 || wq>4)
+                        if (image.Width * image.Height > 1000000 || breakCount>4)
                         {
                             if (W / image.Width < 0.8 || H / image.Height < 0.8 || rs < 0.8)
                             {
-                                if (ssi.Width * ssi.Height<3000*1000)
+                                if (fitSize.Width * fitSize.Height<3000*1000)
                                 {
-                                    var z1 = new WriteableBitmap((int)(ssi.Width+1), (int)(ssi.Height+1));
+                                    var z1 = new WriteableBitmap((int)(fitSize.Width+1), (int)(fitSize.Height+1));
                                     Image im = new Image();
                                     im.Source = image.Image;
                                     TransformGroup tg = new TransformGroup();
@@ -505,10 +505,10 @@ namespace ValriLia
                 // graphics.
                 gf.Dispose();
 
-                if (cb.CharacterSpacing == 0 && texttt.Contains("\n") && !isNeedWordSpace)
-                    gfx.DrawImage(form, new Rect(x + cb.PaddingLeft * rrr / fix, y1 + cb.PaddingTop * rr / fix, width * rrr, height * rr));
+                if (cb.CharacterSpacing == 0 && orientedText.Contains("\n") && !isNeedWordSpace)
+                    gfx.DrawImage(form, new Rect(x + cb.PaddingLeft * contentRateX / fix, y1 + cb.PaddingTop * contentRateY / fix, width * contentRateX, height * contentRateY));
                 else
-                    gfx.DrawImage(form, new Rect(x + cb.PaddingLeft * rrr / fix, y1 + cb.PaddingTop * rr / fix, width * rrr, height * rr));
+                    gfx.DrawImage(form, new Rect(x + cb.PaddingLeft * contentRateX / fix, y1 + cb.PaddingTop * contentRateY / fix, width * contentRateX, height * contentRateY));
             }
         }
     }

@@ -368,7 +368,7 @@ namespace ValriLia
                     double opacity = 1;
                     // Despite its name, isonlyalpha is true when every gradient stop is fully
                     // opaque.
-                    var isonlyalpha = border.GradientStopValues.GradientStops.All(ggg => ggg.Color.A == 255);
+                    var isonlyalpha = border.GradientStopValues.GradientStops.All(stop => stop.Color.A == 255);
                     var writable = new WriteableBitmap(rect, null);
                     if (writable != null)
                         DrawImage(document, gfx, width, height, x, y, writable, opacity, isonlyalpha, paper);

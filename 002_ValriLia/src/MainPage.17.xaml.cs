@@ -96,7 +96,7 @@ namespace ValriLia
             else if (forebrush.TypeBrush == TypeBrush.RadialGradientBrush)
             {
                 //绘制渐变画刷中的矩形
-                int wrap_count = mytext.Count(delegate (char ccc) { return ccc == '\n'; });
+                int wrap_count = mytext.Count(delegate (char ch) { return ch == '\n'; });
                 double lineheight = cb.LineHeight;
                 // Despite its name, line_count holds the font size. It is the height of one line
                 // strip in the gradient and image fills.
@@ -584,7 +584,7 @@ namespace ValriLia
                     re.Width = fitsize.Width;
                     re.Height = fitsize.Height;
                 }
-                bool useaplha = backbrush.GradientStopValues.GradientStops.All<MyStop>(ggg => { return ggg.Color.A < 255; });
+                bool useaplha = backbrush.GradientStopValues.GradientStops.All<MyStop>(stop => { return stop.Color.A < 255; });
                 WriteableBitmap back = new WriteableBitmap(re, null);
                 if (back != null)
                 {
@@ -715,7 +715,7 @@ namespace ValriLia
                     re.Width = fitsize.Width;
                     re.Height = fitsize.Height;
                 }
-                bool useaplha = !backbrush.GradientStopValues.GradientStops.Any<MyStop>(ggg => { return ggg.Color.A < 255; }) || cb.Opacity < 1;
+                bool useaplha = !backbrush.GradientStopValues.GradientStops.Any<MyStop>(stop => { return stop.Color.A < 255; }) || cb.Opacity < 1;
                 WriteableBitmap back = new WriteableBitmap(re, null);
                 if (back != null)
                 {

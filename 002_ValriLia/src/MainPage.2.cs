@@ -86,7 +86,7 @@ public partial class MainPage : UserControl
 
                 // JPEG is used only when every gradient stop is fully opaque, since JPEG drops
                 // transparency.
-                bool isjpg = BackFill.GradientStopValues.GradientStops.All(ggg => ggg.Color.A == 255);
+                bool isjpg = BackFill.GradientStopValues.GradientStops.All(stop => stop.Color.A == 255);
 
                 var image = new System.Windows.Media.Imaging.WriteableBitmap(rect, null);
 

@@ -26,20 +26,20 @@ namespace ValriLia
                 foreach (MediaPaper paper in Mediaframeparas.MediaPapers)
                 {
                     paper.CalCuteDurationPlus = paper.CalCuteDuration;
-                    foreach (MediaFrame vvvf in paper.Frames)
+                    foreach (MediaFrame frame in paper.Frames)
                     {
                         // A frame matches a child when its path equals mettshort + child Filename
                         // + ".mov"; only the first matching frame per paper is merged, then the
                         // loop breaks.
-                        MediaFrameParas childFrame = ChildMediaframeparass.FirstOrDefault(pg => mettshort + pg.Filename + ".mov" == vvvf.FilePath);
+                        MediaFrameParas childFrame = ChildMediaframeparass.FirstOrDefault(pg => mettshort + pg.Filename + ".mov" == frame.FilePath);
                         if (childFrame != null)
                         {
-                            vvvf.HasV = childFrame.HasV || vvvf.HasV;
+                            frame.HasV = childFrame.HasV || frame.HasV;
                             // GIF output never carries audio, so HasA is forced false for ".gif"
                             // even if the child has audio.
-                            vvvf.HasA = (childFrame.HasA || vvvf.HasA) && format != ".gif";
-                            paper.HasA = (vvvf.HasA || paper.HasA) && format != ".gif";
-                            paper.HasV = vvvf.HasV || paper.HasV;
+                            frame.HasA = (childFrame.HasA || frame.HasA) && format != ".gif";
+                            paper.HasA = (frame.HasA || paper.HasA) && format != ".gif";
+                            paper.HasV = frame.HasV || paper.HasV;
                             break;
                         }
                     }

@@ -422,9 +422,9 @@ namespace ValriLia
             if (widthdouble * heightdouble > 8e6)//大于8m画质控制
             {
                 var newsize = Helps.CalculateScaleSize(8e6, widthdouble, heightdouble);// 图片的像素不能超过8M
-                double sacle87 = newsize.Width / widthdouble;
-                width = (int)(width * sacle87);
-                height = (int)(height * sacle87);
+                double fitScale = newsize.Width / widthdouble;
+                width = (int)(width * fitScale);
+                height = (int)(height * fitScale);
                 widthScale = width / widthdouble;
                 heightScale = height / heightdouble;
             }
@@ -470,7 +470,7 @@ namespace ValriLia
                 var firstpaper = splitpapers.First();
                 #region 针对大画布文件夹容器出现的问题的解决
                 //以下做些行的判断,将文件夹容器转为image容器，这是为了解决文件夹容器在超大分辨率情况下被clip的问题。
-                var folderGenerators = currpaper.Containers.Where(ppp => (ppp is FolderContainer)).ToList();
+                var folderGenerators = currpaper.Containers.Where(container => (container is FolderContainer)).ToList();
                 foreach (var layer in folderGenerators)
                 {
                     if (layer.IsFormatFirstBeforeExportImage())
@@ -496,7 +496,7 @@ namespace ValriLia
                 #endregion
 
                 //以下做些行的判断,将特效图层转为image图层
-                var effectGenerators = currpaper.Containers.Where(ppp => ppp.ShowBrushOnEffect && ppp.GetRectSize() > 8e6).ToList();
+                var effectGenerators = currpaper.Containers.Where(container => container.ShowBrushOnEffect && container.GetRectSize() > 8e6).ToList();
                 foreach (var layer in effectGenerators)
                 {
                     UndoManager.IsUndoEnable = false;

@@ -609,8 +609,8 @@ namespace ValriLia
             if (width <= 0 || height <= 0)
                 throw new Exception("页面尺寸无效，无法导出 PSD。");
 
-            DependencyObject sdp2 = GetClickedItem(PaperLBX.ItemContainerGenerator.ContainerFromItem(paper), typeof(ListBoxItem));
-            ItemsControl containers = (ItemsControl)GetClickedItem(sdp2, typeof(ItemsControl));
+            DependencyObject paperitem = GetClickedItem(PaperLBX.ItemContainerGenerator.ContainerFromItem(paper), typeof(ListBoxItem));
+            ItemsControl containers = (ItemsControl)GetClickedItem(paperitem, typeof(ItemsControl));
             var itempresenter = PaperLBX.ItemContainerGenerator.ContainerFromItem(paper);
             var firstItem = GetClickedItem(itempresenter, typeof(Canvas)) as FrameworkElement;
             if (firstItem == null)
@@ -677,7 +677,7 @@ namespace ValriLia
                 {
                     // Any exception here is recorded in failedLayers and the export continues, so
                     // one bad background still leaves the user layers and the file.
-                    var bgLayer = RenderPaperBackgroundLayer(paper, sdp2, width, height, ref premult);
+                    var bgLayer = RenderPaperBackgroundLayer(paper, paperitem, width, height, ref premult);
                     if (bgLayer != null) layers.Add(bgLayer);
                 }
                 catch (Exception ex) { failedLayers.Add("背景图层: " + ex.Message); }
