@@ -26,18 +26,18 @@ namespace ValriLia
             
             string str = "username=" + ctext.Text.Trim();
             // The server checks whether the name exists; a non-empty reply counts as found.
-            ApiDownloader aac = new ApiDownloader("http://www.fontsite.example/account/CheckUserName", str, "检查用户名", true);
-            aac.downloadCompleted += new System.Net.UploadStringCompletedEventHandler(productclassdownload_downloadCompleted);
-            aac.Start(false);
+            ApiDownloader downloader = new ApiDownloader("http://www.fontsite.example/account/CheckUserName", str, "检查用户名", true);
+            downloader.downloadCompleted += new System.Net.UploadStringCompletedEventHandler(productclassdownload_downloadCompleted);
+            downloader.Start(false);
            
         }
 
         void productclassdownload_downloadCompleted(object sender, System.Net.UploadStringCompletedEventArgs e)
         {
-            ApiDownloader aac = sender as ApiDownloader;
+            ApiDownloader downloader = sender as ApiDownloader;
             // Each click creates a new downloader, so the handler is removed once the call
             // finishes.
-            aac.downloadCompleted -= new System.Net.UploadStringCompletedEventHandler(productclassdownload_downloadCompleted);
+            downloader.downloadCompleted -= new System.Net.UploadStringCompletedEventHandler(productclassdownload_downloadCompleted);
             if (e.Error == null)
             {
                 string result = e.Result;

@@ -363,12 +363,12 @@ namespace ValriLia
                         // become infinite, and no run is scaled.
                         double ratio1 = fc.Height / maxheight;
                         double ratio2 = fc.Width / totalwidth;
-                        foreach (ContainerBase conttt in ppaper.Containers)
+                        foreach (ContainerBase container in ppaper.Containers)
                         {
-                            conttt.Width *= ratio2;
-                            conttt.CanvasLeft *= ratio2;
-                            conttt.CanvasTop *= ratio1;
-                            conttt.Height *= ratio1;
+                            container.Width *= ratio2;
+                            container.CanvasLeft *= ratio2;
+                            container.CanvasTop *= ratio1;
+                            container.Height *= ratio1;
                         }
                         cb = fc;
                     }
@@ -454,14 +454,14 @@ namespace ValriLia
                             double astfontsize = text.FontSize;
                             if (Helps.Count(inlines) > 1)
                             {
-                                var nn = (from g in inlines where g.GetType() == typeof(Run) select g);
-                                var nn1 = nn.Where(g => g.FontSize != text.FontSize);
+                                var runs = (from g in inlines where g.GetType() == typeof(Run) select g);
+                                var differentruns = runs.Where(g => g.FontSize != text.FontSize);
                                 // With mixed run sizes, the first run's size is used as the cell
                                 // size. This happens only when more than one run differs from the
                                 // block's own size.
-                                if (Helps.Count(nn1) > 1)
+                                if (Helps.Count(differentruns) > 1)
                                 {
-                                    astfontsize = nn.First().FontSize;
+                                    astfontsize = runs.First().FontSize;
                                 }
                             }
                             double singlewidth = astfontsize + (astfontsize * text.CharacterSpacing / 1000);
@@ -553,14 +553,14 @@ namespace ValriLia
                     // added straight to this page, and no folder is created.
                     if (ppaper.Width <= 10 || ppaper.Height <= 10 || Helps.Count(canvaschild.Children) == 1)
                     {
-                        foreach (ContainerBase conttt in ppaper.Containers)
+                        foreach (ContainerBase container in ppaper.Containers)
                         {
-                            conttt.CanvasLeft += ppaper.CanvasLeft;
-                            conttt.CanvasTop += ppaper.CanvasTop;
-                            paper.Containers.Add(conttt);
-                            if (conttt is TextContainer)
+                            container.CanvasLeft += ppaper.CanvasLeft;
+                            container.CanvasTop += ppaper.CanvasTop;
+                            paper.Containers.Add(container);
+                            if (container is TextContainer)
                             {
-                                TextContainer txt = conttt as TextContainer;
+                                TextContainer txt = container as TextContainer;
                                 txt.XmalParentHeight = ppaper.Height;
                                 txt.XmalParentWidth = ppaper.Width;
                             }
@@ -970,10 +970,10 @@ namespace ValriLia
                                         // to a family name through the table, ignoring case. Only
                                         // an unknown name is added to errorfonts, and a mapped
                                         // name whose font is missing is not logged.
-                                        FontDuizhao fff = fontduizhaos.FirstOrDefault(g => g.PostName.ToUpper() == oldfontid.ToUpper());
-                                        if (fff != null)
+                                        FontDuizhao mapping = fontduizhaos.FirstOrDefault(g => g.PostName.ToUpper() == oldfontid.ToUpper());
+                                        if (mapping != null)
                                         {
-                                            oldfontid = fff.FamilyName;
+                                            oldfontid = mapping.FamilyName;
                                             FontClass fc = MoldViewModel.GetFontFamily(oldfontid.Replace("K--GBK1-0", "JW--GB1-0"));
                                             if (fc != null)
                                             {
@@ -1070,10 +1070,10 @@ namespace ValriLia
                             }
                             else
                             {
-                                FontDuizhao fff = fontduizhaos.FirstOrDefault(g => g.PostName.ToUpper() == oldfontid.ToUpper());
-                                if (fff != null)
+                                FontDuizhao mapping = fontduizhaos.FirstOrDefault(g => g.PostName.ToUpper() == oldfontid.ToUpper());
+                                if (mapping != null)
                                 {
-                                    oldfontid = fff.FamilyName;
+                                    oldfontid = mapping.FamilyName;
                                     FontClass fc = MoldViewModel.GetFontFamily(oldfontid.Replace("K--GBK1-0", "JW--GB1-0"));
                                     if (fc != null)
                                     {

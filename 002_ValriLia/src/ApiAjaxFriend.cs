@@ -780,10 +780,10 @@ namespace ValriLia
         /// </summary>
         void asd_UploadFileCompleted(object sender, ServiceReference6.UploadFileCompletedEventArgs e)
         {
-            var asd = sender as ServiceReference6.UploadOssServiceClient;
-            if (asd != null)
+            var client = sender as ServiceReference6.UploadOssServiceClient;
+            if (client != null)
             {
-                asd.UploadFileCompleted -= asd_UploadFileCompleted;
+                client.UploadFileCompleted -= asd_UploadFileCompleted;
             }
 
 
@@ -824,7 +824,7 @@ namespace ValriLia
                     }
                 }
             }
-            WcfFactory<ServiceReference6.UploadOssServiceClient, ServiceReference6.IUploadOssService>.SafeClose(asd);
+            WcfFactory<ServiceReference6.UploadOssServiceClient, ServiceReference6.IUploadOssService>.SafeClose(client);
         }
 
 

@@ -714,7 +714,7 @@ namespace ValriLia
                         im.Source = image;
                         // The pre-user-scale factor is kept so an unscaled copy can be rendered as
                         // ImageOriginal for SetBigImage to restore.
-                        double kkk = scalevalue1;
+                        double originalscale = scalevalue1;
                         scalevalue1 *= scalevalue;
                         if (scalevalue1 != 1)
                         {
@@ -727,8 +727,8 @@ namespace ValriLia
                             {
                                 WriteableBitmap originalBitmap = new WriteableBitmap((int)(cuttargetsizefit.Width) + 1, (int)(cuttargetsizefit.Height) + 1);
                                 TransformGroup g1 = new TransformGroup();
-                                g1.Children.Add(new ScaleTransform { ScaleX = kkk, ScaleY = kkk });
-                                g1.Children.Add(new TranslateTransform { X = -minPoint.X * kkk, Y = -minPoint.Y * kkk });
+                                g1.Children.Add(new ScaleTransform { ScaleX = originalscale, ScaleY = originalscale });
+                                g1.Children.Add(new TranslateTransform { X = -minPoint.X * originalscale, Y = -minPoint.Y * originalscale });
                                 originalBitmap.Render(im, g1);
                                 originalBitmap.Invalidate();
                                 ImageOriginal = originalBitmap;

@@ -94,8 +94,8 @@ namespace ValriLia
             // The child effect area is scaled by the folder's area divided by its aspect ratio.
             // For example, 4,000,000 divided by a 2:1 ratio gives a scale of 2,000,000.
             double rect = this.GetRectSize();
-            double orgwhdius=this.width/this.height;
-            double scaleValue = rect / orgwhdius;
+            double aspectratio=this.width/this.height;
+            double scaleValue = rect / aspectratio;
             foreach (ContainerBase container in child.Containers.Where(p => p.HasEffect()))
             {
                 double rectsize = container.GetRectSize()*scaleValue;

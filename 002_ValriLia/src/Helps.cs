@@ -2993,18 +2993,18 @@ namespace ValriLia
         {
 
             char[] line3 = input.ToCharArray();
-            string dd4 = "〔《「『〖【（［｛({[“<→/‘";
-            string f4 = "〕》」』〗】）］｝)}]”>←＼’";
+            string openmarks = "〔《「『〖【（［｛({[“<→/‘";
+            string closemarks = "〕》」』〗】）］｝)}]”>←＼’";
             for (int i = 0; i < line3.Length; i++)
             {
-                if (dd4.Contains(line3[i]))
+                if (openmarks.Contains(line3[i]))
                 {
-                    line3[i] = f4[dd4.IndexOf(line3[i])];
+                    line3[i] = closemarks[openmarks.IndexOf(line3[i])];
                     continue;
                 }
-                if (f4.Contains(line3[i]))
+                if (closemarks.Contains(line3[i]))
                 {
-                    line3[i] = dd4[f4.IndexOf(line3[i])];
+                    line3[i] = openmarks[closemarks.IndexOf(line3[i])];
                     continue;
                 }
             }

@@ -282,20 +282,20 @@ namespace ValriLia
                     return;
                 // Works on a deep clone so scaling borders and corners never changes the source
                 // style.
-                ContainerBase nnn = Helps.DeepClone<ContainerBase>(cb);
-                nnn.MakeBrush();
+                ContainerBase clone = Helps.DeepClone<ContainerBase>(cb);
+                clone.MakeBrush();
                 if (!resizetostylesize)
                 {
-                    Size rate = Helps.FitTosize(new Size(nnn.Width, nnn.height), new Size(this.width, this.height));
+                    Size rate = Helps.FitTosize(new Size(clone.Width, clone.height), new Size(this.width, this.height));
                     // Border and corner radius are scaled by the ratio between this width and the
                     // style's fitted width, so they keep their proportion to the box.
-                    double scaler = this.width * this.width / rate.Width / nnn.Width;
-                    nnn.Width = this.Width;
-                    nnn.Height = this.Height;
-                    nnn.BorderThickness *= scaler;
-                    nnn.CornerRadius *= scaler;
+                    double scaler = this.width * this.width / rate.Width / clone.Width;
+                    clone.Width = this.Width;
+                    clone.Height = this.Height;
+                    clone.BorderThickness *= scaler;
+                    clone.CornerRadius *= scaler;
                 }
-                base.SetStyle(nnn, resizetostylesize, iscopyanimation);
+                base.SetStyle(clone, resizetostylesize, iscopyanimation);
             }
             catch (Exception ex)
             {
@@ -451,8 +451,8 @@ namespace ValriLia
                     inputbox.Text = text.Replace("\t", "    ");
                 }
             };
-            Grid aaa = new Grid();
-            aaa.Children.Add(inputbox);
+            Grid inputgrid = new Grid();
+            inputgrid.Children.Add(inputbox);
             OnSubmit originalsubmit = (p) =>
             {
                 MainPage.viewModel.ConvertInkToText(this, inputbox.Text);
@@ -463,7 +463,7 @@ namespace ValriLia
                 };
             // Undo stays off while the dialog is open; both cancel and close turn it back on.
             UndoManager.IsUndoEnable = false;
-            Loader.ShowOpDialog("编辑文本", new UserControl { Content = aaa, Width = 710, Height = 440 }, OPDialogButtons.SubmitCancel, "应用", originalsubmit, "取消", closed, "关闭", closed, false);
+            Loader.ShowOpDialog("编辑文本", new UserControl { Content = inputgrid, Width = 710, Height = 440 }, OPDialogButtons.SubmitCancel, "应用", originalsubmit, "取消", closed, "关闭", closed, false);
         }
 
         /// <summary>

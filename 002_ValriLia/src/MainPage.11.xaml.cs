@@ -136,11 +136,11 @@ namespace ValriLia
                     //计算偏移值
                     if (fc.BaseLineOffset == 0)
                     {
-                        double hh0 = 0;
+                        double firstlineheight = 0;
                         // Only the side effect of MeasureString2 is wanted here, presumably
-                        // filling fc.BaseLineOffset for the font. The hh0 output is discarded.
+                        // filling fc.BaseLineOffset for the font. The firstlineheight output is discarded.
                         MeasureString2(fixedtext, fc, tx.IsBold, tx.IsItalic, tx.CharacterSpacing, tx.LineHeight, FontSize,
-                                       out hh0);
+                                       out firstlineheight);
                     }
                 }
                 else if (tx.GetType() == typeof(SizeMarkContainer))
@@ -246,9 +246,9 @@ namespace ValriLia
                     //计算偏移值
                     if (fc.BaseLineOffset == 0)
                     {
-                        double hh0 = 0;
+                        double firstlineheight = 0;
                         MeasureString2(fixedtext, fc, tx.IsBold, tx.IsItalic, tx.CharacterSpacing, tx.LineHeight, FontSize,
-                                       out hh0);
+                                       out firstlineheight);
                     }
                 }
                 else if (tx.GetType() == typeof(SizeMarkContainer))

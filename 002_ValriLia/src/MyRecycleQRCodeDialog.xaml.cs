@@ -63,8 +63,8 @@ namespace ValriLia
             string para = "";
             htmlurl = Application.Current.Host.Source.Host;            
 
-            ApiDownloader aaa = new ApiDownloader("http://"+ htmlurl + "/Scan/GetAllScanDelList", para);
-            aaa.downloadCompleted += (ss, ee) =>
+            ApiDownloader downloader = new ApiDownloader("http://"+ htmlurl + "/Scan/GetAllScanDelList", para);
+            downloader.downloadCompleted += (ss, ee) =>
             {
                 if (ee.Error == null)
                 {
@@ -90,7 +90,7 @@ namespace ValriLia
                     throw new Exception("请求二维码数据失败,"+ee.Error.Message);
                 }
             };
-            aaa.Start(false);
+            downloader.Start(false);
             #endregion
 
         }
@@ -133,8 +133,8 @@ namespace ValriLia
                             if(MessageBox.Show("还原成功，是否编辑?","",MessageBoxButton.OKCancel)==MessageBoxResult.OK)
                             {
                                 string qrpara = "id=" + id;
-                                ApiDownloader dish = new ApiDownloader(Application.Current.Host.Source.Scheme + "://" + htmlurl + "/Scan/GetScanEditInfo", qrpara);
-                                dish.downloadCompleted += (downloadsender, downloadargs) =>
+                                ApiDownloader downloader = new ApiDownloader(Application.Current.Host.Source.Scheme + "://" + htmlurl + "/Scan/GetScanEditInfo", qrpara);
+                                downloader.downloadCompleted += (downloadsender, downloadargs) =>
                                 {
                                     if (downloadargs.Error == null)
                                     {
@@ -164,7 +164,7 @@ namespace ValriLia
                                         throw new Exception("编辑二维码失败,"+downloadargs.Error.Message);
                                     }
                                 };
-                                dish.Start(false);
+                                downloader.Start(false);
                             }
                             #endregion
                         }

@@ -60,8 +60,8 @@ namespace ValriLia
             string para = "";
             htmlurl = Application.Current.Host.Source.Host;            
 
-            ApiDownloader aaa = new ApiDownloader("http://"+ htmlurl + "/Scan/GetAllScanEmptyList", para);
-            aaa.downloadCompleted += (ss, ee) =>
+            ApiDownloader downloader = new ApiDownloader("http://"+ htmlurl + "/Scan/GetAllScanEmptyList", para);
+            downloader.downloadCompleted += (ss, ee) =>
             {
                 if (ee.Error == null)
                 {
@@ -86,7 +86,7 @@ namespace ValriLia
                     throw new Exception("请求二维码数据失败,"+ee.Error.Message);
                 }
             };
-            aaa.Start(false);
+            downloader.Start(false);
             #endregion
 
         }
@@ -134,8 +134,8 @@ namespace ValriLia
                             if (MessageBox.Show("复活成功，是否编辑?", "", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                             {
                                 string qrpara = "id=" + id;
-                                ApiDownloader dish = new ApiDownloader(Application.Current.Host.Source.Scheme + "://" + htmlurl + "/Scan/GetScanEditInfo", qrpara);
-                                dish.downloadCompleted += (downloadsender, downloadargs) =>
+                                ApiDownloader downloader = new ApiDownloader(Application.Current.Host.Source.Scheme + "://" + htmlurl + "/Scan/GetScanEditInfo", qrpara);
+                                downloader.downloadCompleted += (downloadsender, downloadargs) =>
                                 {
                                     if (downloadargs.Error == null)
                                     {
@@ -162,7 +162,7 @@ namespace ValriLia
                                         throw new Exception("编辑二维码失败,"+downloadargs.Error.Message);
                                     }
                                 };
-                                dish.Start(false);
+                                downloader.Start(false);
                             }
                             #endregion
                         }

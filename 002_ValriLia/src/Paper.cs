@@ -220,10 +220,10 @@ namespace ValriLia
         /// </summary>
         public override void ReplaceText(string searchtext, string newtext, bool isignoreupper)
         {
-            foreach (var cot in Containers.Where(ppp => ppp.GetType() != typeof(ImageContainer) && ppp.GetType() != typeof(VectorContainer) && ppp.GetType() != typeof(RectangleContainer)
-                && ppp.GetType() != typeof(PathContainer)
-                && ppp.GetType() != typeof(MediaContainer)
-                && ppp.GetType() != typeof(ImageTableContainer)))
+            foreach (var cot in Containers.Where(c => c.GetType() != typeof(ImageContainer) && c.GetType() != typeof(VectorContainer) && c.GetType() != typeof(RectangleContainer)
+                && c.GetType() != typeof(PathContainer)
+                && c.GetType() != typeof(MediaContainer)
+                && c.GetType() != typeof(ImageTableContainer)))
             {
                 cot.ReplaceText(searchtext, newtext, isignoreupper);
             }   
@@ -232,18 +232,18 @@ namespace ValriLia
 
         public override void ReplaceAllText(string oldtext, string newtext,Type type)
         {
-            foreach (ContainerBase cot in Containers.Where(ppp => ppp.GetType() != typeof(ImageContainer) && ppp.GetType() != typeof(VectorContainer) && ppp.GetType() != typeof(RectangleContainer)
-               && ppp.GetType() != typeof(PathContainer) && ppp.GetType() != typeof(MediaContainer) && ppp.GetType() != typeof(ImageTableContainer)))
+            foreach (ContainerBase cot in Containers.Where(c => c.GetType() != typeof(ImageContainer) && c.GetType() != typeof(VectorContainer) && c.GetType() != typeof(RectangleContainer)
+               && c.GetType() != typeof(PathContainer) && c.GetType() != typeof(MediaContainer) && c.GetType() != typeof(ImageTableContainer)))
             {
                 cot.ReplaceAllText(oldtext, newtext,type);
             }
         }
         public override void ReplaceSplitText(string newtext)
         {
-            foreach (var cot in Containers.Where(ppp => ppp.GetType() != typeof(ImageContainer) && ppp.GetType() != typeof(VectorContainer) && ppp.GetType() != typeof(RectangleContainer)
-                && ppp.GetType() != typeof(PathContainer)
-                && ppp.GetType() != typeof(MediaContainer)
-                && ppp.GetType() != typeof(ImageTableContainer)))
+            foreach (var cot in Containers.Where(c => c.GetType() != typeof(ImageContainer) && c.GetType() != typeof(VectorContainer) && c.GetType() != typeof(RectangleContainer)
+                && c.GetType() != typeof(PathContainer)
+                && c.GetType() != typeof(MediaContainer)
+                && c.GetType() != typeof(ImageTableContainer)))
             {
                 cot.ReplaceSplitText(newtext);
             }   
@@ -251,10 +251,10 @@ namespace ValriLia
         }
         public override void UsedFonts(List<FontClass> usedfonts)
         {
-            foreach (var cot in Containers.Where(ppp => ppp.GetType() != typeof(ImageContainer) && ppp.GetType() != typeof(VectorContainer) && ppp.GetType() != typeof(RectangleContainer)
-                && ppp.GetType() != typeof(PathContainer)
-                && ppp.GetType() != typeof(MediaContainer)
-                && ppp.GetType() != typeof(ImageTableContainer)))
+            foreach (var cot in Containers.Where(c => c.GetType() != typeof(ImageContainer) && c.GetType() != typeof(VectorContainer) && c.GetType() != typeof(RectangleContainer)
+                && c.GetType() != typeof(PathContainer)
+                && c.GetType() != typeof(MediaContainer)
+                && c.GetType() != typeof(ImageTableContainer)))
             {
                 cot.UsedFonts(usedfonts);
             }   
@@ -262,10 +262,10 @@ namespace ValriLia
         }
         public override void UsedFontText(List<ITextContainer> texts)
         {
-            foreach (var cot in Containers.Where(ppp => ppp.GetType() != typeof(ImageContainer) && ppp.GetType() != typeof(VectorContainer) && ppp.GetType() != typeof(RectangleContainer)
-                && ppp.GetType() != typeof(PathContainer)
-                && ppp.GetType() != typeof(MediaContainer)
-                && ppp.GetType() != typeof(ImageTableContainer)))
+            foreach (var cot in Containers.Where(c => c.GetType() != typeof(ImageContainer) && c.GetType() != typeof(VectorContainer) && c.GetType() != typeof(RectangleContainer)
+                && c.GetType() != typeof(PathContainer)
+                && c.GetType() != typeof(MediaContainer)
+                && c.GetType() != typeof(ImageTableContainer)))
             {
                 cot.UsedFontText(texts);
             }   
@@ -277,10 +277,10 @@ namespace ValriLia
         /// </summary>
         public override bool IsContentText(string searchtext,bool isignoreupper)
         {
-            foreach (var cot in Containers.Where(ppp => ppp.GetType() != typeof(ImageContainer) && ppp.GetType() != typeof(VectorContainer) && ppp.GetType() != typeof(RectangleContainer)
-                && ppp.GetType() != typeof(PathContainer)
-                && ppp.GetType() != typeof(MediaContainer)
-                && ppp.GetType() != typeof(ImageTableContainer)))
+            foreach (var cot in Containers.Where(c => c.GetType() != typeof(ImageContainer) && c.GetType() != typeof(VectorContainer) && c.GetType() != typeof(RectangleContainer)
+                && c.GetType() != typeof(PathContainer)
+                && c.GetType() != typeof(MediaContainer)
+                && c.GetType() != typeof(ImageTableContainer)))
             {
             
                 if (cot.IsContentText(searchtext, isignoreupper))

@@ -1065,10 +1065,10 @@ namespace ValriLia
 
 
             double scaleValue = Math.Max(widthscaleValue, heightscaleValue);
-            var abcd = this.strokeDashArray.Split(new char[] { ',' });
+            var dashes = this.strokeDashArray.Split(new char[] { ',' });
             string shu = "";
             double numdd;
-            foreach (var n in abcd)
+            foreach (var n in dashes)
             {
                 numdd = 0;
                 if (double.TryParse(n, out numdd))

@@ -1235,11 +1235,11 @@ namespace ValriLia
             // The edit result is stored as a new path resource, and its ID becomes FileName, so
             // Data switches to the new path through its lookup.
             var gc = returnResult as System.Windows.Media.Geometry;
-            var sfsd = gc.Bounds;
+            var bounds = gc.Bounds;
             PathResource pr = new PathResource();
             pr.Data = gc.ToString();
-            pr.Width = sfsd.Width;
-            pr.Height = sfsd.Height;
+            pr.Width = bounds.Width;
+            pr.Height = bounds.Height;
             MainPage.viewModel.PathResources.Add(pr);
             this.FileName = pr.ID;
             Width = rect.Width;
@@ -1265,12 +1265,12 @@ namespace ValriLia
         private static Rect GetTextPathRect(string TextPathString, string Text, double FontSize, FontFamily FontFamily, bool IsBold, bool IsItalic, int CharacterSpacing, double StrokeThickness, FontClass FontClass)
         {
             StringToPathGeometryConverter converter = new StringToPathGeometryConverter();
-            var ss = converter.Convert(TextPathString);
-            var ccc = ss.Bounds;
+            var geometry = converter.Convert(TextPathString);
+            var bounds = geometry.Bounds;
             // The text box is the path bounds padded by 2.5 times the font size on every side, so
             // text laid along the edge stays inside. For example, bounds of 100x50 at size 20 give
             // a 200x150 box moved back 50 on each axis.
-            return new Rect(new Point(ccc.X - FontSize * 2.5, ccc.Y - FontSize * 2.5), new Size(ccc.Width + FontSize * 5, ccc.Height + FontSize * 5));
+            return new Rect(new Point(bounds.X - FontSize * 2.5, bounds.Y - FontSize * 2.5), new Size(bounds.Width + FontSize * 5, bounds.Height + FontSize * 5));
         }
 
         public override bool? DialogResult { get; set; }

@@ -731,17 +731,17 @@ namespace ValriLia
                 {
                     try
                     {
-                        string[] jjs = returnresult.Trim().Replace("\r\n", "/").Split('/');
+                        string[] gradients = returnresult.Trim().Replace("\r\n", "/").Split('/');
                         GradientResource gr = new GradientResource();
-                        foreach (var jj in jjs)
+                        foreach (var gradient in gradients)
                         {
-                            string[] ss = jj.Trim().Split(';');
+                            string[] stops = gradient.Trim().Split(';');
                             MyStops c = new MyStops();
-                            foreach (string hh in ss)
+                            foreach (string stop in stops)
                             {
-                                if (hh != "")
+                                if (stop != "")
                                 {
-                                    string[] res = hh.Trim().Split('|');
+                                    string[] res = stop.Trim().Split('|');
                                     if (res.Length == 2)
                                         c.MyStopList.Add(new MyStop(ColorSpace.colorHx16toRGB(res[1]), double.Parse(res[0]) / 100));
                                 }

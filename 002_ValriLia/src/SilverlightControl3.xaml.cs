@@ -38,7 +38,7 @@ namespace ValriLia
             
             String pri = "-v quiet -print_format json -show_format -show_streams  J:\\ffmpeg\\input.mp4  >c:\\text125.txt";
             // Show command 0 hides the window, so the probe runs without a visible console.
-            IntPtr iop = ShellExecute(IntPtr.Zero, "open", "cmd", "/c ffprobe.exe " + pri, @"j:\ffmpeg", 0);
+            IntPtr hinstance = ShellExecute(IntPtr.Zero, "open", "cmd", "/c ffprobe.exe " + pri, @"j:\ffmpeg", 0);
             return;
         }
 
@@ -49,7 +49,7 @@ namespace ValriLia
                 
                 // Going through cmd /c lets the shell carry out the > redirection, so ffprobe's
                 // JSON report lands in the text file.
-                IntPtr iop = ShellExecute(IntPtr.Zero, "open", "cmd", "/c j:\\ffmpeg\\ffprobe.exe -print_format json -show_format -show_streams  J:\\oukliuuu14.mp4 >c:\\text1255.txt", null, 0);
+                IntPtr hinstance = ShellExecute(IntPtr.Zero, "open", "cmd", "/c j:\\ffmpeg\\ffprobe.exe -print_format json -show_format -show_streams  J:\\oukliuuu14.mp4 >c:\\text1255.txt", null, 0);
             }
         }
 

@@ -79,7 +79,7 @@ namespace ValriLia.Web.Models
             get
             {
                 string rt="";
-                string ggrt="";
+                string sizetext="";
                 // A null DataType gives an empty string before the enum cast, as in ResourceT.
                 if (DataType == null)
                     return "";
@@ -87,20 +87,20 @@ namespace ValriLia.Web.Models
                 {
                     case ResourceTypeEnum.Image:
                         rt = "(图片)";
-                        ggrt = string.Format("宽：{0}像素 高：{1}像素",Width ,Height );
+                        sizetext = string.Format("宽：{0}像素 高：{1}像素",Width ,Height );
                         break;
                     case ResourceTypeEnum.Folder:
                         rt = "(图片组)";
                         // Image groups have no single size.
-                        ggrt = "无法判断大小" ;
+                        sizetext = "无法判断大小" ;
                         break;
                     case ResourceTypeEnum.Path:
                         rt = "(形状)";
-                        ggrt = "可无限放大，不模糊" ;
+                        sizetext = "可无限放大，不模糊" ;
                         break;
                     case ResourceTypeEnum.Vector:
                         rt = "(矢量图)";
-                        ggrt = "可无限放大，不模糊" ;
+                        sizetext = "可无限放大，不模糊" ;
                         break;
                     default:
                         // Other types, including Path's absence here in ResourceT, get only the
@@ -108,7 +108,7 @@ namespace ValriLia.Web.Models
                         rt = "";
                         break;
                 }
-                return rt + ggrt;
+                return rt + sizetext;
     
             }
         }

@@ -22,8 +22,8 @@ namespace ValriLia
             string serviceName = typeof(TService).Name.Substring(1, typeof(TService).Name.Length - 1);
             if (serviceName == "ReportService")
             {
-                string abc = "http://reports.example/Report/" + serviceName + ".svc";
-                var endpointAddress = new EndpointAddress(new Uri(abc), new AddressHeader[] { });
+                string serviceUrl = "http://reports.example/Report/" + serviceName + ".svc";
+                var endpointAddress = new EndpointAddress(new Uri(serviceUrl), new AddressHeader[] { });
                 // The client type must have a public (Binding, EndpointAddress) constructor.
                 // Otherwise GetConstructor returns null and Invoke throws.
                 var constructor = typeof(TServiceClient).GetConstructor(new[] { typeof(Binding), typeof(EndpointAddress) });
@@ -39,8 +39,8 @@ namespace ValriLia
             // that served the application.
             if (serviceName == "UploadService" || serviceName == "UploadOssService")
             {
-                string abc = "http://export.example/" + serviceName + ".svc";
-                var endpointAddress = new EndpointAddress(new Uri(abc), new AddressHeader[] { });
+                string serviceUrl = "http://export.example/" + serviceName + ".svc";
+                var endpointAddress = new EndpointAddress(new Uri(serviceUrl), new AddressHeader[] { });
                 var constructor = typeof(TServiceClient).GetConstructor(new[] { typeof(Binding), typeof(EndpointAddress) });
                 return (TServiceClient)constructor.Invoke(new object[] { WcfFactory<TServiceClient, TService>.custmoerBinding1(), endpointAddress });
             }
