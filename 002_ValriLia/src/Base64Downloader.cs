@@ -309,7 +309,7 @@ namespace ValriLia
                     Status = FileDownLoadStatus.Complete;
                     DownLoadPercent = 100;
                     DownloadCompletedEventArgs args = new DownloadCompletedEventArgs();
-                    args.Result = st as Stream;
+                    args.Result = st;
                     if (downloadCompleted != null)
                     {
                         downloadCompleted(this, args);

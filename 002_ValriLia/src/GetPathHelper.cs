@@ -38,7 +38,7 @@ namespace ValriLia
         {
             try
             {
-                text = HttpUtility.HtmlDecode(text as string);
+                text = HttpUtility.HtmlDecode(text);
                 if (string.IsNullOrEmpty(text))
                     return "";
 

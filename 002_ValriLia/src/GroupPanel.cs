@@ -23,7 +23,7 @@ namespace ValriLia
         }
 
         // Using a DependencyProperty as the backing store for IsResetable.  This enables animation, styling, binding, etc...
-        public static readonly DependencyProperty IsResetableProperty = DependencyProperty.Register("IsResetable", typeof(bool), typeof(GroupPanel), new PropertyMetadata((bool)true, null));
+        public static readonly DependencyProperty IsResetableProperty = DependencyProperty.Register("IsResetable", typeof(bool), typeof(GroupPanel), new PropertyMetadata(true, null));
 
     }
 }

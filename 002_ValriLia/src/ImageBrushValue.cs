@@ -341,9 +341,9 @@ namespace ValriLia
                 // Rescales the crop box from the old picture's size into the new one's, so the
                 // same share of the picture stays shown. Example: width 50 of an old ImageWidth
                 // 100, new picture 400 wide, gives instanceW 200.
-                var instanceW = (double)width / ImageWidth * tu.Width;
+                var instanceW = width / ImageWidth * tu.Width;
                 var tuW = (double)tu.Width;
-                var instanceH = (double)height / ImageHeight * tu.Height;
+                var instanceH = height / ImageHeight * tu.Height;
                 var tuH = (double)tu.Height;
                 // FitTosize fits the rescaled box into the current box size, so the element keeps
                 // its shape on screen while the crop follows the new picture.

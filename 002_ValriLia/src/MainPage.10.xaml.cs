@@ -35,7 +35,7 @@ namespace ValriLia
             }
             else
             {
-                var layers = viewModel.Containers.Where(p => viewModel.Containers.IndexOf(p) <= index && (p as ContainerBase) is FolderContainer && (p.IsVisibleInPaper == Visibility.Visible));
+                var layers = viewModel.Containers.Where(p => viewModel.Containers.IndexOf(p) <= index && p is FolderContainer && (p.IsVisibleInPaper == Visibility.Visible));
                 List<ITextContainer> usedtextarray = new List<ITextContainer>();
 
                 foreach (ContainerBase cb in layers)

@@ -421,7 +421,7 @@ using System.IO;
                 MemoryStream stream = new MemoryStream();
                 // The offsets are scaled with the same factor as the image, while the unscaled
                 // width and height are passed.
-                saveandgetpngstream((int)width, (int)height, perspilitpixel, rowcount, (int)(left * scale), (int)(top * scale), scale, scale, pr, stream);
+                saveandgetpngstream(width, height, perspilitpixel, rowcount, (int)(left * scale), (int)(top * scale), scale, scale, pr, stream);
                 // The stream is rewound so the caller reads from the first byte. The caller owns
                 // and disposes it.
                 stream.Seek(0, SeekOrigin.Begin);
@@ -700,7 +700,7 @@ using System.IO;
                     using (var stream1 = new MemoryStream())
                     {
                         saveandgetpngstream((int)actualwidth, (int)actualheight, perspilitpixel, rowcount,
-                          (int) -left, ( int)-top, scalex, scaley, pr, stream1);
+                          -left, -top, scalex, scaley, pr, stream1);
                         data = stream1.ToArray();
                     }
 

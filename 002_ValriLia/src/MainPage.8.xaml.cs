@@ -482,7 +482,7 @@ namespace ValriLia
                             isPaperlayoutChanged = true;
                         }
 
-                        var newgenerator = layertoimage(currpaper, layer as FolderContainer) as ContainerBase;
+                        var newgenerator = layertoimage(currpaper, layer as FolderContainer);
                         if (newgenerator != null)
                         {
                             currpaper.Containers.Insert(currpaper.Containers.IndexOf(layer), newgenerator);
@@ -502,7 +502,7 @@ namespace ValriLia
                     UndoManager.IsUndoEnable = false;
 
 
-                    var newgenerator = layertoimage(currpaper, layer) as ContainerBase;
+                    var newgenerator = layertoimage(currpaper, layer);
                     if (newgenerator != null)
                     {
                         currpaper.Containers.Insert(currpaper.Containers.IndexOf(layer), newgenerator);

@@ -51,7 +51,7 @@ namespace ValriLia
             // This restores the layout hidden by the changing mode and leaves full screen only if
             // it is active.
             obcontainer.IsHitTestVisible = true;
-            Content content = Application.Current.Host.Content as Content;
+            Content content = Application.Current.Host.Content;
             if (content.IsFullScreen)
             {
                 content.IsFullScreen = false;

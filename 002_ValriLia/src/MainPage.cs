@@ -314,14 +314,14 @@ namespace ValriLia
             // copied into it.
             WriteableBitmap wbitmap = new WriteableBitmap((int)(paperwidth * scalex), (int)(paperheight * scaley));
             int starty = 0;
-            int perheight = (int)Math.Min(perspilitpixel, (int)(paperheight * scaley));
+            int perheight = Math.Min(perspilitpixel, (int)(paperheight * scaley));
             for (int index = 0; index < rowcount; index++)
             {
                 WriteableBitmap wb = creatWriteableBitmap(paperwidth, perheight, starty, scalex, scaley, pr);
                 Rect source = new Rect(0, starty, wb.PixelWidth, wb.PixelHeight);
                 wbitmap.Blit(source, wb, new Rect(0, 0, wb.PixelWidth, wb.PixelHeight));
                 starty += perheight;
-                perheight = (int)Math.Min(perspilitpixel, (int)(paperheight * scaley - starty));
+                perheight = Math.Min(perspilitpixel, (int)(paperheight * scaley - starty));
                 wb.Clear();
                 wb = null;
                 if (index % 4 == 1)
@@ -344,7 +344,7 @@ namespace ValriLia
         private IEnumerable<byte[]> creatImageByteArray(int imgWidth, int imgHeight, int perspilitpixel, int rowcount, int translatex, int translatey, double scalex, double scaley, FrameworkElement pr, bool ispng)
         {
             int starty = 0;
-            int perheight = (int)Math.Min(perspilitpixel, (int)(imgHeight * scaley));
+            int perheight = Math.Min(perspilitpixel, (int)(imgHeight * scaley));
             for (int index = 0; index < rowcount; index++)
             {
                // Strips are produced lazily, so each one is rendered only when the encoder pulls
@@ -354,7 +354,7 @@ namespace ValriLia
                 starty += perheight;
                 // Strip heights follow min(perspilitpixel, remaining). For example, a scaled
                 // height of 1300 with 512-pixel strips gives strips of 512, 512 and 276.
-                perheight = (int)Math.Min(perspilitpixel, (int)(imgHeight * scaley - starty));
+                perheight = Math.Min(perspilitpixel, (int)(imgHeight * scaley - starty));
                 // A forced collection runs on strips 1, 5, 9 and so on, to release the bitmaps of
                 // already-encoded strips during long exports.
                 if (index % 4 == 1)
@@ -385,7 +385,7 @@ namespace ValriLia
         private IEnumerable<FluxJpeg.Core.Image> creatSplitWriteableBitmaps(int imgWidth, int imgHeight, int perspilitpixel, int rowcount, double scalex, double scaley, FrameworkElement pr)
         {
             int starty = 0;
-            int perheight = (int)Math.Min(perspilitpixel, (int)(imgHeight * scaley));
+            int perheight = Math.Min(perspilitpixel, (int)(imgHeight * scaley));
             for (int index = 0; index < rowcount; index++)
             {
                 WriteableBitmap wb = creatWriteableBitmap(imgWidth, perheight, starty, scalex, scaley, pr);
@@ -394,7 +394,7 @@ namespace ValriLia
                 // after that strip has been encoded.
                 yield return wb.ToImage();
                 starty += perheight;
-                perheight = (int)Math.Min(perspilitpixel, (int)(imgHeight * scaley - starty));
+                perheight = Math.Min(perspilitpixel, (int)(imgHeight * scaley - starty));
                 wb.Clear();
                 wb = null;
                 if (index % 4 == 1)

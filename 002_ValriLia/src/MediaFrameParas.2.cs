@@ -486,7 +486,7 @@ namespace ValriLia
                     {
                         // MakeAfterStartMove also updates xpos/ypos and the change flags by ref,
                         // so later steps see the position after all moves.
-                        StringPoint onepoint = MakeAfterStartMove(p as MoveAnimation, f, parentpaper, t1, d, ref point33, ref xpos, ref ypos, ref ischandex, ref ischandey);
+                        StringPoint onepoint = MakeAfterStartMove(p, f, parentpaper, t1, d, ref point33, ref xpos, ref ypos, ref ischandex, ref ischandey);
                         if (p == lab[0])
                         {
                             if (p == lab.Last())
@@ -548,7 +548,7 @@ namespace ValriLia
                     Point point33 = new Point(f.X, f.Y);
                     foreach (MoveAnimation p in lab)
                     {
-                        StringPoint onepoint = MakeAfterStartMove(p as MoveAnimation, f, parentpaper, t1, d, ref point33, ref xpos, ref ypos, ref ischandex, ref ischandey);
+                        StringPoint onepoint = MakeAfterStartMove(p, f, parentpaper, t1, d, ref point33, ref xpos, ref ypos, ref ischandex, ref ischandey);
                         if (p == lab[0])
                         {
                             if (p == lab.Last())
@@ -740,7 +740,7 @@ namespace ValriLia
                 Point point33 = new Point(f.X, f.Y);
                 foreach (MoveAnimation p in lab)
                 {
-                    StringPoint onepoint = MakeAfterStartMove(p as MoveAnimation, f, parentpaper, t1, d, ref point33, ref xpos, ref ypos, ref ischandex, ref ischandey);
+                    StringPoint onepoint = MakeAfterStartMove(p, f, parentpaper, t1, d, ref point33, ref xpos, ref ypos, ref ischandex, ref ischandey);
                     if (p == lab[0])
                     {
                         if (p == lab.Last())

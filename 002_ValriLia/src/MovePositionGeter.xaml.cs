@@ -124,7 +124,7 @@ namespace ValriLia
             // page takes clicks normally after closing.
             this.Closed -= new EventHandler(ColorGeter_Closed);
             hitmask.MouseLeftButtonDown -= new MouseButtonEventHandler(mainpage_MouseLeftButtonDown);
-            UIElement parent = Application.Current.RootVisual as UIElement;
+            UIElement parent = Application.Current.RootVisual;
 
             hitmask.Visibility = Visibility.Collapsed;
             hitmask.Opacity = 1;

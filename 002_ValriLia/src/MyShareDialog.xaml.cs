@@ -86,7 +86,7 @@ namespace ValriLia
             // undoing edits made to an existing share through the window.
             if (ssw.DialogResult == true && ssw.DialogResult.HasValue)
             {
-                UsersResourceShare model = (ssw as ShareSetWindow).DataContext as UsersResourceShare;
+                UsersResourceShare model = ssw.DataContext as UsersResourceShare;
                 model.UserName = WebContext.Current.User.Name;
                 // Edited shares are already in the set, and only new ones are added.
                 if (!context.UsersResourceShares.Contains(model))

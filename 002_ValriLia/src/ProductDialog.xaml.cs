@@ -880,7 +880,7 @@ namespace ValriLia {
                     result = obj.Entities.First();
                     this.CurrentSelected.DataContext = result;
                     this.CurrentSelected.Visibility = System.Windows.Visibility.Visible;
-                    setfavDisplayText(((Product)result).ID);
+                    setfavDisplayText(result.ID);
 
                 }
                 else {

@@ -13,7 +13,7 @@ namespace ValriLia
         // Dependency properties
         public static readonly DependencyProperty ResizableProperty =
             DependencyProperty.Register("Resizable", typeof(bool), typeof(ResizablePanel),
-                new PropertyMetadata((bool)true,
+                new PropertyMetadata(true,
                     new PropertyChangedCallback(OnResizablePropertyChanged)));
 
         public bool Resizable
@@ -30,7 +30,7 @@ namespace ValriLia
 
           public static readonly DependencyProperty IsMovableProperty =
             DependencyProperty.Register("IsMovable", typeof(bool), typeof(ResizablePanel),
-                new PropertyMetadata((bool)true, null));
+                new PropertyMetadata(true, null));
 
           public bool IsMovable
           {
@@ -40,7 +40,7 @@ namespace ValriLia
 
           public static readonly DependencyProperty IsFixSizeProperty =
           DependencyProperty.Register("IsFixSize", typeof(bool), typeof(ResizablePanel),
-              new PropertyMetadata((bool)false, null));
+              new PropertyMetadata(false, null));
 
           public bool IsFixSize
           {
@@ -51,7 +51,7 @@ namespace ValriLia
           #region OnlyInPrison
           public static readonly DependencyProperty OnlyInPrisonProperty =
         DependencyProperty.Register("OnlyInPrison", typeof(bool), typeof(ResizablePanel),
-            new PropertyMetadata((bool)false, new PropertyChangedCallback(OnlyInPrisonPropertyChanged)));
+            new PropertyMetadata(false, new PropertyChangedCallback(OnlyInPrisonPropertyChanged)));
 
           public bool OnlyInPrison
           {

@@ -106,7 +106,7 @@ namespace ValriLia
         {
             get
             {
-                return Math.Round((double)this.totalBytes / 1024, 0);
+                return Math.Round(this.totalBytes / 1024, 0);
             }
         }
 

@@ -47,7 +47,7 @@ namespace ValriLia
                             // A BaseImageInit is wrapped in a new BaseImage before it is added to
                             // the layouter images.
                             image = new BaseImage(obj as BaseImageInit);
-                            MoldViewModel.AddToLayouterImages(image as BaseImage);
+                            MoldViewModel.AddToLayouterImages(image);
                         }
                         (DataContext as Customer).商标 = obj.ID;
                         return;
@@ -59,7 +59,7 @@ namespace ValriLia
                         if (image == null)
                         {
                             image = obj as BaseImage;
-                            MoldViewModel.AddToLayouterImages(image as BaseImage);
+                            MoldViewModel.AddToLayouterImages(image);
                         }
                         (DataContext as Customer).商标 = obj.ID;
                         return;
@@ -101,7 +101,7 @@ namespace ValriLia
                         if (image == null)
                         {
                             image = new BaseImage(obj as BaseImageInit);
-                            MoldViewModel.AddToLayouterImages(image as BaseImage);
+                            MoldViewModel.AddToLayouterImages(image);
                         }
                         (DataContext as Customer).二维码 = obj.ID;
                         return;
@@ -112,7 +112,7 @@ namespace ValriLia
                         if (image == null)
                         {
                             image = obj as BaseImage;
-                            MoldViewModel.AddToLayouterImages(image as BaseImage);
+                            MoldViewModel.AddToLayouterImages(image);
                         }
                         image = obj as BaseImage;
                         (DataContext as Customer).二维码 = obj.ID;

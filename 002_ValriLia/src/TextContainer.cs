@@ -1307,7 +1307,7 @@ namespace ValriLia
             get
             {
 
-                return (double)lineHeight;
+                return lineHeight;
             }
             set
             {
