@@ -79,8 +79,7 @@ namespace ValriLia
 
         private static bool IsVisibilityInverted(object parameter)
         {
-            var isVisibilityInverted = GetVisibilityMode(parameter) == Visibility.Collapsed;
-            return isVisibilityInverted;
+            return GetVisibilityMode(parameter) == Visibility.Collapsed;
         }
         #endregion
     }

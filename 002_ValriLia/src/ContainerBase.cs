@@ -386,8 +386,7 @@ namespace ValriLia
             // True when the fill image needs formatting and the layer covers less than 90% of the
             // source image's area. Example: a 100 by 100 layer over a 200 by 200 image gives 0.25.
             // This reads the fill image without null checks.
-            bool flag = this.Fill.IsFormatFirst() && this.width * this.height / (this.Fill.ImageBrushValue.ImageFrom.Width * this.Fill.ImageBrushValue.ImageFrom.Height) < 0.9;
-            return flag;
+            return this.Fill.IsFormatFirst() && this.width * this.height / (this.Fill.ImageBrushValue.ImageFrom.Width * this.Fill.ImageBrushValue.ImageFrom.Height) < 0.9;
         }
         public virtual bool IsFormatForeground()
         {
@@ -659,8 +658,7 @@ namespace ValriLia
 
         public virtual List<string> GetMediaNameList()
         {
-            List<string> list = new List<string>();
-            return list;
+            return new List<string>();
         }
         public virtual List<BaseImage> GetImages()
         {
@@ -703,8 +701,7 @@ namespace ValriLia
         }
         public virtual List<MediaResource> GetMedias()
         {
-            List<MediaResource> list = new List<MediaResource>();
-            return list;
+            return new List<MediaResource>();
         }
         /// <summary>
         /// Effect data that is switched off is dropped before saving. The brush-on brush is kept

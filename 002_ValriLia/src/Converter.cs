@@ -69,8 +69,7 @@ namespace ValriLia
             //转换字符串时一定要加{1:X2}
             //不加{1:X2}会导致程序运行不出错，但获得的值会由6位改为8位，然后和前面的8位1相连接，
             //导致ConvertBack时8位的值不能匹配提示“有效颜色值只能为6位”的问题
-            string hexColor = string.Format("{0:X2}{1:X2}{2:X2}", c.R, c.G, c.B);
-            return hexColor;
+            return string.Format("{0:X2}{1:X2}{2:X2}", c.R, c.G, c.B);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
@@ -94,8 +93,7 @@ namespace ValriLia
                 Byte g = Byte.Parse(hexColor.Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
                 Byte b = Byte.Parse(hexColor.Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
                 // Alpha is always restored as fully opaque, since Convert does not keep it.
-                Color c = Color.FromArgb(255, r, g, b);
-                return c;
+                return Color.FromArgb(255, r, g, b);
             }
             else
             {
@@ -518,8 +516,7 @@ namespace ValriLia
             // The value must be a boxed int; the result is a fixed pixel length, never Star or
             // Auto.
             int i = (int)value;
-            GridLength g = new GridLength(i);
-            return g;
+            return new GridLength(i);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

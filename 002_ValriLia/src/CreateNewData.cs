@@ -18,8 +18,7 @@ namespace ValriLia
             // A fresh list is built and read on every call. Nothing is cached here.
             List<MoldClass> mcs = new List<MoldClass>();
             
-            List<MoldClass> ms = Helps.GetOjectsFromJson<List<MoldClass>>(mcs, new Uri("/ValriLia;component/blankpaper.txt", UriKind.Relative));
-            return ms;
+            return Helps.GetOjectsFromJson<List<MoldClass>>(mcs, new Uri("/ValriLia;component/blankpaper.txt", UriKind.Relative));
         }
    
         }

@@ -51,8 +51,7 @@ namespace ValriLia
 
         private double pxtomm(double px)
         {
-            var result = GlobalConfig.PXTOMM(DPI, px);
-            return result;
+            return GlobalConfig.PXTOMM(DPI, px);
         }
     }
 }

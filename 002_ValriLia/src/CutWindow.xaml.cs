@@ -59,13 +59,11 @@ namespace ValriLia
         }
         double mmtopx(double mm)
         {
-            double px = GlobalConfig.MMTOPX(GlobalConfig.DPI, mm);
-            return px;
+            return GlobalConfig.MMTOPX(GlobalConfig.DPI, mm);
         }
         double pxtomm(double px)
         {
-            double mm = GlobalConfig.PXTOMM(GlobalConfig.DPI, px);
-            return mm;
+            return GlobalConfig.PXTOMM(GlobalConfig.DPI, px);
         }
         private void PrintWidth_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {

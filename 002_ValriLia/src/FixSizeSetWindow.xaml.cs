@@ -166,13 +166,11 @@ namespace ValriLia
         }
         private double pxtomm(double px)
         {
-            double mm = GlobalConfig.PXTOMM(this.DPI, px);
-            return mm;
+            return GlobalConfig.PXTOMM(this.DPI, px);
         }
         private double mmtopx(double mm)
         {
-            double px = GlobalConfig.MMTOPX(this.DPI, mm);
-            return px;
+            return GlobalConfig.MMTOPX(this.DPI, mm);
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)

@@ -165,16 +165,14 @@ namespace ValriLia
 
         public static Uri GetResourceURI(string filename, string resourcttype)
         {
-            Uri uri = new Uri(ResourceServer + "GetResource.ashx" + "?" + "filename=" + filename + "&" + "type="+resourcttype, UriKind.Absolute);
+            return new Uri(ResourceServer + "GetResource.ashx" + "?" + "filename=" + filename + "&" + "type="+resourcttype, UriKind.Absolute);
 
-            return uri;
         }
         public static Uri GetDesignerURI()
         {
             //简化一个服务器
             string urlstr = ResourceServer + "Services//GetDesigner.ashx";
-            Uri uri = new Uri(urlstr, UriKind.Absolute);
-            return uri;
+            return new Uri(urlstr, UriKind.Absolute);
         }
 
         public static event EventHandler ScaleValueChanged;

@@ -1040,8 +1040,7 @@ namespace ValriLia
             }
             //输出文件路径
             string outfile = tempfilepath;
-            string parameter =parapathcom + addpara + outfile;
-            return parameter;
+            return parapathcom + addpara + outfile;
         }
         /// <summary>
         /// 获取媒体色信息
@@ -2527,8 +2526,7 @@ namespace ValriLia
         public static T GetOjectFromJson<T>(this T Obj, string jsonstring)
         {
             DataContractJsonSerializer deseralizer = new DataContractJsonSerializer(typeof(T));
-            T ss = (T)deseralizer.ReadObject(new MemoryStream(Encoding.UTF8.GetBytes(jsonstring)));
-            return ss;
+            return (T)deseralizer.ReadObject(new MemoryStream(Encoding.UTF8.GetBytes(jsonstring)));
         }
 
         /// <summary>
@@ -2662,8 +2660,7 @@ namespace ValriLia
                 maxx = Math.Max(maxx, point.X);
                 maxy = Math.Max(maxy, point.Y);
             }
-            Rect result = new Rect(new System.Windows.Point(minx, miny), new System.Windows.Point(maxx, maxy));
-            return result;
+            return new Rect(new System.Windows.Point(minx, miny), new System.Windows.Point(maxx, maxy));
         }
         /// <summary>
         /// 判断范围rect2是否完全包含在rect1里，（包含边缘相等）如果是一个非法矩形则返回false
@@ -2714,8 +2711,7 @@ namespace ValriLia
         {
             System.Windows.Point poi = new System.Windows.Point();
 
-            WriteableBitmap newimg = TrimImage(img, ref poi);
-            return newimg;
+            return TrimImage(img, ref poi);
         }
         public static WriteableBitmap TrimImage(BitmapSource img, ref System.Windows.Point startpoint)
         {
@@ -3298,8 +3294,7 @@ namespace ValriLia
             }
             if (loaderarray.Count > 0)
             {
-                MultiLoading mlloa = new MultiLoading(loaderarray);
-                Loader.ShowLoading(mlloa);
+                Loader.ShowLoading(new MultiLoading(loaderarray));
                 foreach (var la in loaderarray)
                 {
                     la.Start(true);

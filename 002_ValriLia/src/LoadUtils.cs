@@ -644,8 +644,7 @@ namespace ValriLia
         {
             string path = Config.resourcePath;//本地存储路径
 
-            string dirfolder = path + "\\" + folder;
-            return dirfolder;
+            return path + "\\" + folder;
         }
 
         /// <summary>
@@ -1251,8 +1250,7 @@ namespace ValriLia
             }
             using (var fileStreamSource = System.IO.File.OpenRead(filePath))
             {
-                var bytes = fileStreamSource.GetAllBytes();
-                return bytes;
+                return fileStreamSource.GetAllBytes();
             }
         }
 
@@ -1299,8 +1297,7 @@ namespace ValriLia
                 {
                     fileislocalpath = fileislocalpath.Replace(".jpg", ".tbi").Replace(".png", ".tbi");
                 }
-                Stream str = GetFileFromStoree(fileislocalpath);
-                return str;
+                return GetFileFromStoree(fileislocalpath);
             }
             catch
             {

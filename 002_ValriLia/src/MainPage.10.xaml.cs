@@ -682,8 +682,7 @@ namespace ValriLia
             if (string.IsNullOrEmpty(pathstring))
                 return new StringToPathGeometryConverter().Convert(pathstring);
 
-            var geometry = new StringToPathGeometryConverter().Convert(pathstring);
-            return geometry;
+            return new StringToPathGeometryConverter().Convert(pathstring);
         }
     }
 }

@@ -465,8 +465,7 @@ namespace ValriLia
                         typeof(ContainerItem));
                 DependencyObject b = VisualTreeHelper.GetChild(item, 0);
                 DependencyObject viewBox = VisualTreeHelper.GetChild(b, 0);
-                var rectBitmap = new WriteableBitmap(viewBox as Viewbox, null);
-                return rectBitmap;
+                return new WriteableBitmap(viewBox as Viewbox, null);
             }
             else
             {
@@ -474,8 +473,7 @@ namespace ValriLia
                 DependencyObject obj3 = VisualTreeHelper.GetChild(i, 0);
                 DependencyObject obj4 = VisualTreeHelper.GetChild(obj3, 0);
                 DependencyObject obj5 = VisualTreeHelper.GetChild(obj4, 0);
-                var rectBitmap = new WriteableBitmap(obj5 as Rectangle, null);
-                return rectBitmap;
+                return new WriteableBitmap(obj5 as Rectangle, null);
             }
         }
 

@@ -442,8 +442,7 @@ namespace ValriLia
             #endregion
             try
             {
-                WriteableBitmap bitmap = saveandgetWriteableBitmap((int)widthdouble, (int)heightdouble, rowHeight, rowCount, widthScale, heightScale, originalCanvas);
-                return bitmap;
+                return saveandgetWriteableBitmap((int)widthdouble, (int)heightdouble, rowHeight, rowCount, widthScale, heightScale, originalCanvas);
             }
             catch (OutOfMemoryException)
             {

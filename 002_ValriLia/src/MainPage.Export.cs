@@ -40,8 +40,7 @@ namespace ValriLia
                 double height = p.Height;
                 try
                 {
-                    WriteableBitmap bitmap = new WriteableBitmap(cbb, tg);
-                    return bitmap;
+                    return new WriteableBitmap(cbb, tg);
                 }
                 catch (Exception e)
                 {
@@ -74,8 +73,7 @@ namespace ValriLia
                     }
                     else
                     {
-                        WriteableBitmap bitmap = new WriteableBitmap(cbb, tt);
-                        return bitmap;
+                        return new WriteableBitmap(cbb, tt);
                     }
                 }
                 catch
@@ -198,8 +196,7 @@ namespace ValriLia
                 }
 
 
-                var bitmap1 = new WriteableBitmap(cbb, tg);
-                return bitmap1;
+                return new WriteableBitmap(cbb, tg);
             }
             catch (Exception e)
             {

@@ -365,8 +365,7 @@ namespace ValriLia
 
         public override List<BaseImage> GetImages()
         {
-            List<BaseImage> temp = base.GetImages();
-            return temp;
+            return base.GetImages();
         }
 
         public override List<MediaResource> GetMedias()

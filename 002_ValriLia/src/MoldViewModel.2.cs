@@ -921,8 +921,7 @@ namespace ValriLia
         public static bool IsInLayouterImages(FileInfo info, ValriLia.Web.Models.ResourceTypeEnum rt)
         {
             // A file matches only when path, length and type are all equal.
-            bool findresult = layouterImages.Any((p) => p.LocalFileName == info.FullName && p.Length == info.Length&&p.RT==rt);
-            return findresult;
+            return layouterImages.Any((p) => p.LocalFileName == info.FullName && p.Length == info.Length&&p.RT==rt);
         }
         public static BaseImage isuploaded(FileInfo info, ValriLia.Web.Models.ResourceTypeEnum rt)
         {
@@ -930,8 +929,7 @@ namespace ValriLia
             {
                 // The last match wins, so when there are duplicates the most recent import is
                 // returned. Returns null when nothing matches.
-                BaseImage baseimage = MoldViewModel.layouterImages.LastOrDefault(f => f.Length == info.Length && f.LocalFileName == info.FullName && f.RT == rt);
-                return baseimage;
+                return MoldViewModel.layouterImages.LastOrDefault(f => f.Length == info.Length && f.LocalFileName == info.FullName && f.RT == rt);
             }
             catch (Exception)
             {

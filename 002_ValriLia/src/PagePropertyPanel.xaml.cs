@@ -100,8 +100,7 @@ namespace ValriLia
                 dpi = ppt.DPI;
             }
 
-            double dpitodo = GlobalConfig.MMTOPX(dpi, mm);
-            return dpitodo;
+            return GlobalConfig.MMTOPX(dpi, mm);
         }
         private double pxtomm(double px)
         {
@@ -111,8 +110,7 @@ namespace ValriLia
             {
                 dpi = ppt.DPI;
             }
-            double dpitodo = GlobalConfig.PXTOMM(dpi, px);
-            return dpitodo; 
+            return GlobalConfig.PXTOMM(dpi, px);
         }
 
         /// <summary>

@@ -275,14 +275,12 @@ namespace ValriLia
         /// </summary>
         private double pxtomm(double px)
         {
-            double d= GlobalConfig.PXTOMM(DPI, px);
-            return d;
+            return GlobalConfig.PXTOMM(DPI, px);
         }
 
         private double mmtopx(double mm)
         {
-            double d = GlobalConfig.MMTOPX(DPI, mm);
-            return d;
+            return GlobalConfig.MMTOPX(DPI, mm);
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)

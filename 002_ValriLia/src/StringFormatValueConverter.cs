@@ -20,13 +20,11 @@ namespace ValriLia
             {
                 // Keeps only the first 10 characters of the formatted text. A 15-character result
                 // keeps 10, while a 6-character one makes Substring throw and comes back whole.
-                string vs = String.Format(CultureInfo.CurrentUICulture, this.formatString, value).Substring(0,10);
-                return vs;
+                return String.Format(CultureInfo.CurrentUICulture, this.formatString, value).Substring(0,10);
             }
             catch
             {
-                string vs = String.Format(CultureInfo.CurrentUICulture, this.formatString, value);
-                return vs;
+                return String.Format(CultureInfo.CurrentUICulture, this.formatString, value);
             }
         }
 

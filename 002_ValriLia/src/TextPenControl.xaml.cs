@@ -42,15 +42,13 @@ namespace ValriLia
         private double ScalePointSize
         {
             get {
-                double scalePointSize = PointSize / DialogViewModel.DialogScale;
-                return scalePointSize;
+                return PointSize / DialogViewModel.DialogScale;
             }
         }
         private double linesize
         {
             get {
-                double linesize = 1d / EditorViewModel.scale;
-                return linesize;
+                return 1d / EditorViewModel.scale;
             }
         }
         private double PointSizeHalf
@@ -523,8 +521,7 @@ namespace ValriLia
         private double ConvertPositionAngel(Point soucePoint,Point targetPoint)
         {
 
-            double angle = Math.Atan2(targetPoint.Y - soucePoint.Y, targetPoint.X - soucePoint.X);
-            return angle;
+            return Math.Atan2(targetPoint.Y - soucePoint.Y, targetPoint.X - soucePoint.X);
         }
         #region private void Image_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) ...
         /// <summary>

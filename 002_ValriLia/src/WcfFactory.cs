@@ -114,8 +114,7 @@ namespace ValriLia
                 MaxReceivedMessageSize = 2147483647
             };
 
-            CustomBinding binding = new CustomBinding(bindingElement, httpBindingElement);
-            return binding; 
+            return new CustomBinding(bindingElement, httpBindingElement);
         }
 
         private static Binding custmoerBinding3()
@@ -134,8 +133,7 @@ namespace ValriLia
            
 
 
-            CustomBinding binding = new CustomBinding(  bindingElement, httpBindingElement);           
-            return binding;
+            return new CustomBinding(  bindingElement, httpBindingElement);
         }
         private static Binding custmoerBinding2()
         {
@@ -148,8 +146,7 @@ namespace ValriLia
                 MaxReceivedMessageSize = 104857600
             };
 
-            CustomBinding binding = new CustomBinding(  bindingElement, httpBindingElement);
-            return binding;
+            return new CustomBinding(  bindingElement, httpBindingElement);
         }
         /// <summary>
         /// 20971520 bytes is 20 × 1024 × 1024, a 20 MB cap on buffered and received messages.
@@ -167,8 +164,7 @@ namespace ValriLia
                 MaxReceivedMessageSize = 20971520
             };
 
-            CustomBinding binding = new CustomBinding( bindingElement, httpBindingElement);
-            return binding;
+            return new CustomBinding( bindingElement, httpBindingElement);
         }
 
          private static Binding httpbaseBinding()

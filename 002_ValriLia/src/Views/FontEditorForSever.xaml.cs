@@ -46,8 +46,7 @@ namespace ValriLia.Views
             InitializeComponent();
             if (!batchMode)
             {
-                ResourceDomainContext rrr = new ResourceDomainContext();
-                this.productDomainDataSource.DomainContext = rrr;
+                this.productDomainDataSource.DomainContext = new ResourceDomainContext();
                 this.productDomainDataSource.Load();
             }
         }
