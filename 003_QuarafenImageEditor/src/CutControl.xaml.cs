@@ -249,10 +249,10 @@ namespace Quarafen.ImageEditor
                 {
                     (this.DataContext as PropertyBase).MustPay = true;
 
-                    byte[] aa = Convert.FromBase64String(result.data);
+                    byte[] imageBytes = Convert.FromBase64String(result.data);
 
                     BitmapSource source = new BitmapImage();
-                    source.SetSource(new MemoryStream(aa));
+                    source.SetSource(new MemoryStream(imageBytes));
                     int w = source.PixelWidth;
                     int h = source.PixelHeight;
                     // If the returned image's landscape or portrait shape differs from the
@@ -262,12 +262,12 @@ namespace Quarafen.ImageEditor
                     {
                         Grid g= new Grid();
                   
-                        RotateTransform rtfm  = new RotateTransform();
+                        RotateTransform rotateTransform  = new RotateTransform();
                         System.Windows.Controls.Image image = new System.Windows.Controls.Image();
                         image.Source = source;
                        
-                        rtfm.Angle = -90;
-                        image.RenderTransform =  rtfm;
+                        rotateTransform.Angle = -90;
+                        image.RenderTransform =  rotateTransform;
                         image.RenderTransformOrigin = new Point(0, 0);
 
                         g.Children.Add(image);
@@ -451,17 +451,17 @@ namespace Quarafen.ImageEditor
 
             // The encoder writes to memory first; the whole result is then copied to the target
             // stream.
-            MemoryStream mi = new MemoryStream();
-            JpegEncoder encoder = new JpegEncoder(img, 100, mi);
+            MemoryStream memoryStream = new MemoryStream();
+            JpegEncoder encoder = new JpegEncoder(img, 100, memoryStream);
 
             encoder.Encode();
 
 
-            mi.Seek(0, System.IO.SeekOrigin.Begin);
-            byte[] bb = new byte[mi.Length];
-            mi.Read(bb, 0, (int)mi.Length);
+            memoryStream.Seek(0, System.IO.SeekOrigin.Begin);
+            byte[] buffer = new byte[memoryStream.Length];
+            memoryStream.Read(buffer, 0, (int)memoryStream.Length);
 
-            fs.Write(bb, 0, bb.Length);
+            fs.Write(buffer, 0, buffer.Length);
         }
 
         void ct_CatchCommandEvent(object sender, EventArgs e)

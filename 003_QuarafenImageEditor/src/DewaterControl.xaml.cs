@@ -247,8 +247,8 @@ namespace Quarafen.ImageEditor
                 if (suffix == "png")
                 {
                     ImageTools.IO.Png.PngEncoder encoder = new ImageTools.IO.Png.PngEncoder();
-                    ImageTools.ExtendedImage ee = ImageTools.ImageExtensions.ToImage(bmap, 1);
-                    ImageTools.ImageExtensions.WriteToStream(ee, fs, name + "." + suffix);
+                    ImageTools.ExtendedImage extendedImage = ImageTools.ImageExtensions.ToImage(bmap, 1);
+                    ImageTools.ImageExtensions.WriteToStream(extendedImage, fs, name + "." + suffix);
                 }
                 else
                 {
@@ -369,10 +369,10 @@ namespace Quarafen.ImageEditor
             try
             {
             HttpWebRequest webRequest = asyncResult.AsyncState as HttpWebRequest;
-            StreamWriter swwwwww = new StreamWriter(webRequest.EndGetRequestStream(asyncResult));
-            swwwwww.Write(postData);
-            swwwwww.Close();
-            swwwwww.Dispose();
+            StreamWriter writer = new StreamWriter(webRequest.EndGetRequestStream(asyncResult));
+            writer.Write(postData);
+            writer.Close();
+            writer.Dispose();
             webRequest.BeginGetResponse(new AsyncCallback(ResponseReady), webRequest);
             }
             catch (Exception e)

@@ -166,7 +166,7 @@ namespace Quarafen.ImageEditor
         private void clearMemory()
         {
             DispatcherTimer timer = new DispatcherTimer();
-            timer.Tick += (sss, eee) =>
+            timer.Tick += (sender, e) =>
             {
                 GC.Collect();
                 // GC.Collect runs at 2 s and again 3 s later, then the timer stops.

@@ -224,7 +224,7 @@ namespace Quarafen.ImageEditor
         {
 
             DispatcherTimer timer = new DispatcherTimer();
-            timer.Tick += (sss, eee) =>
+            timer.Tick += (sender, e) =>
             {
                 GC.Collect();
                 // GC runs twice: at 2 s, then the interval is 3 s, so again at 5 s before

@@ -15,10 +15,10 @@ namespace Quarafen.ImageEditor
         {
         }
 
-        public EraserableEffectProperty(EraserableEffect effect, List<NormalBrush> blushes)
+        public EraserableEffectProperty(EraserableEffect effect, List<NormalBrush> brushes)
         {
             this.effect = effect;
-            tools = blushes;
+            tools = brushes;
         }
 
         private EraserableEffect effect;

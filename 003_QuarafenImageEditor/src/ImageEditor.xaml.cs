@@ -100,14 +100,14 @@ namespace Quarafen.ImageEditor
         {
             if (!isshouareachanging)
                 return;
-            var ee = (Rectangle)sender;
+            var area = (Rectangle)sender;
             double changey, changex, newTop, newLeft;
             // Uses the delta since the last event. The pointer is stored again afterwards, so
             // movement accumulates step by step.
             changey = e.GetPosition(null).Y - currentshowpointer.Y;
             changex = e.GetPosition(null).X - currentshowpointer.X;
-            newTop = changey + Canvas.GetTop(ee);
-            newLeft = changex + Canvas.GetLeft(ee);
+            newTop = changey + Canvas.GetTop(area);
+            newLeft = changex + Canvas.GetLeft(area);
 
             valitadata(newTop, newLeft);
             currentshowpointer = e.GetPosition(null);

@@ -305,8 +305,8 @@ namespace Quarafen.ImageEditor
             {
                 HttpWebRequest request = asyncResult.AsyncState as HttpWebRequest;
                 output = request.EndGetRequestStream(asyncResult);
-                FileInfo fifo = new FileInfo(uploadPath);
-                PushData(fifo, output);
+                FileInfo fileInfo = new FileInfo(uploadPath);
+                PushData(fileInfo, output);
                 StreamWriter stOut = new StreamWriter(output);
                 stOut.Write(postData);
                 stOut.Close();

@@ -203,7 +203,7 @@ namespace Quarafen.ImageEditor
             // The timer first fires after 2 s, then its interval grows to 3 s. The second tick,
             // about 5 s in, sees 3000 and stops, giving exactly two collections.
             DispatcherTimer timer = new DispatcherTimer();
-            timer.Tick += new EventHandler((object sss, EventArgs eee) =>
+            timer.Tick += new EventHandler((object sender, EventArgs e) =>
             {
                 GC.Collect();
                 if (timer.Interval == TimeSpan.FromMilliseconds(3000))

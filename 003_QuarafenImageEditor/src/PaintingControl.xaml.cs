@@ -216,7 +216,7 @@ namespace Quarafen.ImageEditor
         {
             var timer = new System.Windows.Threading.DispatcherTimer();
 
-            timer.Tick += (sss, eee) =>
+            timer.Tick += (sender, e) =>
             {
                 System.GC.Collect();
                 if (timer.Interval == TimeSpan.FromMilliseconds(3000))

@@ -227,7 +227,7 @@ namespace Quarafen.ImageEditor
         {
             // The pen mode flag is restored after the capture. If the preview was not on, it is
             // turned on and stays on afterwards.
-            var ispenbe = ispen;
+            var wasPen = ispen;
             ispen = false;
              
             if (points.Count() > 1 || (ct.ColorKey > 0 && isPreview))
@@ -242,16 +242,16 @@ namespace Quarafen.ImageEditor
                 img.Source = new WriteableBitmap(catcher, null);
                 img.OpacityMask = null;
             }
-            ispen = ispenbe;
+            ispen = wasPen;
         }
         /// <summary>
         /// 画折线和贝塞尔曲线
         /// </summary>
-        private void Draw(bool isforbit=false)
+        private void Draw(bool force=false)
         {
             // In erase mode, redraws are skipped unless forced. clearpoints forces one so the
             // markers disappear.
-            if (ispen == false&&isforbit==false)
+            if (ispen == false&&force==false)
             {
 
                 return;
@@ -695,12 +695,12 @@ namespace Quarafen.ImageEditor
                 ControlPoint p0 = GetMousePoint(e);
                 try
                 {
-                    ControlPoint ppp = points.Last();
-                    double angel = ConvertPositionAngel(new Point(ppp.X, ppp.Y), new Point(p0.X, p0.Y));
+                    ControlPoint lastPoint = points.Last();
+                    double angel = ConvertPositionAngel(new Point(lastPoint.X, lastPoint.Y), new Point(p0.X, p0.Y));
                     double y = Math.Sin(angel);
                     double x = Math.Cos(angel);
                     //计算前后辅助点的偏移量
-                    ControlPoint p01 = new ControlPoint(new Point(x * ScalePointSize + ppp.X, y * ScalePointSize + ppp.Y));
+                    ControlPoint p01 = new ControlPoint(new Point(x * ScalePointSize + lastPoint.X, y * ScalePointSize + lastPoint.Y));
                     ControlPoint p02 = new ControlPoint(new Point(p0.X - x * ScalePointSize * 2, -y * ScalePointSize * 2 + p0.Y));
 
                     points.Add(p01);

@@ -320,7 +320,7 @@ namespace Quarafen.ImageEditor
             // Runs two collections after the image swap. The first tick at 2 s raises the interval
             // to 3 s. The second tick at 5 s sees 3000 ms and stops the timer.
             System.Windows.Threading.DispatcherTimer timer = new System.Windows.Threading.DispatcherTimer();
-            timer.Tick += new EventHandler((sss, eee) =>
+            timer.Tick += new EventHandler((sender, e) =>
             {
                 GC.Collect();
                 if (timer.Interval == TimeSpan.FromMilliseconds(3000))

@@ -10,7 +10,7 @@ namespace Quarafen.ImageEditor
         /// Width-to-height ratio of the original image, fixed at construction. For 800×600 it is
         /// about 1.333, so a width of 400 sets the height to 300.
         /// </summary>
-        double bl;
+        double ratio;
         public Size ReturnSize;
 
         public ResizeWidow(Size imgsize)
@@ -21,7 +21,7 @@ namespace Quarafen.ImageEditor
             // The maxima equal the original size, so the dialog can only shrink the image.
             PXWidth.Maximum = imgsize.Width;
             PXHeight.Maximum = imgsize.Height;
-            bl = imgsize.Width / imgsize.Height;
+            ratio = imgsize.Width / imgsize.Height;
             this.PXWidth.ValueChanged += new RoutedPropertyChangedEventHandler<double>(PXWidth_ValueChanged);
             PXHeight.ValueChanged += new RoutedPropertyChangedEventHandler<double>(PXHeight_ValueChanged);
         }
@@ -42,14 +42,14 @@ namespace Quarafen.ImageEditor
             // The partner's handler is detached while its value is set, so that change does not
             // fire back and rewrite this field.
             PXHeight.ValueChanged -= new RoutedPropertyChangedEventHandler<double>(PXHeight_ValueChanged);
-            PXHeight.Value = e.NewValue / bl;
+            PXHeight.Value = e.NewValue / ratio;
             PXHeight.ValueChanged += new RoutedPropertyChangedEventHandler<double>(PXHeight_ValueChanged);
         }
 
         void PXHeight_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             PXWidth.ValueChanged -= new RoutedPropertyChangedEventHandler<double>(PXWidth_ValueChanged);
-            PXWidth.Value = e.NewValue * bl;
+            PXWidth.Value = e.NewValue * ratio;
             PXWidth.ValueChanged += new RoutedPropertyChangedEventHandler<double>(PXWidth_ValueChanged);
         }
 
