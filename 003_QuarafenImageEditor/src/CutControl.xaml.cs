@@ -352,11 +352,10 @@ namespace Quarafen.ImageEditor
                     scb.Color = Colors.White;
 
 
-                    Canvas can = new Canvas();
-                    can.Background = scb;
-                    can.Width = BitImage.PixelWidth;
-                    can.Height = BitImage.PixelHeight;
-                    Canvas canvas = can;
+                    Canvas canvas = new Canvas();
+                    canvas.Background = scb;
+                    canvas.Width = BitImage.PixelWidth;
+                    canvas.Height = BitImage.PixelHeight;
 
                     canvas.Children.Add(new System.Windows.Controls.Image() { Source = BitImage, Width = BitImage.PixelWidth, Height = BitImage.PixelHeight });
 

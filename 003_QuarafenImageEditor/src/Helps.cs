@@ -30,8 +30,7 @@ namespace Quarafen.ImageEditor
         public static T GetOjectFromJson<T>(this T Obj, string jsonstring)
         {
             DataContractJsonSerializer deseralizer = new DataContractJsonSerializer(typeof(T));
-            T ss = (T)deseralizer.ReadObject(new MemoryStream(Encoding.UTF8.GetBytes(jsonstring)));
-            return ss;
+            return (T)deseralizer.ReadObject(new MemoryStream(Encoding.UTF8.GetBytes(jsonstring)));
         }
 
         /// <summary>

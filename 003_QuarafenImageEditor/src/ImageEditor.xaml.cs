@@ -117,20 +117,19 @@ namespace Quarafen.ImageEditor
 
         private void valitadata(double newTop, double newLeft)
         {
-            var ee = showArea;
             var canvasparent = daohanContainer;
             // The upper bound is applied before the zero bound. If the rectangle is larger than
             // the thumbnail, the zero bound wins and the position stays at 0.
-            if (newTop > canvasparent.Height - ee.Height)
-                newTop = canvasparent.Height - ee.Height;
+            if (newTop > canvasparent.Height - showArea.Height)
+                newTop = canvasparent.Height - showArea.Height;
             if (newTop < 0)
                 newTop = 0;
-            if (newLeft > canvasparent.Width - ee.Width)
-                newLeft = canvasparent.Width - ee.Width;
+            if (newLeft > canvasparent.Width - showArea.Width)
+                newLeft = canvasparent.Width - showArea.Width;
             if (newLeft < 0)
                 newLeft = 0;
-            ee.SetValue(Canvas.TopProperty, newTop);
-            ee.SetValue(Canvas.LeftProperty, newLeft);
+            showArea.SetValue(Canvas.TopProperty, newTop);
+            showArea.SetValue(Canvas.LeftProperty, newLeft);
 
             // Maps the navigator rectangle back onto the page by dividing by daohanscale and
             // negating. With a scale of 0.1, a rectangle left of 20 puts pageRoot at left -200.
@@ -156,11 +155,6 @@ namespace Quarafen.ImageEditor
 
         private void InitPaper()
         {
-
-
-            double sww = viewModel.WindowWidth;
-            double shh = viewModel.WindowHeight;
-
 
             daohanborder = new FloatableWindow()
             {
@@ -499,11 +493,10 @@ namespace Quarafen.ImageEditor
                 pageRoot.SetValue(Canvas.TopProperty, newTop);
                 pageRoot.SetValue(Canvas.LeftProperty, newLeft);
 
-                var ee = showArea;
                 // Mirrors the page offset into the navigator, the inverse of the mapping in
                 // valitadata.
-                ee.SetValue(Canvas.TopProperty, -newTop * daohanscale);
-                ee.SetValue(Canvas.LeftProperty, -newLeft * daohanscale);
+                showArea.SetValue(Canvas.TopProperty, -newTop * daohanscale);
+                showArea.SetValue(Canvas.LeftProperty, -newLeft * daohanscale);
                 currentshowpointer = args.GetPosition(null);
             }
         }

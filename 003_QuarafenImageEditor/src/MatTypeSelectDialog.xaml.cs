@@ -105,11 +105,10 @@ namespace Quarafen.ImageEditor
                     // pixels come out white instead of as their stored colour bits.
                     SolidColorBrush brush = new SolidColorBrush();
                     brush.Color = Colors.White;
-                    Canvas c0 = new Canvas();
-                    c0.Background = brush;
-                    c0.Width = bitmap.PixelWidth;
-                    c0.Height = bitmap.PixelHeight;
-                    Canvas c = c0;
+                    Canvas c = new Canvas();
+                    c.Background = brush;
+                    c.Width = bitmap.PixelWidth;
+                    c.Height = bitmap.PixelHeight;
                     c.Children.Add(new Image() { Source = bitmap, Width = bitmap.PixelWidth, Height = bitmap.PixelHeight });
                     WriteableBitmap bit2 = new WriteableBitmap(c, null);
                     bit2.Invalidate();

@@ -262,21 +262,17 @@ namespace Quarafen.ImageEditor
         /// </summary>
         private void valitadata(double newTop, double newLeft)
         {
-            Rectangle showarea;
-            Canvas sc;
-            showarea = showArea;
-            sc = daohanContainer;
-            if (newTop > sc.Height - showarea.Height)
-                newTop = sc.Height - showarea.Height;
+            if (newTop > daohanContainer.Height - showArea.Height)
+                newTop = daohanContainer.Height - showArea.Height;
             if (newTop < 0)
                 newTop = 0;
-            if (newLeft > sc.Width - showarea.Width)
-                newLeft = sc.Width - showarea.Width;
+            if (newLeft > daohanContainer.Width - showArea.Width)
+                newLeft = daohanContainer.Width - showArea.Width;
             if (newLeft < 0)
                 newLeft = 0;
 
-            showarea.SetValue(Canvas.TopProperty, newTop);
-            showarea.SetValue(Canvas.LeftProperty, newLeft);
+            showArea.SetValue(Canvas.TopProperty, newTop);
+            showArea.SetValue(Canvas.LeftProperty, newLeft);
 
             pageRoot.SetValue(Canvas.TopProperty, -(newTop / daohanscale));
             pageRoot.SetValue(Canvas.LeftProperty, -(newLeft / daohanscale));
@@ -472,10 +468,8 @@ namespace Quarafen.ImageEditor
                 pageRoot.SetValue(Canvas.TopProperty, newTop);
                 pageRoot.SetValue(Canvas.LeftProperty, newLeft);
 
-                Rectangle showarea;
-                showarea = showArea;
-                showarea.SetValue(Canvas.TopProperty, -(newTop) * daohanscale);
-                showarea.SetValue(Canvas.LeftProperty, -(newLeft) * daohanscale);
+                showArea.SetValue(Canvas.TopProperty, -(newTop) * daohanscale);
+                showArea.SetValue(Canvas.LeftProperty, -(newLeft) * daohanscale);
                 currentshowpointer = args.GetPosition(null);
             }
         }
