@@ -102,8 +102,8 @@ namespace Quarafen.ImageEditor
                 bbbb.CaptureMouse();
                 _isCapture = true;
                 lastPoint = e.GetPosition(inkPresenter);
-                Canvas.SetLeft(mou1, (double)lastPoint.Value.X + cloneto.X);
-                Canvas.SetTop(mou1, (double)lastPoint.Value.Y + cloneto.Y);
+                Canvas.SetLeft(mou1, lastPoint.Value.X + cloneto.X);
+                Canvas.SetTop(mou1, lastPoint.Value.Y + cloneto.Y);
                 mou1.Visibility = Visibility.Visible;
                 AddInkPoint(lastPoint.Value);
 

@@ -48,8 +48,8 @@ namespace Quarafen.ImageEditor
             Image image = new Image();
             image.Source = base.EditingImage;
             ScaleTransform scaleTransform = new ScaleTransform();
-            scaleTransform.ScaleX = bestsize.Width / (double)base.EditingImage.PixelWidth;
-            scaleTransform.ScaleY = bestsize.Height / (double)base.EditingImage.PixelHeight;
+            scaleTransform.ScaleX = bestsize.Width / base.EditingImage.PixelWidth;
+            scaleTransform.ScaleY = bestsize.Height / base.EditingImage.PixelHeight;
             // Invalidate must follow Render before the new pixels can be seen.
             bitmap.Render(image, scaleTransform);
             bitmap.Invalidate();
@@ -62,7 +62,7 @@ namespace Quarafen.ImageEditor
 
         private void resize()
         {
-            ResizeWidow resizeWindow = new ResizeWidow(new System.Windows.Size((double)base.EditingImage.PixelWidth, (double)base.EditingImage.PixelHeight));
+            ResizeWidow resizeWindow = new ResizeWidow(new System.Windows.Size(base.EditingImage.PixelWidth, base.EditingImage.PixelHeight));
             EventHandler windowcloseevent = null;
             // The handler detaches itself first, so the window keeps no reference to this panel
             // after it closes.
@@ -79,8 +79,8 @@ namespace Quarafen.ImageEditor
                     ScaleTransform scaleTransform = new ScaleTransform();
                     // Each axis is scaled on its own, so the aspect ratio can change. Example:
                     // 1000x500 to 500x500 gives ScaleX 0.5 and ScaleY 1.
-                    scaleTransform.ScaleX = resizeWindow.ReturnSize.Width / (double)base.EditingImage.PixelWidth;
-                    scaleTransform.ScaleY = resizeWindow.ReturnSize.Height / (double)base.EditingImage.PixelHeight;
+                    scaleTransform.ScaleX = resizeWindow.ReturnSize.Width / base.EditingImage.PixelWidth;
+                    scaleTransform.ScaleY = resizeWindow.ReturnSize.Height / base.EditingImage.PixelHeight;
                     bitmap.Render(image, scaleTransform);
                     bitmap.Invalidate();
                     base.EditingImage = bitmap;

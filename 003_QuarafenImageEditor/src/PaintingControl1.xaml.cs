@@ -222,7 +222,7 @@ namespace Quarafen.ImageEditor
                             // is captured.
                             this.splitbmp.Render(this.inkPresenter, new CompositeTransform { TranslateX = -tileX, TranslateY = -tileY, CenterX = 0.0, CenterY = 0.0 });
                             this.splitbmp.Invalidate();
-                            source.Blit(new Rect((double)tileX, (double)tileY, (double)width, (double)height), this.splitbmp, new Rect(0.0, 0.0, (double)width, (double)height), WriteableBitmapExtensions.BlendMode.None);
+                            source.Blit(new Rect(tileX, tileY, width, height), this.splitbmp, new Rect(0.0, 0.0, width, height), WriteableBitmapExtensions.BlendMode.None);
                             // The buffer is emptied after each tile so the next tile doesn't pick
                             // up leftover pixels from this one.
                             this.splitbmp.Clear();

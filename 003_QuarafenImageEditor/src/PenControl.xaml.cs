@@ -297,8 +297,8 @@ namespace Quarafen.ImageEditor
             // pixels below its lowest point.
             double width = 40 / EditorViewModel.scale;
 
-            movingimage.SetValue(Canvas.LeftProperty , (((double)((minx + maxx) / 2.0f-width / 2 - 500))));
-            movingimage.SetValue(Canvas.TopProperty , (((double)(maxy - width / 2)  +80/EditorViewModel.scale - 500)));
+            movingimage.SetValue(Canvas.LeftProperty , (((minx + maxx) / 2.0f-width / 2 - 500)));
+            movingimage.SetValue(Canvas.TopProperty , ((maxy - width / 2  +80/EditorViewModel.scale - 500)));
             movingimage.Width = width;
             movingimage.Height = width;
         }

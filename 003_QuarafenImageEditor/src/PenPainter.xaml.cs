@@ -36,7 +36,7 @@ namespace Quarafen.ImageEditor
             // The grid follows the image's pixel size, while the editing bitmap follows the passed
             // width and height.
             baseimage.Background = new ImageBrush { ImageSource = image }; viewModel = new PainterViewModel(new WriteableBitmap((int)imagewidth, (int)imageheight), true);
-            updateGrid((int)image.PixelWidth, (int)image.PixelHeight);
+            updateGrid(image.PixelWidth, image.PixelHeight);
             DataContext = viewModel;
             Unloaded += PenPainter_Unloaded;
             InitPaper();

@@ -88,10 +88,10 @@ namespace Quarafen.ImageEditor
 
             // On the last row or column the neighbour is the pixel itself, so no read goes past
             // the edge.
-            int ty = (int)y, by = (int)(ty == height - 1 ? ty : ty + 1);
+            int ty = (int)y, by = ty == height - 1 ? ty : ty + 1;
             double yy = y - ty, uyy = 1 - yy;
 
-            int lx = (int)x, rx = (int)(lx == width - 1 ? lx : lx + 1);
+            int lx = (int)x, rx = lx == width - 1 ? lx : lx + 1;
             double xx = x - lx, uxx = 1 - xx;
 
             int tyw = ty * width, byw = by * width;

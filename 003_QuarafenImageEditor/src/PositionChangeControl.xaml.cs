@@ -87,12 +87,12 @@ namespace Quarafen.ImageEditor
                             fx = off_x * factor + x;
                             fy = off_y * factor + y;
 
-                            sourcePixels[offset] = (int)PixelOps.GetPixel(tempPixels, width, height, fx, fy);
+                            sourcePixels[offset] = PixelOps.GetPixel(tempPixels, width, height, fx, fy);
                         }
                         else
                         {
                             //same position
-                            sourcePixels[offset] = (int)PixelOps.GetPixel(tempPixels, width, height, px, py);
+                            sourcePixels[offset] = PixelOps.GetPixel(tempPixels, width, height, px, py);
                         }
                 }
             }
@@ -146,12 +146,12 @@ namespace Quarafen.ImageEditor
                             fx = x + distance * Math.Cos(angle);
                             fy = y + distance * Math.Sin(angle);
 
-                            sourcePixels[offset] = (int)PixelOps.GetPixel(tempPixels, width, height, fx, fy);
+                            sourcePixels[offset] = PixelOps.GetPixel(tempPixels, width, height, fx, fy);
                         }
                         else
                         {
                             //same position
-                            sourcePixels[offset] = (int)PixelOps.GetPixel(tempPixels, width, height, px, py);
+                            sourcePixels[offset] = PixelOps.GetPixel(tempPixels, width, height, px, py);
                         }
                 }
             }
