@@ -1,111 +1,70 @@
 using System;
-using System.Windows;
-using System.Windows.Media;
-using System.Windows.Media.Effects;
+using System.Windows.Input;
 
 namespace ValriLia
 {
+
     /// <summary>
-    /// TilerEffect wraps Tiler.ps. Sampler 0 is the element's own input and sampler 1 is a texture
-    /// map. Constant registers 1 to 3 carry the vertical count, the horizontal count and the border
-    /// flag.
+    /// The delegates receive the binding's CommandParameter. GeneralInterFace.ExcuteCommand is the
+    /// parameterless variant.
     /// </summary>
-    public class TilerEffect : ShaderEffect
+    public class ExcuteParaCommand : ICommand
     {
-        public TilerEffect()
-        {
-            PixelShader pixel = new PixelShader();
-            pixel.UriSource = new Uri(@"/ValriLia;component/Model/EffectModel/Tiler.ps", UriKind.Relative);//路径
-            this.PixelShader = pixel;
+        private readonly Execute _execute;
+        private readonly CanExecute _canExecute;
 
-            // UpdateShaderValue pushes each default into the shader now. Without it, a register
-            // stays unset until its property first changes.
-            UpdateShaderValue(InputProperty);
-            UpdateShaderValue(VerticalTileCountProperty);
-            UpdateShaderValue(HorizontalTileCountProperty);
-            UpdateShaderValue(IsBorderProperty);
+        public ExcuteParaCommand(Execute execute) : this(execute, null)
+        {}
+
+        /// <summary>
+        /// execute is required and throws when null. A null canExecute leaves the command always
+        /// enabled.
+        /// </summary>
+        public ExcuteParaCommand(Execute execute, CanExecute canExecute)
+        {
+            if (execute == null) {
+                throw new ArgumentNullException("execute");
+            }
+            _execute    = execute;
+            _canExecute = canExecute;
         }
 
-        public Brush Input
+        #region ICommand Members
+
+        private event EventHandler _canExecuteChanged;
+        public event EventHandler CanExecuteChanged
         {
-            get { return (Brush)GetValue(InputProperty); }
-            set { SetValue(InputProperty, value); }
-        }
-
-        public static readonly DependencyProperty InputProperty = ShaderEffect.RegisterPixelShaderSamplerProperty("Input", typeof(TilerEffect), 0);
-
-        public static readonly DependencyProperty TextureMapProperty = ShaderEffect.RegisterPixelShaderSamplerProperty("TextureMap", typeof(TilerEffect), 1);
-
-        public Brush TextureMap
-        {
-            get { return (Brush)GetValue(TextureMapProperty); }
-            set { SetValue(TextureMapProperty, value); }
+            add { _canExecuteChanged += value; }
+            remove { _canExecuteChanged -= value; }
         }
 
         /// <summary>
-        /// The register index passed to PixelShaderConstantCallback must match the register the
-        /// shader reads. The default count is 1.
+        /// force is not read, so every call raises CanExecuteChanged. The handler is copied to a
+        /// local first so an unsubscribe between the check and the call cannot leave a null
+        /// delegate.
         /// </summary>
-        public static readonly DependencyProperty VerticalTileCountProperty = DependencyProperty.Register("VerticalTileCount", typeof(double), typeof(TilerEffect), new PropertyMetadata((double)1, PixelShaderConstantCallback(1)));
-
-        public double VerticalTileCount
+        public void RaiseCanExecuteChanged(bool force)
         {
-            get { return (double)GetValue(VerticalTileCountProperty); }
-            set { SetValue(VerticalTileCountProperty, value); }
+            EventHandler handler = _canExecuteChanged;
+            if (handler != null)
+            {
+                handler(this, EventArgs.Empty);
+            }
         }
 
-        public static readonly DependencyProperty HorizontalTileCountProperty = DependencyProperty.Register("HorizontalTileCount", typeof(double), typeof(TilerEffect), new PropertyMetadata((double)1, PixelShaderConstantCallback(2)));
-
-        public double HorizontalTileCount
+        public bool CanExecute(object parameter)
         {
-            get { return (double)GetValue(HorizontalTileCountProperty); }
-            set { SetValue(HorizontalTileCountProperty, value); }
+            return _canExecute == null ? true : _canExecute(parameter);
         }
 
-        /// <summary>
-        /// The flag is a double because shader constants are floating point. The default is 1.
-        /// </summary>
-        public static readonly DependencyProperty IsBorderProperty = DependencyProperty.Register("IsBorder", typeof(double), typeof(TilerEffect), new PropertyMetadata((double)1, PixelShaderConstantCallback(3)));
-
-        public double IsBorder
+        public void Execute(object parameter)
         {
-            get { return (double)GetValue(IsBorderProperty); }
-            set { SetValue(IsBorderProperty, value); }
+            _execute(parameter);
         }
 
-
+        #endregion
     }
 
-    public class XFlipEffect : ShaderEffect
-    {
-        /// <summary>
-        /// isX true loads XFlip.ps and false loads YFlip.ps. Both read their source from sampler 0.
-        /// </summary>
-        public XFlipEffect(bool isX)
-        {
-            PixelShader pixel = new PixelShader();
-            if (isX)
-            {
-                pixel.UriSource = new Uri(@"/ValriLia;component/Model/EffectModel/XFlip.ps", UriKind.Relative);//路径
-            }
-            else
-            {
-                pixel.UriSource = new Uri(@"/ValriLia;component/Model/EffectModel/YFlip.ps", UriKind.Relative);//路径
-            }
-            this.PixelShader = pixel;
-
-            UpdateShaderValue(InputProperty);
-        }
-
-        public Brush Input
-        {
-            get { return (Brush)GetValue(InputProperty); }
-            set { SetValue(InputProperty, value); }
-        }
-
-        public static readonly DependencyProperty InputProperty = ShaderEffect.RegisterPixelShaderSamplerProperty("Input", typeof(XFlipEffect), 0);
 
 
-
-    }
 }

@@ -1,32 +1,40 @@
-using System.Text.RegularExpressions;
+using System;
+using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Ink;
 using System.Windows.Input;
+using System.Windows.Media.Animation;
+using System.Text.RegularExpressions;
 
 namespace ValriLia
 {
-    public partial class StrokeControl1 : UserControl
+    public partial class StrokeControl : UserControl
     {
         /// <summary>
-        /// Accepts comma-separated non-negative numbers with optional decimals and no spaces, for
-        /// example "4,2.5,1".
+        /// Accepts one or more non-negative numbers separated by commas, each with an optional
+        /// decimal part, e.g. "4,2" or "1.5,3"; no spaces, signs or trailing comma.
         /// </summary>
-        string dashArrayPattern = @"^(\d+(\.\d+)?,)*\d+(\.\d+)?$";
-        public StrokeControl1()
+        private string dashArrayPattern = @"^(\d+(\.\d+)?,)*\d+(\.\d+)?$";
+        public StrokeControl()
         {
             InitializeComponent();
         }
 
         private void DashTXT_KeyUp(object sender, KeyEventArgs e)
         {
-            string inputString = DashTXT.Text;
-
-            // Pushes the text to the bound source only when the whole string is a valid dash list,
-            // so partial input does not reach the source.
-            if (Regex.IsMatch(inputString, dashArrayPattern))
+            // Full-width commas are swapped for ASCII ones only for the regex check; the binding
+            // still pushes the raw TextBox text.
+            string newtext = this.DashTXT.Text.Replace("，", ",");
+            // The source is updated only when the whole text matches, so a half-typed value such
+            // as "4," never reaches the bound property.
+            if (Regex.IsMatch(newtext, dashArrayPattern))
             {
                 var be = DashTXT.GetBindingExpression(TextBox.TextProperty);
                 if (be != null)
-                    be.UpdateSource();//更改数据源
+                {
+                    be.UpdateSource();
+                }
+                
             }
         }
     }

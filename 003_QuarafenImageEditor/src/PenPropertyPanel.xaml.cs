@@ -1,21 +1,32 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
-using ImageTools;
-using ImageTools.IO;
-using ImageTools.IO.Png;
-using System.IO.IsolatedStorage;
-
 
 namespace Quarafen.ImageEditor
 {
-    public partial class PathPenPropertyPanel : UserControl
+    public partial class PenPropertyPanel : UserControl
     {
-        public PathPenPropertyPanel()
+
+        public PenPropertyPanel()
         {
-            // Loads the XAML layout; LayoutRoot stays null until this call returns.
+            // Assigns acc from the XAML; reset depends on it.
             InitializeComponent();
+           
         }
+
+        private void CheckBox_Unchecked(object sender, RoutedEventArgs e)
+        {
+           
+        }
+
+       
+
+        private void reset(object sender, RoutedEventArgs e)
+        {
+          
+            // Opens the accordion's first section.
+            acc.SelectedIndex = 0;
+        }
+
+       
     }
 }
