@@ -387,9 +387,9 @@ namespace ValriLia
         public Size MeasureString1(string text, FontClass fc, bool IsBold, bool isitalic, int characterSpacing, double lineHeight, double fontsize = FONT_BASE_SIZE)
         {
             string cacheKey = null;
-            // Only strings no longer than ROW_SPLIT_HEIGHT are cached. Once the cache holds
+            // Only strings no longer than 512 characters are cached. Once the cache holds
             // MeasureCacheMaxCount entries nothing new is added and nothing is evicted.
-            if (text != null && text.Length <= ROW_SPLIT_HEIGHT && measureStringCache.Count < MeasureCacheMaxCount)
+            if (text != null && text.Length <= 512 && measureStringCache.Count < MeasureCacheMaxCount)
             {
                 // The key includes every input that affects the size. The "R" format keeps doubles
                 // exact, so 1.1 and 1.1000000001 do not collide.

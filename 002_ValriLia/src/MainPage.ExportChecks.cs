@@ -424,7 +424,7 @@ namespace ValriLia
                 }
                 clearMemory();
                 Loader.ShowLoadingImageMask("保存中，可能需要几分钟，请勿退出程序，客服qq：123456789");
-                UIHelper.SetTimeout(4100, () => saveimage(false, MeasureCacheMaxCount, ".png"));
+                UIHelper.SetTimeout(4100, () => saveimage(false, 100, ".png"));
             }
             else
             {
@@ -461,7 +461,7 @@ namespace ValriLia
                     orderno = "";
                 }
                 clearMemory();
-                UIHelper.SetTimeout(3100, () => saveimage(true, MeasureCacheMaxCount, ".jpg"));
+                UIHelper.SetTimeout(3100, () => saveimage(true, 100, ".jpg"));
             }
             else
             {
@@ -535,7 +535,7 @@ namespace ValriLia
                     orderno = "";
                 }
                 clearMemory();
-                UIHelper.SetTimeout(3100, () => saveimage(true, MeasureCacheMaxCount, ".tif"));
+                UIHelper.SetTimeout(3100, () => saveimage(true, 100, ".tif"));
             }
             else
             {

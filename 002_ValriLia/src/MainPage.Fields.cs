@@ -48,14 +48,13 @@ namespace ValriLia
 
         #region limits
 
-        /// <summary>Side of the square tiles a large layer is rendered in, and the pause in ms between export steps.</summary>
+        /// <summary>Side of the tiles, and height of the bands, a large layer is rendered in.</summary>
         const int TILING_SIZE = 512;
-        /// <summary>Entries kept by the text measure cache; also the JPEG quality, the wait rounds of the
-        /// converters and the seconds of the export notices.</summary>
+        /// <summary>Entries kept by the text measure cache.</summary>
         public const int MeasureCacheMaxCount = 100;
-        /// <summary>Height of the strips a page is rendered in; strings up to this length are measured once.</summary>
+        /// <summary>Height of the strips a page is rendered in.</summary>
         const int ROW_SPLIT_HEIGHT = 512;
-        /// <summary>Upper bound of the dash segments drawn along a border.</summary>
+        /// <summary>Largest side of the area a layer is rendered in for the PSD, tile by tile.</summary>
         const int MAX_TILED_BITMAP_SIZE = 10000;
         /// <summary>Pages above this many pixels get a white composite in the PSD instead of a rendered one.</summary>
         const long MAX_COMPOSITE_PIXELS = 100000000L;
@@ -657,7 +656,7 @@ namespace ValriLia
                     folder.Child.initCanvasPosition();
                     viewModel.Papers.Add(folder.Child);
                 }
-            Loader.ShowInfo("抓取图层中，请稍候。。。", MeasureCacheMaxCount);
+            Loader.ShowInfo("抓取图层中，请稍候。。。", 100);
             UIHelper.SetTimeout(200, () =>
             {
                 FrameworkElement pr = GetClickedItem(PaperLBX.ItemContainerGenerator.ContainerFromItem(p), typeof(Canvas)) as Canvas;

@@ -189,7 +189,7 @@ namespace ValriLia
             if (fileext == "png")
                 savepng(width, height, ROW_SPLIT_HEIGHT, rowCount, 1.0, 1.0, canvas, fs);
             else
-                savejpg(width, height, ROW_SPLIT_HEIGHT, rowCount, 1.0, 1.0, MeasureCacheMaxCount, (int)GlobalConfig.DPI, canvas, fs);
+                savejpg(width, height, ROW_SPLIT_HEIGHT, rowCount, 1.0, 1.0, 100, (int)GlobalConfig.DPI, canvas, fs);
         }
 
         private bool Copytosavedialog(string temppath, string ext = "", string defaultfilename = "")
@@ -281,7 +281,7 @@ namespace ValriLia
             }
 
 
-            for (int j = MeasureCacheMaxCount, i = 0; i < j; i++)
+            for (int j = 100, i = 0; i < j; i++)
             {
 
                 if (System.IO.File.Exists(middlefilepath))
@@ -293,7 +293,7 @@ namespace ValriLia
                     }
                     else
                     {
-                        System.Threading.Thread.Sleep(TILING_SIZE);
+                        System.Threading.Thread.Sleep(512);
                         FileInfo file1 = new FileInfo(middlefilepath);
                         if (file1.Length == 0)
                         {
@@ -313,7 +313,7 @@ namespace ValriLia
                     if (MessageBox.Show("生成图片比较慢，是否继续等待？", "请确认", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                     {
                         Loader.ShowLoadingImageMask("生成图片比较慢，还需约1-2分钟");
-                        j = j + MeasureCacheMaxCount;
+                        j = j + 100;
 
                     }
                     else

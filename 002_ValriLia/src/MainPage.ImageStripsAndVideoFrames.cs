@@ -493,7 +493,7 @@ namespace ValriLia
                     int index1 = viewModel.Papers.IndexOf(p);
                     p = viewModel.Papers[index1 + 1];
                     viewModel.SelectedPaper = p;
-                    Loader.ShowInfo("抓取图层中，请稍候。。。", MeasureCacheMaxCount);
+                    Loader.ShowInfo("抓取图层中，请稍候。。。", 100);
                     // The delay lets the newly selected paper's visual tree be generated before it
                     // is searched for its Canvas.
                     UIHelper.SetTimeout(200, () =>
@@ -536,7 +536,7 @@ namespace ValriLia
                         int index1 = viewModel.Papers.IndexOf(p);
                         p = viewModel.Papers[index1 + 1];
                         viewModel.SelectedPaper = p;
-                        Loader.ShowInfo("抓取图层中，请稍候。。。", MeasureCacheMaxCount);
+                        Loader.ShowInfo("抓取图层中，请稍候。。。", 100);
                         UIHelper.SetTimeout(200, () =>
                         {
                             var container = this.GetClickedItem(this.PaperLBX.ItemContainerGenerator.ContainerFromItem(p), typeof(Canvas));
@@ -551,8 +551,8 @@ namespace ValriLia
                     }
                     else
                     {
-                        Loader.ShowInfo("生成视频中，请稍候。。。", MeasureCacheMaxCount);
-                        UIHelper.SetTimeout(TILING_SIZE,
+                        Loader.ShowInfo("生成视频中，请稍候。。。", 100);
+                        UIHelper.SetTimeout(512,
                            () =>
                            {
                                // This runs only after the last paper's last group; the crop commands still in

@@ -639,7 +639,7 @@ namespace ValriLia
             else if (ratio > 2.5)
                 duration = 50;
             else
-                duration = MainPage.MeasureCacheMaxCount;
+                duration = 100;
             double preratio = 1;
 
             int everychildnum = 10;

@@ -200,7 +200,7 @@ using System.IO;
                                 {
                                     savejpg((int)paperwidth, (int)paperheight, perspilitpixel, rowcount,
                                                                 scalex, scaley,
-                                                                MeasureCacheMaxCount, 72, pr, stream);
+                                                                100, 72, pr, stream);
                                 }
                                 else
                                 {

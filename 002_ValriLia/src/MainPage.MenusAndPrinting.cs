@@ -148,7 +148,7 @@ namespace ValriLia
                 // The page is rendered at a reduced size for drawing. The same scale is later
                 // passed to AddPath, so a path drawn on the thumbnail maps back to page
                 // coordinates.
-                thumbsize = Helps.FitTosize(new Size(element.ActualWidth, element.ActualHeight), new Size(FONT_BASE_SIZE, FONT_BASE_SIZE));
+                thumbsize = Helps.FitTosize(new Size(element.ActualWidth, element.ActualHeight), new Size(400, 400));
                 scale = thumbsize.Width / element.ActualWidth;
                 WriteableBitmap thumb = new WriteableBitmap(element, new ScaleTransform() { ScaleX = scale, ScaleY = scale });
                 PenPainterWindow imagedialog = new PenPainterWindow(thumb);

@@ -518,9 +518,9 @@ namespace ValriLia
                         double[] dashStyle = new double[Helps.Count(array)];
                         for (int i = 0; i < Helps.Count(array); i++) dashStyle[i] = double.Parse(array[i]) * 2 / fix;
                         double dashX = 0;
-                        // The loop is bounded by MAX_TILED_BITMAP_SIZE, so an all-zero pattern
+                        // The loop is bounded by 10000 rounds, so an all-zero pattern
                         // cannot loop forever.
-                        for (int i = 0; i < MAX_TILED_BITMAP_SIZE; i++)
+                        for (int i = 0; i < 10000; i++)
                         {
                             int idx = i % Helps.Count(dashStyle);
                             if (dashX > width) break;

@@ -137,9 +137,9 @@ namespace ValriLia
                 // every block must end with that name; a shorter block throws here.
                 string outputName = block.Substring(block.Length - 41).Trim().Trim('"');
                 string outputPath = LoadUtils.MakeFilePath("mett", outputName);
-                int c = MeasureCacheMaxCount;
+                int c = 100;
                 // Polls once a second until the output exists and is no longer in use; after c
-                // polls the user may extend the wait by another MeasureCacheMaxCount seconds or
+                // polls the user may extend the wait by another 100 seconds or
                 // give up.
                 for (int k = 0; k < c; k++)
                 {
@@ -161,8 +161,8 @@ namespace ValriLia
                     {
                         if (MessageBox.Show("生成视频慢，是否继续等待？\r\n缩放、淡入动画和视频时长可能导致生成视频慢。", "请确认", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                         {
-                            Loader.ShowInfo("生成视频中，请稍候。。。", MeasureCacheMaxCount);
-                            c += MeasureCacheMaxCount;
+                            Loader.ShowInfo("生成视频中，请稍候。。。", 100);
+                            c += 100;
                         }
                         else
                         {
@@ -175,7 +175,7 @@ namespace ValriLia
             }
 
             Loader.ShowInfo("保存中，请稍候。。。", 200);
-            UIHelper.SetTimeout(TILING_SIZE, new Action(() =>
+            UIHelper.SetTimeout(512, new Action(() =>
             {
                 SaveFileDialog dialog = new SaveFileDialog();
                 dialog.DefaultFileName = string.Format("{0:yyyyMMddHHmmss}", DateTime.Now);

@@ -84,7 +84,7 @@ namespace ValriLia
                             Helps.ExcuteCommand(winCmd);
                             var mergephotoIndex = mergerowphotolist.IndexOf(mergecmd);
                             //判断文件是否存在
-                            for (int ii = 0; ii < MeasureCacheMaxCount; ii++)
+                            for (int ii = 0; ii < 100; ii++)
                             {
                                 if (File.Exists(hangshaixuanpath[mergephotoIndex]))
                                 {
@@ -101,8 +101,7 @@ namespace ValriLia
                                 {
                                     System.Threading.Thread.Sleep(1000);
                                 }
-                                // The give-up check is tied to ii == 99. It only fires when
-                                // MeasureCacheMaxCount is at least 100.
+                                // The give-up check is tied to ii == 99, the last round.
                                 if (ii == 99)
                                 {
                                     throw new Exception("导出失败！可能是内存不足，请重启软件，恢复快照再试下");
@@ -125,7 +124,7 @@ namespace ValriLia
                     {
                         // This pause follows the row merges and precedes the final -append, so the
                         // converter does not start on rows still being written.
-                        System.Threading.Thread.Sleep(TILING_SIZE);
+                        System.Threading.Thread.Sleep(512);
                         string guid = Guid.NewGuid().ToString();
                         mergefilename = LoadUtils.MakeFilePath("mett", string.Format("{0}.{1}", guid, tempext)); string mergeparams = hangshaixuan + " " + mergefilename;
                         double scale = 1;
@@ -156,7 +155,7 @@ namespace ValriLia
                         // Column-joined rows are stacked with -append into a new GUID-named file.
                         // The -resize argument is added only when scale is not 1.
                         string winCmd = string.Format("/c {0}{1} {2}", mergecmd0, scale != 1 ? " -resize " + scale * 100 + "%" : "", mergeparams); Helps.ExcuteCommand(winCmd);
-                        int waitcount = MeasureCacheMaxCount;
+                        int waitcount = 100;
                         for (int ii = 0; ii < waitcount; ii++)
                         {
                             // The last round (ii == waitcount - 1) forces a final check even when the file has not appeared.
@@ -170,7 +169,7 @@ namespace ValriLia
                                 }
                                 else
                                 {
-                                    System.Threading.Thread.Sleep(TILING_SIZE);
+                                    System.Threading.Thread.Sleep(512);
                                     var finfo = new FileInfo(mergefilename);
                                     if ((ii == waitcount - 1 && !File.Exists(mergefilename)) || finfo.Length == 0)
                                     {
@@ -186,7 +185,7 @@ namespace ValriLia
                                             // the new output file. Because the loop increments ii
                                             // right after continue, the new wait begins at 1, not
                                             // 0.
-                                            ii = 0; waitcount = MeasureCacheMaxCount;
+                                            ii = 0; waitcount = 100;
                                             // The filter value is the time since the last merge
                                             // started plus one minute, as HH:mm:ss. For example, a
                                             // merge started 2 min 10 s ago gives "00:03:10". If
@@ -204,7 +203,7 @@ namespace ValriLia
                                             // runs before the smaller merge is started.
                                             string taskkill = string.Format("/c TASKKILL /IM conhost.exe /FI \"CPUTIME lt {0}\" /T /F", waittime);
                                             Helps.ExcuteCommand(taskkill);
-                                            System.Threading.Thread.Sleep(TILING_SIZE);
+                                            System.Threading.Thread.Sleep(512);
                                             // From full size, the first retry jumps to the
                                             // area-based scale when that is more than 0.2 lower.
                                             // Otherwise it takes 0.2 off. Later retries take 0.1
@@ -262,14 +261,14 @@ namespace ValriLia
                                 System.Threading.Thread.Sleep(1000);
                             }
                             // On the last wait step, the user can extend the wait by another
-                            // MeasureCacheMaxCount steps or abort. Aborting throws, and the catch
+                            // 100 steps or abort. Aborting throws, and the catch
                             // block handles it.
                             if (ii == waitcount - 1)
                             {
                                 if (MessageBox.Show("生成图片比较慢，是否继续等待？", "请确认", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                                 {
                                     Loader.ShowLoadingImageMask("生成图片比较慢，还需约1-2分钟");
-                                    waitcount += MeasureCacheMaxCount;
+                                    waitcount += 100;
                                 }
                                 else
                                 {
