@@ -225,9 +225,8 @@ namespace Quarafen.ImageEditor
         public string SaveImage(BitmapSource image, string suffix)
         {
             Random ra = new Random();
-            // The lower bound reuses the tile size constant, giving a 4-digit number from 1000 to
-            // 9999. Changing perspilitpixel changes the file name format.
-            string number = ra.Next(perspilitpixel, 10000).ToString();
+            // The bounds give a 4-digit number from 1000 to 9999.
+            string number = ra.Next(1000, 10000).ToString();
             // The name is a timestamp to the second followed by that number, so two saves within
             // one second differ only by the random part.
             string name = DateTime.Now.ToString("yyyyMMddHHmmss") + number;
