@@ -549,13 +549,13 @@ namespace ValriLia
         {
             double i = (double)value;
             // Fixed 96 DPI, 25.4 mm per inch: 378 px gives 100 mm, and 100 mm gives 378 px back.
-            return Math.Round(i / 96.0 * 25.4, 0);
+            return Math.Round(i / 96.0 * GlobalConfig.inchtomm, 0);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             double i = (double)value;
-            return Math.Round(i * 96.0 / 25.4, 0);
+            return Math.Round(i * 96.0 / GlobalConfig.inchtomm, 0);
         }
     }
 

@@ -1530,29 +1530,29 @@ namespace ValriLia
                 imgpixel = double.MaxValue;
                 if (extension == ".jpg")
                 {
-                    imgsize = new System.Windows.Size(5000, 5000);
+                    imgsize = new System.Windows.Size(GlobalConfig.MaxInsertJPGPixelWidth, GlobalConfig.MaxInsertJPGPixelWidth);
                 }
                 else
                 {
-                    imgsize = new System.Windows.Size(3200, 3200);
+                    imgsize = new System.Windows.Size(GlobalConfig.MaxInsertPNGPixelWidth, GlobalConfig.MaxInsertPNGPixelWidth);
                 }
             }
 
             if (fixpx == 0)
             {
                 //强制文件大小阀值
-                if (fileinfo.Length < 16000000)
+                if (fileinfo.Length < GlobalConfig.MaxSourceInsertFileinfoLength)
                 {
                     if(
                         (
                         extension == ".jpg" || extension == ".cr2" || extension == ".raw"
                         )
-                        && imgpixel <= 57600000
+                        && imgpixel <= GlobalConfig.MaxSourceInsertJPGPixelLength
                     ||
                         (
                          extension == ".png"
                         )
-                        && imgpixel <= 3200 * 3200)
+                        && imgpixel <= GlobalConfig.MaxSourceInsertPNGPixelLength)
                     {
                         fileinfo.CopyTo(storePath);
                         return 1;
@@ -1563,17 +1563,17 @@ namespace ValriLia
             else if (fixpx == -1)
             {
                 //强制文件大小阀值
-                if (fileinfo.Length < 5 * 1024 * 1024)
+                if (fileinfo.Length < GlobalConfig.MaxFixPixelInsertFileinfoLength)
                 {
                     if ((
                         extension == ".jpg" || extension == ".cr2" || extension == ".raw"
                         )
-                        && imgpixel <= 3200 * 3200
+                        && imgpixel <= GlobalConfig.IgnoreJPGPixelLength
                     ||
                         (
                          extension == ".png"
                         )
-                        && imgpixel <= 2500 * 2500)
+                        && imgpixel <= GlobalConfig.IgnorePNGPixelLength)
                     {
                         fileinfo.CopyTo(storePath);
                         return 1;
@@ -1604,21 +1604,21 @@ namespace ValriLia
                 System.Windows.Size newsize = new System.Windows.Size(0, 0);
                 if (extension == ".jpg" || extension == ".png")
                 {
-                    if (fileinfo.Length > 16000000)
+                    if (fileinfo.Length > GlobalConfig.MaxSourceInsertFileinfoLength)
                     {
-                        newScale = 16000000d / fileinfo.Length;
+                        newScale = GlobalConfig.MaxSourceInsertFileinfoLength / fileinfo.Length;
                         newsize.Width = (int)(imgsize.Width * newScale);
                         newsize.Height = (int)(imgsize.Height * newScale);
                     }
                     else if (extension == ".png")
                     {
-                        newScale = 10240000 / imgpixel;
+                        newScale = GlobalConfig.MaxSourceInsertPNGPixelLength / imgpixel;
                         newsize.Width = (int)(imgsize.Width * newScale);
                         newsize.Height = (int)(imgsize.Height * newScale);
                     }
                     else
                     {
-                        newScale = 57600000 / imgpixel;
+                        newScale = GlobalConfig.MaxSourceInsertJPGPixelLength / imgpixel;
                         newsize.Width = (int)(imgsize.Width * newScale);
                         newsize.Height = (int)(imgsize.Height * newScale);
                     }

@@ -793,7 +793,7 @@ namespace ValriLia
                 // In mm mode the grid spacing is converted to pixels and then zoomed. For example
                 // 10 mm at 300 DPI and zoom 100 gives 10 × 300 × 100 / 100 / 25.4 ≈ 118.1 screen
                 // px.
-                everyprecent = gridWidth * GlobalConfig.DPI * viewModel.SelectedPaper.ScaleValue / 100 / 25.4;
+                everyprecent = gridWidth * GlobalConfig.DPI * viewModel.SelectedPaper.ScaleValue / 100 / GlobalConfig.inchtomm;
 
             }
             else

@@ -304,8 +304,8 @@ namespace ValriLia
                     }
                     // This converts mm to px at 96 dpi. For example, 202 / 25.4 * 96 ≈ 763.5 px
                     // and 289 / 25.4 * 96 ≈ 1092.3 px.
-                    double tempw = paperwidth / 25.4 * 96.0;
-                    double temph = paperheight / 25.4 * 96.0;
+                    double tempw = paperwidth / GlobalConfig.inchtomm * 96.0;
+                    double temph = paperheight / GlobalConfig.inchtomm * 96.0;
                     PaperContainer tc = new PaperContainer(tempPaper, tempw, temph);
                     // The printer view model and report are created lazily on the first page. Both
                     // branches rely on this for report.ItemsSource, so an empty Papers collection
@@ -324,8 +324,8 @@ namespace ValriLia
                 {
                     // The page size is converted to mm and back to px at 96 dpi, so the printed
                     // size follows the page's physical size.
-                    double wpx = GlobalConfig.PXTOMM(page.Width) / 25.4 * 96.0;
-                    double hpx = GlobalConfig.PXTOMM(page.Height) / 25.4 * 96.0;
+                    double wpx = GlobalConfig.PXTOMM(page.Width) / GlobalConfig.inchtomm * 96.0;
+                    double hpx = GlobalConfig.PXTOMM(page.Height) / GlobalConfig.inchtomm * 96.0;
                     PaperContainer pc = new PaperContainer(page, wpx, hpx);
                     if (vm == null)
                     {

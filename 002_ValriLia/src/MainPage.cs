@@ -475,7 +475,7 @@ namespace ValriLia
             scale = paperwidth1 * 1.0 / paperwidth;
             height1 = (int)(paperheight * scale);
 
-            int perspilitpixel = 512;
+            int perspilitpixel = ROW_SPLIT_HEIGHT;
             int rowcount = 0;
             // Rows are the ceiling of height1 / 512. For example, 5000 gives 9 full strips plus a
             // remainder of 392, so there are 10 strips.

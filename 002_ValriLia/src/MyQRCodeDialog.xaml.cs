@@ -216,10 +216,6 @@ namespace ValriLia
         #endregion
 
         #region 绑定分页
-        /// <summary>
-        /// The literal 13 in bindingdatamenu and lastButton_Click must change together with this
-        /// value.
-        /// </summary>
         const int perpagecount =13;//每页数目
         private int currentpage=1;
         private List<scanClass> userScans;
@@ -233,7 +229,7 @@ namespace ValriLia
             if (userScans == null)
                 return;
             total = Helps.Count(userScans);
-            double count_a = total / 13D;
+            double count_a = total / (double)perpagecount;
             qrCodeCustom.ItemsSource = null;
             // Each call creates its own one-shot timer. The tick reads currentpage when it fires,
             // so after rapid paging the last page chosen wins. The loader turns off only at the
@@ -247,7 +243,7 @@ namespace ValriLia
                 loader.IsBusy = false;
             };
             timer.Start();
-            itemsinfo.Text = string.Format("第{0}页/共{1}页", currentpage, total / 13d > total / perpagecount ? total / perpagecount + 1 : total / perpagecount);
+            itemsinfo.Text = string.Format("第{0}页/共{1}页", currentpage, total / (double)perpagecount > total / perpagecount ? total / perpagecount + 1 : total / perpagecount);
             firstButton.IsEnabled = currentpage != 1;
             // Last and Next use the same test in two forms: currentpage*13 < total is the same as
             // currentpage < total/13. With 27 items, page 2 keeps both enabled.
@@ -274,7 +270,7 @@ namespace ValriLia
         private void lastButton_Click(object sender, RoutedEventArgs e)
         {
             // This uses the same rounded-up count as the page label, so 27 items jump to page 3.
-            currentpage = total / 13d > total / perpagecount ? total / perpagecount + 1 : total / perpagecount;
+            currentpage = total / (double)perpagecount > total / perpagecount ? total / perpagecount + 1 : total / perpagecount;
             bindingdatamenu();
         }
         #endregion

@@ -151,7 +151,7 @@ namespace ValriLia
             psu.Closed += new EventHandler(psu_Closed);
             // Report margins are in pixels at 96 per inch; the dialog uses millimetres, so 96 px
             // becomes 25.4 mm.
-            psu.PageMargin = new Thickness(Report.Margin.Left / 96.0 * 25.4, Report.Margin.Top / 96.0 * 25.4, Report.Margin.Right / 96.0 * 25.4, Report.Margin.Bottom / 96.0 * 25.4);
+            psu.PageMargin = new Thickness(Report.Margin.Left / 96.0 * GlobalConfig.inchtomm, Report.Margin.Top / 96.0 * GlobalConfig.inchtomm, Report.Margin.Right / 96.0 * GlobalConfig.inchtomm, Report.Margin.Bottom / 96.0 * GlobalConfig.inchtomm);
             psu.PageSize = Report.DefaultPageSize;
             // Reset after seeding, because setting PageSize and the margins flags a change.
             psu.PropertyChanged = false;
@@ -177,7 +177,7 @@ namespace ValriLia
                 }
                 // Converts millimetres back to pixels, for example 25.4 mm becomes 96 px, then
                 // rebuilds the pages with the new size.
-                Report.Margin = new Thickness(psu.PageMargin.Left / 25.4 * 96, psu.PageMargin.Top / 25.4 * 96, psu.PageMargin.Right / 25.4 * 96, psu.PageMargin.Bottom / 25.4 * 96);
+                Report.Margin = new Thickness(psu.PageMargin.Left / GlobalConfig.inchtomm * 96, psu.PageMargin.Top / GlobalConfig.inchtomm * 96, psu.PageMargin.Right / GlobalConfig.inchtomm * 96, psu.PageMargin.Bottom / GlobalConfig.inchtomm * 96);
                 Report.DefaultPageSize = psu.PageSize;
                 Report.InitPrint();
                 layout.Content = Report.GetResizedPages();

@@ -71,7 +71,7 @@ namespace ValriLia
                 {
                     // Pixels to mm at one decimal: 300 px at 96 DPI gives 300*25.4/96 = 79.375,
                     // shown as 79.4.
-                    return Math.Round(position * 25.4/GlobalConfig.DPI,1);
+                    return Math.Round(position * GlobalConfig.inchtomm/GlobalConfig.DPI,1);
                 }
                 else
                 {
@@ -85,7 +85,7 @@ namespace ValriLia
                 {
                     // mm back to pixels: 79.4 mm at 96 DPI gives 79.4*96/25.4 ≈ 300.1 px, so a
                     // round trip can drift.
-                    Position = value * GlobalConfig.DPI / 25.4;
+                    Position = value * GlobalConfig.DPI / GlobalConfig.inchtomm;
                 }
                 else
                 {

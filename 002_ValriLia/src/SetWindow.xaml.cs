@@ -629,11 +629,11 @@ namespace ValriLia
             // is treated as pixels.
             if (GridDWCBX.SelectedValue.ToString() == "mm")//如果切换为毫米，则由像素转换为毫米
             {
-                gridwidthnum.Value = (gridwidthnum.Value) * 25.4 / GlobalConfig.DPI;
+                gridwidthnum.Value = (gridwidthnum.Value) * GlobalConfig.inchtomm / GlobalConfig.DPI;
             }
             else
             {
-                gridwidthnum.Value = (gridwidthnum.Value) * GlobalConfig.DPI / 25.4;
+                gridwidthnum.Value = (gridwidthnum.Value) * GlobalConfig.DPI / GlobalConfig.inchtomm;
             }
 
             // The converted value is pushed back to the bound source at once, so the source does

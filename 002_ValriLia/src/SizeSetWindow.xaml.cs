@@ -23,7 +23,7 @@ namespace ValriLia
             // Index 1 is the second unit item. The value is scaled by 25.4 / DPI and truncated to
             // an int before closing. With a DPI of 96, 96 becomes 25.
             if (this.GridDWCBX.SelectedIndex == 1)
-                this.sizevalue.Value = (int)((this.sizevalue.Value) * 25.4 / GlobalConfig.DPI);
+                this.sizevalue.Value = (int)((this.sizevalue.Value) * GlobalConfig.inchtomm / GlobalConfig.DPI);
             DialogResult = true;
             
         }

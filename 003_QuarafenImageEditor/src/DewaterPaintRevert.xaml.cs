@@ -193,7 +193,7 @@ namespace Quarafen.ImageEditor
             imgWidth = (int)e.NewSize.Width;
             imgHeight = (int)e.NewSize.Height;
             // Smaller canvases keep splitbmp null and take the single render path.
-            if (e.NewSize.Width >= 500 && e.NewSize.Height >= 500)
+            if (e.NewSize.Width >= perspilitpixel && e.NewSize.Height >= perspilitpixel)
                 splitbmp = new WriteableBitmap(perspilitpixel, perspilitpixel);
 
         }

@@ -246,7 +246,7 @@ namespace Quarafen.ImageEditor
 
             imgWidth = (int)e.NewSize.Width;
             imgHeight = (int)e.NewSize.Height;
-            if(e.NewSize.Width >= 500 && e.NewSize.Height >= 500)
+            if(e.NewSize.Width >= perspilitpixel && e.NewSize.Height >= perspilitpixel)
                 splitbmp = new WriteableBitmap(perspilitpixel, perspilitpixel);
                 
         }

@@ -61,9 +61,9 @@ namespace Quarafen.ImageEditor
             this.imgHeight = (int) e.NewSize.Height;
             // The tiling buffer is created only for surfaces at least 500 by 500. On smaller sizes
             // any buffer created earlier is kept.
-            if ((e.NewSize.Width >= 500.0) && (e.NewSize.Height >= 500.0))
+            if ((e.NewSize.Width >= perspilitpixel) && (e.NewSize.Height >= perspilitpixel))
             {
-                this.splitbmp = new WriteableBitmap(500, 500);
+                this.splitbmp = new WriteableBitmap(perspilitpixel, perspilitpixel);
             }
         }
 
@@ -187,23 +187,23 @@ namespace Quarafen.ImageEditor
                         // The tile grid rounds up, so a partial last column or row still gets a
                         // tile. For example, a 1200 x 700 image gives 3 columns (500, 500, 200)
                         // and 2 rows (500, 200), which makes 6 tiles.
-                        int widthRemainder = this.imgWidth % 500;
-                        int heightRemainder = this.imgHeight % 500;
+                        int widthRemainder = this.imgWidth % perspilitpixel;
+                        int heightRemainder = this.imgHeight % perspilitpixel;
                         if (widthRemainder == 0)
                         {
-                            columnCount = this.imgWidth / 500;
+                            columnCount = this.imgWidth / perspilitpixel;
                         }
                         else
                         {
-                            columnCount = (this.imgWidth / 500) + 1;
+                            columnCount = (this.imgWidth / perspilitpixel) + 1;
                         }
                         if (heightRemainder == 0)
                         {
-                            rowCount = this.imgHeight / 500;
+                            rowCount = this.imgHeight / perspilitpixel;
                         }
                         else
                         {
-                            rowCount = (this.imgHeight / 500) + 1;
+                            rowCount = (this.imgHeight / perspilitpixel) + 1;
                         }
                         int tileCount = columnCount * rowCount;
                         int x = 0;
@@ -215,8 +215,8 @@ namespace Quarafen.ImageEditor
                             int tileY = y;
                             // Edge tiles are trimmed to what is left of the image, so the blit
                             // never reaches past its right or bottom edge.
-                            int width = (x + 500) < this.imgWidth ? 500 : (this.imgWidth - x);
-                            int height = (y + 500) < this.imgHeight ? 500 : (this.imgHeight - y);
+                            int width = (x + perspilitpixel) < this.imgWidth ? perspilitpixel : (this.imgWidth - x);
+                            int height = (y + perspilitpixel) < this.imgHeight ? perspilitpixel : (this.imgHeight - y);
                             // The negative translation moves the tile's top-left corner to the
                             // origin of the 500 x 500 buffer, so only that region of the strokes
                             // is captured.
