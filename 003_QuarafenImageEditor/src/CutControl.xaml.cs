@@ -167,7 +167,7 @@ namespace Quarafen.ImageEditor
 
                 string base64Str = Convert.ToBase64String(bytes);
 
-                postData = "{\"f\":\"" + base64Str + "\",\"t\":1,\"n\":\"" + fileName + "\",\"rt\":,\"param\":\"" + param + "\",\"ro\":\"0\"}";
+                postData = "{\"f\":\"" + base64Str + "\",\"t\":1,\"n\":\"" + fileName + "\",\"rt\":\"\",\"param\":\"" + param + "\",\"ro\":\"0\"}";
                 Uri url = new Uri(ImageEditorConfig.Server_Url+"/UploadCosmetology.aspx");
 
                 HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(url);

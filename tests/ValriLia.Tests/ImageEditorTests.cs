@@ -92,6 +92,14 @@ namespace ValriLia.Tests
             return Assert.IsType<T>(VisualTreeHelper.GetChild((DependencyObject)editor.FindName(presenter), 0));
         }
 
+        /// <summary>The JSON body that the tool's control sends to the image service, read as JSON.</summary>
+        internal static System.Xml.Linq.XElement Sent(UserControl control)
+        {
+            var body = (string)control.GetType().GetField("postData", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(control);
+            using (var reader = System.Runtime.Serialization.Json.JsonReaderWriterFactory.CreateJsonReader(System.Text.Encoding.UTF8.GetBytes(body), System.Xml.XmlDictionaryReaderQuotas.Max))
+                return System.Xml.Linq.XElement.Load(reader);
+        }
+
         internal static void Click(Button button)
         {
             ((IInvokeProvider)new ButtonAutomationPeer(button)).Invoke();
@@ -158,6 +166,7 @@ namespace ValriLia.Tests
 
             Click(Labelled(Shown<CutPropertyPanel>(editor, "dddd"), "提高分辨率"));
             ViewTests.RunUntilIdle(10, 0.5);
+            Assert.Equal("4", (string)Sent(control).Element("param"));
             // The control shows the server's answer: the picture enlarged 4 times, red on the left, blue on the right.
             var shown = new WriteableBitmap((BitmapSource)control.imagedesplay.Source);
             Assert.Equal(new[] { 256, 192 }, new[] { shown.PixelWidth, shown.PixelHeight });
