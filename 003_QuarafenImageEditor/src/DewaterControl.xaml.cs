@@ -331,7 +331,7 @@ namespace Quarafen.ImageEditor
 
                 // The payload is kept in a field because RequestReady reads it later on another
                 // thread. Only the latest payload is held.
-                postData = "{\"imgbase64\":\"" + imageBase64 + "\",\"rectangles\":,\"mask\":\"" + maskBase64 + "\"}";
+                postData = "{\"imgbase64\":\"" + imageBase64 + "\",\"rectangles\":[],\"mask\":\"" + maskBase64 + "\"}";
 
                 Uri serviceUri = new Uri(ImageEditorConfig.Server_Url+"/UploadDewater.aspx", UriKind.Absolute);
 

@@ -149,6 +149,7 @@ namespace ValriLia.Tests
 
                 TestProgram.Click(ImageEditorTests.Labelled(panel, "消除"));
                 StoreAndMobileTests.WaitFor(() => control.imagedesplay.Source is BitmapImage);
+                Assert.NotEmpty((string)ImageEditorTests.Sent(control).Element("mask"));
                 var answer = (BitmapSource)control.imagedesplay.Source;
                 Assert.Equal(new[] { 40, 30 }, new[] { answer.PixelWidth, answer.PixelHeight });
                 Assert.Equal(new[] { 40.0, 30.0 }, new[] { control.paper.Width, control.paper.Height });
