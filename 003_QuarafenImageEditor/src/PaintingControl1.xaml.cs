@@ -101,7 +101,6 @@ namespace Quarafen.ImageEditor
             {
                 PathG g = new PathG(this.currbrush, e.GetPosition(this.inkPresenter));
                 g.IsHitTestVisible = false;
-                g.Opacity = this.currbrush.Opacity1;
                 g.Add(e.GetPosition(this.inkPresenter));
                 this.inkPresenter.Children.Add(g);
             }
