@@ -79,7 +79,6 @@ namespace Quarafen.ImageEditor
             {
                 var pg = new PathG(currbrush, e.GetPosition(inkPresenter));
                 pg.IsHitTestVisible = false;
-                pg.Opacity = currbrush.Opacity1;
                 pg.Add(e.GetPosition(inkPresenter));
                 inkPresenter.Children.Add(pg);
             }

@@ -42,6 +42,7 @@ namespace ValriLia.Tests
             Assert.Equal(15.0, sliders[0].Maximum);
 
             sliders[0].Value = 6;
+            sliders[1].Value = 51;
             sliders[2].Value = 0.5;
             var rub = Only<PaintingControl>(control.paper);
             Assert.Same(eraser.tools[0].EditingImage, rub.im.Source);
@@ -49,6 +50,7 @@ namespace ValriLia.Tests
             Stroke(rub.hitpresenter, new Point(5, 5), new Point(10, 8), new Point(15, 10));
             var path = Assert.IsType<PathG>(rub.inkPresenter.Children.Single());
             Assert.Equal(new[] { 6.0, 16.0, 3 }, new[] { path.p.StrokeThickness, path.blur.Radius, path.fig.Segments.Count });
+            Assert.Equal(0.2, path.Opacity * path.p.Opacity, 6);
 
             tools.SelectedItem = eraser.tools[2];
             System.Windows.Threading.Dispatcher.Main.RunUntilIdle();
