@@ -440,10 +440,10 @@ namespace Quarafen.ImageEditor
         #endregion
 
         /// <summary>
-        /// Polls every second until the file exists, with no limit; the busy indicator clears only
-        /// when the file is found.
+        /// Looks for the file every second, at most times times; if it is still missing at the last
+        /// look, the busy indicator clears and a timeout message is shown.
         /// </summary>
-        private bool ResultBi(string file)
+        private bool ResultBi(string file, int times = 10)
         {
             bool exist = false;
             exist = File.Exists(file);
@@ -465,12 +465,17 @@ namespace Quarafen.ImageEditor
                 EditorViewModel.Loader.IsBusy = false;
                 Helps.DeleteTempfiles(null);
             }
-            else
+            else if (times > 1)
             {
                 UIHelper.SetTimeout(1000, new Action(() =>
                 {
-                    ResultBi(file);
+                    ResultBi(file, times - 1);
                 }));
+            }
+            else
+            {
+                EditorViewModel.Loader.IsBusy = false;
+                MessageBox.Show("生成图片超时");
             }
             return exist;
         }
