@@ -28,6 +28,7 @@ namespace ValriLia.Tests
         public List<KeyValuePair<short, byte[]>> Channels = new List<KeyValuePair<short, byte[]>>();
         public List<KeyValuePair<string, byte[]>> Blocks = new List<KeyValuePair<string, byte[]>>();
         public int[] Mask; // top, left, bottom, right
+        public byte MaskFlags;
     }
 
     /// <summary>A small PSD writer: header, resolution, layer records, channel data (raw or RLE), composite.</summary>
@@ -100,7 +101,7 @@ namespace ValriLia.Tests
                 }
                 info.A("8BIM"); info.A("norm"); info.B(255); info.B(l.Clipping); info.B(0); info.B(0);
                 var ex = new BE();
-                if (l.Mask != null) { ex.I32(20); ex.I32(l.Mask[0]); ex.I32(l.Mask[1]); ex.I32(l.Mask[2]); ex.I32(l.Mask[3]); ex.B(0); ex.B(0); ex.I16(0); }
+                if (l.Mask != null) { ex.I32(20); ex.I32(l.Mask[0]); ex.I32(l.Mask[1]); ex.I32(l.Mask[2]); ex.I32(l.Mask[3]); ex.B(0); ex.B(l.MaskFlags); ex.I16(0); }
                 else ex.I32(0);
                 ex.I32(0);
                 var nm = Encoding.ASCII.GetBytes(l.Name.Length > 0 && l.Name[0] < 128 ? l.Name : "x");
@@ -406,6 +407,22 @@ namespace ValriLia.Tests
 
             var image = Assert.IsType<ImageContainer>(Assert.Single(paper.Containers));
             Assert.Equal(new[] { unchecked((int)0xFF9B0000), unchecked((int)0xFFFF0000) }, Pixels(image));
+        }
+
+        /// <summary>A mask whose flags only mark its position as relative to the layer (bit 0, as Photoshop writes it)
+        /// shows what it covers, the layer's left half, and hides the rest.</summary>
+        [Fact]
+        public void AMaskPositionedRelativeToItsLayerIsNotInverted()
+        {
+            var layer = new TestLayer { Name = "red", Top = 0, Left = 0, Bottom = 1, Right = 4, Mask = new[] { 0, 0, 1, 2 }, MaskFlags = 1 };
+            layer.Channels.Add(new KeyValuePair<short, byte[]>(-1, Fill(4, 255)));
+            layer.Channels.Add(new KeyValuePair<short, byte[]>(0, new byte[] { 10, 20, 30, 40 }));
+            for (short c = 1; c < 3; c++) layer.Channels.Add(new KeyValuePair<short, byte[]>(c, Fill(4, 0)));
+            layer.Channels.Add(new KeyValuePair<short, byte[]>(-2, Fill(2, 255)));
+            Paper paper = Open(PsdTestWriter.Write(4, 1, 3, new List<TestLayer> { layer }, new[] { Fill(4, 0), Fill(4, 0), Fill(4, 0) }));
+
+            var image = Assert.IsType<ImageContainer>(Assert.Single(paper.Containers));
+            Assert.Equal(new[] { unchecked((int)0xFF0A0000), unchecked((int)0xFF140000), 0, 0 }, Pixels(image));
         }
 
         /// <summary>EngineData: strings in UTF-16 with escaped parentheses and backslashes (also where a character's

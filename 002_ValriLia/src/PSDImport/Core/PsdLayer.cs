@@ -129,7 +129,7 @@ namespace ValriLia.PSDImport.Core
 
         /// <summary>
         /// 找到用于渲染的蒙版通道，考虑蒙版禁用标志位。
-        /// Flag bit 1 = 蒙版禁用；bit 0 = 颜色反转。
+        /// Flag bit 1 = 蒙版禁用；bit 2 = 颜色反转。
         /// 通道 -3 满足条件时优先，否则返回通道 -2。
         /// </summary>
         public bool TryGetMaskChannel(out PsdChannel ch, out int maskLeft, out int maskTop,

@@ -167,7 +167,7 @@ namespace ValriLia.PSDImport.Core
             if (!layer.TryGetMaskChannel(out maskCh, out maskLeft, out maskTop, out defColor, out maskFlags)) return null;
             if (maskCh.Data == null || maskCh.Data.Length == 0) return null;
 
-            bool invert = (maskFlags & 0b1) != 0;
+            bool invert = (maskFlags & 0b100) != 0;
             // Mask channel Width and Height are its own bounds, which can differ from the layer's;
             // this is why coordinates are offset by the mask origin.
             int mW = maskCh.Width, mH = maskCh.Height;
@@ -186,7 +186,7 @@ namespace ValriLia.PSDImport.Core
                     int raw = (mx < 0 || mx >= mW || my < 0 || my >= mH)
                         ? defColor
                         : maskCh.Data[my * mW + mx];
-                    // Flag bit 0 inverts the mask value after the default colour is applied, so
+                    // Flag bit 2 inverts the mask value after the default colour is applied, so
                     // the default is inverted too.
                     mv[r * w + c] = invert ? 255 - raw : raw;
                 }
