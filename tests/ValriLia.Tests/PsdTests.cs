@@ -425,6 +425,34 @@ namespace ValriLia.Tests
             Assert.Equal(new[] { unchecked((int)0xFF0A0000), unchecked((int)0xFF140000), 0, 0 }, Pixels(image));
         }
 
+        /// <summary>A pattern block holding two gray patterns 3 wide and 2 high (the header gives the height first), one
+        /// raw and one RLE (each row's byte count, then the rows): both keep their size and their rows.</summary>
+        [Fact]
+        public void PatternsKeepTheirWidthHeightAndRowsRawOrRle()
+        {
+            byte[] gray = { 1, 2, 3, 4, 5, 6 };
+            var block = new PsdTestWriter.BE();
+            foreach (bool rle in new[] { false, true })
+            {
+                var data = new PsdTestWriter.BE();
+                byte[][] rows = { PsdTestWriter.PackBits(gray, 0, 3), PsdTestWriter.PackBits(gray, 3, 3) };
+                if (!rle) data.Bs(gray);
+                else { foreach (var r in rows) data.I16(r.Length); foreach (var r in rows) data.Bs(r); }
+                var p = new PsdTestWriter.BE();
+                p.I32(1); p.I32(1); p.I16(2); p.I16(3); p.U("p"); p.B(1); p.A(rle ? "b" : "a");
+                p.I32(3); p.I32(20 + 31 + (int)data.Ms.Length); p.I32(0); p.I32(0); p.I32(2); p.I32(3); p.I32(1);
+                p.I32(1); p.I32(23 + (int)data.Ms.Length); p.I32(8); p.I32(0); p.I32(0); p.I32(2); p.I32(3); p.I16(8); p.B((byte)(rle ? 1 : 0)); p.Bs(data.Arr());
+                block.I32((int)p.Ms.Length); block.Bs(p.Arr()); block.Bs(new byte[(4 - p.Ms.Length % 4) % 4]);
+            }
+
+            var patterns = PatternResolver.Resolve(new List<byte[]> { block.Arr() });
+            foreach (string id in new[] { "a", "b" })
+            {
+                Assert.Equal(new[] { 3, 2 }, new[] { patterns[id].Width, patterns[id].Height });
+                Assert.Equal(gray, patterns[id].Bmp.Pixels.Select(v => (byte)v));
+            }
+        }
+
         /// <summary>EngineData: strings in UTF-16 with escaped parentheses and backslashes (also where a character's
         /// own bytes are 0x28 or 0x5C, as in 尨), nested dictionaries, lists, numbers and booleans.</summary>
         [Fact]

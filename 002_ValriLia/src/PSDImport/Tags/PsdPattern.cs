@@ -59,8 +59,8 @@ namespace ValriLia.PSDImport.Tags {
                 uint imageMode = r.ReadUInt32(); // 1=Gray 2=Indexed 3=RGB
 
                 if (imageMode == 1u || imageMode == 3u) {
+                    int totalH = r.ReadInt16();              // 尺寸：先垂直后水平
                     int totalW = r.ReadInt16();
-                    int totalH = r.ReadInt16();
                     string name = r.ReadUnicodeString();
                     string idStr = ReadPascalAscii(r);
                     if (imageMode == 2u) return null;
@@ -145,10 +145,10 @@ namespace ValriLia.PSDImport.Tags {
         }
 
         private static byte[] DecodeRle(byte[] src, int w, int h) {
-            // Each row continues where the previous row's compressed bytes ended. If any row fails
-            // to decode, the whole plane is rejected.
+            // The rows follow h two-byte row lengths; each row continues where the previous row's
+            // compressed bytes ended. If any row fails to decode, the whole plane is rejected.
             byte[] outp = new byte[w * h];
-            int pos = 0;
+            int pos = h * 2;
             for (int y = 0; y < h; y++) {
                 try {
                     pos += PsdRleDecoder.DecodeRow(src, pos, outp, y * w, w);
