@@ -484,9 +484,7 @@ namespace ValriLia
 
             myoutZooms = new List<MyZoom>();
             myoutZooms.Add(new MyZoom(ZoomEnum.None, "无缩放"));
-            // This caption and the last one both map to ZoomEnum.Customer. Any lookup from value
-            // back to caption within this list finds the first of the two.
-            myoutZooms.Add(new MyZoom(ZoomEnum.Customer, "中心缩小"));
+            myoutZooms.Add(new MyZoom(ZoomEnum.ZoomToSmallCenter, "中心缩小"));
             myoutZooms.Add(new MyZoom(ZoomEnum.ZoomToSmall, "左上缩小"));
             myoutZooms.Add(new MyZoom(ZoomEnum.ZoomLeftTop, "左上微放"));
             myoutZooms.Add(new MyZoom(ZoomEnum.Customer, "自定义"));

@@ -510,7 +510,8 @@ namespace ValriLia {
         
         Customer,
         
-        ZoomToSmallCenter = 11,
+        /// <summary>Designs keep the number; a saved 11 stays Customer.</summary>
+        ZoomToSmallCenter = 13,
         
         ZoomToSmall = 12,
     }

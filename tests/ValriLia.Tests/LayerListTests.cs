@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -148,6 +149,22 @@ namespace ValriLia.Tests
             var start = Assert.IsType<LayerStartAndEndAnimation>(layer.Animations.First());
             Assert.Equal(new object[] { FadeEnum.Normal, DirectionEnum.Top }, new object[] { start.Fade, start.Direction });
             Assert.Equal("W-w,H-h", Assert.Single(layer.Animations.OfType<MoveAnimation>()).EndPosition);
+        }
+
+        /// <summary>The end animation's center shrink and its custom zoom are two choices: the first takes its preset and
+        /// hides the detailed settings, the second shows them and keeps the scale given to it through saving and opening.</summary>
+        [Fact]
+        public void TheEndZoomsCenterShrinkAndCustomStayApartThroughSaving()
+        {
+            var end = layer.EndAnimation;
+            end.Zoom = MyAnimations.MyOutZooms.First(z => z.Title == "中心缩小").Zoom;
+            Assert.Equal(new object[] { 0.2, HorizontalAlignment.Center, Visibility.Collapsed }, new object[] { end.StartHorizontalZoom, end.ZoomHorizontalAlignment, end.ShowDetailZoomOption });
+            end.Zoom = MyAnimations.MyOutZooms.First(z => z.Title == "自定义").Zoom;
+            end.StartHorizontalZoom = 0.5;
+
+            var saved = (Paper)ZipOp.UnZip(new MemoryStream(ZipOp.ObjectToBytes(page, true)), new Paper());
+            var back = saved.Containers.Last().EndAnimation;
+            Assert.Equal(new object[] { ZoomEnum.Customer, 0.5, Visibility.Visible }, new object[] { back.Zoom, back.StartHorizontalZoom, back.ShowDetailZoomOption });
         }
     }
 }

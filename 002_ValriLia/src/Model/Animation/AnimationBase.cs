@@ -671,8 +671,8 @@ namespace ValriLia.Model.Animation
             }
             else
             {
-                // Only None, Customer, ZoomToSmall and ZoomLeftTop have leaving presets. Other
-                // modes keep the previous values.
+                // Only None, ZoomToSmallCenter, ZoomToSmall and ZoomLeftTop have leaving presets.
+                // Other modes keep the previous values.
                 switch (Zoom)
                 {
                     case ZoomEnum.None:
@@ -682,7 +682,7 @@ namespace ValriLia.Model.Animation
                         ZoomVerticalAlignment = System.Windows.VerticalAlignment.Top;
                         ZoomCrop = false;
                         break;
-                    case ZoomEnum.Customer:
+                    case ZoomEnum.ZoomToSmallCenter:
                         StartHorizontalZoom = 0.2;
                         StartVerticalZoom = 0.2;
                         ZoomHorizontalAlignment = System.Windows.HorizontalAlignment.Center;
