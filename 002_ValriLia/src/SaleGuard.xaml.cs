@@ -53,13 +53,12 @@ namespace ValriLia
                     CategoryLBX.SelectedItem = c;
                     ProductClassLBX.ItemsSource = c.ProductClasses.Where(g => g.ID != -1);
                     ProductClassLBX.SelectedValue = p.ProductClassID;
-                    // Here the handler is attached only when the product's class is found, and
-                    // only after the selection is restored; if no category matches, changing the
-                    // category later does not refill ProductClassLBX.
-                    CategoryLBX.SelectionChanged += CategoryLBX_SelectionChanged;
                     break;
                 }
             }
+            // Here the handler is attached after the selection is restored, so restoring it does
+            // not fire the handler; it is attached whether or not the product's class is found.
+            CategoryLBX.SelectionChanged += CategoryLBX_SelectionChanged;
 
             var bcats = ClientClasses.ClientBCates();
 
@@ -72,11 +71,11 @@ namespace ValriLia
                     BusinessCategoryLBX.SelectedItem = c;
                     BusinessClassLBX.ItemsSource = c.ProductClasses.Where(g => g.ID != -1);
                     BusinessClassLBX.SelectedValue = p.BusinessClassID;
-                    BusinessCategoryLBX.SelectionChanged += BusinessCategoryLBX_SelectionChanged;
 
                     break;
                 }
             }
+            BusinessCategoryLBX.SelectionChanged += BusinessCategoryLBX_SelectionChanged;
         }
 
 

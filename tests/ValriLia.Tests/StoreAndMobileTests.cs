@@ -228,6 +228,30 @@ namespace ValriLia.Tests
         }
 
         /// <summary>
+        /// J71 for a work of no class yet: the category and business category chosen in the dialog fill their class
+        /// lists, and the first class of each reaches the site's product.
+        /// </summary>
+        [Fact]
+        public void WorkOfNoClassPublishedFromTheStoreTakesTheFirstClassesOfTheCategoriesChosen()
+        {
+            var category = ClientClasses.ClientCates().First(c => c.ID != -1 && c.ProductClasses.Count(g => g.ID != -1) > 1);
+            var business = ClientClasses.ClientBCates().First(c => c.ID != -1 && c.ProductClasses.Count(g => g.ID != -1) > 1);
+            var work = PutWork(SignIn(), 0, 0);
+            var store = ChooseInMyWorks(work);
+
+            TestProgram.Click(store.editbutton);
+            var sale = ChildWindow.OpenWindows.OfType<SaleGuard>().Single();
+            sale.CategoryLBX.SelectedItem = category;
+            sale.BusinessCategoryLBX.SelectedItem = business;
+            TestProgram.Click(sale.OKButton);
+            WaitFor(() => shown.ToString().Contains("上传成功"));
+
+            var stored = Json(File.ReadAllText(SiteFile("entities", "Product.json"))).Elements("item").Single(p => (int)p.Element("ID") == work.ID);
+            Assert.Equal(new[] { category.ProductClasses.First(g => g.ID != -1).ID, business.ProductClasses.First(g => g.ID != -1).ID },
+                new[] { (int)stored.Element("ProductClassID"), (int)stored.Element("BusinessClassID") });
+        }
+
+        /// <summary>
         /// J73: 上传到手机 for a signed-in user: the unpaid user is sent to payment and nothing is uploaded; once paid, the
         /// design goes to the site as JSON under the record the site makes for it, the code dialog shows that record, and
         /// the design is as it was.
