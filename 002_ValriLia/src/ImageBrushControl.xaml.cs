@@ -219,10 +219,10 @@ namespace ValriLia
                     {
 
                         double per = LoadUtils.InsertImageFromFileInfo(file, filename, ResourceTypeEnum.Image, GlobalConfig.FixPX, false);
-                        // A result above 0.9, or any FixPX other than -1, is accepted as is; 0
-                        // means a bad or empty file, -1 means too large, and any other value opens
-                        // the crop dialog.
-                        if (per > 0.9 || GlobalConfig.FixPX != -1)
+                        // A result above 0.9, or any positive result while FixPX is other than -1,
+                        // is accepted as is; 0 means a bad or empty file, -1 means too large, and
+                        // any other value opens the crop dialog.
+                        if (per > 0.9 || (GlobalConfig.FixPX != -1 && per > 0))
                         {
                             BaseImage img = new BaseImage(filename, ResourceTypeEnum.Image);
                             img.LocalFileName = file.FullName;

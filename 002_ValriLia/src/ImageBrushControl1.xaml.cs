@@ -199,10 +199,10 @@ namespace ValriLia
                     }
                     else {
                         var scale = LoadUtils.InsertImageFromFileInfo(file, filename, ResourceTypeEnum.Image, GlobalConfig.FixPX);
-                        // Scale above 0.9, or any fixed-pixel setting, inserts the image directly.
-                        // Because this test comes first, while FixPX is not -1 the 0 and -1
-                        // results below are never reached.
-                        if (scale > 0.9 || GlobalConfig.FixPX != -1)
+                        // Scale above 0.9, or any positive scale with a fixed-pixel setting,
+                        // inserts the image directly; the 0 and -1 results below report a failed
+                        // load whatever the setting.
+                        if (scale > 0.9 || (GlobalConfig.FixPX != -1 && scale > 0))
                         {
                             BaseImage Insertimage = new BaseImage(filename, ResourceTypeEnum.Image);
                             Insertimage.LocalFileName = file.FullName;

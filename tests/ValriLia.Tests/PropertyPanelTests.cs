@@ -286,6 +286,36 @@ namespace ValriLia.Tests
             Assert.Equal(height * (width + 10) / width, panel.Prisoner.Height, 6);
         }
 
+        /// <summary>With the crop dialog's choice of the original size kept, a file that is no picture dropped on the
+        /// picture panel is refused with its error and the layer keeps its picture.</summary>
+        [Fact]
+        public void FileThatIsNoPictureDroppedOnThePicturePanelWithAKeptCropChoiceLeavesThePicture()
+        {
+            model.AddImageContainer(new WriteableBitmap(50, 40), false, false);
+            var panel = Shown<ImageBrushControl>();
+            var brush = (ImageBrushValue)panel.DataContext;
+            string picture = brush.ImageBrushUrl;
+            string file = Path.Combine(fixture.Folder, Guid.NewGuid().ToString("N") + ".tif");
+            File.WriteAllText(file, "no picture");
+            var errors = Console.Error;
+            var shown = new StringWriter();
+            GlobalConfig.FixPX = 0;                             // as the crop dialog leaves it once its choice is kept
+            Console.SetError(shown);
+            try
+            {
+                panel.PrisonFloor.RaiseEvent(UIElement.DropEvent, new DragEventArgs(new TestProgram.DroppedFiles(new FileInfo(file)), new Point(5, 5)));
+                ViewTests.RunUntilIdle(2, 0.1);
+            }
+            finally
+            {
+                Console.SetError(errors);
+                GlobalConfig.FixPX = -1;
+            }
+
+            Assert.Contains("错误的文件格式或文件为空！", shown.ToString());
+            Assert.Equal(picture, brush.ImageBrushUrl);
+        }
+
         [Fact]
         public void PictureOfAPageAddedFromALocalFileEditsInThePropertyArea()
         {
