@@ -207,8 +207,16 @@ namespace ValriLia
             }
             else if (e.PropertyName == "ReInit")
             {
+                // The new path is placed as on load: scaled by rate, centred in its rectangle and
+                // moved to the container's canvas position.
+                PathTextContainer ct = this.DataContext as PathTextContainer;
                 Point o = new Point();
-                InitPoints((this.DataContext as PathTextContainer).getPoint(true, out o));
+                Rect rect = ct.GetRect();
+                Rect size = new StringToPathGeometryConverter().Convert(ct.Data.Data).Bounds;
+                double rate = ct.width / rect.Width;
+                double relleft = (rect.Width - ct.Data.Width) / 2 - size.X;
+                double reltop = (rect.Height - ct.Data.Height) / 2 - size.Y;
+                InitPoints(ct.getPoint(true, out o).Select(p => new Point(p.X * rate + ct.CanvasLeft + relleft * rate, p.Y * rate + ct.CanvasTop + reltop * rate)).ToList());
             }
             else if (e.PropertyName == "ScaleValue")
             {
