@@ -349,14 +349,14 @@ namespace ValriLia
             else if (ResourceType == "Dll")
             {
                 if (MoldViewModel.OSVersion1 < 6 && MoldViewModel.OSVersion1 > 3)
-                    webClient.OpenReadAsync(new Uri("http://downloads.vendor.example/xp/" + filename), null);
+                    webClient.OpenReadAsync(new Uri("https://downloads.vendor.example/xp/" + filename), null);
                 else
-                    webClient.OpenReadAsync(new Uri("http://downloads.vendor.example/" + filename), null);
+                    webClient.OpenReadAsync(new Uri("https://downloads.vendor.example/" + filename), null);
 
             }
             else if (ResourceType == "Update")
             {
-                webClient.OpenReadAsync(new Uri("http://downloads.vendor.example/ValriLia.xap?g="+Guid.NewGuid()), null);
+                webClient.OpenReadAsync(new Uri("https://downloads.vendor.example/ValriLia.xap?g="+Guid.NewGuid()), null);
             }
             else if (ResourceType == "Font")
             {
