@@ -244,9 +244,9 @@ namespace ValriLia
                 {
                     DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(List<FontClass>));
                     fo = ser.ReadObject(reader) as List<FontClass>;
-                    // First throws when the ID is not in the config; the catch then replaces the
-                    // list with an empty one.
-                    var fc = fo.First(p => p.ID == f.ID);
+                    // A font whose ID is not in the config leaves the list as it is; only a config
+                    // that cannot be read is replaced by an empty list.
+                    var fc = fo.FirstOrDefault(p => p.ID == f.ID);
                     fo.Remove(fc);
                 }
             }

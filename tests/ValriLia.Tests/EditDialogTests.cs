@@ -384,6 +384,30 @@ namespace ValriLia.Tests
         }
 
         [Fact]
+        public void RemovingAFontTheConfigDoesNotListKeepsTheSavedFonts()
+        {
+            string config = Config.resourcePath + "\\Config\\fontconfig.txt";
+            string before = File.ReadAllText(config), name = "EditTest-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var saved = new FontClass { ID = name + ".ttf", FontFamily = name, FontName = name, IsCustomerFont = true };
+            Helps.saveToLocalFontConfig(saved);
+            // an installed font, as the page's script reports it
+            var installed = new FontClass { ID = name + "-Sys", FontFamily = name + "-Sys", FontName = name + "-Sys", IsLocal = true, OrderID = MoldViewModel.Fonts.Count + 1 };
+            MoldViewModel.Fonts.Add(installed);
+            try
+            {
+                AddText().ChangeCommand.Execute(null);
+                var fonts = TestProgram.Opened<FontsDialog>();
+                TestProgram.Click(TestProgram.Descendants(fonts.DataMenu).OfType<Button>().Single(b => b.DataContext == installed));
+                TestProgram.Click(fonts.CancelButton);
+                ViewTests.RunUntilIdle(2);
+
+                Assert.DoesNotContain(installed, MoldViewModel.Fonts);
+                Assert.Contains(saved.ID, File.ReadAllText(config));
+            }
+            finally { File.WriteAllText(config, before); }
+        }
+
+        [Fact]
         public void AFontMappingAddedInTheManagerIsStoredByTheFontServiceAndListed()
         {
             string postscript = "EditTest-" + Guid.NewGuid().ToString("N").Substring(0, 8);
