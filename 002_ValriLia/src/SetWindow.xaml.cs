@@ -55,11 +55,28 @@ namespace ValriLia
                     Config.resourcePath = savepath.Text;
 
                     string newPath = savepath.Text;
+                    // A folder that cannot be moved whole (onto another drive) has its top-level
+                    // files moved one by one into a new target subfolder.
+                    Action<string> moveFiles = folder =>
+                    {
+                        Directory.CreateDirectory(newPath + folder);
+                        foreach (var img in Directory.EnumerateFiles(oldPath + folder))
+                        {
+                            try
+                            {
+                                File.Move(img, img.Replace(oldPath, newPath));
+                            }
+                            catch
+                            {
+                            }
+                        }
+                    };
 
                     // Each cache subfolder follows one rule. If the target subfolder does not
-                    // exist, the whole folder is moved at once. If it exists, files are moved one
-                    // by one, and files already present at the target are kept. Only top-level
-                    // files are listed, so nested folders are not merged.
+                    // exist, the whole folder is moved at once, or file by file where that fails.
+                    // If it exists, files are moved one by one, and files already present at the
+                    // target are kept. Only top-level files are listed, so nested folders are not
+                    // merged.
                     if (Directory.Exists(oldPath + "\\image"))
                     {
                         if (Directory.Exists(newPath + "\\image"))
@@ -96,7 +113,7 @@ namespace ValriLia
                             }
                             catch
                             {
-
+                                moveFiles("\\image");
                             }
                         }
                     }
@@ -136,7 +153,7 @@ namespace ValriLia
                             }
                             catch
                             {
-
+                                moveFiles("\\temp");
                             }
                         }
                     }
@@ -169,12 +186,14 @@ namespace ValriLia
                             }
                             catch
                             {
-
+                                moveFiles("\\Autotemp");
                             }
                         }
                     }
-                    // Fonts are copied, not moved, and only when both the old and the new fonts
-                    // folders already exist. No fonts folder is created or moved as a whole.
+                    // Fonts are copied, not moved, into the new fonts folder, which is made when it
+                    // is missing. No fonts folder is moved as a whole.
+                    if (Directory.Exists(oldPath + "\\fonts"))
+                        Directory.CreateDirectory(newPath + "\\fonts");
                     if (Directory.Exists(oldPath + "\\fonts") && Directory.Exists(newPath + "\\fonts"))
                     {
                         var newIamges = Directory.EnumerateFiles(oldPath + "\\fonts");
@@ -224,7 +243,7 @@ namespace ValriLia
                             }
                             catch
                             {
-
+                                moveFiles("\\serverImage");
                             }
                         }
                     }
@@ -257,7 +276,7 @@ namespace ValriLia
                             }
                             catch
                             {
-
+                                moveFiles("\\serverFolder");
                             }
                         }
                     }
@@ -290,7 +309,7 @@ namespace ValriLia
                             }
                             catch
                             {
-
+                                moveFiles("\\serverGrad");
                             }
                         }
                     }
@@ -323,7 +342,7 @@ namespace ValriLia
                             }
                             catch
                             {
-
+                                moveFiles("\\serverProduct");
                             }
                         }
                     }
@@ -356,7 +375,7 @@ namespace ValriLia
                             }
                             catch
                             {
-
+                                moveFiles("\\serverProductResource");
                             }
                         }
                     }
@@ -389,7 +408,7 @@ namespace ValriLia
                             }
                             catch
                             {
-
+                                moveFiles("\\serverVector");
                             }
                         }
                     }
@@ -429,7 +448,7 @@ namespace ValriLia
                             }
                             catch
                             {
-
+                                moveFiles("\\Config");
                             }
                         }
                     }
@@ -462,7 +481,7 @@ namespace ValriLia
                             }
                             catch
                             {
-
+                                moveFiles("\\fontimage");
                             }
                         }
                     }
@@ -496,7 +515,7 @@ namespace ValriLia
                             }
                             catch
                             {
-
+                                moveFiles("\\serverImageMask");
                             }
                         }
                     }
@@ -529,7 +548,7 @@ namespace ValriLia
                             }
                             catch
                             {
-
+                                moveFiles("\\serverPath");
                             }
                         }
                     }

@@ -89,6 +89,37 @@ namespace ValriLia.Tests
                 Config.StaticTimeMargin = timeMargin;
             }
         }
+
+        [Fact]
+        public void CacheMovedToAFolderOnAnotherDriveKeepsItsPicturesAndFonts()
+        {
+            string file = GlobalConfig.InstallPath + "\\config.txt";
+            string saved = File.Exists(file) ? File.ReadAllText(file, new GB2312Encoding()) : null;
+            string kept = Config.resourcePath, name = Guid.NewGuid().ToString("N");
+            // the cache so far, and a folder chosen on another file system
+            Config.resourcePath = Path.Combine(TestProgram.Folder, "cache-" + name);
+            string other = Path.Combine("/dev/shm", "ValriLia.Tests-" + name);
+            Directory.CreateDirectory(other);
+            File.WriteAllText(LoadUtils.MakeFilePath("image", "a.png"), "a");
+            File.WriteAllText(LoadUtils.MakeFilePath("fonts", "b.ttf"), "b");
+            try
+            {
+                TestProgram.Click(TestProgram.Find<Button>(MainPage.Current, b => "设置".Equals(b.Content)));
+                var dialog = TestProgram.Opened<SetWindow>();
+                dialog.savepath.Text = other;
+                TestProgram.Click(dialog.OKButton);
+                ViewTests.RunUntilIdle(2);
+
+                Assert.Equal(other, Config.resourcePath);
+                Assert.Equal(new[] { true, true }, new[] { File.Exists(LoadUtils.MakeFilePath("image", "a.png")), File.Exists(LoadUtils.MakeFilePath("fonts", "b.ttf")) });
+            }
+            finally
+            {
+                if (saved == null) File.Delete(file); else File.WriteAllText(file, saved, new GB2312Encoding());
+                Config.resourcePath = kept;
+                Directory.Delete(other, true);
+            }
+        }
     
         [Fact]
         public void CropToAFixedSizeGivesThePageTheSizeEntered()
