@@ -319,10 +319,6 @@ namespace ValriLia
                         {
                             Paper p = viewModel.Papers[pageindex];
                             p.UpdateIsVisibleInPaper();
-                            // The signature is written before the page is rendered, so a failure
-                            // leaves a signature with no page file, and the compare step needs
-                            // both files to reuse a page.
-                            File.WriteAllText(GetPdfPageSigPath(sessionDir, pos), BuildPageSig(p));
                             // The page is saved to a .tmp file and moved into place only after a
                             // full save, so a half-written PDF never sits under the cached page
                             // name.
@@ -347,6 +343,9 @@ namespace ValriLia
                                 File.Delete(pageFilePath);
                             }
                             File.Move(tmpFile, pageFilePath);
+                            // The signature is written only after the page file is in place, so a
+                            // failed render keeps the old signature and the old page is not reused.
+                            File.WriteAllText(GetPdfPageSigPath(sessionDir, pos), BuildPageSig(p));
                             cur++;
                             exportNext();
                         }
