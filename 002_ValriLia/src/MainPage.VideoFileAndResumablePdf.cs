@@ -319,6 +319,7 @@ namespace ValriLia
                         {
                             Paper p = viewModel.Papers[pageindex];
                             p.UpdateIsVisibleInPaper();
+                            Directory.CreateDirectory(sessionDir);
                             // The page is saved to a .tmp file and moved into place only after a
                             // full save, so a half-written PDF never sits under the cached page
                             // name.
