@@ -288,6 +288,10 @@ namespace ValriLia
                         BitmapImage bi = containertoImageLayer(i.ParentFolder, cb, id, 0, 0, (int)resizesize.Width, (int)resizesize.Height);
                         if (bi == null)
                         {
+                            // The failure was already shown; the page goes back to its state
+                            // before the layers were flattened.
+                            Loader.HideLoading();
+                            viewModel.recoverAutoHistoryLast();
                             return;
                         }
                         // 创建图层
