@@ -328,6 +328,64 @@ namespace ValriLia.Tests
             });
         }
 
+        /// <summary>J74 for a page of its own, a template of the site's PC store that no mobile template was made from yet: 发布到手机端
+        /// by an admin, up to its dialog with the classes picked; the design and the product are put back at the end.</summary>
+        void PublishingAsAdmin(Action<SaleGuardToMobile, int> job)
+        {
+            SignIn("adminuser1");
+            File.WriteAllText(SiteFile("hosts", "api.templates.example", "wechat", "getClass"), "{\"code\":1,\"msg\":\"\",\"data\":[{\"ID\":1,\"Name\":\"节日\",\"twoClass\":[{\"ID\":11,\"Name\":\"春节\"}]}]}");
+            File.WriteAllText(SiteFile("hosts", "api.templates.example", "wechat", "getBusinessClass"), "{\"code\":1,\"msg\":\"\",\"data\":[{\"ID\":2,\"Name\":\"餐饮\",\"twoClass\":[{\"ID\":21,\"Name\":\"火锅\"}]}]}");
+            KeepingTheDesign(() =>
+            {
+                int pages = model.Papers.Count;
+                var page = new Paper(321, 123);
+                model.Papers.Add(page);
+                model.SelectedPaper = page;
+                var context = new ProductDomainContext();
+                var work = new Product { Title = "开业海报", Description = "开业", KeyWords = "", Color = "white", ReleaserMessage = "", UserName = "adminuser1",
+                    Width = 321, Height = 123, DPI = 72, PageCount = 1, CreatTime = DateTime.Now, FileID = model.GetFileID() };
+                context.Products.Add(work);
+                var submit = context.SubmitChanges();
+                WaitFor(() => submit.IsComplete);
+                File.WriteAllText(SiteFile("webapi", "mobileproducts.json"), "[]");
+                try
+                {
+                    // the snapshot that the end of publishing puts back
+                    Assert.True(model.Autoquicksave("发布到手机端前"));
+                    TestProgram.Click(Toolbar("发布到手机端"));
+                    var sale = Opened<SaleGuardToMobile>();
+                    sale.ProductClassLBX.SelectedItem = sale.ProductClassLBX.ItemsSource.Cast<MobileClass>().Single(c => c.ID == 11);
+                    sale.BusinessClassLBX.SelectedItem = sale.BusinessClassLBX.ItemsSource.Cast<MobileClass>().Single(c => c.ID == 21);
+                    job(sale, pages);
+                }
+                finally
+                {
+                    SignIn("adminuser1");
+                    context.Products.Remove(work);
+                    var removed = context.SubmitChanges();
+                    WaitFor(() => removed.IsComplete);
+                }
+            });
+        }
+
+        /// <summary>J74: a description with '&amp;' and '=' reaches the mobile store as it was typed.</summary>
+        [Fact]
+        public void DesignPublishedToTheMobileStoreKeepsItsDescriptionWhole()
+        {
+            PublishingAsAdmin((sale, pages) =>
+            {
+                sale.resumetbx.Text = "满100减20&送券=优惠";
+                TestProgram.Click(sale.OKButton);
+                WaitFor(() => ChildWindow.OpenWindows.OfType<ShowWXEWMDialog>().Any());
+                Thread.Sleep(1000);
+                ViewTests.RunUntilIdle(2, 0.2);
+
+                var stored = Json(File.ReadAllText(SiteFile("webapi", "mobileproducts.json"))).Elements("item").Single();
+                File.Delete(SiteFile("uploads", "oss", (string)stored.Element("ID") + ".json"));
+                Assert.Equal("满100减20&送券=优惠", (string)stored.Element("Description"));
+            });
+        }
+
         /// <summary>J73: 上传到手机 sends each text with its font as the site gives it (https://fonts.example/common/ttfToBase64).</summary>
         [Fact]
         public void DesignSentToThePhoneCarriesItsTextsFont()
