@@ -476,6 +476,11 @@ namespace ValriLia
                         uploadmoldfiles(burnProduct, job, buildmobileproduct.data.ID.ToString(), true);
 
                     }
+                    else
+                    {
+                        MessageBox.Show(ee.Error == null ? ee.Result : ee.Error.Message);
+                        viewModel.recoverAutoHistoryLast();
+                    }
                 };
                 Loader.ShowLoading(new ProgressLoading(mobileproductdownload, true));
                 mobileproductdownload.Start();

@@ -386,6 +386,20 @@ namespace ValriLia.Tests
             });
         }
 
+        /// <summary>J74: a template that the mobile store turns down (the admin's session ended meanwhile) shows the store's
+        /// answer, and the design that publishing took apart is put back.</summary>
+        [Fact]
+        public void DesignTurnedDownByTheMobileStoreIsShownAndPutBack()
+        {
+            PublishingAsAdmin((sale, pages) =>
+            {
+                SignOut();
+                TestProgram.Click(sale.OKButton);
+                WaitFor(() => shown.ToString().Contains("请先登录"));
+                WaitForDesignBack(pages);
+            });
+        }
+
         /// <summary>J73: 上传到手机 sends each text with its font as the site gives it (https://fonts.example/common/ttfToBase64).</summary>
         [Fact]
         public void DesignSentToThePhoneCarriesItsTextsFont()
