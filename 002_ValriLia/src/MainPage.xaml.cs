@@ -609,7 +609,11 @@ namespace ValriLia
             string[] argins = completeuri.Split('&');
             string filesubstring1 = argins[0].Split('=').Last();
             string mess = "模板生成成功，模板id：" + filesubstring1;
-            if (e.Result)
+            if (e.Error != null)
+            {
+                MessageBox.Show("上传失败");
+            }
+            else if (e.Result)
             {
                 // An empty UserState means there is nothing to link, so only the success message
                 // is shown.
