@@ -488,6 +488,7 @@ namespace ValriLia
             else
             {
                 Loader.HideLoading();
+                viewModel.recoverAutoHistoryLast();
             }
         }
 

@@ -260,6 +260,10 @@ namespace ValriLia
                 return;
             }
             viewModel.SelectedContainer = null;
+            // The automatic save is the restore point used by recoverAutoHistoryLast when
+            // publishing ends, fails or is cancelled.
+            if (!viewModel.Autoquicksave("上传手机端前"))
+                return;
 
             // Both mobile class lists must be loaded before the product is initialised;
             // getMobileClass loads them when either is missing.

@@ -350,8 +350,6 @@ namespace ValriLia.Tests
                 File.WriteAllText(SiteFile("webapi", "mobileproducts.json"), "[]");
                 try
                 {
-                    // the snapshot that the end of publishing puts back
-                    Assert.True(model.Autoquicksave("发布到手机端前"));
                     TestProgram.Click(Toolbar("发布到手机端"));
                     var sale = Opened<SaleGuardToMobile>();
                     sale.ProductClassLBX.SelectedItem = sale.ProductClassLBX.ItemsSource.Cast<MobileClass>().Single(c => c.ID == 11);
@@ -396,6 +394,17 @@ namespace ValriLia.Tests
                 SignOut();
                 TestProgram.Click(sale.OKButton);
                 WaitFor(() => shown.ToString().Contains("请先登录"));
+                WaitForDesignBack(pages);
+            });
+        }
+
+        /// <summary>J74: publishing cancelled in its dialog puts back the design that publishing took apart.</summary>
+        [Fact]
+        public void DesignWhosePublishingIsCancelledIsPutBack()
+        {
+            PublishingAsAdmin((sale, pages) =>
+            {
+                TestProgram.Click(sale.CancelButton);
                 WaitForDesignBack(pages);
             });
         }
