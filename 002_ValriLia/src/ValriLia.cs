@@ -510,7 +510,7 @@ namespace ValriLia {
         
         Customer,
         
-        /// <summary>Designs keep the number; a saved 11 stays Customer.</summary>
+        /// <summary>A value of its own: designs store the number, and a saved 11 stays Customer.</summary>
         ZoomToSmallCenter = 13,
         
         ZoomToSmall = 12,

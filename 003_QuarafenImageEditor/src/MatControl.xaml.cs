@@ -440,7 +440,7 @@ namespace Quarafen.ImageEditor
         #endregion
 
         /// <summary>
-        /// Looks for the file every second, at most times times; if it is still missing at the last
+        /// Looks for the file every second, at most <paramref name="times"/> times; if it is still missing at the last
         /// look, the busy indicator clears and a timeout message is shown.
         /// </summary>
         private bool ResultBi(string file, int times = 10)
