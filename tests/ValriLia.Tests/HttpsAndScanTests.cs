@@ -277,60 +277,10 @@ namespace ValriLia.Tests
             }
         }
 
-        /// <summary>
-        /// J74: 发布到手机端 (an admin): the mobile store's classes (wechat/getClass, getBusinessClass) and the templates made
-        /// earlier from this design (oss/getProductByPCID) are asked for; the one chosen is replaced (oss/product) with the
-        /// classes picked, and the design is uploaded under its number.
-        /// </summary>
-        [Fact]
-        public void DesignPublishedToTheMobileStoreReplacesTheTemplateChosen()
-        {
-            SignIn("adminuser1");
-            File.WriteAllText(SiteFile("hosts", "api.templates.example", "wechat", "getClass"), "{\"code\":1,\"msg\":\"\",\"data\":[{\"ID\":1,\"Name\":\"节日\",\"twoClass\":[{\"ID\":11,\"Name\":\"春节\"}]}]}");
-            File.WriteAllText(SiteFile("hosts", "api.templates.example", "wechat", "getBusinessClass"), "{\"code\":1,\"msg\":\"\",\"data\":[{\"ID\":2,\"Name\":\"餐饮\",\"twoClass\":[{\"ID\":21,\"Name\":\"火锅\"}]}]}");
-            KeepingTheDesign(() =>
-            {
-                // a page of its own, without the layers that other tests leave
-                var page = new Paper(321, 123);
-                model.Papers.Add(page);
-                model.SelectedPaper = page;
-                // the design is a template of the site's PC store, found by its file's ID
-                var context = new ProductDomainContext();
-                var work = new Product { Title = "开业海报", Description = "开业", KeyWords = "", Color = "white", ReleaserMessage = "", UserName = "adminuser1",
-                    Width = 321, Height = 123, DPI = 72, PageCount = 1, CreatTime = DateTime.Now, FileID = model.GetFileID() };
-                context.Products.Add(work);
-                var submit = context.SubmitChanges();
-                WaitFor(() => submit.IsComplete);
-                File.WriteAllText(SiteFile("webapi", "mobileproducts.json"), "[{\"ID\":7,\"PCID\":\"" + work.ID + "\",\"Title\":\"旧的手机模板\"}]");
-                TestProgram.Click(Toolbar("发布到手机端"));
-                var replace = Opened<replaceMobileMold>();
-                var earlier = replace.numberlist.ItemsSource.Cast<MobileProduct>().Single();
-                Assert.Equal("旧的手机模板", earlier.Title);
-                replace.numberlist.SelectedItem = earlier;
-                TestProgram.Click(replace.OKButton);
-                var sale = Opened<SaleGuardToMobile>();
-                sale.ProductClassLBX.SelectedItem = sale.ProductClassLBX.ItemsSource.Cast<MobileClass>().Single(c => c.ID == 11);
-                sale.BusinessClassLBX.SelectedItem = sale.BusinessClassLBX.ItemsSource.Cast<MobileClass>().Single(c => c.ID == 21);
-                TestProgram.Click(sale.OKButton);
-                WaitFor(() => ChildWindow.OpenWindows.OfType<ShowWXEWMDialog>().Any());
-                // the upload's answer comes on a pool thread, whose handler shows the dialog, then puts a snapshot back
-                Thread.Sleep(1000);
-                ViewTests.RunUntilIdle(2, 0.2);
-
-                var stored = Json(File.ReadAllText(SiteFile("webapi", "mobileproducts.json"))).Elements("item").Single();
-                Assert.Equal(new[] { "7", "11", "21" }, new[] { "ID", "ProductClassID", "BusinessClassID" }.Select(m => (string)stored.Element(m)));
-                Assert.True(File.Exists(SiteFile("uploads", "oss", "7.json")));
-                // the next tests find no upload of this one's, and no product of the design's file (putting it up for sale asks then)
-                File.Delete(SiteFile("uploads", "oss", "7.json"));
-                context.Products.Remove(work);
-                var removed = context.SubmitChanges();
-                WaitFor(() => removed.IsComplete);
-            });
-        }
-
-        /// <summary>J74 for a page of its own, a template of the site's PC store that no mobile template was made from yet: 发布到手机端
-        /// by an admin, up to its dialog with the classes picked; the design and the product are put back at the end.</summary>
-        void PublishingAsAdmin(Action<SaleGuardToMobile, int> job)
+        /// <summary>J74's start for a page of its own, without the layers that other tests leave: an admin, the mobile store's
+        /// classes (wechat/getClass, getBusinessClass), and the design as a template of the site's PC store, found by its
+        /// file's ID; the job gets it and the count of pages before, and the design and the product are put back at the end.</summary>
+        void AdminsTemplateOnAPageOfItsOwn(Action<Product, int> job)
         {
             SignIn("adminuser1");
             File.WriteAllText(SiteFile("hosts", "api.templates.example", "wechat", "getClass"), "{\"code\":1,\"msg\":\"\",\"data\":[{\"ID\":1,\"Name\":\"节日\",\"twoClass\":[{\"ID\":11,\"Name\":\"春节\"}]}]}");
@@ -347,22 +297,69 @@ namespace ValriLia.Tests
                 context.Products.Add(work);
                 var submit = context.SubmitChanges();
                 WaitFor(() => submit.IsComplete);
-                File.WriteAllText(SiteFile("webapi", "mobileproducts.json"), "[]");
-                try
-                {
-                    TestProgram.Click(Toolbar("发布到手机端"));
-                    var sale = Opened<SaleGuardToMobile>();
-                    sale.ProductClassLBX.SelectedItem = sale.ProductClassLBX.ItemsSource.Cast<MobileClass>().Single(c => c.ID == 11);
-                    sale.BusinessClassLBX.SelectedItem = sale.BusinessClassLBX.ItemsSource.Cast<MobileClass>().Single(c => c.ID == 21);
-                    job(sale, pages);
-                }
+                try { job(work, pages); }
                 finally
                 {
+                    // the next tests find no product of the design's file (putting it up for sale asks then)
                     SignIn("adminuser1");
                     context.Products.Remove(work);
                     var removed = context.SubmitChanges();
                     WaitFor(() => removed.IsComplete);
                 }
+            });
+        }
+
+        /// <summary>The classes 春节 and 火锅 picked in the dialog of 发布到手机端.</summary>
+        static void PickClasses(SaleGuardToMobile sale)
+        {
+            sale.ProductClassLBX.SelectedItem = sale.ProductClassLBX.ItemsSource.Cast<MobileClass>().Single(c => c.ID == 11);
+            sale.BusinessClassLBX.SelectedItem = sale.BusinessClassLBX.ItemsSource.Cast<MobileClass>().Single(c => c.ID == 21);
+        }
+
+        /// <summary>
+        /// J74: 发布到手机端 (an admin): the mobile store's classes and the templates made earlier from this design
+        /// (oss/getProductByPCID) are asked for; the one chosen is replaced (oss/product) with the classes picked, and the
+        /// design is uploaded under its number.
+        /// </summary>
+        [Fact]
+        public void DesignPublishedToTheMobileStoreReplacesTheTemplateChosen()
+        {
+            AdminsTemplateOnAPageOfItsOwn((work, pages) =>
+            {
+                File.WriteAllText(SiteFile("webapi", "mobileproducts.json"), "[{\"ID\":7,\"PCID\":\"" + work.ID + "\",\"Title\":\"旧的手机模板\"}]");
+                TestProgram.Click(Toolbar("发布到手机端"));
+                var replace = Opened<replaceMobileMold>();
+                var earlier = replace.numberlist.ItemsSource.Cast<MobileProduct>().Single();
+                Assert.Equal("旧的手机模板", earlier.Title);
+                replace.numberlist.SelectedItem = earlier;
+                TestProgram.Click(replace.OKButton);
+                var sale = Opened<SaleGuardToMobile>();
+                PickClasses(sale);
+                TestProgram.Click(sale.OKButton);
+                WaitFor(() => ChildWindow.OpenWindows.OfType<ShowWXEWMDialog>().Any());
+                // the upload's answer comes on a pool thread, whose handler shows the dialog, then puts a snapshot back
+                Thread.Sleep(1000);
+                ViewTests.RunUntilIdle(2, 0.2);
+
+                var stored = Json(File.ReadAllText(SiteFile("webapi", "mobileproducts.json"))).Elements("item").Single();
+                Assert.Equal(new[] { "7", "11", "21" }, new[] { "ID", "ProductClassID", "BusinessClassID" }.Select(m => (string)stored.Element(m)));
+                Assert.True(File.Exists(SiteFile("uploads", "oss", "7.json")));
+                // the next tests find no upload of this one's
+                File.Delete(SiteFile("uploads", "oss", "7.json"));
+            });
+        }
+
+        /// <summary>J74 for a template that no mobile template was made from yet: 发布到手机端 by an admin, up to its dialog
+        /// with the classes picked.</summary>
+        void PublishingAsAdmin(Action<SaleGuardToMobile, int> job)
+        {
+            AdminsTemplateOnAPageOfItsOwn((work, pages) =>
+            {
+                File.WriteAllText(SiteFile("webapi", "mobileproducts.json"), "[]");
+                TestProgram.Click(Toolbar("发布到手机端"));
+                var sale = Opened<SaleGuardToMobile>();
+                PickClasses(sale);
+                job(sale, pages);
             });
         }
 
