@@ -449,12 +449,10 @@ namespace ValriLia
                 // Each value is URL-encoded, so '&' or '=' inside Title, Description or KeyWords
                 // stays part of its field.
                 text += string.Format("PCID={0}&FileID={1}&Title={2}&ProductClassID={3}&BusinessClassID={4}&Price={5}&Integral={6}&Description={7}&DPI={8}&PageCount={9}&UserName={10}&Gain={11}",
-                       HttpUtility.UrlEncode(mdp.PCID), HttpUtility.UrlEncode(mdp.FileID), HttpUtility.UrlEncode(mdp.Title), HttpUtility.UrlEncode(mdp.ProductClassID), HttpUtility.UrlEncode(mdp.BusinessClassID),
-                       HttpUtility.UrlEncode(mdp.Price), HttpUtility.UrlEncode(mdp.Integral), HttpUtility.UrlEncode(mdp.Description),
-                       HttpUtility.UrlEncode(mdp.DPI), HttpUtility.UrlEncode(mdp.PageCount), HttpUtility.UrlEncode(mdp.UserName), HttpUtility.UrlEncode(mdp.Gain));
+                       new[] { mdp.PCID, mdp.FileID, mdp.Title, mdp.ProductClassID, mdp.BusinessClassID, mdp.Price, mdp.Integral, mdp.Description,
+                       mdp.DPI, mdp.PageCount, mdp.UserName, mdp.Gain }.Select(v => HttpUtility.UrlEncode(v)).ToArray());
                 text += string.Format("&Color={0}&FileCode={1}&ReleaserMessage={2}&Width={3}&Height={4}&KeyWords={5}&Rank={6}",
-                       HttpUtility.UrlEncode(mdp.Color), HttpUtility.UrlEncode(mdp.FileCode), HttpUtility.UrlEncode(mdp.ReleaserMessage), HttpUtility.UrlEncode(mdp.Width),
-                       HttpUtility.UrlEncode(mdp.Height), HttpUtility.UrlEncode(mdp.KeyWords), HttpUtility.UrlEncode(mdp.Rank));
+                       new[] { mdp.Color, mdp.FileCode, mdp.ReleaserMessage, mdp.Width, mdp.Height, mdp.KeyWords, mdp.Rank }.Select(v => HttpUtility.UrlEncode(v)).ToArray());
                 // An ID of 0 means a new mobile template; any other ID replaces an existing one.
                 ApiDownloader mobileproductdownload = new ApiDownloader("https://api.templates.example/oss/product", text, (mdp.ID == 0 ? "新建手机模板" : "替换手机模板"), false);
                 mobileproductdownload.downloadCompleted += delegate(object ss, UploadStringCompletedEventArgs ee)
