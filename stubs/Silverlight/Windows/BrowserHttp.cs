@@ -98,6 +98,9 @@ namespace System.Windows
             var request = WebRequest.CreateDefault(ThroughProxy(uri));
             var app = Application.Current;
             var http = request as HttpWebRequest;
+            // The site's stand-in (the server the proxy setting names) answers one call per connection and then closes it, so no
+            // connection is kept for the next call.
+            if (http != null) http.KeepAlive = false;
             if (http == null || app == null || app.Host.Source == null) return request;
             // A jar of the request's own (WebClient replaces the headers set here, not the jar).
             http.CookieContainer = new CookieContainer();
