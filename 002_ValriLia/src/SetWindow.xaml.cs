@@ -193,9 +193,8 @@ namespace ValriLia
                     // Fonts are copied, not moved, into the new fonts folder, which is made when it
                     // is missing. No fonts folder is moved as a whole.
                     if (Directory.Exists(oldPath + "\\fonts"))
-                        Directory.CreateDirectory(newPath + "\\fonts");
-                    if (Directory.Exists(oldPath + "\\fonts") && Directory.Exists(newPath + "\\fonts"))
                     {
+                        Directory.CreateDirectory(newPath + "\\fonts");
                         var newIamges = Directory.EnumerateFiles(oldPath + "\\fonts");
                         foreach (var img in newIamges)
                         {
